@@ -1,0 +1,52 @@
+using UnityEngine;
+using static CyroRia.Console.S_Console;
+
+namespace CyroRia.Console
+{
+    public abstract class BaseConsoleCommand
+    {
+        protected ConsoleContext context;
+        protected string keyword;
+        protected string description;
+        protected string commandExecutedMessage;
+
+        protected string[] _allowedFirstArguments;
+        protected string[] _allowedSecondArguments;
+
+        public BaseConsoleCommand(ConsoleContext context, string keyword, string description, string commandExecutedMessage)
+        {
+            this.context = context;
+            this.keyword = keyword;
+            this.description = description;
+            this.commandExecutedMessage = commandExecutedMessage;
+            // Only the first list starts empty. The second stays null until
+            // SetAllowedSecondArguments is called.
+            _allowedFirstArguments = new string[] { };
+        }
+
+        public abstract string Execute(params string[] args);
+        public string[] AllowedFirstArguments => _allowedFirstArguments;
+        public string[] AllowedSecondArguments => _allowedSecondArguments;
+        public virtual string Keyword => keyword;
+        public string Description => description;
+        public string CommandExecutedMessage => commandExecutedMessage;
+        public ConsoleContext Context => context;
+        /// <summary>
+        /// Zero unless a subclass overrides it.
+        /// </summary>
+        public virtual int DesiredArguments => 0;
+
+        /// <summary>
+        /// Stores the caller's array itself, so later edits to it change what AllowedFirstArguments
+        /// returns.
+        /// </summary>
+        public void SetAllowedFirstArguments(string[] allowed)
+        {
+            _allowedFirstArguments = allowed;
+        }
+        public void SetAllowedSecondArguments(string[] allowed)
+        {
+            _allowedSecondArguments = allowed;
+        }
+    }
+}

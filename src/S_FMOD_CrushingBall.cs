@@ -1,0 +1,32 @@
+using UnityEngine;
+using FMODUnity;
+using FMOD.Studio;
+using FMOD;
+using UnityEngine.Rendering;
+using CyroRia.Skills;
+
+/// <summary>
+/// Starts the sound on Start and stops it immediately when the object is destroyed.
+/// </summary>
+public class S_FMOD_CrushingBall : MonoBehaviour
+{
+    public EventReference crushingBallSound;
+    public FMOD.Studio.EventInstance crushingBallSoundInstance;
+    public S_Skill_MatronCrushingBall_Effect crushingBallEffect;
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        crushingBallSoundInstance = RuntimeManager.CreateInstance(crushingBallSound);
+        RuntimeManager.AttachInstanceToGameObject(crushingBallSoundInstance, transform);
+        crushingBallSoundInstance.start();
+        // Release after start lets FMOD free the instance once it stops, while the handle can
+        // still stop it early.
+        crushingBallSoundInstance.release();
+
+    }
+    public void OnDestroy()
+    {
+        crushingBallSoundInstance.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
+    }
+}

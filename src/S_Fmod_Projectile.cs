@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so adding it to an object has no effect.
+/// </summary>
+public class S_Fmod_Projectile : MonoBehaviour
+{
+}
