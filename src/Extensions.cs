@@ -700,6 +700,15 @@ public static class Extensions
         return returnStats;
     }
 
+    /// <summary>
+    /// Generic form of the two overloads above, for S_Stat and S_BaseStat arrays.
+    /// </summary>
+    public static T[] CloneStats<T>(this T[] stats) where T : class {
+        if (stats is S_Stat[] s) return s.CloneStats() as T[];
+        if (stats is S_BaseStat[] b) return b.CloneStats() as T[];
+        throw new ArgumentException("CloneStats takes S_Stat or S_BaseStat arrays.");
+    }
+
     public static S_BaseStat[] CloneStats(this S_BaseStat[] stats) {
         if (stats == null) {
             return null;

@@ -34,7 +34,8 @@ public enum WeaponType
     Polearm = 1 << 5,
     Bow = 1 << 6,
     Wand = 1 << 7,
-    Staff = 1 << 8
+    Staff = 1 << 8,
+    Scythe = 1 << 9
 }
 
 /// <summary>
@@ -49,9 +50,15 @@ public enum WearableType
     Armor = 1 << 1,
     Gloves = 1 << 2,
     Boots = 1 << 3,
+    /// <summary>
+    /// Masks, not slots: the cape is equipped apart from the skinned body parts. An alias stands
+    /// before its member so that ToString keeps the member's name.
+    /// </summary>
+    Hidden = Cape,
     Cape = 1 << 4,
     Necklace = 1 << 5,
     Ring = 1 << 6,
+    AllExceptHidden = Helmet | Armor | Gloves | Boots,
 }
 
 /// <summary>
@@ -209,7 +216,8 @@ public enum ProphecyRewardType
     UpgradeSkills,
     PermanentStatBoost,
     DarknessCurseLimitIncrease,
-    StartingCoinIncrease
+    StartingCoinIncrease,
+    BrightnessCharge
 }
 
 public enum SpecificProphecyEventType
@@ -416,3 +424,101 @@ public enum VFXEffect
     Wings,
     Slowed
 }
+
+/// <summary>
+/// Contiguous from 0: code loops over (DamageType)i. Physical is the default.
+/// </summary>
+public enum DamageType { Physical, Fire, Frost, Lightning, Decay, Magic, True, Poise }
+
+/// <summary>
+/// Dot | Reflected | OnHit is 76, the mask S_Skill_FrozenArmor tests. OnlyDirect is never set on
+/// damage: it is the mask of the direct-hit kinds that on-hit effects test for. NonUltimateSkill
+/// carries the Skill bit, so it gets the skill damage scaling. Aliases stand before their member
+/// so that ToString keeps the member's name.
+/// </summary>
+[System.Flags]
+public enum DamageFlag
+{
+    None = 0,
+    Attack = 1 << 0,
+    Skill = 1 << 1,
+    AnyDamageOverTime = Dot,
+    Dot = 1 << 2,
+    Reflected = 1 << 3,
+    Projectile = 1 << 4,
+    AreaOfEffect = 1 << 5,
+    OnHit = 1 << 6,
+    EnvironmentalDamage = Environment,
+    Environment = 1 << 7,
+    NonStacking = 1 << 8,
+    TrapDamage = 1 << 9,
+    NonUltimateSkill = 1 << 10 | Skill,
+    Melee = 1 << 11,
+    Harvest = 1 << 12,
+    OnlyDirect = Attack | Skill | Projectile | AreaOfEffect | Melee
+}
+
+/// <summary>
+/// Arrays of base stats are indexed by this value.
+/// </summary>
+public enum BaseStatType { Strength = 0, Dexterity = 1, Intelligence = 2, Stamina = 3 }
+
+public enum BuffType { Chilled, Shocked, PotionOfInsight, Trample, Frozen, Dash, Burning, Thawed, Stunned, Shrouded, RoseBleed, Charge, ChampionEnrage, Bleeding, Exposed, DotPoison, DeerEnrage, Blind }
+public enum BuffBehaviour { AddStack, RefreshDuration, AddAndRefresh }
+
+/// <summary>
+/// The value goes to the FMOD parameter "armorTypeBoots" (0 none, 1 cloth, 2 medium, 3 heavy).
+/// </summary>
+public enum ArmorType { None, Cloth, Medium, Heavy }
+
+/// <summary>
+/// A bit mask: weapons are the low two bits, off-hands the next two.
+/// </summary>
+[System.Flags]
+public enum HoldableType { None = 0, OneHandedWeapon = 1 << 0, TwoHandedWeapon = 1 << 1, Shield = 1 << 2, MagicOffhand = 1 << 3 }
+
+[System.Flags]
+public enum ItemType { Generic = 1 << 0, Currency = 1 << 1, Holdable = 1 << 2, Wearable = 1 << 3, Consumable = 1 << 4, QuestItem = 1 << 5 }
+
+/// <summary>
+/// Exactly 0..10: the equipped items, their save and the UI slot icons are indexed by this value.
+/// </summary>
+public enum InventorySlots { Helmet, Armor, Gloves, Boots, Cape, Necklace, Ring1, Ring2, MainHand, OffHand, TwoHand }
+
+public enum Direction { None, Forward, Backward, Clockwise, CounterClockwise }
+public enum EnemyType { Unspecified, RatsNest, UndyingChampion, EldritchTentacle, EldritchGod }
+public enum EnemyTags { Boss, Husk, Beast, DarknessEnemy }
+
+/// <summary>
+/// Stored as a byte in item subtypes and as a key in the saved account.
+/// </summary>
+public enum CurrencyType { StrayStar, PermanentGold }
+public enum ConsumableType { StatElixir, DarknessCountPotion, DarknessLevelPotion }
+
+[System.Flags]
+public enum AffixType { Prefix = 1 << 0, Suffix = 1 << 1, Corrupted = 1 << 2 }
+
+public enum AttackAvailability { StandingOnly, Always }
+
+/// <summary>
+/// Names build the term "UI/AttackSpeed_" + name.
+/// </summary>
+public enum AttackSpeedType { Normal, Fast, Slow }
+
+/// <summary>
+/// Names build the term "Proficiency_" + name, as the weapon and off-hand proficiencies do.
+/// </summary>
+public enum CompendiumWeaponType { Sword1H, Sword2H, Axe1H, Axe2H, Mace1H, Mace2H, Dagger, Spear, Polearm, Bow, Wand, Staff, Shield, MagicOffhand }
+
+public enum ControlContext { Keyboard, Gamepad }
+
+/// <summary>
+/// Build indices: MAIN is the main menu scene.
+/// </summary>
+public enum GameScenes { MAIN = 0 }
+
+public enum KillCountEnemyType { Irrelevant, SpecificEnemyType, EnemiesWithTag }
+public enum EnemyStatusSpecifier { Irrelevant, WithStatusEffect, WhilePlayerHasStatus }
+public enum DamageSourceSpecifier { DamageTaken, DamageDealt }
+public enum DamageDealtTypeSpecifier { Irrelevant, SpecificDamageType }
+public enum DamageDealtFlagsSpecifier { Irrelevant, WithSpecificFlags }

@@ -6,12 +6,10 @@ using System.Runtime.Serialization.Formatters.Binary;
 using CyroRia.Combat;
 using CyroRia.Compendium;
 using CyroRia.Console;
-using CyroRia.Items;
 using FMODUnity;
 using CyroRia;
 using CyroRia.ProphecyCards;
 using CyroRia.Stars;
-using CyroRia.Utility;
 using CyroRia.World;
 using Unity.Services.Analytics;
 using UnityEngine;
@@ -374,7 +372,7 @@ public class S_AccountManager : MonoBehaviour
         if(string.IsNullOrEmpty(id))
             return false;
 
-        return _selectedAccountData.IsPermanentlyCompmleted(id);
+        return _selectedAccountData.IsCompletedPermanently(id);
     }
 
     public static void AddToPermanentCompletedList(string id)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using CyroRia;
-using CyroRia.Items;
 
 [Serializable]
 public class S_CharacterAccountData

@@ -1,5 +1,6 @@
 using CyroRia.Characters;
 using CyroRia.Skills;
+using CyroRia.VFX;
 using UnityEngine;
 using FMOD.Studio;
 using FMODUnity;

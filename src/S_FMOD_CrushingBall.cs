@@ -4,6 +4,7 @@ using FMOD.Studio;
 using FMOD;
 using UnityEngine.Rendering;
 using CyroRia.Skills;
+using CyroRia.VFX;
 
 /// <summary>
 /// Starts the sound on Start and stops it immediately when the object is destroyed.

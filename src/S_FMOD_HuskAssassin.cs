@@ -9,7 +9,6 @@ using FMOD.Studio;
 using CyroRia.Buffs;
 using CyroRia.Characters;
 using CyroRia.Combat;
-using CyroRia.ItemContainers;
 using CyroRia.Stats;
 
 /// <summary>

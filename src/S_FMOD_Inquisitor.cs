@@ -6,9 +6,6 @@ using System.Reflection;
 
 using CyroRia.Characters;
 using CyroRia.Combat;
-using CyroRia.Items.Consumables.Effects;
-using CyroRia.Items.Consumables;
-using CyroRia.Items.Equipment;
 
 public class S_FMOD_Inquisitor : MonoBehaviour
 {

@@ -6,13 +6,8 @@ using System.Reflection;
 
 using CyroRia.Characters;
 using CyroRia.Combat;
-using CyroRia.Items.Consumables.Effects;
-using CyroRia.Items.Consumables;
-using CyroRia.Items.Equipment;
 
 using CyroRia.Skills;
-using CyroRia.Items.Spells;
-using CyroRia.Items.Weapons;
 
 public class S_FMOD_Matron : MonoBehaviour
 {

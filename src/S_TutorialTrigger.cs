@@ -4,12 +4,6 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Video;
 
-public enum TutorialTypes
-{
-    None,
-    TargetSelection
-}
-
 public class S_TutorialTrigger : MonoBehaviour
 {
     [SerializeField] 

@@ -1,4 +1,3 @@
-using CyroRia.HUD;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

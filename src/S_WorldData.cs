@@ -362,7 +362,7 @@ public class S_WorldData {
 		S_WorldManager.SaveWorld();
 	}
 
-	public void SetCorruptedItems (S_InventoryItem[] items) {
+	public void SetCorruptedItems (params S_InventoryItem[] items) {
 		_offeredCorruptedItems = items;
 	}
 

@@ -1,9 +1,7 @@
 using System;
-using CyroRia.Core.Save;
 using CyroRia.Characters;
 using CyroRia.Console;
 using CyroRia.PlayerInput;
-using CyroRia.Sound;
 using Unity.Services.Analytics;
 using Unity.Services.Core;
 using Unity.Services.Core.Environments;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using I2.Loc;
 using CyroRia.Characters;
-using CyroRia.Enemies.Attributes;
-using CyroRia.Interactions;
 using CyroRia.Skills;
 using CyroRia.World;
 using UnityEngine;

@@ -4,14 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.VFX;
 
-public enum SwingType {
-    None,
-    SwingRightToLeft,
-    SwingLeftToRight,
-    Stab,
-    AreaHit,
-}
-
 namespace CyroRia.Characters {
     /// <summary>
     /// Bridges the Animator and other systems: sets Animator parameters from game calls and

@@ -293,7 +293,7 @@ namespace CyroRia.Characters
             initialized = true;
 
             animationController?.Init(this);
-            visuals?.Init(this, first: true);
+            visuals?.Init(this, reactToEvents: true);
             
             OnEnemyRegistered = new();
             OnEnemyUnregistered = new();

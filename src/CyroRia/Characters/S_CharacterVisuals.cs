@@ -10,8 +10,6 @@ using UnityEngine.VFX;
 using CyroRia.Inventory;
 using CyroRia.Stats;
 using CyroRia.VFX;
-using CyroRia.Particles;
-using CyroRia.Misc;
 using CyroRia.Combat;
 
 

@@ -5,6 +5,7 @@ using CyroRia.Controllers;
 using CyroRia.Skills;
 using CyroRia.Combat;
 using CyroRia.Stats;
+using CyroRia.VFX;
 
 namespace CyroRia.Characters
 {

@@ -286,7 +286,7 @@ namespace CyroRia.Characters
             S_AccountManager.IncrementCompendiumEntryProgress(compendiumConfig);
             // Weapon progress goes to whatever the player holds in the active weapon set: main
             // hand and off hand, or the two-handed slot.
-            if (S_Player_Character.instance.Inventory.CurrentWeaponSet == WeaponSet.Main)
+            if (S_Player_Character.instance.Inventory.CurrentWeaponSet == WeaponSet.OneHanded)
             {
                 S_InventoryItem mainHand = S_Player_Character.instance.Inventory.GetItemAtSlot(InventorySlots.MainHand)[0];
                 if (mainHand != null)

@@ -46,7 +46,7 @@ namespace CyroRia.Characters
         {
             if (!_morphed && _canMorph)
             {
-                animationController.CastSpell();
+                animationController.CastSpell(0);
                 return;
             }
             else if (!_forcedKilled)

@@ -1,4 +1,3 @@
-using CyroRia.Abilities;
 using CyroRia.Characters;
 using UnityEngine;
 

@@ -19,7 +19,7 @@ namespace CyroRia.Combat
         bool angleAware;
         private float angle;
 
-        public void Init(Vector3 origin, float startRange, float endRange, float duration, S_Character owner, S_Damage damageOnHit, S_Character[] excludeTargets = null)
+        public void Init(Vector3 origin, float startRange, float endRange, float duration, S_Character owner, S_Damage damageOnHit = null, S_Character[] excludeTargets = null)
         {
             this.startRange = startRange;
             this.endRange = endRange;

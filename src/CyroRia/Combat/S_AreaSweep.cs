@@ -29,7 +29,7 @@ namespace CyroRia.Combat
             _vfx.Transform.forward = transform.forward;
         }
 
-        public void Init(Transform parent, Direction direction, float range, float angle, float duration, S_Character owner, S_Damage damageOnHit, S_Character[] excludeTargets = null)
+        public void Init(Transform parent, Direction direction, float range, float angle, float duration, S_Character owner, S_Damage damageOnHit = null, S_Character[] excludeTargets = null)
         {
             lastLifetime = 0;
 

@@ -395,7 +395,7 @@ namespace CyroRia.Combat
             S_AreaSweep sweep = S_CombatManager.GetAreaSweep();
             float attackRange = stats.CurrentAttackRange;
             sweep.Init(owner.transform, attackDirection, attackRange, 150.0f, 0.15f, owner);
-            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.SwordSlash : overrideVFX;
+            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.SlashSweep : overrideVFX;
             VFXEffect effectToUse = vfx;
             HookEventsToSweep(sweep, ref effectToUse, attackDirection);
             // The effect may be changed by active buffs in HookEventsToSweep, so it is fetched
@@ -418,7 +418,7 @@ namespace CyroRia.Combat
             // attack range over 0.3.
             sweep.Init(owner.transform.position + owner.transform.forward, 0f, attackRange, 0.3f, owner);
             owner.OnAreaHitSpawned?.Invoke(sweep);
-            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.SwordAreaHit : overrideVFX;
+            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.AreaStrike : overrideVFX;
             VFXEffect effectToUse = vfx;
             HookEventsToSweep(sweep, ref effectToUse, Direction.Forward);
             S_VFXManager.PlayEffect(effectToUse, sweep.Origin + Vector3.up * 0.2f, attackRange, owner.IsPlayer);
@@ -434,7 +434,7 @@ namespace CyroRia.Combat
             float range = stats.CurrentAttackRange;
             float timeToEnd = 0.3f;
             sweep.Init(owner.transform.position, owner.transform.forward, width, width, 0f, range, timeToEnd, owner);
-            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.SwordStab : overrideVFX;
+            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.StabAttack : overrideVFX;
             VFXEffect effectToUse = vfx;
             HookEventsToSweep(sweep, ref effectToUse, Direction.Forward);
             var vfxTimed = S_VFXManager.GetFirstAvailable(effectToUse) as S_VFX_StabAttack;
@@ -460,7 +460,7 @@ namespace CyroRia.Combat
             float attackRange = stats.CurrentAttackRange;
             // Same arc sweep as a swing but only 50 wide and always forward.
             sweep.Init(owner.transform, Direction.Forward, attackRange, 50.0f, 0.15f, owner);
-            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.SkillSlashProjectile : overrideVFX;
+            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.SlashShockwave : overrideVFX;
             VFXEffect effectToUse = vfx;
             HookEventsToSweep(sweep, ref effectToUse, Direction.Forward);
             // The cast leaves null for anything that is not an area strike, and then no effect
@@ -481,7 +481,7 @@ namespace CyroRia.Combat
         /// </summary>
         private void HookEventsToSweep(S_Sweep sweep, ref VFXEffect overrideVFX, Direction attackDirection, UnityAction<S_Character> OnHit = null)
         {
-            VFXEffect slashVFX = overrideVFX == VFXEffect.None ? VFXEffect.SwordSlash : overrideVFX;
+            VFXEffect slashVFX = overrideVFX == VFXEffect.None ? VFXEffect.SlashSweep : overrideVFX;
             SkillType ownerSkill = SkillType.None;
             DamageFlag flags = DamageFlag.Attack;
             // Every attack-modifier buff gets to change the effect in turn, and the last one sets
@@ -761,7 +761,7 @@ namespace CyroRia.Combat
             {
                 target.OnHit(owner, dmg.GetDominantType(), SkillType.None);
             });
-            VFXEffect vfx = subattack.OverrideVFX == VFXEffect.None ? VFXEffect.AreaDefault : subattack.OverrideVFX;
+            VFXEffect vfx = subattack.OverrideVFX == VFXEffect.None ? VFXEffect.AreaStrike : subattack.OverrideVFX;
             // These missile types swap any chosen effect, override included, for their own nova.
             switch (subattack.MissileType)
             {

@@ -39,7 +39,7 @@ namespace CyroRia.Combat
         }
 
         public void Init(Vector3 origin, Vector3 forward, float startWidth, float endWidth, float startLength, float endLength, float duration,
-            S_Character owner, S_Damage damageOnHit, S_Character[] excludeTargets = null)
+            S_Character owner, S_Damage damageOnHit = null, S_Character[] excludeTargets = null)
         {
             // Reset before the base Init so a reused pooled sweep starts its first step from the
             // start length instead of where its last use ended.

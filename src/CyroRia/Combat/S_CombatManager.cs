@@ -1,8 +1,6 @@
-using CyroRia.AI;
 using CyroRia.Buffs;
 using CyroRia.Characters;
 using CyroRia.Enviroment;
-using CyroRia.Progression;
 using CyroRia.Stats;
 using System.Collections;
 using System.Collections.Generic;
@@ -224,7 +222,7 @@ namespace CyroRia.Combat
             S_DamageInstance[] damageInstances = new S_DamageInstance[] { dot.ToTickInstance(tickRate) };
             // A trap without an owning skill is scaled with no extra flag; otherwise it counts as
             // a non-ultimate skill.
-            owner.Stats.ScaleDotDamageInstances(ref damageInstances, (ownerSkill == SkillType.Undefined ? 0 : DamageFlag.NonUltimateSkill));
+            owner.Stats.ScaleDotDamageInstances(ref damageInstances, (ownerSkill == SkillType.None ? 0 : DamageFlag.NonUltimateSkill));
 
             S_Damage damage = new S_Damage(owner, damageInstances.ToDamageRanges(), 0, Vector3.zero, false, 
                 DamageFlag.Skill | DamageFlag.Dot | DamageFlag.AreaOfEffect, ownerSkill);

@@ -1,6 +1,5 @@
 using CyroRia.Characters;
 using CyroRia.Enviroment;
-using CyroRia.Progression;
 using CyroRia.Stats;
 using System;
 using System.Collections.Generic;
@@ -25,7 +24,7 @@ namespace CyroRia.Combat
         /// <summary>
         /// With canCrit true, source must be non-null or this throws before the later null check.
         /// </summary>
-        public S_Damage(S_Character source, S_DamageRange range, float knockbackForce, Vector3 damageOrigin, bool canCrit, DamageFlag flag, SkillType ownerSkill)
+        public S_Damage(S_Character source, S_DamageRange range, float knockbackForce, Vector3 damageOrigin, bool canCrit = true, DamageFlag flag = DamageFlag.None, SkillType ownerSkill = SkillType.None)
         {
             Source = source;
             Ranges = new S_DamageRange[] { range };
@@ -51,7 +50,7 @@ namespace CyroRia.Combat
             AdditionalChanceToApplyStatus = new Dictionary<StatusEffect, float>();
         }
 
-        public S_Damage(S_Character source, S_DamageRange[] ranges, float knockbackForce, Vector3 damageOrigin, bool canCrit, DamageFlag flag, SkillType ownerSkill)
+        public S_Damage(S_Character source, S_DamageRange[] ranges, float knockbackForce, Vector3 damageOrigin, bool canCrit = true, DamageFlag flag = DamageFlag.None, SkillType ownerSkill = SkillType.None)
         {
             Source = source;
             Ranges = ranges;

@@ -56,7 +56,7 @@ namespace CyroRia.Combat
 
         public string ToStringWithDamageType()
         {
-            return CyroRia.Progression.Extensions.GetDamageIconText(Type) + CyroRia.Progression.Extensions.FormatDecimalValue(Amount);
+            return Extensions.GetDamageIconText(Type) + Extensions.FormatDecimalValue(Amount);
         }
     }
 }

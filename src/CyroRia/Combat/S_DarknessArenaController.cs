@@ -45,11 +45,11 @@ namespace CyroRia.Combat
 
         [Header("Darkness 1")]
         [SerializeField] float _flameStrikeAOE;
-        [SerializeField] TrapType _flameStrikeTrap = null;
-        [SerializeField] VFXEffect _flameStrikeWindupVFX = null;
+        [SerializeField] TrapType _flameStrikeTrap;
+        [SerializeField] VFXEffect _flameStrikeWindupVFX;
         [SerializeField] FloatRange _flameStrikeCooldown;
         [SerializeField] float _flameStrikeWindupTime;
-        [SerializeField] S_DotInstance _flameStrikeDot = null;
+        [SerializeField] S_DotInstance _flameStrikeDot;
         [SerializeField] S_DamageRange _flameStrikeInitialDamage = null;
 
         [Header("Darkness 2")]

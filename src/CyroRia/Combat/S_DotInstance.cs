@@ -65,7 +65,7 @@ namespace CyroRia.Combat
         public string ToStringWithDamageType()
         {
             //Example: [0] will cuase [1] damage over [2] seconds
-            return string.Format(CyroRia.Progression.Extensions.GetTranslation("UI/SkillDotDamageDisplay"), Damage.ToStringWithDamageType(), CyroRia.Progression.Extensions.FormatDecimalValue(DotDuration));
+            return string.Format(Extensions.GetTranslation("UI/SkillDotDamageDisplay"), Damage.ToStringWithDamageType(), Extensions.FormatDecimalValue(DotDuration));
         }
     }
 }

@@ -1,8 +1,6 @@
-using HurtZoneSystem;
 using System.Collections.Generic;
 using CyroRia.Buffs;
 using CyroRia.Characters;
-using CyroRia.Characters.AI;
 using CyroRia.Skills;
 using CyroRia.VFX;
 using UnityEngine;

@@ -40,7 +40,7 @@ namespace CyroRia.Console
         /// Stores the caller's array itself, so later edits to it change what AllowedFirstArguments
         /// returns.
         /// </summary>
-        public void SetAllowedFirstArguments(string[] allowed)
+        public void SetAllowedFirstArguments(params string[] allowed)
         {
             _allowedFirstArguments = allowed;
         }

@@ -1,4 +1,3 @@
-using Ferr;
 using CyroRia.PlayerInput;
 using System;
 using System.Collections.Generic;
@@ -482,7 +481,7 @@ namespace CyroRia.Console
             if (_instance.holder.activeInHierarchy)
                 _instance.ShowConsoleAutocompletes();
         }
-        public static void RegisterBinding(string command, KeyCode[] keys)
+        public static void RegisterBinding(string command, params KeyCode[] keys)
         {
             // Duplicates are detected by command text alone. A second key combination for the same
             // command is dropped without notice.

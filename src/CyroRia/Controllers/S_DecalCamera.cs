@@ -1,5 +1,4 @@
 using CyroRia.Characters;
-using CyroRia.Ruins;
 using CyroRia.Combat;
 using CyroRia.PlayerInput;
 using UnityEngine;

@@ -508,7 +508,7 @@ namespace CyroRia.Controllers
         {
             // Any other callback, including a press with a non-primary weapon set, stops the
             // offhand.
-            if(callback.performed && targetPlayer.Inventory.CurrentWeaponSet == WeaponSet.Primary)
+            if(callback.performed && targetPlayer.Inventory.CurrentWeaponSet == WeaponSet.OneHanded)
             {
                 targetPlayer.StartUsingOffhand();
             }

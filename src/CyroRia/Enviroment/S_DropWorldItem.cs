@@ -1,6 +1,5 @@
 using CyroRia.Characters;
 using CyroRia.Inventory;
-using CyroRia.UI.Inventory;
 using CyroRia.VFX;
 using UnityEngine;
 

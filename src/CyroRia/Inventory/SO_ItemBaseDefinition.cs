@@ -203,7 +203,7 @@ namespace CyroRia.Inventory
                 // Chest, helmet, gloves and boots are assumed to be SO_ProtectionBaseDefinition.
                 var wearableType = (this as SO_WearableBaseDefinition).WearableType;
                 description += "Wearable Type: " + wearableType.ToString() + "\n";
-                if (wearableType == WearableType.Chest ||
+                if (wearableType == WearableType.Armor ||
                     wearableType == WearableType.Helmet ||
                     wearableType == WearableType.Gloves ||
                     wearableType == WearableType.Boots)

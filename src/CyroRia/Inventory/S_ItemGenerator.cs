@@ -615,7 +615,7 @@ namespace CyroRia.Inventory
 
 				// Skips weapon slots that belong to the inactive weapon set, so only gear
 				// currently in use can be corrupted.
-				if (inv.CurrentWeaponSet == WeaponSet.Primary && item != null && slot == InventorySlots.TwoHand) continue;
+				if (inv.CurrentWeaponSet == WeaponSet.OneHanded && item != null && slot == InventorySlots.TwoHand) continue;
 				if (inv.CurrentWeaponSet == WeaponSet.TwoHanded && item != null && (slot == InventorySlots.MainHand || slot == InventorySlots.OffHand)) continue;
 
 				if (item != null && !item.IsCorrupted)
@@ -1095,8 +1095,8 @@ namespace CyroRia.Inventory
 				{
 					switch (item.HoldableType)
 					{
-						case HoldableType.MainOrTwoHand:
-						case HoldableType.OneOrTwoHanded:
+						case HoldableType.OneHandedWeapon:
+						case HoldableType.TwoHandedWeapon:
 						{
 							List<string> possibleNames = new List<string>();
 							for (int i = 0; i < _instance.weaponNameMaps.Length; i++)

@@ -13,7 +13,7 @@ namespace CyroRia.Inventory
     /// Item visual with anchor transforms for effects and holstering; buff visuals are attached to
     /// the weapon rather than the character body.
     /// </summary>
-    public class S_ItemVisual : S_BaseVisuals
+    public partial class S_ItemVisual : S_BaseVisuals
     {
         [SerializeField]
         protected Transform vfxStart;

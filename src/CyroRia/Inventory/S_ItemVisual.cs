@@ -6,7 +6,7 @@ namespace CyroRia.Inventory
     /// <summary>
     /// Display settings for an item's model, with scales for normal and stacked display.
     /// </summary>
-    public class S_ItemVisual : MonoBehaviour
+    public partial class S_ItemVisual
     {
         [SerializeField] private Vector3 _preferredScale = Vector3.one;
         [SerializeField] private Vector3 _stackingModeScale = Vector3.one;

@@ -162,7 +162,7 @@ namespace CyroRia.MainMenu
 
             // A profile that has never chosen a hero falls back to index 0. This assumes the first
             // hero is always unlocked, since its button may otherwise be hidden.
-            if (character == PlayerCharacter.None)
+            if (character == PlayerCharacter.Random)
             {
                 SelectCharacter(0);
                 _currentlySellectedButton = _characterButtons[0];
@@ -461,7 +461,7 @@ namespace CyroRia.MainMenu
 
             foreach (PlayerCharacter character in Enum.GetValues(typeof(PlayerCharacter)))
             {
-                if (character == PlayerCharacter.None) { continue; }
+                if (character == PlayerCharacter.Random) { continue; }
 
                 if (S_AccountManager.CharacterUnlocked(character))
                 {

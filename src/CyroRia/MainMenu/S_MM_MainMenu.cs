@@ -4,7 +4,6 @@ using System.IO;
 using CyroRia.Audio;
 using CyroRia.Console;
 using CyroRia.Inventory;
-using CyroRia.PauseMenu;
 using CyroRia.PlayerInput;
 using CyroRia.ProphecyCards;
 using CyroRia.Skills;

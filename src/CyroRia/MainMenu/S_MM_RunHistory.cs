@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CyroRia.Audio;
-using CyroRia.MapSystem.Nodes;
 using CyroRia.PlayerInput;
 using CyroRia.UI;
 using UnityEngine;

@@ -27,7 +27,7 @@ namespace CyroRia.NPC
         
         void Start()
         {
-            if(S_AccountManager.IsProphecyCardCompleted(ProphecyCards.ProphecyCardType.BeginningOfTheEnd))
+            if(S_AccountManager.IsProphecyCardCompleted(ProphecyCardType.BeginningOfTheEnd))
             {
                 dialogue.enabled = barks.enabled = trigger.enabled = true;
                 light.SetActive(true);

@@ -1,6 +1,4 @@
 using CyroRia.Characters;
-using CyroRia.Events;
-using CyroRia.GameQuest;
 using CyroRia.ProphecyCards;
 using CyroRia.Shop;
 using CyroRia.UI;

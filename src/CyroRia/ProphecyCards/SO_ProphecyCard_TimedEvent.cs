@@ -1,4 +1,3 @@
-using CyroRia.ActorBrain;
 using CyroRia.Characters;
 using CyroRia.Inventory;
 using UnityEngine;

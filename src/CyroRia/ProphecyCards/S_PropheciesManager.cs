@@ -2,7 +2,6 @@ using FMODUnity;
 using CyroRia.Characters;
 using CyroRia.Combat;
 using CyroRia.Console;
-using CyroRia.Despawn;
 using CyroRia.Inventory;
 using CyroRia.Stats;
 using CyroRia.UI;
@@ -961,7 +960,7 @@ namespace CyroRia.ProphecyCards
                 // status filters are not applied to them.
                 if (card is SO_ProphecyCard_TimedEvent) {
                     SO_ProphecyCard_TimedEvent prophecyCard = card as SO_ProphecyCard_TimedEvent;
-                    if (prophecyCard.TimedEventType == TimedProphecyEventType.Kill) {
+                    if (prophecyCard.TimedEventType == TimedProphecyEventType.KillEnemies) {
                         for (int i = 0; i < _timedProphecyProgresses.Count; i++) {
                             S_TimedProphecyProgress timedProgress = _timedProphecyProgresses[i];
                             if (timedProgress.CardID == prophecyCard.CardID) {

@@ -1,7 +1,7 @@
 using System.Linq;
-using Moonlighter.CustomAttributes;
 using CyroRia.Characters;
 using CyroRia.Inventory;
+using CyroRia.Skills;
 using UnityEngine;
 using UnityEngine.Serialization;
 

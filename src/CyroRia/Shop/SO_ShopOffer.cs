@@ -1,4 +1,3 @@
-using Moonlighter.CustomAttributes;
 using CyroRia.Inventory;
 using UnityEngine;
 

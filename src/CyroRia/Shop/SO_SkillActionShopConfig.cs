@@ -1,4 +1,3 @@
-using Moonlighter.CustomAttributes;
 using CyroRia.Characters;
 using CyroRia.Inventory;
 using CyroRia.World;

@@ -39,7 +39,7 @@ namespace CyroRia.Shop
             GenerateOffer(_lastMerchant, _lastOffer, shopData.GetNumberOfRefreshesBought() + 1);
         }
         
-        public static void GenerateOffer(string merchantName, SO_ShopOffer offer, int rerollsBought)
+        public static void GenerateOffer(string merchantName, SO_ShopOffer offer, int rerollsBought = 0)
         {
             _lastMerchant = merchantName;
             _lastOffer = offer;

@@ -1,4 +1,5 @@
 using CyroRia.Buffs;
+using CyroRia.Stats;
 using UnityEngine;
 
 namespace CyroRia.Skills{

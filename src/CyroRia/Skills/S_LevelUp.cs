@@ -1,6 +1,4 @@
 using System;
-using CyroRia.Interfaces;
-using CyroRia.LevelLoad;
 using UnityEngine;
 
 namespace CyroRia.Skills

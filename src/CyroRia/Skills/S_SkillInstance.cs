@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using I2.Loc;
 using CyroRia.Characters;
-using CyroRia.Characters.Types;
 using CyroRia.Inventory;
 using CyroRia.Stats;
 using CyroRia.World;
@@ -280,7 +279,7 @@ namespace CyroRia.Skills
         /// bonuses. Right now this just color codes growing skill stats
         /// </summary>
         /// <returns></returns>
-        public string[] GetLocalizationParams(bool shouldShowIncreases, bool shouldIncreasedStats)
+        public string[] GetLocalizationParams(bool shouldShowIncreases, bool shouldIncreasedStats = false)
         {
             // Level 1 has no previous level to compare with, so only the current values are shown.
             if (CurrentSkillLevel <= 1 || !shouldShowIncreases)

@@ -134,10 +134,10 @@ namespace CyroRia.Skills
                 var toReturn = new List<string>(base.FormatCurrentLevelLocalization(includeBonuses));
                 // Without bonuses, the tooltip shows the raw trigger distance at the top of the
                 // base lines.
-                toReturn.Insert(0, (string.Format(LocalizationManager.GetTranslation("UI/SkillDistanceDisplay"), FormatDecimalValue(_triggersEveryDistanceTraveled)).ColorToNewLevel()));
+                toReturn.Insert(0, (string.Format(LocalizationManager.GetTranslation("UI/SkillDistanceDisplay"), _triggersEveryDistanceTraveled.FormatDecimalValue()).ColorToNewLevel()));
                 if (_healPercent > Mathf.Epsilon)
                 {
-                    toReturn.Add(FormatStringPercentage(_healPercent).ColorToNewLevel());
+                    toReturn.Add(_healPercent.FormatStringPercentage().ColorToNewLevel());
                 }
                 return toReturn.ToArray();
             }
@@ -158,12 +158,12 @@ namespace CyroRia.Skills
 
             var toReturn2 = new List<string>
             {
-                string.Format(LocalizationManager.GetTranslation("UI/SkillDistanceDisplay"), FormatDecimalValue(cooldown).ColorToNewLevel()),
+                string.Format(LocalizationManager.GetTranslation("UI/SkillDistanceDisplay"), cooldown.FormatDecimalValue().ColorToNewLevel()),
                 cloudDamage.ToStringWithDamageType().ColorToNewLevel()
             };
             if (_healPercent > Mathf.Epsilon)
             {
-                toReturn2.Add(FormatStringPercentage(_healPercent).ColorToNewLevel());
+                toReturn2.Add(_healPercent.FormatStringPercentage().ColorToNewLevel());
             }
             return toReturn2.ToArray();
         }
@@ -171,7 +171,7 @@ namespace CyroRia.Skills
         protected override string[] FormatPreviousLevelLocalization()
         {
             var toReturn = new List<string>(base.FormatPreviousLevelLocalization());
-            toReturn.Insert(0, (string.Format(LocalizationManager.GetTranslation("UI/SkillDistanceDisplay"), FormatDecimalValue(_triggersEveryDistanceTraveled)).ColorToNewLevel()));
+            toReturn.Insert(0, (string.Format(LocalizationManager.GetTranslation("UI/SkillDistanceDisplay"), _triggersEveryDistanceTraveled.FormatDecimalValue()).ColorToNewLevel()));
             return toReturn.ToArray();
         }
     }

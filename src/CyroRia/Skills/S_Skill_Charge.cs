@@ -160,7 +160,7 @@ namespace CyroRia.Skills
             _durationRemaining = Mathf.Max((distanceToTravel / _chargeSpeed), 0.1f);
 
             _buffInstance.ApplyBuff();
-            OwnerCharacter.DashStart();
+            OwnerCharacter.DashStart(true);
 
             return true;
         }

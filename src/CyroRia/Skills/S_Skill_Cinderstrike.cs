@@ -84,7 +84,7 @@ namespace CyroRia.Skills
                 S_DamageRange totalDamageFireDamage = new S_DamageRange(DamageType.Fire, totalDamageToExplode);
 
                 //Play explosion
-                VFXEffect vfx = VFXEffect.FireExplosion;
+                VFXEffect vfx = VFXEffect.FireNova;
                 Transform targetTm = target.transform;
 
                 SetInUse(true);

@@ -128,7 +128,7 @@ namespace CyroRia.Skills
             var toReturn = base.FormatCurrentLevelLocalization(includeBonuses);
             // The tooltip shows the per-stack hit for a single stack, not the value at the current
             // stack count.
-            toReturn[0] = FormatStringPercentage(OwnerCharacter.Stats.CalculateProcChance(_procChance)).ColorToNewLevel();
+            toReturn[0] = OwnerCharacter.Stats.CalculateProcChance(_procChance).FormatStringPercentage().ColorToNewLevel();
 
             DamageFlag damageFlags = DamageFlag.Skill;
             S_DamageRange damageRange = _damageRange.Clone();

@@ -129,14 +129,14 @@ namespace CyroRia.Skills
         protected override string[] FormatCurrentLevelLocalization(bool includeBonuses)
         {
             var toReturn = new System.Collections.Generic.List<string>(base.FormatCurrentLevelLocalization(includeBonuses));
-            toReturn.Insert(0, (string.Format(I2.Loc.LocalizationManager.GetTranslation("UI/SkillDurationDisplay"), FormatDecimalValue(_duration)).ColorToNewLevel()));
+            toReturn.Insert(0, (string.Format(I2.Loc.LocalizationManager.GetTranslation("UI/SkillDurationDisplay"), _duration.FormatDecimalValue()).ColorToNewLevel()));
             return toReturn.ToArray();
         }
 
         protected override string[] FormatPreviousLevelLocalization()
         {
             var toReturn = new System.Collections.Generic.List<string>(base.FormatPreviousLevelLocalization());
-            toReturn.Insert(0, (string.Format(I2.Loc.LocalizationManager.GetTranslation("UI/SkillDurationDisplay"), FormatDecimalValue(_duration)).ColorToNewLevel()));
+            toReturn.Insert(0, (string.Format(I2.Loc.LocalizationManager.GetTranslation("UI/SkillDurationDisplay"), _duration.FormatDecimalValue()).ColorToNewLevel()));
             return toReturn.ToArray();
         }
     }

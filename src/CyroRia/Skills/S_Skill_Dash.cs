@@ -5,7 +5,6 @@ using CyroRia.Buffs;
 using CyroRia.Characters;
 using CyroRia.Combat;
 using CyroRia.PlayerInput;
-using CyroRia.Quests.ObjectiveEvents;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
@@ -204,7 +203,7 @@ namespace CyroRia.Skills
 						}
 					}
 
-					OwnerCharacter.AddInput(direction, disableOtherInput: true);
+					OwnerCharacter.AddInput(direction, overrideSpeed: true);
 
 					if (OwnerCharacter.CharacterVisuals.DashVFX)
 					{

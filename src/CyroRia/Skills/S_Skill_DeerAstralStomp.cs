@@ -1,7 +1,6 @@
 using CyroRia.Buffs;
 using CyroRia.Characters;
 using CyroRia.Combat;
-using CyroRia.FMOD;
 using CyroRia.Stats;
 using CyroRia.UI;
 using CyroRia.VFX;

@@ -84,7 +84,7 @@ namespace CyroRia.Skills
                     // out above the hit point.
                     Vector3 endpoint = origin + Random.insideUnitSphere * 3f + Vector3.up * 5f;
                     S_Missile rancor = S_CombatManager.SpawnMissileAtLocation(MissileType.Rancor, origin, endpoint - origin,
-                        target: null, OwnerCharacter.Collider) as S_Missile;
+                        parent: null, OwnerCharacter.Collider) as S_Missile;
 
                     DamageFlag flags = DamageFlag.Skill | DamageFlag.Projectile;
                     

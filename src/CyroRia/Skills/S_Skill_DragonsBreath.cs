@@ -73,7 +73,7 @@ namespace CyroRia.Skills
             {
                 Fire();
                 ResetStacks();
-                SetInUse();
+                SetInUse(true);
             }
             
             UpdateIconVisuals();

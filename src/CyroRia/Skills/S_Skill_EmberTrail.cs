@@ -4,7 +4,6 @@ using UnityEngine.AI;
 using CyroRia.Buffs;
 using CyroRia.Characters;
 using CyroRia.Combat;
-using StatsData;
 using static Extensions;
 using static CyroRia.VFX.S_VFXManager;
 

@@ -4,7 +4,6 @@ using CyroRia.Characters;
 using CyroRia.Combat;
 using CyroRia.Stats;
 using CyroRia.World;
-using StatsData;
 
 namespace CyroRia.Skills
 {

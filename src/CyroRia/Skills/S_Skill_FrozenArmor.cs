@@ -1,7 +1,6 @@
 using UnityEngine;
 using CyroRia.Combat;
 using CyroRia.Stats;
-using StatsData;
 using static Extensions;
 
 namespace CyroRia.Skills

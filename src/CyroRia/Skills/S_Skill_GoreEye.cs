@@ -118,7 +118,7 @@ namespace CyroRia.Skills
 
 			S_Damage dmg = new(OwnerCharacter, dotDamages, 0f, sweep.Origin, attack, flags, SkillType.None);
 
-			sweep.Init(_rayEffect.transform.position, _rayEffect.transform.forward, 1.5f, 1.5f, 0, OwnerCharacter.Stats.AttackRange(), _tickInterval, OwnerCharacter, dmg);
+			sweep.Init(_rayEffect.transform.position, _rayEffect.transform.forward, 1.5f, 1.5f, 0, OwnerCharacter.Stats.CurrentAttackRange, _tickInterval, OwnerCharacter, dmg);
 
 			// Each sweep is fetched new, so the listener is added once per sweep.
 			sweep.OnCharacterHit.AddListener((target) =>

@@ -3,7 +3,6 @@ using CyroRia.Characters;
 using CyroRia.Stats;
 using CyroRia.Combat;
 using UnityEngine.AI;
-using CyroRia.AudioSystem;
 using CyroRia.VFX;
 
 namespace CyroRia.Skills
@@ -83,8 +82,8 @@ namespace CyroRia.Skills
                         S_AreaGrow areaGrowth = S_CombatManager.GetAreaGrow();
 
                         DamageFlag flags = DamageFlag.Skill | DamageFlag.AreaOfEffect;
-                        S_DamageRange[] scaledDamage = OwnerCharacter.Stats.ScaleDamageWithStats(_damageOnImpact);
-                        var damageInstance = new S_Damage(OwnerCharacter, scaledDamage, 0, targetPos, DamageFlag: flags, skillType: SkillType);
+                        S_DamageRange[] scaledDamage = OwnerCharacter.Stats.ScaleDamageWithStats(_damageOnImpact, false);
+                        var damageInstance = new S_Damage(OwnerCharacter, scaledDamage, 0, targetPos, flag: flags, ownerSkill: SkillType);
 
                         areaGrowth.Init(targetPos, 0, _areaOfEffect, 0.25f, OwnerCharacter, damageInstance);
                         S_VFXManager.PlayEffect(VFXEffect.ArcaneNova, areaGrowth.Origin + Vector3.up * 0.2f, _areaOfEffect, OwnerCharacter.IsPlayer);

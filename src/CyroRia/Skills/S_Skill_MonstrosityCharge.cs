@@ -52,7 +52,7 @@ namespace CyroRia.Skills
             {
                 _buffInstance = config.Buff.GetBuffInstance(SkillType, OwnerCharacter, OwnerCharacter);
                 // Movement speed is replaced with the configured bonus for the trample's duration.
-                _buffInstance.OverrideStats(new S_Stat(StatType.MovementSpeed) {Amount = _movementSpeed });
+                _buffInstance.OverrideStats(new[] { new S_Stat(StatType.MovementSpeed) {Amount = _movementSpeed } });
                 _buffInstance.OverrideDuration(_duration, true);
             }
         }

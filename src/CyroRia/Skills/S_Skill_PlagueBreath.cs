@@ -66,7 +66,7 @@ public class S_Skill_PlagueBreath : S_SkillInstance
 
     void CreateWindupVFX()
     {
-        if (_windupVFX == VFXEffect.NonEffect)
+        if (_windupVFX == VFXEffect.None)
             return;
 
         // The windup effect only plays while the cast animation is running.

@@ -4,7 +4,6 @@ using CyroRia.VFX;
 using CyroRia.Combat;
 using System.Collections.Generic;
 using CyroRia.PlayerInput;
-using CyroRia.FMOD;
 using CyroRia.Stats;
 using UnityEngine.Events;
 using TMPro;

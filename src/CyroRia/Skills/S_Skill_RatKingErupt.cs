@@ -1,7 +1,6 @@
 using CyroRia.Characters;
 using CyroRia.Combat;
 using CyroRia.Enviroment;
-using CyroRia.FMOD;
 using UnityEngine;
 
 namespace CyroRia.Skills {

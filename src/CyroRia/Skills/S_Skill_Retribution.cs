@@ -2,7 +2,6 @@ using CyroRia.Buffs;
 using CyroRia.Characters;
 using CyroRia.Combat;
 using CyroRia.Stats;
-using CyroRia.Visuals;
 using CyroRia.VFX;
 using UnityEngine;
 using System.Collections.Generic;

@@ -76,7 +76,7 @@ namespace CyroRia.Skills
                 };
 
                 S_DamageRange[] scaledRanges = OwnerCharacter.Stats.ScaleDamageWithStats(initialDamageRange, false, damageFlags);
-                S_Damage newDamage = new S_Damage(OwnerCharacter, scaledRanges, 0, ownerTransform.position, skillType: this.SkillType, flags: damageFlags);
+                S_Damage newDamage = new S_Damage(OwnerCharacter, scaledRanges, 0, ownerTransform.position, flag: damageFlags, ownerSkill: this.SkillType);
 
                 // Each spike homes on a random target, so with duplicates in the list the same
                 // enemy can be picked several times.

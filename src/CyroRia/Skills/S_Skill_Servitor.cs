@@ -111,7 +111,7 @@ namespace CyroRia.Skills
 
         private void SpawnServitor(Vector3 position, Vector3 forward, Collider ignoreCollider)
         {
-            S_Servitor servitor = S_CombatManager.SpawnMissileAtLocation(MissileType.Servitor, position, forward, ignoreCollider: ignoreCollider) as S_Servitor;
+            S_Servitor servitor = S_CombatManager.SpawnMissileAtLocation(MissileType.Servitor, position, forward, null, ignoreCollider) as S_Servitor;
 
             DamageFlag damageFlags = DamageFlag.Skill | DamageFlag.Projectile;
 

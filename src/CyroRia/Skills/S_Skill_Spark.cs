@@ -60,7 +60,7 @@ namespace CyroRia.Skills
                         S_DamageRange[] scaledRanges = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, DamageFlag.None);
                         S_Damage newDamage = new S_Damage(OwnerCharacter, scaledRanges, 0, OwnerCharacter.transform.position, true, damageFlags, this.SkillType);
 
-                        S_CombatManager.LaunchMissile(_missileType, damage: newDamage, origin: OwnerCharacter.ColliderCenter, target: OwnerCharacter.FacingTarget.GetComponent<S_Character>(), ignoreCollider: OwnerCharacter.Collider, maxRange: _range);
+                        S_CombatManager.LaunchMissile(_missileType, damage: newDamage, origin: OwnerCharacter.ColliderCenter, seekTarget: OwnerCharacter.FacingTarget.GetComponent<S_Character>(), ignore: OwnerCharacter.Collider, range: _range);
 
                         _cooldownTimer = 0f;
                     }

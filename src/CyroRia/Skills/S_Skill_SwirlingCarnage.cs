@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CyroRia.Combat;
+using CyroRia.VFX;
 using UnityEngine;
 
 namespace CyroRia.Skills
@@ -18,7 +19,7 @@ namespace CyroRia.Skills
         private bool _fireOnlyInCombat = false;
         private int _numberOfProjectiles = 3;
         private Stats.S_DamageRange _damageRange;
-        private VFX.VFXEffect _vfxEffect;
+        private VFXEffect _vfxEffect;
         private float _damageBonusPerKill;
         private float _cooldownRemaining = 0f;
 
@@ -122,7 +123,7 @@ namespace CyroRia.Skills
                 return;
             }
 
-            _duration = _baseDuration * OwnerCharacter.Stats.CalculateMultiplier(Stats.StatType.IncreasedSkillDuration);
+            _duration = _baseDuration * OwnerCharacter.Stats.CalculateMultiplier(StatType.IncreasedSkillDuration);
         }
 
         protected override string[] FormatCurrentLevelLocalization(bool includeBonuses)

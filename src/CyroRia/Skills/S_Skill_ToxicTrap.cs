@@ -56,7 +56,7 @@ namespace CyroRia.Skills
             {
                 // The debuff instance is rebuilt on each level change so its stats match the
                 // current level.
-                _buffInst = _debuffToApply.GetBuffInstance(SkillType, OwnerCharacter);
+                _buffInst = _debuffToApply.GetBuffInstance(SkillType, OwnerCharacter, null);
                 _buffInst.OverrideStats(levelInst.DebuffStats);
             }
         }
@@ -71,14 +71,14 @@ namespace CyroRia.Skills
             // The trap arms after a 0.5 second delay and triggers only once.
             var trap = S_CombatManager.PlantTrap(
                 position: OwnerCharacter.transform.position,
-                dotDamage: _dotDamage, 
-                range: _area,
-                delay: 0.5f,
-                duration: _trapDuration,
-                hasMultipleUses: false,
+                dot: _dotDamage, 
+                radius: _area,
+                tickRate: 0.5f,
+                maxLifetime: _trapDuration,
+                isActivated: false,
                 trapType: _trapType,
                 owner: OwnerCharacter, 
-                skillType: SkillType);
+                ownerSkill: SkillType);
             
             (trap as S_Trap).OverrideBuffInstances(new[] {_buffInst});
            

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using JetBrains.Annotations;
 using CyroRia.Characters;
 using CyroRia.Combat;
-using CyroRia.Levels;
 using CyroRia.Stats;
 using CyroRia.VFX;
 using UnityEngine;
@@ -95,13 +93,13 @@ namespace CyroRia.Skills
             IPoolableVFX windfuryVFX = S_VFXManager.PlayEffect(_vfxEffect, position + Vector3.up * 0.1f, _area, OwnerCharacter.IsPlayer);
             var grow = S_CombatManager.GetAreaGrow();
             var damageFlag = DamageFlag.Skill | DamageFlag.AreaOfEffect;
-            var scaledRanges = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, damageFlag: damageFlag);
+            var scaledRanges = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, damageFlag);
             var damageInstance = new S_Damage(OwnerCharacter,
                                               scaledRanges,
                                               0f,
                                               transform.position,
-                                              flags: damageFlag,
-                                              skillType: global::SkillType.Windfury);
+                                              flag: damageFlag,
+                                              ownerSkill: global::SkillType.Windfury);
             // The area grows from radius 0 to _area over 0.25 seconds.
             grow.Init(position, 0f, _area,0.25f, OwnerCharacter, damageInstance);
             // Stops the strike and its effect if the owner dies; each listener is removed once the

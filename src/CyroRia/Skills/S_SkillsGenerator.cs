@@ -2,13 +2,10 @@
 
 using System;
 using System.Collections.Generic;
-using Data;
 using FMODUnity;
 using CyroRia.Characters;
-using CyroRia.GameEvents;
 using CyroRia.Inventory;
 using CyroRia.ProphecyCards;
-using CyroRia.SceneControl;
 using CyroRia.Stats;
 using CyroRia.UI;
 using CyroRia.World;

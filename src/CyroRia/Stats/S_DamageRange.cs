@@ -137,7 +137,7 @@ namespace CyroRia.Stats
 
         public string ToStringWithDamageType()
         {
-            return CyroRia.Extensions.Extensions.GetDamageIconText(Type) + this.ToString();
+            return Extensions.GetDamageIconText(Type) + this.ToString();
         }
         
         

@@ -104,7 +104,7 @@ namespace CyroRia.Stats
         #endregion
 
         #region Damaging
-        public virtual void Die(SkillType skillType, DamageType damageType)
+        public virtual void Die(SkillType skillType = SkillType.None, DamageType damageType = DamageType.Physical)
         {
             currentHP = 0;
             // Death data always reports an unspecified enemy type and no tags; the one-shot flag

@@ -69,7 +69,7 @@ namespace CyroRia.Stats
         /// Only ailments active at the moment of death are reported; the list is empty if none are
         /// active.
         /// </summary>
-        public override void Die(SkillType skillType, DamageType damageType)
+        public override void Die(SkillType skillType = SkillType.None, DamageType damageType = DamageType.Physical)
         {
             List<StatusEffect> statusEffects = new();
 

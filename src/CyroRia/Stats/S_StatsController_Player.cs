@@ -1,4 +1,3 @@
-using CyroRia.V_Camera;
 using CyroRia.Combat;
 using CyroRia.Buffs;
 using CyroRia.Characters;
@@ -479,7 +478,7 @@ namespace CyroRia.Stats
             if (!affectAttacks)
                 return;
 
-            if (item.UniqueSKill != SkillType.NA)
+            if (item.UniqueSKill != SkillType.None)
             {
                 _owner.Skills.AddSkillOfType(item.UniqueSKill);
                 _owner.Skills.GetSkillOfType(item.UniqueSKill, true).SetOwnerItem(item);
@@ -551,7 +550,7 @@ namespace CyroRia.Stats
                             {
                                 AddStat(stat);
                             }
-                            if (bonus.Skill != SkillType.NA)
+                            if (bonus.Skill != SkillType.None)
                             {
                                 _owner.Skills.AddSkillOfType(bonus.Skill);
                                 _owner.Skills.GetSkillOfType(bonus.Skill, true).SetOwnerItem(item);
@@ -597,7 +596,7 @@ namespace CyroRia.Stats
                             {
                                 AddStat(stat);
                             }
-                            if (bonus.Skill != SkillType.NA)
+                            if (bonus.Skill != SkillType.None)
                             {
                                 _owner.Skills.AddSkillOfType(bonus.Skill);
                                 _owner.Skills.GetSkillOfType(bonus.Skill, true).SetOwnerItem(item);
@@ -645,7 +644,7 @@ namespace CyroRia.Stats
             if (!affectAttacks)
                 return;
 
-            if (item.UniqueSKill != SkillType.NA)
+            if (item.UniqueSKill != SkillType.None)
             {
                 _owner.Skills.RemoveSkillOfType(item.UniqueSKill);
             }
@@ -723,7 +722,7 @@ namespace CyroRia.Stats
                             {
                                 RemoveStat(stat);
                             }
-                            if (bonus.Skill != SkillType.NA)
+                            if (bonus.Skill != SkillType.None)
                             {
                                 _owner.Skills.RemoveSkillOfType(bonus.Skill);
                             }
@@ -761,7 +760,7 @@ namespace CyroRia.Stats
             {
                 case StatType.SkillGroup:
                 case StatType.SpecificSkill:
-                case StatType.SpellPower:
+                case StatType.AllSkills:
                     OnSkillsChanged.Invoke();
                     break;
             }
@@ -791,7 +790,7 @@ namespace CyroRia.Stats
             {
                 case StatType.SkillGroup:
                 case StatType.SpecificSkill:
-                case StatType.SpellPower:
+                case StatType.AllSkills:
                     OnSkillsChanged.Invoke();
                     break;
             }

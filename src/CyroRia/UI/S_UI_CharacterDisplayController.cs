@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using I2.Loc;
 using CyroRia.Characters;
-using CyroRia.Data;
 using CyroRia.Inventory;
 using CyroRia.MainMenu;
 using CyroRia.PlayerInput;
@@ -817,7 +816,7 @@ namespace CyroRia.UI
                         oneHandWeaponDamages[i].gameObject.SetActive(false);
                     }
                 }
-                Color rarityColor = inventoryController.OneHandWeapon.GetRarityColor();
+                Color rarityColor = S_ItemGenerator.GetRarityColor(inventoryController.OneHandWeapon);
                 oneHandWeaponName.color = rarityColor;
                 oneHandWeaponName.text = inventoryController.OneHandWeapon.FinalItemName;
             }
@@ -853,7 +852,7 @@ namespace CyroRia.UI
                     }
                 }
 
-                Color rarityColor = inventoryController.TwoHandWeapon.GetRarityColor();
+                Color rarityColor = S_ItemGenerator.GetRarityColor(inventoryController.TwoHandWeapon);
                 twoHandWeaponName.color = rarityColor;
                 twoHandWeaponName.text = inventoryController.TwoHandWeapon.FinalItemName;
             }

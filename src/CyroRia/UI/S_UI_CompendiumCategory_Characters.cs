@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CyroRia.Characters;
-using CyroRia.Component.Fade;
-using CyroRia.Component.Animation;
-using CyroRia.Localization;
 using CyroRia.PlayerInput;
 using CyroRia.UI;
 using CyroRia.Compendium;

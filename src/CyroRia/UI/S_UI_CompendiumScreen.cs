@@ -142,7 +142,7 @@ namespace CyroRia.UI
             _selectableButtons = new List<ISelectable>();
 
             ICompendiumCategory category = _panels[_currentPanelIndex].GetComponent<ICompendiumCategory>();
-            if (category.CategoryType == CompendiumCategoryType.Characters)
+            if (category.CategoryType == ECompendiumCategory.Characters)
             {
                 S_UI_CompendiumCategory_SubCategory subCategory = (category as S_UI_CompendiumCategory_Characters).GetCurrentActiveSubCategory();
                 _selectableButtons.AddRange(subCategory.GetAllElements());
@@ -248,7 +248,7 @@ namespace CyroRia.UI
         private void SubcategoryToggle(InputAction.CallbackContext context)
         {
             var category = _panels[_currentPanelIndex].GetComponent<ICompendiumCategory>();
-            if (category.CategoryType == CompendiumCategoryType.Characters)
+            if (category.CategoryType == ECompendiumCategory.Characters)
             {
                 S_UI_CompendiumCategory_Characters characterCategory = category as S_UI_CompendiumCategory_Characters;
                 int index = characterCategory.GetCurrentActiveSubCategoryIndex();

@@ -283,7 +283,7 @@ namespace CyroRia.UI
                 {
                     S_AccountManager.AddConsequence(_currentNode.ConsequenceOnEnd);
                 }
-                if (_currentNode.ProphecyCardAddedOnEnd != S_PropheciesManager.eProphecyList.NONE)
+                if (_currentNode.ProphecyCardAddedOnEnd != ProphecyCardType.None)
                 {
                     S_PropheciesManager.StartProphecy(_currentNode.ProphecyCardAddedOnEnd, true);
                 }

@@ -206,14 +206,14 @@ namespace CyroRia.UI
             if (_wantsToClaimProphecies)
             {
                 _wantsToClaimProphecies = false;
-                _navigationController.OpenState(S_UI_NavigationBar.IngameUIState.Prophecies);
+                _navigationController.OpenState((int)S_UI_NavigationBar.IngameUIState.Prophecies);
                 return;
             }
 
             if (_wantsToAlignStars)
             {
                 _wantsToAlignStars = false;
-                _navigationController.OpenState(S_UI_NavigationBar.IngameUIState.Stars);
+                _navigationController.OpenState((int)S_UI_NavigationBar.IngameUIState.Stars);
                 return;
             }
 

@@ -5,7 +5,6 @@ using TMPro;
 
 using CyroRia.Inventory;
 using CyroRia.Characters;
-using Coffee.UIEffects;
 
 namespace CyroRia.UI
 {

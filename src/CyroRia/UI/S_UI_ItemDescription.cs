@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using I2.Loc;
-using Sirenix.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -10,7 +9,6 @@ using CyroRia.Inventory;
 using CyroRia.Skills;
 using CyroRia.Stats;
 using CyroRia.Characters;
-using CyroRia.Quests;
 
 using Random = UnityEngine.Random;
 using System.Linq;

@@ -1,4 +1,3 @@
-using CyroRia.Input;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,7 +1,5 @@
 using System.Linq;
 using I2.Loc;
-using CyroRia.CheckBox;
-using CyroRia.Component.Fade;
 using CyroRia.PlayerInput;
 using CyroRia.World;
 using TMPro;

@@ -1,6 +1,7 @@
 using CyroRia.Characters;
 using CyroRia.Inventory;
 using CyroRia.PlayerInput;
+using CyroRia.ProphecyCards;
 using CyroRia.Skills;
 using CyroRia.Stats;
 using CyroRia.Audio;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CyroRia.Characters;
 using CyroRia.Inventory;
-using CyroRia.Inventory.Items;
 using CyroRia.PlayerInput;
 using CyroRia.ProphecyCards;
 using CyroRia.Shop;

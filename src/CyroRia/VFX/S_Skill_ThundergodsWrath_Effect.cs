@@ -1,4 +1,5 @@
 using CyroRia.Characters;
+using CyroRia.Combat;
 using CyroRia.Stats;
 using UnityEngine;
 using UnityEngine.Events;

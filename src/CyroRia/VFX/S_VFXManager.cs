@@ -7,7 +7,8 @@ using static CyroRia.Inventory.S_ItemVisual;
 
 using CyroRia.Characters;
 using CyroRia.Inventory;
-using static CyroRia.S_Console;
+using CyroRia.Buffs;
+using static CyroRia.Console.S_Console;
 
 namespace CyroRia.VFX
 {

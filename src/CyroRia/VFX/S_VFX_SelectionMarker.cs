@@ -1,4 +1,3 @@
-using CyroRia.Extensions;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -62,7 +62,7 @@ namespace CyroRia.World
             // active.
             _activeEnemies = gameObject.GetComponentsInChildren<S_Character_EnemyBase>();
             
-            foreach(var enemy in _activeEnemies) 
+            foreach(S_Character_EnemyBase enemy in _activeEnemies) 
             {
                 enemy.caresAboutBlending = EnemiesCareAboutBlending;
                 if (EnemiesCareAboutBlending)
