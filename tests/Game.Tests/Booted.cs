@@ -27,6 +27,14 @@ namespace Game.Tests
             Host.Program.Wait(2);
         }
 
+        /// <summary>Loads scene N (0 the main menu, 1 the run) the way the game does and runs its first seconds.</summary>
+        public static void Scene(int index, float seconds = 2)
+        {
+            Start();
+            UnityEngine.SceneManagement.SceneManager.LoadScene(index);
+            Host.Program.Wait(seconds);
+        }
+
         public static string ConsoleText()
         {
             var console = UnityEngine.Object.FindObjectOfType<S_Console>();

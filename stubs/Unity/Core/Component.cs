@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine's Component, Behaviour, MonoBehaviour and ScriptableObject.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum HideFlags { None = 0, HideAndDontSave = 61 }
-    public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
+    public enum FindObjectsSortMode { None = 0 }
     public enum FindObjectsInactive { Exclude = 0, Include = 1 }
 
     public class Object
