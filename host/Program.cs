@@ -72,6 +72,10 @@ namespace Host
             switch (w[0])
             {
                 case "/wait": Wait(Num(w[1])); break;
+                case "/press" when !w[1].Contains('/'): // a legacy key by KeyCode name, e.g. "/press T"
+                    Input.PressKey(Enum.Parse<KeyCode>(w[1], true));
+                    Frames(1);
+                    break;
                 case "/press":
                     InputSystem.Press(w[1], w.Length > 2 ? Value(w[2]) : null);
                     Frames(1);

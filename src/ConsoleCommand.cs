@@ -123,7 +123,9 @@ public class ConsoleCommand<T0> : BaseConsoleCommand where T0 : System.IConverti
         }
 
         // Uses the System.IConvertible interface to convert the string argument into type T0
-        T0 param = (T0)System.Convert.ChangeType(args[0], typeof(T0));
+        string error = ConvertArgument(args[0], out T0 param);
+        if (error != string.Empty)
+            return error;
         executeCommand.Invoke(param);
         return string.Empty;
     }
@@ -202,8 +204,9 @@ public class ConsoleCommand<T0, T1> : BaseConsoleCommand where T0 : System.IConv
         }
 
         // Uses the System.IConvertible interface to convert the string arguments into types T0 and T1
-        T0 param1 = (T0)System.Convert.ChangeType(args[0], typeof(T0));
-        T1 param2 = (T1)System.Convert.ChangeType(args[1], typeof(T1));
+        string error = ConvertArgument(args[0], out T0 param1) + ConvertArgument(args[1], out T1 param2);
+        if (error != string.Empty)
+            return error;
         executeCommand.Invoke(param1, param2);
         return string.Empty;
     }
@@ -283,9 +286,9 @@ public class ConsoleCommand<T0, T1, T2> : BaseConsoleCommand where T0 : System.I
         }
 
         // Uses the System.IConvertible interface to convert the string arguments into types T0, T1 and T2
-        T0 param1 = (T0)System.Convert.ChangeType(args[0], typeof(T0)); 
-        T1 param2 = (T1)System.Convert.ChangeType(args[1], typeof(T1));
-        T2 param3 = (T2)System.Convert.ChangeType(args[2], typeof(T2));
+        string error = ConvertArgument(args[0], out T0 param1) + ConvertArgument(args[1], out T1 param2) + ConvertArgument(args[2], out T2 param3);
+        if (error != string.Empty)
+            return error;
         executeCommand.Invoke(param1, param2, param3);
         return string.Empty;
     }
@@ -368,14 +371,10 @@ public class ConsoleCommand<T0, T1, T2, T3> : BaseConsoleCommand where T0 : Syst
         }
 
         // Uses the System.IConvertible interface to convert the string arguments into types T0, T1, T2 & T3
-        T0 param1 = (T0)System.Convert.ChangeType(args[0], typeof(T0));
-
-        T1 param2 = (T1)System.Convert.ChangeType(args[1], typeof(T1));
-
-        T2 param3 = (T2)System.Convert.ChangeType(args[2], typeof(T2));
-
-        T3 param4 = (T3)System.Convert.ChangeType(args[3], typeof(T3));
-
+        string error = ConvertArgument(args[0], out T0 param1) + ConvertArgument(args[1], out T1 param2)
+            + ConvertArgument(args[2], out T2 param3) + ConvertArgument(args[3], out T3 param4);
+        if (error != string.Empty)
+            return error;
         executeCommand.Invoke(param1, param2, param3, param4);
         return string.Empty;
     }

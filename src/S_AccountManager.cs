@@ -147,7 +147,8 @@ public class S_AccountManager : MonoBehaviour
                     S_Console.PrintErrorToConsole("Invalid player character.");
                     return;
                 }
-                AddConsequence(finalCharacter.ToString() + "Unlocked");
+                // The Elementalist class is unlocked by the "MageUnlocked" consequence (S_AccountData.AddConsequence).
+                AddConsequence((finalCharacter == PlayerCharacter.Elementalist ? "Mage" : finalCharacter.ToString()) + "Unlocked");
             });
         List<string> names = new List<string>(Enum.GetNames(typeof(PlayerCharacter)));
         names.RemoveAt(0);
@@ -290,7 +291,7 @@ public class S_AccountManager : MonoBehaviour
         bool exists = false;
         for (int i = 0; i < _instance._availableDataFiles.Count; i++)
         {
-            if (_instance._availableDataFiles[i].Name == finalString)
+            if (_instance._availableDataFiles[i].GetSaveGameReadyName() == finalString)
             {
                 exists = true;
                 break;
@@ -886,7 +887,7 @@ public class S_AccountManager : MonoBehaviour
         }
 
         BinaryFormatter formatter = new BinaryFormatter();
-        FileStream stream = new FileStream(Path.Combine(Application.persistentDataPath, GetSaveName(data)), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+        FileStream stream = new FileStream(Path.Combine(Application.persistentDataPath, GetSaveName(data)), FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
         formatter.Serialize(stream, data);
         stream.Close();
     }

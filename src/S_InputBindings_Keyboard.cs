@@ -51,6 +51,16 @@ public class S_InputBindings_Keyboard : MonoBehaviour
             GetBindingInfo();
             UpdateUI();
         }
+    }
+
+    // OnDisable drops these listeners, so they are added each time the entry is shown: a panel
+    // hidden once (the settings open on another tab) still follows rebinds when shown again.
+    private void OnEnable()
+    {
+        if (S_InputManager._instance == null)
+        {
+            return;
+        }
 
         S_InputManager.InputData.rebindComplete += UpdateUI;
         S_InputManager.InputData.rebindCanceled += UpdateUI;
@@ -90,8 +100,9 @@ public class S_InputBindings_Keyboard : MonoBehaviour
 
     public void RemoveBindingOverride()
     {
+        // RemoveBindingOverride saves the file without this binding; deleting the file here lost
+        // every other saved binding.
         S_InputManager.InputData.RemoveBindingOverride(actionName, bindingIndex);
-        S_InputManager.InputData.DeleteInputData();
     }
 
     public void UpdateUI()

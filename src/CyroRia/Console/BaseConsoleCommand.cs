@@ -48,5 +48,20 @@ namespace CyroRia.Console
         {
             _allowedSecondArguments = allowed;
         }
+
+        /// <summary>
+        /// Converts one typed argument to T. A word where a number is wanted gives an error text
+        /// (shown by the console) instead of an exception; success gives an empty string.
+        /// </summary>
+        protected static string ConvertArgument<T>(string arg, out T value) where T : System.IConvertible
+        {
+            value = default(T);
+            try { value = (T)System.Convert.ChangeType(arg, typeof(T)); }
+            catch (System.Exception e) when (e is System.FormatException || e is System.OverflowException || e is System.InvalidCastException)
+            {
+                return string.Format("Invalid argument '{0}', expected {1}.", arg, typeof(T).Name);
+            }
+            return string.Empty;
+        }
     }
 }

@@ -8,16 +8,14 @@ namespace CyroRia.Inventory
         [HideInInspector] public ItemRarityDistribution[] Distributions;
 
         /// <summary>
-        /// Creates one entry per Rarity value, assuming rarities are consecutive single-bit flags
-        /// starting at 1.
+        /// Creates one entry per Rarity value, in the enum's order.
         /// </summary>
         private void Reset()
         {
             Distributions = new ItemRarityDistribution[System.Enum.GetValues(typeof(Rarity)).Length];
             for (int i = 0; i < Distributions.Length; i++)
             {
-                // Entry i gets the flag 1 << i, so the third entry is 4.
-                Distributions[i].Rarity = (Rarity)( 1 << i);
+                Distributions[i].Rarity = (Rarity)i;
             }
         }
     }

@@ -1450,12 +1450,12 @@ namespace CyroRia.MainMenu
                     break;
             }
 
+            // Like SetResolution, this records the mode in use before the switch, so a revert
+            // returns to it.
+            _lastChangedValue = MODE + Screen.fullScreenMode.ToString();
             S_GameFlow.ApplyScreenMode(newMode);
-            // Unlike SetResolution, this records the newly chosen mode rather than the one it
-            // replaces.
-            _lastChangedValue = MODE + newMode.ToString();
             if (PlayerPrefs.HasKey(DISPLAY_MODE))
-                _lastPrefsValue = PlayerPrefs.GetString(DISPLAY_MODE);
+                _lastPrefsValue = PlayerPrefs.GetInt(DISPLAY_MODE).ToString();
             else
                 _lastPrefsValue = string.Empty;
 
@@ -1560,7 +1560,7 @@ namespace CyroRia.MainMenu
                 S_GameFlow.ApplyScreenMode(fullScreenMode);
                 if (_lastPrefsValue != string.Empty)
                 {
-                    PlayerPrefs.SetString(SCREEN_RESOLUTION, _lastPrefsValue);
+                    PlayerPrefs.SetInt(DISPLAY_MODE, int.Parse(_lastPrefsValue));
                 }
                 switch (fullScreenMode)
                 {

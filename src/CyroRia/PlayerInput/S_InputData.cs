@@ -313,9 +313,8 @@ namespace CyroRia.PlayerInput
 
         /// <summary>
         /// Copies every non-empty override of the action into inputData, updating an entry that
-        /// matches on name and index or adding a new one, and then rewrites the whole file.
-        /// Removing an override never deletes its stored entry, so an override that was cleared
-        /// keeps its last saved path on disk.
+        /// matches on name and index or adding a new one, drops the entry of a binding with no
+        /// override (one that was reset), and then rewrites the whole file.
         /// </summary>
         private void SaveBindingOverride(InputAction action)
         {
@@ -343,6 +342,10 @@ namespace CyroRia.PlayerInput
                         // Add new entry
                         inputData.Add(new InputData(action.name, bindingOverride, i));
                     }
+                }
+                else
+                {
+                    inputData.RemoveAll(data => data.Action == action.name && data.Index == i);
                 }
                 
             }

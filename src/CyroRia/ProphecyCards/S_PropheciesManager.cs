@@ -200,11 +200,6 @@ namespace CyroRia.ProphecyCards
                         targetCount = Mathf.Min(((SO_ProphecyCard_SpecificEvent)card).Amount, targetCount);
                     } else if (card is SO_ProphecyCard_TimedEvent) {
                         targetCount = Mathf.Min(((SO_ProphecyCard_TimedEvent)card).Repetitions, targetCount);
-
-                        // Timed cards restart their timer tracking on every load, because the
-                        // timed progress list lives only in memory. Progress inside a time window
-                        // is never restored from the save.
-                        instance.StartTimedEvent((SO_ProphecyCard_TimedEvent)card);
                     }
                     // The profile is only written to when the clamp actually lowered the target,
                     // so unchanged cards cause no save churn.
@@ -245,8 +240,8 @@ namespace CyroRia.ProphecyCards
             // incremented here. Timed events start after it so that timed cards come from the
             // current snapshot.
             CheckAllPrerequisites();
-            // Timed cards in progress were already added to the timed list by the reconcile loop
-            // above. This call adds them again, so one card can have two timed entries.
+            // Timed cards restart their timer tracking on every load, because the timed progress
+            // list lives only in memory. Progress inside a time window is never restored.
             StartAllTimedProphecies();
 
             // A fresh run clears single-run counters. A run resumed from saved data keeps them.

@@ -26,6 +26,7 @@ namespace I2.Loc
                 // starts at 0.
                 currentLangIndex = (currentLangIndex + 1)%allLanguages.Count;
             }  
+            if (allLanguages.Count > 0) LocalizationManager.CurrentLanguage = allLanguages[currentLangIndex];
 
             Invoke("test", 3f);  
         }
