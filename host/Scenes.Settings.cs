@@ -2,6 +2,7 @@
 // and the UnityEvent wiring that the code leaves to the scene.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using CyroRia;
 using CyroRia.MainMenu;
 using CyroRia.PlayerInput;
@@ -35,7 +36,22 @@ namespace Host
             (audio.masterVCA, audio.musicVCA, audio.sfxVCA, audio.ambienceVCA) = ("vca:/Master", "vca:/Music", "vca:/SFX", "vca:/Ambience");
         }
 
-        /// <summary>The screen's controls under holder; shared by the main menu and the pause menu (whose _holder stays null).</summary>
+        /// <summary>The pause menu's settings canvas, the prefab that S_UI_IngameUI.IngameSettingsCanvasPrefab names: its
+        /// S_MM_Settings has no _holder of its own (the pause menu's input then drives it).</summary>
+        public static GameObject IngameSettingsPrefab()
+        {
+            var prefab = StandInEngine.NewPrefab("IngameSettingsCanvas");
+            var holder = Node("Holder", prefab.transform, 0, false);
+            var settings = Node("Settings", holder.transform).AddComponent<S_MM_Settings>();
+            SettingsControls(settings, holder.transform);
+            Set(settings, "_holder", null);
+            var display = prefab.AddComponent<S_UI_IngameSettingsDisplay>();
+            Set(display, "_holder", holder.AddComponent<S_UI_FadeInOut>());
+            Set(display, "_settings", settings);
+            return prefab;
+        }
+
+        /// <summary>The screen's controls under holder, for the main menu and the pause menu.</summary>
         internal static void SettingsControls(S_MM_Settings settings, Transform holder)
         {
             var main = Node("Main", holder).AddComponent<S_UI_FadeInOut>();
@@ -193,8 +209,12 @@ namespace Host
             s.Slider.minValue = 0;
             s.Slider.maxValue = 10;
             s.Slider.wholeNumbers = true;
-            s.Slider.onValueChanged.AddListener(_ => s.OnSliderValueChanged()); // scene: Slider.onValueChanged calls S_MM_Slider.OnSliderValueChanged
+            // scene: Slider.onValueChanged calls S_MM_Slider.OnSliderValueChanged (bound to the slider, so a clone calls its own)
+            s.Slider.onValueChanged.AddListener((UnityEngine.Events.UnityAction<float>)Delegate.CreateDelegate(
+                typeof(UnityEngine.Events.UnityAction<float>), s, typeof(Scenes).GetMethod(nameof(SliderMoved), BindingFlags.NonPublic | BindingFlags.Static)));
             return s;
         }
+
+        static void SliderMoved(S_MM_Slider slider, float value) => slider.OnSliderValueChanged();
     }
 }

@@ -51,10 +51,13 @@ public class S_InputBindings_Keyboard : MonoBehaviour
             GetBindingInfo();
             UpdateUI();
         }
+
+        S_InputManager.InputData.rebindComplete += UpdateUI;
+        S_InputManager.InputData.rebindCanceled += UpdateUI;
     }
 
-    // OnDisable drops these listeners, so they are added each time the entry is shown: a panel
-    // hidden once (the settings open on another tab) still follows rebinds when shown again.
+    // OnDisable drops these listeners, so they are added back (once) each time the entry is shown:
+    // a panel hidden once (the settings open on another tab) still follows rebinds when shown again.
     private void OnEnable()
     {
         if (S_InputManager._instance == null)
@@ -62,7 +65,9 @@ public class S_InputBindings_Keyboard : MonoBehaviour
             return;
         }
 
+        S_InputManager.InputData.rebindComplete -= UpdateUI;
         S_InputManager.InputData.rebindComplete += UpdateUI;
+        S_InputManager.InputData.rebindCanceled -= UpdateUI;
         S_InputManager.InputData.rebindCanceled += UpdateUI;
     }
 

@@ -130,9 +130,7 @@ namespace CyroRia
             }
             
             BinaryFormatter bf = new BinaryFormatter();
-            // OpenOrCreate does not truncate, so if the new data is shorter than the old file,
-            // trailing bytes from the old one stay after the serialized object.
-            FileStream file = new FileStream(Application.persistentDataPath + path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            FileStream file = new FileStream(Application.persistentDataPath + path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             bf.Serialize(file, data);
             file.Close();
             

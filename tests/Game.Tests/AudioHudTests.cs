@@ -161,5 +161,24 @@ namespace Game.Tests
             Assert.Contains(S_VFXManager.PlayEffect(VFXEffect.AreaStrike, Vector3.zero), new[] { first, second });
             Assert.Null(S_VFXManager.PlayEffect(VFXEffect.None, Vector3.zero));
         }
+    
+        [Fact]
+        public void TheFlashOverlayHidesAfterThreeSecondsWhileTheGameIsPaused()
+        {
+            Booted.Scene(0, 0.1f);
+            var flash = Make<CyroRia.UI.S_UI_ProphecyFlashOverlayRenderer>("Flash", ("_cam", new GameObject("Cam").AddComponent<Camera>()),
+                ("_vfx", new GameObject("Vfx").AddComponent<UnityEngine.VFX.VisualEffect>()));
+            flash.Init();
+            Time.timeScale = 0;
+            try
+            {
+                flash.Activate();
+                Host.Program.Wait(2.5f);
+                Assert.True(flash.gameObject.activeSelf);
+                Host.Program.Wait(1f);
+                Assert.False(flash.gameObject.activeSelf);
+            }
+            finally { Time.timeScale = 1; }
+        }
     }
 }

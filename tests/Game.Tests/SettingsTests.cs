@@ -80,10 +80,12 @@ namespace Game.Tests
 
             s.SwitchPanel((int)SettingsCategory.Sound);
             Host.Program.Wait(1);
-            Field<S_MM_Slider>(s, "_masterSlider").Slider.value = 3;
-            Assert.Equal(0.3f, PlayerPrefs.GetFloat("Sound_Volume_Master"));
+            var slider = Field<S_MM_Slider>(s, "_masterSlider").Slider;
+            int step = slider.value == 3 ? 4 : 3;
+            slider.value = step;
+            Assert.Equal(step / 10f, PlayerPrefs.GetFloat("Sound_Volume_Master"));
             RuntimeManager.GetVCA("vca:/Master").getVolume(out float volume);
-            Assert.Equal(0.3f, volume);
+            Assert.Equal(step / 10f, volume);
             bool music = PlayerPrefs.GetInt("Sound_Music") == 1;
             Run("/click sound_Music");
             Assert.Equal(music ? 0 : 1, PlayerPrefs.GetInt("Sound_Music"));
@@ -94,7 +96,7 @@ namespace Game.Tests
             Assert.Equal(!vsync, Checked(s, "_vsyncEnabled"));
             Assert.True(Field<GameObject>(Field<S_MM_ToggleButton[]>(s, "_fpsLimits")[cap == 144 ? 6 : 5], "checkboxIndicator").activeSelf);
             Assert.Equal(cap, Application.targetFrameRate);
-            Assert.Equal(3f, Field<S_MM_Slider>(s, "_masterSlider").Slider.value);
+            Assert.Equal(step, Field<S_MM_Slider>(s, "_masterSlider").Slider.value);
             Assert.Equal(!music, Checked(s, "_sound_Music"));
         }
 
@@ -178,7 +180,7 @@ namespace Game.Tests
         [Fact]
         public void AnUnconfirmedDisplayModeChangeRevertsAfterItsWait()
         {
-            Open(SettingsCategory.Graphics);
+            var s = Open(SettingsCategory.Graphics);
             Screen.fullScreenMode = FullScreenMode.FullScreenWindow;
             PlayerPrefs.SetInt("DisplayMode", (int)FullScreenMode.FullScreenWindow);
             PlayerPrefs.SetString("ScreenResolution", "1920x1080");
@@ -191,6 +193,7 @@ namespace Game.Tests
             Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
             Assert.Equal((int)FullScreenMode.FullScreenWindow, PlayerPrefs.GetInt("DisplayMode"));
             Assert.Equal("1920x1080", PlayerPrefs.GetString("ScreenResolution"));
+            Assert.Equal("MainMenu/Graphics_ScreenMode_FullScreenWindow", Field<I2.Loc.Localize>(s, "_displayModeLabel").Term);
             Assert.Null(GameObject.Find("DisplaySettingsChanged"));
 
             Run("/click DisplayMode");
@@ -237,6 +240,26 @@ namespace Game.Tests
             Open(SettingsCategory.Controls);
             Assert.Equal("<Keyboard>/g", Player("Dash").bindings[0].effectivePath);
             Assert.Equal("<Keyboard>/q", Player("Swap").bindings[0].effectivePath);
+        }
+
+        [Fact]
+        public void ThePauseMenuSettingsFollowThePauseMenuInput()
+        {
+            Booted.Scene(0);
+            var display = Object.Instantiate(Host.Scenes.IngameSettingsPrefab()).GetComponent<S_UI_IngameSettingsDisplay>();
+            display.Init();
+            Field<S_UI_FadeInOut>(display, "_holder").FadeIn(); // as Show does, without the run's audio
+            display.Settings.EnterState();
+            S_InputManager.SwitchContext(InputContext.PauseMenu);
+            Run("/press PauseMenu/NextSubTab");
+            Run("/press PauseMenu/Confirm");
+            Assert.True(display.AnyPopupActive);
+            Run("/press PauseMenu/Resume");
+            Assert.False(display.AnyPopupActive);
+            Run("/press PauseMenu/Resume");
+            Run("/press PauseMenu/Confirm");
+            Assert.False(display.AnyPopupActive);
+            S_InputManager.SwitchContext(InputContext.MainMenu);
         }
     }
 }

@@ -43,12 +43,11 @@ namespace CyroRia.UI
         }
 
         /// <summary>
-        /// Hides the effect after three seconds of scaled time, so a zero time scale keeps it
-        /// visible.
+        /// Hides the effect after three seconds of real time, as it plays while the game is paused.
         /// </summary>
         private IEnumerator BehaveIE()
         {
-            yield return new WaitForSeconds(3f);
+            yield return new WaitForSecondsRealtime(3f);
             this.gameObject.SetActive(false);
         }
     }
