@@ -108,6 +108,7 @@ namespace Host
                     Frames(1);
                     break;
                 case "/look": Look(arg); break;
+                case "/gamepad": InputSystem.AddDevice<Gamepad>(); Frames(1); break;
                 case "/quit": StandInEngine.Quit(); break;
                 default: Console.WriteLine("[host] unknown command " + w[0]); break;
             }

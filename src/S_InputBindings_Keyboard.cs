@@ -105,8 +105,7 @@ public class S_InputBindings_Keyboard : MonoBehaviour
 
     public void RemoveBindingOverride()
     {
-        // RemoveBindingOverride saves the file without this binding; deleting the file here lost
-        // every other saved binding.
+        // Saves the file without this binding, keeping the other saved bindings.
         S_InputManager.InputData.RemoveBindingOverride(actionName, bindingIndex);
     }
 

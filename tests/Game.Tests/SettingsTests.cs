@@ -15,8 +15,15 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class SettingsTests
+    public class SettingsTests : System.IDisposable
     {
+        /// <summary>Leaves an entered settings screen, so that its input handlers do not outlive the test's scene.</summary>
+        public void Dispose()
+        {
+            foreach (var s in Object.FindObjectsOfType<S_MM_Settings>())
+                if (Field<S_UI_FadeInOut>(s, "_holder") is var h && h != null && h.gameObject.activeSelf) s.LeaveState();
+        }
+
         static FieldInfo FieldOf(object o, string name)
         {
             for (var t = o.GetType(); t != null; t = t.BaseType)

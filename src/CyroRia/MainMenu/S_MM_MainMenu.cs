@@ -719,7 +719,9 @@ namespace CyroRia.MainMenu
 
             RefreshActiveButtons();
 
+            // Return runs this with no prompt open too, so onConfirm is removed before it is added.
             S_InputManager.MainMenuContext.Confirm.performed -= AbandonConfirmController;
+            S_InputManager.MainMenuContext.Confirm.performed -= onConfirm;
             S_InputManager.MainMenuContext.Confirm.performed += onConfirm;
 
             if (S_FMOD_MM_AudioManager.instance != null)

@@ -119,11 +119,12 @@ namespace CyroRia.MainMenu
         }
 
         /// <summary>
-        /// Subscriptions are symmetric with RemoveInput; calling AddInput twice without a remove
-        /// would fire each handler twice per press.
+        /// Subscriptions are symmetric with RemoveInput; EnterState, UpdateUI and the virtual
+        /// keyboard all call this, so it removes first and each handler fires once per press.
         /// </summary>
         public void AddInput()
         {
+            RemoveInput();
             S_InputManager.MainMenuContext.Return.performed += onReturn;
             S_InputManager.MainMenuContext.Confirm.performed += onConfirm;
             S_InputManager.MainMenuContext.DownButton.performed += MoveDown;

@@ -1,0 +1,267 @@
+// Scene 0's menu screens as the scene file holds them: S_MM_Manager's screens (the settings screen aside), their
+// prefabs and entries, and the UnityEvent wiring that the code leaves to the scene. Each screen object is its own
+// fade holder, hidden until entered; the intro is shown as the scene opens.
+using System;
+using CyroRia;
+using CyroRia.Characters;
+using CyroRia.Compendium;
+using CyroRia.Inventory;
+using CyroRia.MainMenu;
+using CyroRia.ProphecyCards;
+using CyroRia.Skills;
+using CyroRia.Stats;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        static GameObject _profilePrefab, _propheciesPrefab, _itemsPrefab, _skillsPrefab;
+
+        static partial void MenuScreens(Transform root)
+        {
+            var manager = (S_MM_Manager)_shared[typeof(S_MM_Manager)];
+            var intro = Screen<S_MM_IntroScreen>("IntroScreen", root, "_holder", true);
+            var anyKey = Screen<S_MM_PressAnyKeyToStart>("PressAnyKeyScreen", root, "_holder");
+            var controller = Screen<S_MM_ControllerSupport>("ControllerSupportScreen", root, "holder");
+            var eula = Screen<S_MM_EULAScreen>("EULAScreen", root, "holder");
+            var profiles = Screen<S_MM_ProfileSelection>("ProfileSelectionScreen", root, "_holder");
+            var menu = Screen<S_MM_MainMenu>("MainMenuScreen", root, "_holder");
+            var chars = Screen<S_MM_CharacterSelection>("CharacterSelectionScreen", root, "_holder");
+            var prophecies = Screen<S_MM_PropheciesScreen>("PropheciesScreen", root, "_holder");
+            var compendium = Screen<S_MM_CompendiumScreen>("CompendiumScreen", root, "_holder");
+            var credits = Screen<S_MM_Credits>("CreditsScreen", root, "_holder");
+            var starting = Screen<S_MM_GameStarting>("GameStartingScreen", root, "_holder");
+            var history = Screen<S_MM_RunHistory>("RunHistoryScreen", root, "_holder");
+
+            // Profile selection: the list, its entry prefab, the New Profile entry and the name entry's buttons.
+            var list = New<Transform>("ProfilesList", profiles.transform);
+            Set(profiles, "_profilesListHolder", list.gameObject);
+            Set(profiles, "_profilesHolder", New<Transform>("Profiles", list));
+            Set(profiles, "_profilesPrefab", _profilePrefab ??= Prefab<S_MM_ProfileButton>("ProfileButton"));
+            var newProfile = Button<S_MM_Button>("NewProfileButton", profiles.transform);
+            Set(profiles, "_newProfileButton", newProfile.gameObject.AddComponent<RectTransform>());
+            var entry = New<Transform>("CreateNewProfile", profiles.transform);
+            Set(profiles, "_createNewProfileHolder", entry.gameObject);
+            var nameInput = New<TMPro.TMP_InputField>("ProfileNameInput", entry);
+            Set(profiles, "_profileNameInput", nameInput);
+            var profileConfirm = New<Button>("ProfileConfirm", list);
+            var nameConfirm = New<Button>("NameConfirm", entry);
+            var nameCancel = New<Button>("NameCancel", entry);
+            Set(profiles, "_confirmButton", profileConfirm.gameObject);
+            Set(profiles, "confirmButton", nameConfirm.gameObject);
+            Set(profiles, "cancelButton", nameCancel.gameObject);
+            Set(profiles, "_virtualKeyboard", VirtualKeyboard(profiles.transform, nameInput));
+
+            // Main menu: the buttons in a column inside the buttons holder, the prompts and the managers it creates.
+            var buttons = Fade("Buttons", menu.transform);
+            Set(menu, "_buttonsHolder", buttons);
+            string[] names = { "_continueGame", "_abandonRun", "_newRun", "_prophecies", "_compendium", "_runHistory", "_settings", "_credits", "_quit", "_discord", "_website", "_changelog", "_roadmap" };
+            for (int i = 0; i < names.Length; i++)
+            {
+                var b = Button<S_MM_Button>(names[i].TrimStart('_'), buttons.transform);
+                b.transform.localPosition = new Vector3(0, -60 * i, 0);
+                Set(b, "_initiallyHovered", names[i] == "_continueGame" || names[i] == "_newRun");
+                Set(menu, names[i], b);
+            }
+            Set(menu, "_switchProfile", New<Button>("switchProfile", buttons.transform));
+            var abandon = Fade("AbandonRunPrompt", menu.transform);
+            Set(menu, "_abandonRunHolder", abandon);
+            var abandonConfirm = New<Button>("AbandonConfirm", abandon.transform);
+            var abandonCancel = New<Button>("AbandonCancel", abandon.transform);
+            var invalid = Fade("InvalidRunPrompt", menu.transform);
+            Set(menu, "_invalidRunPrompt", invalid);
+            Set(menu, "_invalidRunConfirm", Button<S_MM_Button>("InvalidRunConfirm", invalid.transform));
+            Set(menu, "_propheciesManagerPrefab", _propheciesPrefab ??= Prefab<S_PropheciesManager>("PropheciesManager"));
+            Set(menu, "_itemGeneratorPrefab", _itemsPrefab ??= Prefab<S_ItemGenerator>("ItemGenerator"));
+            Set(menu, "_skillsGeneratorPrefab", _skillsPrefab ??= Prefab<S_SkillsGenerator>("SkillsGenerator"));
+
+            Set(chars, "characterNameLoc", New<TMPro.TextMeshProUGUI>("characterName", chars.transform).gameObject.AddComponent<I2.Loc.Localize>());
+            Set(chars, "characterClassLoc", New<TMPro.TextMeshProUGUI>("characterClass", chars.transform).gameObject.AddComponent<I2.Loc.Localize>());
+            var startGame = New<Button>("StartGame", chars.transform);
+            var back = New<Button>("Return", chars.transform);
+            Set(chars, "_startGame", startGame);
+            Set(chars, "_return", back);
+            Characters(chars);
+
+            Set(history, "_elementPool", Pool<S_MM_RunHistoryElement>("RunHistoryElement", history.transform, 3));
+            var pagination = New<CyroRia.UI.S_UI_Pagination>("Pagination", history.transform);
+            Set(pagination, "_pageButtons", Pool<CyroRia.UI.S_UI_PaginationButton>("Page", pagination.transform, 3));
+            Set(history, "_pagination", pagination);
+
+            foreach (var s in new Component[] { intro, anyKey, controller, eula, profiles, menu, chars, prophecies, compendium, credits, starting, history })
+                Wire(s);
+            eula.GetComponentInChildren<ScrollRect>(true).verticalNormalizedPosition = 1; // the text opens at its top
+            // What the screens fade in themselves starts hidden; the press-any-key prompt shows with its screen.
+            foreach (var f in root.GetComponentsInChildren<S_UI_FadeInOut>(true))
+                if (f.transform.parent != root) f.gameObject.SetActive(false);
+            ((S_UI_FadeInOut)Get(anyKey, "_pressAnyKeyToStartText")).gameObject.SetActive(true);
+            ((GameObject)Get(profiles, "invalidNameIndicatorGO")).SetActive(false);
+
+            // Scene wiring of the screens' events and buttons:
+            Fade(intro, "_logosHolder").AddOnHideListener(intro.LeaveState);            // logos faded out: the intro ends
+            anyKey.OnAnyKeyPressed.AddListener(manager.AnyButtonClicked);                // a key pressed: on to the EULA
+            anyKey.OnAnyKeyPressed.AddListener(Fade(anyKey, "_holder").FadeOut);          // and the prompt screen goes
+            Fade(eula, "holder").AddOnHideListener(manager.EULAConfirmed);               // EULA accepted and faded out
+            Fade(profiles, "_holder").AddOnHideListener(manager.GoToMainMenu);           // profile chosen: the main menu
+            profileConfirm.onClick.AddListener(profiles.LeaveState);                      // Confirm button of the list
+            nameConfirm.onClick.AddListener(profiles.ConfirmNewProfile);                  // Confirm button of name entry
+            nameCancel.onClick.AddListener(profiles.CancelNewProfile);                    // Cancel button of name entry
+            nameInput.gameObject.AddComponent<Button>().onClick.AddListener(profiles.FocusOnInput); // a click on the name field
+            Fade(menu, "_holder").AddOnHideListener(manager.GoToDesiredState);           // a menu button chose the next screen
+            abandonConfirm.onClick.AddListener(menu.AbandonConfirm);                      // abandon prompt's Confirm button
+            abandonCancel.onClick.AddListener(menu.AbandonCancel);                        // abandon prompt's Cancel button
+            startGame.onClick.AddListener(chars.LeaveState);                              // Start: the selection is left
+            startGame.onClick.AddListener(chars.StartGame);
+            startGame.onClick.AddListener(manager.StartLoadingGameScene);                 // and the game starts loading
+            back.onClick.AddListener(chars.Back);                                         // Return: back to the main menu
+            back.onClick.AddListener(manager.GoToMainMenu);
+            starting.OnFinished.AddListener(manager.StartGame);                           // loading screen shown: load scene 1
+            foreach (var s in new MonoBehaviour[] { credits, history, prophecies, compendium })
+                Fade(s, "_holder").AddOnHideListener(manager.GoToMainMenu);              // a closed screen returns to the menu
+        }
+
+        /// <summary>A screen, inactive until its own fade holder shows it.</summary>
+        static T Screen<T>(string name, Transform root, string holderField, bool shown = false) where T : MonoBehaviour
+        {
+            var screen = Add<T>(name, root, shown);
+            Set(screen, holderField, screen.gameObject.AddComponent<S_UI_FadeInOut>());
+            return screen;
+        }
+
+        /// <summary>An object holding T that other fields of the same type do not take (unlike Add).</summary>
+        static T New<T>(string name, Transform parent) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        static S_UI_FadeInOut Fade(string name, Transform parent) => New<S_UI_FadeInOut>(name, parent);
+        static S_UI_FadeInOut Fade(object screen, string field) => (S_UI_FadeInOut)Get(screen, field);
+        static object Get(object target, string field) => FieldOf(target.GetType(), field).GetValue(target);
+
+        /// <summary>A menu button whose Button sits on the same object, so it is clicked by its name.</summary>
+        static T Button<T>(string name, Transform parent) where T : S_MM_Button
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            var visuals = new GameObject("Hovered");
+            visuals.transform.SetParent(go.transform, false);
+            var b = go.AddComponent<T>();
+            Set(b, "_button", go.AddComponent<Button>());
+            Set(b, "_hoveredVisuals", visuals);
+            return b;
+        }
+
+        static GameObject Prefab<T>(string name) where T : Component
+        {
+            var go = StandInEngine.NewPrefab(name);
+            var comp = go.AddComponent<T>();
+            if (comp is S_MM_Button b) Set(b, "_button", go.AddComponent<Button>());
+            Wire(comp);
+            return go;
+        }
+
+        static T[] Pool<T>(string name, Transform parent, int count) where T : Component
+        {
+            var items = new T[count];
+            for (int i = 0; i < count; i++)
+            {
+                items[i] = New<T>(name + i, parent);
+                Wire(items[i]);
+            }
+            return items;
+        }
+
+        /// <summary>The on-screen keyboard: a few keys in a row (letters, confirm, backspace) under its holder.</summary>
+        static S_VirtualKeyboard VirtualKeyboard(Transform parent, TMPro.TMP_InputField field)
+        {
+            var keyboard = New<S_VirtualKeyboard>("VirtualKeyboard", parent);
+            Set(keyboard, "inputField", field);
+            var holder = Fade("KeyboardHolder", keyboard.transform);
+            Set(keyboard, "keyboardHolder", holder);
+            var keys = new System.Collections.Generic.List<S_UI_VirtualKeyboardButton>();
+            string[] values = { "a", "b", "c", "1", "OK", "<" };
+            for (int i = 0; i < values.Length; i++)
+            {
+                var key = New<S_UI_VirtualKeyboardButton>("Key_" + values[i], holder.transform);
+                key.transform.localPosition = new Vector3(50 * i, 0, 0);
+                Set(key, "buttonValue", values[i]);
+                Set(key, "keyType", values[i] == "OK" ? 1 : values[i] == "<" ? 2 : 0);
+                Set(key, "virtualKeyboard", keyboard);
+                Wire(key);
+                keys.Add(key);
+            }
+            Set(keyboard, "_availableButtons", keys);
+            return keyboard;
+        }
+
+        /// <summary>One button, model and stats per playable character, in PlayerCharacter order after Random.</summary>
+        static void Characters(S_MM_CharacterSelection chars)
+        {
+            var heroes = (PlayerCharacter[])Enum.GetValues(typeof(PlayerCharacter));
+            int n = heroes.Length - 1;
+            var buttons = new S_MM_Button[n];
+            var models = new S_MM_Character[n];
+            var stats = new SO_CharacterStats[n];
+            var holder = New<Transform>("Characters", chars.transform);
+            Set(chars, "_charactersHolder", holder);
+            for (int i = 0; i < n; i++)
+            {
+                string hero = heroes[i + 1].ToString();
+                buttons[i] = CharacterButton(hero, chars.transform, i);
+                int index = i;
+                buttons[i].Button.onClick.AddListener(() => chars.SelectCharacter(index)); // each button selects its character
+                models[i] = CharacterModel(hero, holder);
+                stats[i] = ScriptableObject.CreateInstance<SO_CharacterStats>();
+                stats[i].BaseStats = new[] { new S_BaseStat(BaseStatType.Strength), new S_BaseStat(BaseStatType.Dexterity), new S_BaseStat(BaseStatType.Intelligence), new S_BaseStat(BaseStatType.Stamina) };
+                stats[i].BaseStatsPerLevel = new[] { new S_BaseStat(BaseStatType.Strength), new S_BaseStat(BaseStatType.Dexterity), new S_BaseStat(BaseStatType.Intelligence), new S_BaseStat(BaseStatType.Stamina) };
+            }
+            Set(chars, "_characterButtons", buttons);
+            Set(chars, "_characters", models);
+            Set(chars, "_characterStats", stats);
+            var random = CharacterButton("RandomCharacter", chars.transform, n);
+            random.Button.onClick.AddListener(chars.SelectRandomCharacter);               // the random button rolls a character
+            Set(chars, "_randomCharacterButton", random);
+            Set(chars, "_randomCharacter", CharacterModel("Random", holder));
+        }
+
+        /// <summary>A character button: hovered visuals, label and the selected marker as children 0, 1 and 2.</summary>
+        static S_MM_Button CharacterButton(string name, Transform parent, int column)
+        {
+            var b = Button<S_MM_Button>(name, parent);
+            New<Transform>("Label", b.transform);
+            New<Transform>("Selected", b.transform);
+            b.transform.localPosition = new Vector3(100 * column, 0, 0);
+            return b;
+        }
+
+        /// <summary>A character's model: its player component (disabled in the menu) holds the compendium entry and starting skill.</summary>
+        static S_MM_Character CharacterModel(string hero, Transform parent)
+        {
+            var go = new GameObject("Model_" + hero);
+            go.transform.SetParent(parent, false);
+            var player = go.AddComponent<S_Player_Character>();
+            player.enabled = false;
+            var config = ScriptableObject.CreateInstance<SO_CompendiumConfig_Character>();
+            config.Name = hero;
+            config.Description = new[]
+            {
+                new DescriptionTier { Description = "Characters/Backstory_" + hero + "_1" },
+                new DescriptionTier { Threshold = 1, Description = "Characters/Backstory_" + hero + "_2" },
+                new DescriptionTier { Threshold = 2, Description = "Characters/Backstory_" + hero + "_3" }
+            };
+            Set(player, "compendiumConfig", config);
+            var skill = ScriptableObject.CreateInstance<SO_SkillConfig_Cinderstrike>();
+            skill.SkillType = SkillType.Cinderstrike;
+            Set(player, "StartingSkills", new SO_SkillConfig[] { skill });
+            Set(player, "visuals", go.AddComponent<S_CharacterVisuals>());
+            Set(player, "animationController", New<S_AnimationController_Player>("Animation", go.transform));
+            Wire(player);
+            var model = go.AddComponent<S_MM_Character>();
+            return model;
+        }
+    }
+}
