@@ -17,7 +17,7 @@ namespace Host
 {
     public static partial class Scenes
     {
-        static GameObject _profilePrefab, _propheciesPrefab, _itemsPrefab, _skillsPrefab;
+        static GameObject _profilePrefab, _propheciesPrefab, _itemsPrefab, _skillsPrefab, _cardsRowPrefab, _entryPrefab;
 
         static partial void MenuScreens(Transform root)
         {
@@ -29,8 +29,10 @@ namespace Host
             var profiles = Screen<S_MM_ProfileSelection>("ProfileSelectionScreen", root, "_holder");
             var menu = Screen<S_MM_MainMenu>("MainMenuScreen", root, "_holder");
             var chars = Screen<S_MM_CharacterSelection>("CharacterSelectionScreen", root, "_holder");
-            var prophecies = Screen<S_MM_PropheciesScreen>("PropheciesScreen", root, "_holder");
-            var compendium = Screen<S_MM_CompendiumScreen>("CompendiumScreen", root, "_holder");
+            var prophecies = Add<S_MM_PropheciesScreen>("PropheciesScreen", root);       // these two set up their content
+            var compendium = Add<S_MM_CompendiumScreen>("CompendiumScreen", root);       // before showing: active, holder inside
+            Set(prophecies, "_holder", Fade("Holder", prophecies.transform));
+            Set(compendium, "_holder", Fade("Holder", compendium.transform));
             var credits = Screen<S_MM_Credits>("CreditsScreen", root, "_holder");
             var starting = Screen<S_MM_GameStarting>("GameStartingScreen", root, "_holder");
             var history = Screen<S_MM_RunHistory>("RunHistoryScreen", root, "_holder");
@@ -41,7 +43,7 @@ namespace Host
             Set(profiles, "_profilesHolder", New<Transform>("Profiles", list));
             Set(profiles, "_profilesPrefab", _profilePrefab ??= Prefab<S_MM_ProfileButton>("ProfileButton"));
             var newProfile = Button<S_MM_Button>("NewProfileButton", profiles.transform);
-            Set(profiles, "_newProfileButton", newProfile.gameObject.AddComponent<RectTransform>());
+            Set(profiles, "_newProfileButton", newProfile.transform);
             var entry = New<Transform>("CreateNewProfile", profiles.transform);
             Set(profiles, "_createNewProfileHolder", entry.gameObject);
             var nameInput = New<TMPro.TMP_InputField>("ProfileNameInput", entry);
@@ -73,12 +75,21 @@ namespace Host
             var invalid = Fade("InvalidRunPrompt", menu.transform);
             Set(menu, "_invalidRunPrompt", invalid);
             Set(menu, "_invalidRunConfirm", Button<S_MM_Button>("InvalidRunConfirm", invalid.transform));
-            Set(menu, "_propheciesManagerPrefab", _propheciesPrefab ??= Prefab<S_PropheciesManager>("PropheciesManager"));
+            Set(menu, "_propheciesManagerPrefab", _propheciesPrefab ??= PropheciesManager());
             Set(menu, "_itemGeneratorPrefab", _itemsPrefab ??= Prefab<S_ItemGenerator>("ItemGenerator"));
             Set(menu, "_skillsGeneratorPrefab", _skillsPrefab ??= Prefab<S_SkillsGenerator>("SkillsGenerator"));
 
             Set(chars, "characterNameLoc", New<TMPro.TextMeshProUGUI>("characterName", chars.transform).gameObject.AddComponent<I2.Loc.Localize>());
             Set(chars, "characterClassLoc", New<TMPro.TextMeshProUGUI>("characterClass", chars.transform).gameObject.AddComponent<I2.Loc.Localize>());
+            var cards = New<CyroRia.UI.S_UI_PropheciesController>("PropheciesController", prophecies.transform);
+            Set(cards, "_cardsRowPrefab", _cardsRowPrefab ??= CardsRow());
+            Wire(cards);
+            var display = (CyroRia.UI.S_UI_ProphecyCard)Get(cards, "_selectedProphecyCardDisplay");
+            display.gameObject.AddComponent<Animator>();
+            Set(display, "_skillDescriptionsHoveredDescription", Pool<CyroRia.UI.S_UI_DetailedSkillDescription>("SkillDescription", display.transform, 1));
+            Set(prophecies, "_propheciesController", cards);
+            New<Camera>("CompendiumCamera", compendium.transform.parent);
+            Set(compendium, "_compendiumController", CompendiumPages(compendium.transform));
             var startGame = New<Button>("StartGame", chars.transform);
             var back = New<Button>("Return", chars.transform);
             Set(chars, "_startGame", startGame);
@@ -89,6 +100,7 @@ namespace Host
             var pagination = New<CyroRia.UI.S_UI_Pagination>("Pagination", history.transform);
             Set(pagination, "_pageButtons", Pool<CyroRia.UI.S_UI_PaginationButton>("Page", pagination.transform, 3));
             Set(history, "_pagination", pagination);
+            Wire(pagination);
 
             foreach (var s in new Component[] { intro, anyKey, controller, eula, profiles, menu, chars, prophecies, compendium, credits, starting, history })
                 Wire(s);
@@ -146,7 +158,7 @@ namespace Host
         static T Button<T>(string name, Transform parent) where T : S_MM_Button
         {
             var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
+            go.AddComponent<RectTransform>().SetParent(parent, false);
             var visuals = new GameObject("Hovered");
             visuals.transform.SetParent(go.transform, false);
             var b = go.AddComponent<T>();
@@ -162,6 +174,42 @@ namespace Host
             if (comp is S_MM_Button b) Set(b, "_button", go.AddComponent<Button>());
             Wire(comp);
             return go;
+        }
+
+        /// <summary>The prophecies manager with the first card of the deck, the one the game always starts.</summary>
+        static GameObject PropheciesManager()
+        {
+            var prefab = Prefab<S_PropheciesManager>("PropheciesManager");
+            var card = ScriptableObject.CreateInstance<SO_ProphecyCard>();
+            card.CardID = ProphecyCardType.BeginningOfTheEnd;
+            card.name = card.CardID.ToString();
+            Set(prefab.GetComponent<S_PropheciesManager>(), "_prophecyCards", new[] { card });
+            return prefab;
+        }
+
+        /// <summary>A row of three card thumbnails for the prophecies list.</summary>
+        static GameObject CardsRow()
+        {
+            var row = StandInEngine.NewPrefab("CardsRow");
+            Pool<CyroRia.UI.S_UI_ProphecyCardThumbnail>("Card", row.transform, 3);
+            return row;
+        }
+
+        /// <summary>The compendium with one page, the world's, listing one entry.</summary>
+        static CyroRia.UI.S_UI_CompendiumScreen CompendiumPages(Transform parent)
+        {
+            var screen = New<CyroRia.UI.S_UI_CompendiumScreen>("Compendium", parent);
+            var page = New<S_UI_CompendiumCategory_World>("WorldPage", screen.transform);
+            Set(page, "_categoryType", CyroRia.Compendium.ECompendiumCategory.World);
+            var entry = ScriptableObject.CreateInstance<CyroRia.Compendium.SO_CompendiumConfig>();
+            entry.Name = "Aelyndor";
+            entry.Description = new[] { new DescriptionTier { Description = "Compendium/Aelyndor" } };
+            page.Configs = new[] { entry };
+            Set(page, "_elementPrefab", _entryPrefab ??= Prefab<CyroRia.UI.S_UI_CompendiumElement>("CompendiumEntry"));
+            Set(screen, "_panels", new[] { page.gameObject });
+            Wire(page);
+            Wire(screen);
+            return screen;
         }
 
         static T[] Pool<T>(string name, Transform parent, int count) where T : Component
@@ -216,8 +264,8 @@ namespace Host
                 buttons[i].Button.onClick.AddListener(() => chars.SelectCharacter(index)); // each button selects its character
                 models[i] = CharacterModel(hero, holder);
                 stats[i] = ScriptableObject.CreateInstance<SO_CharacterStats>();
-                stats[i].BaseStats = new[] { new S_BaseStat(BaseStatType.Strength), new S_BaseStat(BaseStatType.Dexterity), new S_BaseStat(BaseStatType.Intelligence), new S_BaseStat(BaseStatType.Stamina) };
-                stats[i].BaseStatsPerLevel = new[] { new S_BaseStat(BaseStatType.Strength), new S_BaseStat(BaseStatType.Dexterity), new S_BaseStat(BaseStatType.Intelligence), new S_BaseStat(BaseStatType.Stamina) };
+                stats[i].BaseStats = Array.ConvertAll((BaseStatType[])Enum.GetValues(typeof(BaseStatType)), t => new S_BaseStat(t));
+                stats[i].BaseStatsPerLevel = Array.ConvertAll(stats[i].BaseStats, b => new S_BaseStat(b.Type));
             }
             Set(chars, "_characterButtons", buttons);
             Set(chars, "_characters", models);

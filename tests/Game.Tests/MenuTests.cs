@@ -49,7 +49,8 @@ namespace Game.Tests
         static void DropHandlersOfDestroyedScreens()
         {
             var actions = Field<PlayerInput.S_PlayerInputActions>(S_InputManager._instance, "inputActions");
-            foreach (var action in actions.asset.FindActionMap("MainMenu").actions)
+            foreach (var map in new[] { "MainMenu", "VirtualKeyboard" })
+            foreach (var action in actions.asset.FindActionMap(map).actions)
                 foreach (var name in new[] { "started", "performed", "canceled" })
                 {
                     var field = typeof(InputAction).GetField(name, Any);
@@ -100,6 +101,10 @@ namespace Game.Tests
             Booted.Scene(0);
             Assert.True(On("_continueGame") && On("_abandonRun") && On("_prophecies"));
             Assert.False(On("_newRun"));
+            Do("/click prophecies", "/wait 1");
+            Assert.True(Field<S_UI_FadeInOut>(Screen<S_MM_PropheciesScreen>("_propheciesScreen"), "_holder").gameObject.activeSelf);
+            Do("/press MainMenu/Return", "/wait 1");
+            Assert.True(Shown("_mainMenuScreen"));
 
             // Return with no prompt open, then Abandon opened and cancelled: Confirm must not abandon the run.
             Do("/press MainMenu/Return", "/press MainMenu/Confirm", "/wait 1", "/press MainMenu/Return", "/wait 1", "/press MainMenu/Confirm", "/wait 1");
@@ -108,7 +113,31 @@ namespace Game.Tests
             Assert.False(S_WorldManager.HasSave());
             Assert.True(On("_newRun"));
             Assert.False(On("_continueGame"));
+
+            // Run history: shown once a run is recorded, newest first.
+            var runs = S_GameFlow.RunDataManager.RunData.Cache;
+            int before = runs.Count;
+            runs.Add(Run("Older"));
+            runs.Add(Run("Newer"));
+            try
+            {
+                Booted.Scene(0);
+                Do("/click runHistory", "/wait 1");
+                Assert.True(Shown("_runHistoryScreen"));
+                var first = Field<S_MM_RunHistoryElement[]>(Screen<S_MM_RunHistory>("_runHistoryScreen"), "_elementPool")[0];
+                Assert.Equal("Newer", Field<TextMeshProUGUI>(first, "_characterNameText").text);
+                Do("/press MainMenu/Return", "/wait 1");
+                Assert.True(Shown("_mainMenuScreen"));
+            }
+            finally { runs.RemoveRange(before, runs.Count - before); }
         }
+
+        /// <summary>A recorded run as the run data file holds it once validated.</summary>
+        static S_RunData Run(string name) => new S_RunData
+        {
+            CharacterName = name, RunDate = "", CharacterClass = "", CharacterLevel = "1", CharacterXP = "0", TotalXP = "0", XPToLevelUp = "10", RunTime = "0",
+            EnemiesSlain = "0", TotalCrossings = "1", LastEquippedWeapon = "", AttackDamageDone = "0", AttackKillCount = "0", Skills = new System.Collections.Generic.List<S_RunSkillData>()
+        };
 
         [Fact]
         public void ProfileNamesAreCheckedBeforeAProfileIsMade()
@@ -132,6 +161,7 @@ namespace Game.Tests
             // Up moves one entry: from the list's selected profile onto New Profile, which Confirm opens.
             Do("/click NameCancel", "/press MainMenu/UpButton", "/press MainMenu/Confirm");
             Assert.True(Field<GameObject>(profiles, "_createNewProfileHolder").activeSelf);
+            Do("/click NameCancel");
         }
 
         [Fact]
@@ -145,6 +175,7 @@ namespace Game.Tests
             Menu(firstStart: true, eulaAccepted: true, profile: null);
             Do("/press MainMenu/AnyInput", "/wait 1");
             Assert.True(Shown("_profileSelectionScreen"));
+            Do("/type Someone", "/wait 1");
 
             Menu(firstStart: false, eulaAccepted: true, profile: "Back");
             S_MM_Manager.ReturnToCharacterScreen = true;
