@@ -76,6 +76,8 @@ namespace Host
             ["S_UI_FloatingDisplaysController.selectionReticlePrefab"] = typeof(S_UI_SelectionReticle),
             ["S_UI_FloatingDisplaysController.interactionActionPrefab"] = typeof(S_UI_InteractionActionDisplay),
             ["S_UI_FloatingDisplaysController.dialogueBarkPrefab"] = typeof(S_UI_DialogueBark),
+            ["S_VFXManager.XPDropPrefab"] = typeof(S_XP_Drop), ["S_VFXManager.GoldDropPrefab"] = typeof(S_Coin_Drop),
+            ["S_VFXManager.ItemDropPrefab"] = typeof(S_ItemRewardDrop), ["S_VFXManager.QuestBubblePrefab"] = typeof(S_VFX_QuestBubble),
         };
         /// <summary>Prefabs whose code takes the components of their children: a row of four.</summary>
         static readonly Dictionary<string, Type> RowPrefabTypes = new Dictionary<string, Type>

@@ -19,7 +19,8 @@ namespace UnityEngine.Events
         internal void Add(Delegate d) { if (d != null) calls.Add(d); }
         internal void Remove(Delegate d) => calls.RemoveAll(c => c.Equals(d));
         public void RemoveAllListeners() => calls.Clear();
-        internal Delegate[] Snapshot() => list == null ? Array.Empty<Delegate>() : list.ToArray();
+        // A listener whose target is a destroyed object is not called, as in Unity.
+        internal Delegate[] Snapshot() => list == null ? Array.Empty<Delegate>() : list.FindAll(d => !(d.Target is Object o) || o != null).ToArray();
     }
 
     [Serializable]
