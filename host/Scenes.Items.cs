@@ -79,7 +79,8 @@ namespace Host
         static SO_DialogueDescriptor Dialogue(string text)
         {
             var d = ScriptableObject.CreateInstance<SO_DialogueDescriptor>();
-            d.DialogueNodes.Add(new S_DialogueNode { Id = "0", Speaker = NPCCharacter.Anonymous, Text = text, Choices = new List<S_DialogueChoice>() });
+            d.DialogueNodes.Add(new S_DialogueNode { Id = "0", Speaker = NPCCharacter.Anonymous, Text = text, Choices = new List<S_DialogueChoice>(),
+                NextDialogueId = "", ConsequenceOnEnd = "", CustomData = "", FireEventByName = "" });
             return d;
         }
 
@@ -165,7 +166,7 @@ namespace Host
             }
             offer.RefreshShop = Action(SkillAction.RefreshShop, 25);
             offer.AvailableSkillActions = new[] { Action(SkillAction.Reroll, 10), Action(SkillAction.Banish, 10), Action(SkillAction.HealPot, 20), Action(SkillAction.ExperiencePot, 30) };
-            offer.AvailableConsumableItems = new SO_ConsumableBaseDefinition[] { Item<SO_ConsumableBaseDefinition>("ElixirOfLife") };
+            offer.AvailableConsumableItems = new SO_ConsumableBaseDefinition[] { Item<SO_ConsumableBaseDefinition>("ElixirOfStrength") };
 
             var shopUI = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "ShopPrefab").GetValue(IngameUIPrefab))?.GetComponent<S_UI_Shop>();
             if (shopUI != null)
@@ -177,6 +178,16 @@ namespace Host
                 ButtonPrefab<S_UI_ListSkillCard>(shopUI, "_SkillPrefab");
                 var refresh = (GameObject)FieldOf(typeof(S_UI_Shop), "_refreshShopButton").GetValue(shopUI);
                 if (refresh.GetComponent<S_UI_SkillAction>() == null) Wire(refresh.AddComponent<S_UI_SkillAction>());
+                var actions = new List<SO_SkillActionShopConfig>(offer.AvailableSkillActions) { offer.RefreshShop }.ToArray();
+                refresh.GetComponent<S_UI_SkillAction>().Definitions = actions;
+                ((GameObject)FieldOf(typeof(S_UI_Shop), "_SkillActionPrefab").GetValue(shopUI)).GetComponent<S_UI_SkillAction>().Definitions = actions;
+                var elixir = ScriptableObject.CreateInstance<SO_ShopConsumablesConfig>();
+                elixir.consumableType = ConsumableType.StatElixir;
+                elixir.Icons = new Sprite[8];
+                elixir.NamePath = "Items/ItemName_ElixirOf";
+                elixir.DescriptionPath = "Items/ItemDescription_ElixirOf";
+                elixir.Price = offer.ElixirPrice;
+                ((GameObject)FieldOf(typeof(S_UI_Shop), "_ConsumablePrefab").GetValue(shopUI)).GetComponent<S_UI_ShopConsumable>().Definitions = new[] { elixir };
                 if (refresh.GetComponent<UnityEngine.UI.Button>() == null) refresh.AddComponent<UnityEngine.UI.Button>();
             }
 

@@ -8,7 +8,6 @@ using CyroRia.Combat;
 using CyroRia.Controllers;
 using CyroRia.Enviroment;
 using CyroRia.Inventory;
-using CyroRia.MainMenu;
 using CyroRia.ProphecyCards;
 using CyroRia.Shop;
 using CyroRia.Skills;
@@ -78,6 +77,9 @@ namespace Host
             ["S_UI_FloatingDisplaysController.dialogueBarkPrefab"] = typeof(S_UI_DialogueBark),
             ["S_VFXManager.XPDropPrefab"] = typeof(S_XP_Drop), ["S_VFXManager.GoldDropPrefab"] = typeof(S_Coin_Drop),
             ["S_VFXManager.ItemDropPrefab"] = typeof(S_ItemRewardDrop), ["S_VFXManager.QuestBubblePrefab"] = typeof(S_VFX_QuestBubble),
+            ["S_UI_OnscreenMessagesCanvas._prophecyNotificationPrefab"] = typeof(S_UI_ProphecyUnlockedDisplay),
+            ["S_UI_OnscreenMessagesCanvas._currencyNotificationPrefab"] = typeof(S_UI_ProphecyUnlockedDisplay),
+            ["S_UI_OnscreenMessagesCanvas._itemCleansedNotificationPrefab"] = typeof(S_UI_ItemCleansedDisplay),
         };
         /// <summary>Prefabs whose code takes the components of their children: a row of four.</summary>
         static readonly Dictionary<string, Type> RowPrefabTypes = new Dictionary<string, Type>
@@ -165,6 +167,15 @@ namespace Host
             return parent.transform.Find(name).gameObject.AddComponent<Localize>();
         }
 
+        static S_TriggerEvent RunTrigger(string name, Transform root, float z)
+        {
+            var trigger = Add<S_TriggerEvent>(name, root);
+            trigger.transform.position = new Vector3(0, 0, z);
+            var box = trigger.gameObject.AddComponent<BoxCollider>();
+            (box.isTrigger, box.size) = (true, new Vector3(20, 4, 1));
+            return trigger;
+        }
+
         /// <summary>The death screen's canvas: the death banner under a hidden holder, the black overlay.</summary>
         static GameObject MessagesPrefab() => RunPrefab<S_UI_OnscreenMessagesCanvas>("OnscreenMessagesCanvas", m =>
         {
@@ -177,6 +188,14 @@ namespace Host
             Set(m, "_messagesHolder", messages);
             Set(m, "_messagesLocalize", LocText("Message", messages));
             Set(m, "blackOverlay", Child<S_UI_FadeInOut>("BlackOverlay", m));
+            Set(m, "_firstCrossingMessage", Child<Transform>("FirstCrossingMessage", m, false).gameObject);
+            var next = Child<Transform>("SubsequentCrossingMessage", m, false);
+            Set(m, "_subsequentCrossingMessage", next.gameObject);
+            Set(m, "_subsequentCrossingText", Child<TextMeshProUGUI>("CrossingText", next));
+            var unlocked = Child<S_UI_CharacterUnlockedDisplay>("CharacterUnlocked", m);
+            Set(unlocked, "_characterSprites", new Sprite[Enum.GetValues(typeof(PlayerCharacter)).Length]);
+            Wire(unlocked);
+            Set(m, "_characterUnlockedDisplay", unlocked);
         }).gameObject;
 
         /// <summary>The run's end screen, hidden until shown, with its continue button.</summary>
@@ -220,11 +239,14 @@ namespace Host
             Set(run, "hubPlayerStart", hub);
             Set(run, "hubPlayerStartRequiredConsequence", "HubUnlocked");
 
-            var region = Add<S_CameraTrigger>("ChurchRegionTrigger", root);
+            var region = Add<S_CameraTrigger>("ChurchRegionTrigger", root); // the start stands in the Church region
             var regionBox = region.gameObject.AddComponent<BoxCollider>();
-            regionBox.isTrigger = true;
-            regionBox.size = new Vector3(20, 10, 20);
+            (regionBox.isTrigger, regionBox.size) = (true, new Vector3(20, 10, 20));
             Set(region, "Region", WorldRegions.Church);
+
+            // North of the start: the crossing's message, then the run's end.
+            RunTrigger("RunInformationTrigger", root, 30).OnPlayerEnter.AddListener(run.ShowRunInformation); // scene: the trigger's OnPlayerEnter calls ShowRunInformation
+            RunTrigger("RunEndTrigger", root, 60).OnPlayerEnter.AddListener(run.ShowRunCompleted); // scene: the trigger's OnPlayerEnter calls ShowRunCompleted
 
             var floor = new GameObject("Floor");
             floor.transform.SetParent(root, false);
@@ -311,17 +333,12 @@ namespace Host
                     Set(h, "StartingHoldables", new[] { Resources.Load<SO_HoldableBaseDefinition>("Items/Sword") });
                     Set(h, "rb", h.gameObject.AddComponent<Rigidbody>());
                     Set(h, "capsuleCollider", h.gameObject.AddComponent<CapsuleCollider>());
-                    var model = new GameObject("Model", typeof(Animator));
-                    model.transform.SetParent(h.transform, false);
-                    var anim = model.AddComponent<S_AnimationController_Player>();
-                    var visuals = model.AddComponent<S_CharacterVisuals>();
-                    Set(h, "animationController", anim);
-                    Set(h, "visuals", visuals);
-                    Wire(anim);
-                    Wire(visuals);
-                    var dashCircle = new GameObject("DashCircle");
-                    dashCircle.transform.SetParent(h.transform, false);
-                    dashCircle.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+                    var model = Child<Animator>("Model", h);
+                    Set(h, "animationController", model.gameObject.AddComponent<S_AnimationController_Player>());
+                    Set(h, "visuals", model.gameObject.AddComponent<S_CharacterVisuals>());
+                    foreach (var c in model.GetComponents<MonoBehaviour>()) Wire(c);
+                    var dashCircle = Child<MeshRenderer>("DashCircle", h);
+                    dashCircle.sharedMaterial = new Material((Shader)null);
                     Set(h, "dashCircle", dashCircle.transform);
                 });
                 prefabs[(int)pc] = HeroPrefabs[(int)pc].gameObject;

@@ -565,9 +565,12 @@ namespace CyroRia.Characters
             if (selectionCircle != null)
             {
                 // With the circle hidden, the method returns early, and that also skips the
-                // prophecy check and the delta reset below.
+                // prophecy check.
                 if (!selectionCircle.gameObject.activeSelf)
+                {
+                    _accumulatedDeltaTime = 0;
                     return;
+                }
                 if (mainCam == null)
                     mainCam = S_CameraController.ActiveCamera.transform;
                 selectionCircle.forward = Vector3.ProjectOnPlane(-mainCam.forward, Vector3.up);

@@ -531,6 +531,9 @@ namespace CyroRia.Characters
 
         private void DamageDone(DamageReceivedData data)
         {
+            // Damage the hero takes is no damage done by its weapon or skills.
+            if (data.Character == this)
+                return;
             if (data.SkillOwner != SkillType.None)
             {
                 skillsController.SkillDidDamage(data.SkillOwner, data.Damage.Amount);

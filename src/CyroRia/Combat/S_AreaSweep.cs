@@ -100,11 +100,11 @@ namespace CyroRia.Combat
             // passed.
             if (angleStart != angleEnd)
             {
-                // Queries the centre of the current slice with its full width.
+                // Queries the centre of the current slice with half its width, as the query takes a half-angle.
                 Vector3 currentForward = Quaternion.Euler(0.0f, (angleStart + angleEnd) / 2f, 0.0f) * transform.forward;
-                ITarget[] hitObjects = S_CombatManager.GetObjectsInRangeWithinAngle<ITarget>(_origin, currentForward, distance, Mathf.Abs(angleEnd - angleStart));
+                ITarget[] hitObjects = S_CombatManager.GetObjectsInRangeWithinAngle<ITarget>(_origin, currentForward, distance, Mathf.Abs(angleEnd - angleStart) / 2f);
 
-                S_Destructible[] hitDestructibles = S_CombatManager.GetObjectsInRangeWithinAngle<S_Destructible>(_origin, currentForward, distance, Mathf.Abs(angleEnd - angleStart));
+                S_Destructible[] hitDestructibles = S_CombatManager.GetObjectsInRangeWithinAngle<S_Destructible>(_origin, currentForward, distance, Mathf.Abs(angleEnd - angleStart) / 2f);
 
                 foreach (S_Destructible destructable in hitDestructibles)
                 {

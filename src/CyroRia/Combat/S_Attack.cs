@@ -218,8 +218,7 @@ namespace CyroRia.Combat
             _subattackIndex = 0;
             Ongoing = false;
             Done = true;
-            // Ready ends up true exactly when cooldown is still left.
-            Ready = _cooldownRemaining > 0;
+            Ready = _cooldownRemaining <= 0;
             _delayRemaining = 0;
         }
 

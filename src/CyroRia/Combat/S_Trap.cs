@@ -359,10 +359,8 @@ namespace CyroRia.Combat
             }
             if (_vfx is S_VFX_StoppableEffect) _vfx.Stop();
             
-            // Pushes lifetime so that at most 0.5 s remains: with cap 10 and lifetime 3, 7 vs 9.5
-            // gives 9.5. If less than 0.5 s was already left, timeLeft may exceed it, e.g.
-            // lifetime 9.8 gives max(0.2, 9.5) = 9.5, moving the clock back.
-            currentLifetime = Mathf.Max(timeLeft, maxLifetime - 0.5f);
+            // Pushes lifetime so that at most 0.5 s remains: with cap 10 and lifetime 3, 9.5.
+            currentLifetime = Mathf.Max(currentLifetime, maxLifetime - 0.5f);
         }
 
         public void CalculateDurability()

@@ -1295,6 +1295,11 @@ namespace CyroRia.Stats
             {
                 return;
             }
+            // Poise gained after construction (items, buffs) starts full.
+            if (currentMaxPoise <= 0)
+            {
+                currentPoise = currentMaxPoise = GetStatAmount(StatType.Poise);
+            }
 
             if (currentPoise <= 0)
             {

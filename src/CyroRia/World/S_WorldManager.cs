@@ -733,7 +733,7 @@ namespace CyroRia.World
         
         public static bool IsSaveValid()
         {
-            return Load<S_WorldData>(sgLoc).IsSaveValid();
+            return Load<S_WorldData>(sgLoc)?.IsSaveValid() ?? false;
         }
 
         static void DeleteFile(string path)

@@ -33,7 +33,6 @@ namespace CyroRia.Controllers.AI
 				// Zero is passed as the stopping distance, so stopping is left to the distance
 				// checks here rather than to the controller.
 				controller.MoveTowardsEnemy(0f);
-				state = AIActionState.Done;
 			}
 		}
 		public override void Tick(float deltaTime)

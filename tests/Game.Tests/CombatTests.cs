@@ -1,0 +1,341 @@
+using System.Linq;
+using System.Reflection;
+using CyroRia;
+using CyroRia.Buffs;
+using CyroRia.Characters;
+using CyroRia.Combat;
+using CyroRia.Console;
+using CyroRia.Controllers;
+using CyroRia.Controllers.AI;
+using CyroRia.Stats;
+using CyroRia.World;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class CombatTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+        static int _profiles;
+
+        /// <summary>A fresh run in scene 1 on a fresh profile (no account progress carried over), its hero returned.</summary>
+        internal static S_Player_Character Run()
+        {
+            Booted.Start();
+            Time.timeScale = 1;
+            S_AccountManager.CreateNewProfile("combat" + ++_profiles);
+            S_Console.ClearIngameCommands();                                   // as the game does before loading a run
+            S_WorldManager.DeleteRunSaveSilently();
+            Booted.Scene(1);
+            return S_Player_Character.instance;
+        }
+
+        /// <summary>An enemy spawned by the console command, placed and turned as the test needs, its stats ticking.</summary>
+        internal static S_Character_EnemyBase Spawn(string type = "Unspecified", Vector3? at = null)
+        {
+            var before = Object.FindObjectsOfType<S_Character_EnemyBase>();
+            Host.Program.Run("spawnenemy " + type);
+            var enemy = Object.FindObjectsOfType<S_Character_EnemyBase>().First(e => !before.Contains(e));
+            if (at != null) enemy.Teleport(at.Value);
+            Host.Program.Frames(20);
+            return enemy;
+        }
+
+        static S_Damage Hit(S_Character from, DamageType type, float amount, DamageFlag flags = DamageFlag.Attack, bool canCrit = false) =>
+            new S_Damage(from, new S_DamageRange(type, amount), 0, from.transform.position, canCrit, flags);
+
+        static float Taken(S_Character from, S_Character to, DamageType type, float amount, DamageFlag flags = DamageFlag.Attack, bool canCrit = false)
+        {
+            var before = to.Stats.CurrentHP;
+            to.Stats.TakeDamage(Hit(from, type, amount, flags, canCrit), out _, out _, out _);
+            return before - to.Stats.CurrentHP;
+        }
+
+        static S_Stat St(StatType t, float a) => new S_Stat(t) { Amount = a };
+
+        /// <summary>The end of an attack clip: the animator leaves the attack state, then the clip's last event.</summary>
+        static void AttackClipEnds(S_Character c)
+        {
+            var anim = c.AnimationController.GetComponent<Animator>();
+            anim.ResetTrigger("Attack");
+            anim.SetBool("AttackFlow", false);
+            c.AnimationController.AttackDone();
+        }
+
+        [Fact]
+        public void HeroMovesDashesAndTheCameraFollowsAndZooms()
+        {
+            var hero = Run();
+            var camera = Object.FindObjectOfType<S_CameraController>().transform;
+            var start = hero.transform.position;
+            var cameraStart = camera.position;
+            for (int i = 0; i < 60; i++) { InputSystem.Press("Player/Movement", new Vector2(0, 1)); Host.Program.Frames(1); }
+            InputSystem.Release("Player/Movement");
+            Host.Program.Frames(30);
+            Assert.True(hero.transform.position.z - start.z > 3, "moved " + hero.transform.position);
+            Assert.True(camera.position.z > cameraStart.z, "camera followed " + camera.position);
+
+            float Distance() => (camera.position - hero.transform.position).magnitude;
+            Host.Program.Wait(5);
+            var far = Distance();
+            Host.Program.Run("/press Player/Zoom 1");
+            Host.Program.Wait(3);
+            Assert.True(Distance() < far - 3, $"zoomed in {far} -> {Distance()}");
+
+            var dash = hero.Skills.DashSkill;
+            int stacks = dash.TotalStacks;
+            var before = hero.transform.position;
+            Host.Program.Run("/press Player/Dash");
+            Assert.Equal(stacks - 1, dash.TotalStacks);
+            Host.Program.Wait(0.5f);
+            Assert.InRange((hero.transform.position - before).magnitude, 2f, 3f);     // the dash range
+        }
+
+        [Fact]
+        public void EnemyBrainIdlesThenChasesTheHeroAndStartsItsAttack()
+        {
+            var hero = Run();
+            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 30));  // beyond its view range
+            Host.Program.Wait(1);
+            Assert.False(enemy.InCombat);
+            Assert.Equal(hero.transform.position + new Vector3(0, 0, 30), enemy.transform.position);
+            enemy.Teleport(hero.transform.position + new Vector3(0, 0, 8));
+            Host.Program.Wait(0.5f);
+            Assert.True(enemy.InCombat);
+            Assert.Contains(hero, enemy.RegisteredEnemies);
+            Host.Program.Wait(3);
+            Assert.True((enemy.transform.position - hero.transform.position).magnitude < 2, "closed in " + enemy.transform.position);
+            Assert.True(enemy.Stats.IsAttacking);
+            Assert.True(enemy.AnimationController.GetComponent<Animator>().GetBool("Attack"));
+        }
+
+        [Fact]
+        public void AttackClipEventsLandTheSweepHitThroughTheFormula()
+        {
+            var hero = Run();
+            hero.Stats.AddStat(St(StatType.Armor, 100));
+            hero.Stats.AddStat(St(StatType.HitPointsRegeneration, -hero.Stats.GetStatAmount(StatType.HitPointsRegeneration)));
+            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 1.5f));
+            Host.Program.Wait(1);
+            Assert.True(enemy.Stats.IsAttacking);
+            var hp = hero.Stats.CurrentHP;
+            float armor = hero.Stats.CalculateMultiplier(StatType.Armor);       // 1 / (1 + armor / 100)
+            enemy.AnimationController.AttackWindup();
+            enemy.AnimationController.HitR();
+            Host.Program.Frames(15);
+            Assert.Equal(10 * armor, hp - hero.Stats.CurrentHP, 2);
+            Assert.Equal(0, hero.Inventory.TotalWeaponDamage);                 // taken, not dealt by the hero's weapon
+            AttackClipEnds(enemy);
+            Host.Program.Frames(2);
+            Assert.False(enemy.Stats.IsAttacking);
+            Assert.False(enemy.Stats.GetAttack(0).Ready);
+            Host.Program.Wait(0.6f);
+            Assert.False(enemy.Stats.IsAttacking);                            // its 1 s cooldown
+            Host.Program.Wait(0.8f);
+            Assert.True(enemy.Stats.IsAttacking);                             // ready again, the brain swings again
+        }
+
+        /// <summary>A plain character in the run, its stats made by the code and ticked once as its Update does.</summary>
+        static S_Character Dummy(string name, float hp, params S_Stat[] stats)
+        {
+            var c = new GameObject(name).AddComponent<S_Character>();
+            c.Init();
+            c.Stats.AddStat(St(StatType.HitPoints, hp));
+            c.Stats.AddStats(stats);
+            c.Stats.Tick(0.02f);
+            return c;
+        }
+
+        [Fact]
+        public void DamageFormulaAppliesArmorResistancesPenetrationCritAndScaling()
+        {
+            Run();
+            var a = Dummy("Attacker", 100);
+            var t = Dummy("Target", 10000, St(StatType.Armor, 100), St(StatType.FireResistance, -50), St(StatType.FrostResistance, 50), St(StatType.AllResistances, 50));
+            Assert.Equal(50, Taken(a, t, DamageType.Physical, 100), 2);
+            Assert.Equal(100, Taken(a, t, DamageType.Fire, 100), 2);           // -50 + 50 all resistances
+            Assert.Equal(50, Taken(a, t, DamageType.Frost, 100), 2);           // 50 + 50
+            Assert.Equal(100, Taken(a, t, DamageType.True, 100), 2);
+
+            a.Stats.AddStat(St(StatType.ArmorPenetration, 100));
+            Assert.Equal(100, Taken(a, t, DamageType.Physical, 100), 2);
+            Assert.Equal(100, t.Stats.GetStatAmount(StatType.Armor));          // the hit's modifier is taken back
+
+            a.Stats.AddStat(St(StatType.CriticalStrikeChance, 100));
+            a.Stats.AddStat(St(StatType.CriticalStrikeDamage, 50));
+            t.Stats.AddStat(St(StatType.IncreasedDamageTaken, 25));
+            Assert.Equal(250, Taken(a, t, DamageType.True, 100, canCrit: true), 2);  // x2 crit, x1.25 taken
+
+            a.Stats.AddStat(St(StatType.IncreasedFireDamage, 20));
+            a.Stats.AddStat(St(StatType.IncreasedElementalDamage, 10));
+            a.Stats.AddStat(St(StatType.IncreasedDamageOverTime, 100));
+            Assert.Equal(26, a.Stats.ScaleDamageWithStats(new S_DamageRange(DamageType.Fire, 10), false, DamageFlag.Dot)[0].MaxValue, 2);  // 10 x 1.3 x 2
+        }
+
+        [Fact]
+        public void DodgeIsCappedAndSparesOverTimeDamageBarrierSoaksAllButTrue()
+        {
+            Run();
+            Random.InitState(5);
+            var a = Dummy("Attacker", 100);
+            var t = Dummy("Target", 1000000, St(StatType.DodgeChance, 100));
+            int dodged = 0;
+            for (int i = 0; i < 200; i++)
+            {
+                t.Stats.TakeDamage(Hit(a, DamageType.Physical, 1), out _, out _, out bool d);
+                if (d) dodged++;
+            }
+            Assert.InRange(dodged, 90, 150);                                   // capped at 60 percent
+            for (int i = 0; i < 20; i++)
+                Assert.Equal(1, Taken(a, t, DamageType.Physical, 1, DamageFlag.Dot | DamageFlag.Skill), 3);
+
+            var b = Dummy("Barriered", 1000);
+            b.Stats.AddBarrier(30);
+            Assert.Equal(20, Taken(a, b, DamageType.Physical, 50), 2);
+            Assert.Equal(0, b.Stats.CurrentBarrier);
+            b.Stats.AddBarrier(1000);
+            Assert.Equal(250, b.Stats.CurrentBarrier);                         // 25 percent of max HP
+            Assert.Equal(10, Taken(a, b, DamageType.True, 10), 2);
+            Assert.Equal(250, b.Stats.CurrentBarrier);
+        }
+
+        [Fact]
+        public void DirectHitsHealTheAttackerAndThornsReflectOnce()
+        {
+            var hero = Run();
+            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 8));
+            enemy.Stats.AddStat(St(StatType.Thorns, 3));
+            hero.Stats.AddStat(St(StatType.LifeGainPerHit, 5));
+            hero.Stats.SetCurrentHp(50);
+            float thorns = 3 * hero.Stats.CalculateMultiplier(StatType.Armor);    // reflected as physical damage
+            enemy.TakeDamage(Hit(hero, DamageType.Physical, 10, DamageFlag.Attack | DamageFlag.Melee));
+            Assert.Equal(55 - thorns, hero.Stats.CurrentHP, 2);
+            enemy.TakeDamage(Hit(hero, DamageType.Physical, 10, DamageFlag.Dot));
+            Assert.Equal(55 - thorns, hero.Stats.CurrentHP, 2);                   // over time: no life gain, no thorns
+            Assert.Equal(80, enemy.Stats.CurrentHP, 2);
+            Assert.Equal(20, hero.Inventory.TotalWeaponDamage, 2);             // the hero's hits count for its weapon, thorns it took do not
+        }
+
+        [Fact]
+        public void PoiseGainedLaterBreaksOnceIntoAStunAndGrows()
+        {
+            Run();
+            var a = Dummy("Attacker", 100);
+            var t = Dummy("Target", 1000);
+            t.Stats.AddStat(St(StatType.Poise, 100));                          // e.g. from an item, after the stats were made
+            t.Stats.Tick(0.02f);
+            Assert.False(t.IsStunned);
+            Assert.Equal(100, t.Stats.MaxPoise);
+            Assert.Equal(0, Taken(a, t, DamageType.Poise, 100), 2);            // poise damage lowers poise, not HP
+            t.Stats.Tick(0.02f);
+            Assert.True(t.IsStunned);
+            Assert.Equal(120, t.Stats.MaxPoise, 2);
+            Assert.Equal(50, Taken(a, t, DamageType.Poise, 50), 2);            // stunned: poise damage goes to HP
+        }
+
+        [Fact]
+        public void ForceStoppedAttackWaitsForItsCooldown()
+        {
+            var hero = Run();
+            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 20));
+            var attack = enemy.Stats.GetAttack(0);
+            attack.StartAttack(false);
+            attack.ForceStop();
+            Assert.False(attack.Ongoing);
+            Assert.False(attack.Ready);
+            attack.Tick(0.6f);
+            attack.Tick(0.6f);
+            attack.Tick(0.01f);
+            Assert.True(attack.Ready);
+        }
+
+        [Fact]
+        public void ArcSweepReachesHalfItsWidthEachSide()
+        {
+            var hero = Run();
+            var owner = Dummy("Sweeper", 100);
+            owner.transform.position = hero.transform.position + new Vector3(0, 0, 2);
+            float hp = hero.Stats.CurrentHP;
+            void Sweep(float angle)
+            {
+                owner.transform.rotation = Quaternion.LookRotation(Quaternion.Euler(0, 40, 0) * Vector3.back);  // the hero 40 degrees off its front
+                S_CombatManager.GetAreaSweep().Init(owner.transform, Direction.Forward, 3, angle, 0.1f, owner, Hit(owner, DamageType.True, 1));
+                Host.Program.Wait(0.2f);
+            }
+            Sweep(50);
+            Assert.Equal(hp, hero.Stats.CurrentHP);
+            Sweep(100);
+            Assert.Equal(hp - 1, hero.Stats.CurrentHP, 2);
+        }
+
+        [Fact]
+        public void TrapTicksDamageOnTheHeroAndDisablingEndsItWithinHalfASecond()
+        {
+            var hero = Run();
+            var owner = Spawn(at: hero.transform.position + new Vector3(0, 0, 40));
+            var trap = (S_Trap)S_CombatManager.PlantTrap(hero.transform.position, Hit(owner, DamageType.True, 2, DamageFlag.Skill | DamageFlag.TrapDamage),
+                2, 0.5f, 10, 10, false, TrapType.FlameStrike, owner, SkillType.None);
+            float hp = hero.Stats.CurrentHP;
+            Host.Program.Wait(1.1f);
+            Assert.Equal(hp - 4, hero.Stats.CurrentHP, 2);                    // stepped in at once, two ticks of 2
+            Host.Program.Wait(8.8f);
+            Assert.True(trap.gameObject.activeSelf);
+            trap.DisableTrap();                                                // 0.1 s of its 10 left
+            Host.Program.Wait(0.3f);
+            Assert.False(trap.gameObject.activeSelf);
+        }
+
+        static object Field(object o, string name) => o.GetType().GetField(name, Any).GetValue(o);
+
+        [Fact]
+        public void BrainRunsTheFirstNodeWhoseDecoratorsPassAndWalksUntilInRange()
+        {
+            var hero = Run();
+            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 10));
+            var controller = enemy.GetComponent<S_EnemyController>();
+            Host.Program.Wait(0.6f);
+            var running = (S_AI_BrainState)Field(Field(controller, "aiBrainInCombat"), "currentlyRunningState");
+            Assert.IsType<S_AI_Action_MoveToEnemy>(running.Actions[0]);
+            Assert.Equal(AIActionState.Executing, running.Actions[0].CurrentState);   // still walking, not done at once
+            Host.Program.Wait(2.5f);
+            Assert.True(enemy.Stats.IsAttacking);
+
+            // A tree of its own: the first child needs HP at or below half (an unticked HP-above decorator), the second needs nothing.
+            var tree = ScriptableObject.CreateInstance<SO_BehaviorTree>();
+            tree.TickInterval = 0.1f;
+            tree.Nodes = new[]
+            {
+                new S_BehaviorNode { ChildNodes = new[] { 1, 2 } },
+                new S_BehaviorNode { Decorators = new[] { new S_BehaviorDecorator(AIDecoratorType.HPAboveThreshold) { Values = new[] { 0.5f }, Ticked = false } },
+                    Actions = new[] { new S_BehaviorAction(AIActionType.Wait) { Values = new[] { 5f } } } },
+                new S_BehaviorNode { Actions = new[] { new S_BehaviorAction(AIActionType.Wait) { Values = new[] { 5f } } } },
+            };
+            var brain = new S_AI_Brain(tree, controller);
+            var states = (S_AI_BrainState[])Field(brain, "states");
+            Assert.True(brain.Tick(0.2f));
+            Assert.Same(states[2], Field(brain, "currentlyRunningState"));
+            enemy.Stats.SetCurrentHp(enemy.Stats.MaxHitPoints * 0.3f);
+            brain = new S_AI_Brain(tree, controller);
+            states = (S_AI_BrainState[])Field(brain, "states");
+            brain.Tick(0.2f);
+            Assert.Same(states[1], Field(brain, "currentlyRunningState"));
+        }
+
+        [Fact]
+        public void IdleEnemyTimeRunsAtTheFrameRateWithSelectionCirclesOff()
+        {
+            var hero = Run();
+            if (CyroRia.MainMenu.S_MM_Settings.EnemySelectionCirclesEnabled) Host.Program.Run("toggleenemyselectioncircles");
+            Assert.False(CyroRia.MainMenu.S_MM_Settings.EnemySelectionCirclesEnabled);
+            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 30));    // idle and standing
+            S_CombatManager.GetBuffOfType(BuffType.Blind).GetBuffInstance(SkillType.None, hero, enemy).ApplyBuff();   // 3 s
+            Host.Program.Wait(2);
+            Assert.True(enemy.IsBlind);
+            Host.Program.Wait(1.5f);
+            Assert.False(enemy.IsBlind);
+        }
+    }
+}

@@ -1,0 +1,194 @@
+using System.Linq;
+using CyroRia.Buffs;
+using CyroRia.Characters;
+using CyroRia.Combat;
+using CyroRia.Skills;
+using CyroRia.Stats;
+using CyroRia.UI;
+using CyroRia.World;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SkillTests
+    {
+        static S_StatsController_Player Stats(S_Player_Character hero) => (S_StatsController_Player)hero.Stats;
+
+        /// <summary>Console lines as typed, then the console closed again so that game input reaches the game.</summary>
+        static void Type(params string[] lines)
+        {
+            foreach (var l in lines) Host.Program.Run(l);
+            Host.Program.Run("/press Console/Toggle");
+        }
+
+        static S_UI_LevelUpController LevelUpScreen => Object.FindObjectOfType<S_UI_LevelUpController>();
+
+        static SkillType[] Offered() =>
+            LevelUpScreen.GetComponentsInChildren<S_UI_DetailedSkillDescription>().Select(d => d.Skill.SkillType).ToArray();
+
+        static S_Stat St(StatType t, float a) => new S_Stat(t) { Amount = a };
+
+        [Fact]
+        public void SkillLevelsFollowTheirTableThenGrowByTheScalingPastIt()
+        {
+            var hero = CombatTests.Run();
+            Type("addskill NecrosisAura", "setskilllevel 0 4");
+            var skill = hero.Skills.ActiveSkills.Single();
+            Assert.Equal(4, skill.CurrentSkillLevel);
+            var enemy = CombatTests.Spawn(at: hero.transform.position + new Vector3(0, 0, 30));
+            float hp = enemy.Stats.CurrentHP;
+            enemy.Teleport(hero.transform.position + new Vector3(0, 0, 3));
+            Host.Program.Wait(0.5f);                                           // in combat: a tick at once, then each second
+            Assert.Equal(8, hp - enemy.Stats.CurrentHP, 2);                    // level 2's 6 base, +1 for levels 3 and 4
+            hp = enemy.Stats.CurrentHP;
+            Host.Program.Wait(1);
+            Assert.Equal(10, hp - enemy.Stats.CurrentHP, 2);                   // +2 per earlier tick on the same enemy (1, +0.5 twice)
+            var config = (SO_SkillConfig_NecrosisAura)skill.GetConfig();
+            Assert.Equal(6, config.Levels[1].BaseDamage);                      // the table itself is left as it was
+            Assert.Equal(1, config.ScalingPastMaxLevel.BaseDamage);
+
+            Type("removeskill 0");
+            Assert.Empty(hero.Skills.ActiveSkills);
+        }
+
+        [Fact]
+        public void SkillSlotsLimitTheOffersAndUnlockingAddsOne()
+        {
+            var hero = CombatTests.Run();
+            int max = hero.Skills.CurrentMaxSkills;
+            Type("unlockskillslot");
+            Assert.Equal(System.Math.Min(6, max + 1), hero.Skills.CurrentMaxSkills);
+            Type("unlockskillslot 5");
+            Assert.Equal(6, hero.Skills.CurrentMaxSkills);                     // never past six
+
+            Type("addskill NecrosisAura", "addskill Ricochet", "addskill AncientKnowledge");
+            Assert.True(hero.Skills.CanGainSkillChoices);                      // slots are left
+            Type($"unlockskillslot {3 - max - hero.Skills.AdditionalSkillSlots}");   // down to the three taken
+            Assert.Equal(0, hero.Skills.RemainingSkillSlots);
+            Assert.True(hero.Skills.CanGainSkillChoices);                      // level 1 of 2: they can still level
+            Type("addskill NecrosisAura", "addskill Ricochet", "addskill AncientKnowledge");
+            Assert.All(hero.Skills.ActiveSkills, s => Assert.Equal(2, s.BaseSkillLevel));
+            Assert.False(hero.Skills.CanGainSkillChoices);                     // no slot and nothing to level
+            Type("levelup");
+            Assert.True(S_UI_IngameUI.SkillRewardQueueEmpty);                  // so a level-up queues no offer
+        }
+
+        [Fact]
+        public void XPGrantsCrossSeveralLevelsAlongTheCurve()
+        {
+            var hero = CombatTests.Run();
+            var stats = Stats(hero);
+            int levelUps = 0;
+            stats.OnLevelUp.AddListener(() => levelUps++);
+            stats.AddExp(10 + 20 + 30 + 5);
+            Assert.Equal(4, stats.Level);
+            Assert.Equal(3, levelUps);
+            Assert.Equal(5, stats.CurrentXP);
+            Assert.Equal(35, stats.CalculateRequiredXPToLevelUp());
+            Assert.Equal(130, hero.Stats.GetStatAmount(StatType.HitPoints));
+            stats.AddExp(0);
+            Assert.Equal(4, stats.Level);
+        }
+
+        [Fact]
+        public void StatMultipliersFollowTheirRules()
+        {
+            var hero = CombatTests.Run();
+            var s = hero.Stats;
+            float Mult(StatType t, float amount)
+            {
+                var stat = St(t, amount - s.GetStatAmount(t));
+                s.AddStat(stat);
+                float m = s.CalculateMultiplier(t);
+                s.RemoveStat(stat);
+                return m;
+            }
+            Assert.Equal(1.5f, Mult(StatType.MovementSpeed, 50), 3);
+            Assert.Equal(0.5f, Mult(StatType.MovementSpeed, -100), 3);        // slowed by division, never to zero
+            Assert.Equal(0.25f, Mult(StatType.CooldownReduction, 90), 3);      // capped at 75
+            Assert.Equal(0f, Mult(StatType.BlockForce, 150), 3);
+            Assert.Equal(1f, Mult(StatType.Armor, -50), 3);                    // negative armor counts as none
+            Assert.Equal(1.5f, Mult(StatType.FireResistance, -50), 3);         // negative resistance adds linearly
+        }
+
+        /// <summary>A plain character in the run, its stats made by the code and ticked once as its Update does.</summary>
+        static S_Character Dummy(string name, float hp)
+        {
+            var c = new GameObject(name).AddComponent<S_Character>();
+            c.Init();
+            c.Stats.AddStat(St(StatType.HitPoints, hp));
+            c.Stats.Tick(0.02f);
+            return c;
+        }
+
+        static SO_BaseBuff Buff(BuffType type, BuffBehaviour behaviour, float duration, int maxStacks, params S_Stat[] stats)
+        {
+            var b = ScriptableObject.CreateInstance<SO_BaseBuff>();
+            b.BuffType = type; b.BuffBehaviour = behaviour; b.Duration = duration; b.MaxStacks = maxStacks; b.AppliedStats = stats;
+            return b;
+        }
+
+        [Fact]
+        public void BuffsStackRefreshAndExpireByTheirBehaviour()
+        {
+            CombatTests.Run();
+            var a = Dummy("Caster", 100);
+            var t = Dummy("Target", 100);
+            var stack = Buff(BuffType.Charge, BuffBehaviour.AddAndRefresh, 2, 3, St(StatType.Armor, 10));
+            for (int i = 0; i < 4; i++) stack.GetBuffInstance(SkillType.None, a, t).ApplyBuff();
+            var inst = t.GetBuffOfType(BuffType.Charge);
+            Assert.Equal(3, inst.CurrentStacks);                               // capped at 3
+            Assert.Equal(30, t.Stats.GetStatAmount(StatType.Armor));
+            Host.Program.Wait(1.5f);
+            stack.GetBuffInstance(SkillType.None, a, t).ApplyBuff();           // refreshes the timer
+            Host.Program.Wait(1.5f);
+            Assert.True(t.HasBuffOfType(BuffType.Charge));
+            Host.Program.Wait(0.6f);
+            Assert.False(t.HasBuffOfType(BuffType.Charge));
+            Assert.Equal(0, t.Stats.GetStatAmount(StatType.Armor));
+
+            var refresh = Buff(BuffType.Shrouded, BuffBehaviour.RefreshDuration, 2, 0, St(StatType.Armor, 10));
+            refresh.GetBuffInstance(SkillType.None, a, t).ApplyBuff();
+            refresh.GetBuffInstance(SkillType.None, a, t).ApplyBuff();
+            Assert.Single(t.ActiveBuffs);
+            Assert.Equal(10, t.Stats.GetStatAmount(StatType.Armor));
+
+            var add = Buff(BuffType.Trample, BuffBehaviour.AddStack, 0, 0, St(StatType.Armor, 5));
+            add.GetBuffInstance(SkillType.None, a, t).ApplyBuff();
+            add.GetBuffInstance(SkillType.None, a, t).ApplyBuff();
+            Assert.Equal(3, t.ActiveBuffs.Count);
+            Assert.Equal(20, t.Stats.GetStatAmount(StatType.Armor));
+            Host.Program.Wait(3);
+            Assert.Equal(2, t.ActiveBuffs.Count);                              // duration 0: permanent
+        }
+
+        [Fact]
+        public void ChillStacksToAFreezeThenThaws()
+        {
+            var hero = CombatTests.Run();
+            var enemy = CombatTests.Spawn(at: hero.transform.position + new Vector3(0, 0, 30));
+            var chill = S_CombatManager.GetBuffOfType(BuffType.Chilled);
+            float speed = enemy.Stats.GetStatAmount(StatType.MovementSpeed);
+            chill.GetBuffInstance(SkillType.None, hero, enemy).ApplyBuff();
+            Assert.True(enemy.IsChilled);
+            Assert.Equal(1, enemy.GetBuffOfType(BuffType.Chilled).CurrentStacks);
+            Assert.Equal(speed - 20, enemy.Stats.GetStatAmount(StatType.MovementSpeed), 2);
+            chill.GetBuffInstance(SkillType.None, hero, enemy).ApplyBuff();
+            chill.GetBuffInstance(SkillType.None, hero, enemy).ApplyBuff();
+            Assert.Equal(3, enemy.GetBuffOfType(BuffType.Chilled).CurrentStacks);
+            Assert.Equal(speed - 60, enemy.Stats.GetStatAmount(StatType.MovementSpeed), 2);
+            chill.GetBuffInstance(SkillType.None, hero, enemy).ApplyBuff();    // one more at the cap freezes
+            Assert.False(enemy.IsChilled);
+            Assert.True(enemy.IsFrozen);
+            Assert.Equal(speed, enemy.Stats.GetStatAmount(StatType.MovementSpeed), 2);
+            chill.GetBuffInstance(SkillType.None, hero, enemy).ApplyBuff();    // frozen: no new chill
+            Assert.False(enemy.IsChilled);
+            Host.Program.Wait(2.5f);
+            Assert.False(enemy.IsFrozen);
+            Assert.True(enemy.HasBuffOfType(BuffType.Thawed));
+            chill.GetBuffInstance(SkillType.None, hero, enemy).ApplyBuff();    // thawed: no new chill
+            Assert.False(enemy.IsChilled);
+        }
+    }
+}
