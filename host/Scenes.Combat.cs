@@ -37,6 +37,9 @@ namespace Host
             // The death screen and the character sheet start hidden (while shown they block the hero's input).
             Hidden("OnscreenMessagesCanvasPrefab", "holder");
             Hidden("CharacterDisplayControllerPrefab", "holder");
+            // One portrait per hero for the "character unlocked" message (a run with a newly unlocked hero shows it).
+            var messages = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "OnscreenMessagesCanvasPrefab").GetValue(IngameUIPrefab)).GetComponent<S_UI_OnscreenMessagesCanvas>();
+            Set(FieldOf(messages.GetType(), "_characterUnlockedDisplay").GetValue(messages), "_characterSprites", new Sprite[System.Enum.GetValues(typeof(PlayerCharacter)).Length]);
 
             // The attack effects the combat manager's sweeps play, and the XP and coin drops that fly to the hero.
             var vfx = VfxManagerPrefab;
@@ -101,14 +104,24 @@ namespace Host
             dash.SkillType = SkillType.Dash;
             dash.DashBuff = dashBuff;
             Set(SkillsGeneratorPrefab, "dashConfig", dash);
-            // The skills a run offers: one that strikes on its own timer, two that add stats (with levels and growth past them).
+            // The skills a run offers: one that strikes on its own timer, one that chills on hit, two that add stats (levels and growth past them).
             var necrosis = Skill<SO_SkillConfig_NecrosisAura>(SkillType.NecrosisAura, SkillGroup.None);
             necrosis.Area = 6;
             necrosis.TickInterval = 1;
             necrosis.Levels = new[] { new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 4, BonusDamagePerTick = 1 },
                 new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 6, BonusDamagePerTick = 1 } };
             necrosis.ScalingPastMaxLevel = new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 1, BonusDamagePerTick = 0.5f };
-            Set(SkillsGeneratorPrefab, "skillsPool", new SO_SkillConfig[] { necrosis,
+            // The Wildheart's verdal: a spirit's choice at levels 2 and 4, each spirit adding its stats.
+            var verdal = Skill<SO_SkillConfig_Verdal>(SkillType.Verdal, SkillGroup.None);
+            verdal.LevelsAtWhichChoicesAppear = new[] { 2, 4 };
+            verdal.Bonuses = System.Array.ConvertAll((VerdalSpirits[])System.Enum.GetValues(typeof(VerdalSpirits)), v => new SO_SkillConfig_Verdal.VerdalBonuses
+                { Spirit = v, BaseStatBonuses = new S_BaseStat[0], StatBonuses = new[] { new S_Stat(StatType.Armor) { Amount = 5 + (int)v } } });
+            Set(SkillsGeneratorPrefab, "verdalConfig", verdal);
+            Set(HeroPrefabs[(int)PlayerCharacter.Wildheart], "StartingSkills", new SO_SkillConfig[] { verdal });
+            var frostbite = Skill<SO_SkillConfig_Frostbite>(SkillType.Frostbite, SkillGroup.Cryomancer);    // chills what its owner hits
+            frostbite.Levels = new[] { new SO_SkillConfig_Frostbite.FrostbiteLevel { ChanceToChill = 100, Stats = new S_Stat[0] } };
+            frostbite.ScalingPastMaxLevel = new SO_SkillConfig_Frostbite.FrostbiteLevel { ChanceToChill = 0, Stats = new S_Stat[0] };
+            Set(SkillsGeneratorPrefab, "skillsPool", new SO_SkillConfig[] { necrosis, frostbite,
                 Passive(SkillType.Ricochet, StatType.ProjectilesChain, 1, 2, 1), Passive(SkillType.AncientKnowledge, StatType.IncreasedSkillDamage, 10, 15, 5) });
             foreach (var hero in HeroPrefabs)
             {

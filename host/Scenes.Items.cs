@@ -1,5 +1,6 @@
-// Scene 1's item content: the item generator's stat tables and names, the shop's configs, the merchant.
+// Scene 1's items and prophecies: stat tables, names and loot, the shop and merchant, prophecy cards and prophet, star perks and well, UI leaves they fill.
 using System.Collections.Generic;
+using System.Linq;
 using CyroRia.Dialogue;
 using CyroRia.Inventory;
 using CyroRia.NPC;
@@ -49,12 +50,17 @@ namespace Host
             (2, Item<SO_ItemBaseDefinition>("Ring")));
         static SO_DropTable _lootTable;
 
-        /// <summary>The shop's card prefabs: a button carrying the card's component.</summary>
-        static void ButtonPrefab<T>(Component owner, string field) where T : Component
+        /// <summary>A prefab field of owner that the code instantiates for its T (a button too for the shop's cards).</summary>
+        static void ButtonPrefab<T>(Component owner, string field, bool button = true) where T : Component
         {
-            if (FieldOf(owner.GetType(), field).GetValue(owner) is GameObject g && g != null && g.GetComponent<T>() != null) return;
+            if (owner == null) return;
+            if (FieldOf(owner.GetType(), field).GetValue(owner) is GameObject g && g != null && g.GetComponent<T>() != null)
+            {
+                if (button && g.GetComponent<UnityEngine.UI.Button>() == null) g.AddComponent<UnityEngine.UI.Button>();
+                return;
+            }
             var go = StandInEngine.NewPrefab(field.TrimStart('_'));
-            go.AddComponent<UnityEngine.UI.Button>();
+            if (button) go.AddComponent<UnityEngine.UI.Button>();
             Wire(go.AddComponent<T>());
             Set(owner, field, go);
         }
@@ -74,6 +80,20 @@ namespace Host
                             if (!(FieldOf(card.GetType(), field).GetValue(card) is GameObject g && g != null && g.GetComponent<TMPro.TextMeshProUGUI>() != null))
                                 Set(card, field, row);
                     }
+        }
+
+        /// <summary>Array fields of UI leaves that the scene fills with n entries each: blank children holding the element type.</summary>
+        static void Leaves(Component owner, int n, params string[] fields)
+        {
+            foreach (var name in fields)
+            {
+                var f = FieldOf(owner.GetType(), name);
+                if (f.GetValue(owner) is System.Array a && a.Length > 0) continue;
+                var et = f.FieldType.GetElementType();
+                var arr = System.Array.CreateInstance(et, n);
+                for (int i = 0; i < n; i++) arr.SetValue(Make(et, name + i, owner.transform, 1), i);
+                f.SetValue(owner, arr);
+            }
         }
 
         static SO_DialogueDescriptor Dialogue(string text)
@@ -135,6 +155,12 @@ namespace Host
             foreach (var names in new[] { "armorNames", "bootsNames", "capeNames", "glovesNames", "helmetNames", "magicOffhandNames", "necklaceNames", "ringNames", "shieldNames", "rarePrefixes" })
                 Set(gen, names, new[] { "AffixName_" + names + "1", "AffixName_" + names + "2" });
 
+            // The enemies' configs drop from the plain loot table.
+            foreach (var enemy in (GameObject[])FieldOf(typeof(CyroRia.World.S_WorldManager), "EnemyPrefabs").GetValue(WorldManagerPrefab))
+                if (enemy != null && enemy.GetComponent<CyroRia.Characters.S_Character_EnemyBase>() is var e && e != null
+                    && FieldOf(e.GetType(), "config").GetValue(e) is CyroRia.Controllers.SO_EnemyControllerConfig config && config.LootTable == null)
+                    config.LootTable = LootTable;
+
             foreach (var hero in HeroPrefabs)
                 if (hero != null)
                 {
@@ -191,6 +217,19 @@ namespace Host
                 if (refresh.GetComponent<UnityEngine.UI.Button>() == null) refresh.AddComponent<UnityEngine.UI.Button>();
             }
 
+            var messages = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "OnscreenMessagesCanvasPrefab").GetValue(IngameUIPrefab))?.GetComponent<S_UI_OnscreenMessagesCanvas>();
+            ButtonPrefab<S_UI_ProphecyUnlockedDisplay>(messages, "_prophecyNotificationPrefab", false);
+            ButtonPrefab<S_UI_ProphecyUnlockedDisplay>(messages, "_currencyNotificationPrefab", false);
+            ButtonPrefab<S_UI_ItemCleansedDisplay>(messages, "_itemCleansedNotificationPrefab", false);
+
+            var claimScreen = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "PropheciesCanvasPrefab").GetValue(IngameUIPrefab))?.GetComponent<S_UI_PropheciesController>();
+            if (claimScreen != null && FieldOf(claimScreen.GetType(), "_selectedProphecyCardDisplay").GetValue(claimScreen) is S_UI_ProphecyCard shownCard && shownCard.GetComponent<Animator>() == null)
+                shownCard.gameObject.AddComponent<Animator>();
+            if (claimScreen != null && FieldOf(claimScreen.GetType(), "_cardsRowPrefab").GetValue(claimScreen) is GameObject cardsRow && !(cardsRow.transform is RectTransform))
+                cardsRow.AddComponent<RectTransform>();
+            if (claimScreen != null) Leaves((Component)FieldOf(claimScreen.GetType(), "_selectedProphecyCardDisplay").GetValue(claimScreen), 3,
+                "_itemIcon", "_skillIcons", "_skillDescriptionsHoveredDescription", "_permanentStatBonuses");
+
             var uiPrefabs = new List<GameObject>();
             foreach (var f in typeof(S_UI_IngameUI).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
                 if (f.FieldType == typeof(GameObject)) uiPrefabs.Add((GameObject)f.GetValue(IngameUIPrefab));
@@ -207,6 +246,12 @@ namespace Host
             Set(merchant, "_firstDialogueFinishedConsequence", "MerchantMet");
             Set(merchant, "_prophetMetConsequence", "ProphetMet");
             Set(merchant, "_shopOffers", new[] { offer });
+            var merchantEntry = ScriptableObject.CreateInstance<CyroRia.Compendium.SO_CompendiumConfig>();
+            merchantEntry.Type = CyroRia.Compendium.ECompendiumConfigType.CharacterFriendly;
+            merchantEntry.Name = "Merchant";
+            merchantEntry.Title = "Compendium/Merchant_Title";
+            merchantEntry.Description = new[] { 1, 2, 4 }.Select(t => new CyroRia.Compendium.DescriptionTier { Threshold = t, Description = "Compendium/Merchant_Tier" + t }).ToArray();
+            Set(merchant, "_compendiumConfig", merchantEntry);
             Wire(merchant);
 
             // Prophecy cards: the first card drawn when the prophet is met, and what it unlocks.
@@ -263,7 +308,10 @@ namespace Host
                     shown[i] = Add<S_UI_StarPerk>("StarPerk" + perks[i].PerkID, holder);
                     Set(shown[i], "_basePerk", perks[i]);
                     Wire(shown[i]);
+                    shown[i].gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(shown[i].OnClicked); // scene wiring: the perk's button
                 }
+                var resetAll = (GameObject)FieldOf(typeof(S_UI_WellOfStars), "_resetAllButton").GetValue(starsUI);
+                resetAll.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(starsUI.ResetAll); // scene wiring: the reset button
                 for (int i = 0; i < perks.Length - 1; i++)
                 {
                     var link = Add<S_UI_StarPerk_Link>("Link" + i, holder);

@@ -348,10 +348,8 @@ public class S_FMOD_AudioSettings : MonoBehaviour
 
         currentRegion = S_WorldManager.WorldData.CurrentRegion;
 
-        // The axis names do not match the components read: playerX holds position.z and playerZ
-        // holds position.y.
-        float playerX = playerCharacter.transform.position.z;
-        float playerZ = playerCharacter.transform.position.y;
+        float playerX = playerCharacter.transform.position.x;
+        float playerZ = playerCharacter.transform.position.z;
 
         if(currentRegion == WorldRegions.Church)
         {
@@ -398,6 +396,7 @@ public class S_FMOD_AudioSettings : MonoBehaviour
     /// </summary>
     public void onRunCompleted()
     {
+        runCompleted = true;
         PlayFlashScreen();
         OnPaused();
     }

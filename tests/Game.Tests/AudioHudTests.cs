@@ -67,36 +67,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CrossingIntoTheSanctuaryStartsItsMusicAndLeavingStopsIt()
-        {
-            Booted.Scene(0, 0.1f);
-            var listener = new GameObject("Listener");
-            var cameraTriggers = Enumerable.Range(0, 4).Select(i => new GameObject("CamTrigger" + i).AddComponent<S_CameraTrigger>().gameObject).ToArray();
-            Make<S_FMOD_FS_AudioManager>("FS", ("audioListener", listener),
-                ("settlementCameraTriggerObject_guttersEntrance_01", cameraTriggers[0]), ("settlementCameraTriggerObject_guttersEntrance_02", cameraTriggers[1]),
-                ("settlementCameraTriggerObject_collegeEntrance", cameraTriggers[2]), ("settlementCameraTriggerObject_estateEntrance", cameraTriggers[3]));
-            var sanctuary = Make<S_COTF_FmodAudioManager>("COTF", ("audioListener", listener), ("musicCue", Ev("event:/Test/SanctuaryMusic")), ("ambience", Ev("event:/Test/SanctuaryAmbience")));
-            Box("Outer", new Vector3(2, 0, 0), new Vector3(4, 4, 4)).AddComponent<S_FMOD_AreaChanger_SOTF_Outer>();
-            Box("Inner", new Vector3(6, 0, 0), new Vector3(8, 4, 4)).AddComponent<S_FMOD_AreaChanger_SOTF_Inner>();
-            var hero = new GameObject("Hero") { tag = "Player" };
-            hero.AddComponent<CapsuleCollider>().radius = 0.3f;
-            hero.AddComponent<Rigidbody>().isKinematic = true;
-            hero.transform.position = new Vector3(-5, 0, 0);
-            Host.Program.Frames(3);
-
-            for (float x = -5; x <= 7; x += 0.5f) { hero.transform.position = new Vector3(x, 0, 0); Host.Program.Frames(2); }
-            Assert.True(sanctuary.isInSanctuary);
-            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/Test/SanctuaryMusic").State);
-            Assert.Equal(listener.transform, Last("event:/Test/SanctuaryAmbience").AttachedTo);
-            Assert.Equal("Sanctuary", S_FMOD_FS_AudioManager.instance.previousArea);
-
-            for (float x = 7; x >= -5; x -= 0.5f) { hero.transform.position = new Vector3(x, 0, 0); Host.Program.Frames(2); }
-            Assert.False(sanctuary.isInSanctuary);
-            Assert.Equal(PLAYBACK_STATE.STOPPED, Last("event:/Test/SanctuaryMusic").State);
-            Assert.Equal(1, RuntimeManager.Events.Count(e => e.Path == "event:/Test/SanctuaryMusic"));
-        }
-
-        [Fact]
         public void TermsTranslateThroughTheManagerAndTheLanguageToggles()
         {
             Booted.Scene(0, 0.1f);
@@ -179,6 +149,148 @@ namespace Game.Tests
                 Assert.False(flash.gameObject.activeSelf);
             }
             finally { Time.timeScale = 1; }
+        }
+    
+        [Fact]
+        public void TheStatusBarFollowsTheHerosHpXpLevelAndCoins()
+        {
+            var hero = WorldTests.NewRun("HudStatus");
+            var bar = UnityEngine.Object.FindObjectOfType<CyroRia.UI.S_UI_StatusBar>();
+            string Text(string name) => bar.GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.name == name).text;
+            Assert.Equal("100/100", Text("HPText"));
+            hero.Stats.SetCurrentHp(40);
+            Host.Program.Frames(1);
+            Assert.Equal("40/100", Text("HPText"));
+            CyroRia.Characters.S_Player_Character.AddXP(4);
+            Host.Program.Frames(1);
+            Assert.Equal("4/10", Text("ExpText"));
+            CyroRia.Characters.S_Player_Character.AddXP(10);
+            Host.Program.Frames(1);
+            Assert.Equal("2", Text("LevelText"));
+            CyroRia.World.S_WorldManager.WorldData.AddCoin(25);
+            Host.Program.Frames(1);
+            Assert.Equal("+25", Text("goldAddedText"));
+        }
+
+        [Fact]
+        public void PausingOpensTheMenuPausesTheSfxBusAndTheTabsMove()
+        {
+            WorldTests.NewRun("HudPause");
+            var menu = UnityEngine.Object.FindObjectOfType<CyroRia.UI.S_UI_NavigationBar>();
+            WorldTests.Press("Player/Pause");
+            Assert.True(menu.Visible);
+            Assert.True(CyroRia.S_RunManager.IsPaused);
+            RuntimeManager.GetBus("bus:/Bravalix/Bravalix_SFX").getPaused(out bool paused);
+            Assert.True(paused);
+            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("snapshot:/Pause").State);
+            var first = menu.CurrentState;
+            WorldTests.Press("PauseMenu/NextTab");
+            Assert.NotEqual(first, menu.CurrentState);
+
+            WorldTests.Press("PauseMenu/NextTab");
+            Assert.Equal(CyroRia.UI.S_UI_NavigationBar.IngameUIState.Compendium, menu.CurrentState);
+            Host.Program.Wait(0.5f);
+            WorldTests.Press("PauseMenu/Resume");
+            Assert.False(CyroRia.S_RunManager.IsPaused);
+            RuntimeManager.GetBus("bus:/Bravalix/Bravalix_SFX").getPaused(out paused);
+            Assert.False(paused);
+            Assert.Equal(PLAYBACK_STATE.STOPPED, Last("snapshot:/Pause").State);
+        }
+    
+        [Fact]
+        public void WalkingIntoTheSanctuaryStartsItsMusicAndTheSettlementTriggerStartsItsOwn()
+        {
+            WorldTests.NewRun("AudioRegions");
+            WorldTests.MoveTo(20);
+            for (float x = 20; x <= 32; x += 1) WorldTests.MoveTo(x);
+            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/Music/Sanctuary").State);
+            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/Ambience/Sanctuary").State);
+            for (float x = 32; x >= 20; x -= 1) WorldTests.MoveTo(x);
+            Assert.Equal(PLAYBACK_STATE.STOPPED, Last("event:/Music/Sanctuary").State);
+
+            for (float x = -18; x >= -22; x -= 0.5f) WorldTests.MoveTo(x);
+            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/Music/Settlement").State);
+            RuntimeManager.StudioSystem.getParameterByName("dryWet", out float wet);
+            Assert.Equal(1f, wet);
+        }
+    
+        [Fact]
+        public void ATorchPlaysOnlyWithinItsDistanceAndTheBridgeIsFoundByXAndZ()
+        {
+            WorldTests.NewRun("AudioRules");
+            Assert.DoesNotContain(RuntimeManager.Events, e => e.Path == "event:/World/Torch" && e.State == PLAYBACK_STATE.PLAYING);
+            WorldTests.MoveTo(-35);
+            Host.Program.Wait(0.3f);
+            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/World/Torch").State);
+            Assert.Equal(5f, Last("event:/World/Torch").Parameters["distanceToPlayer"], 1);
+            WorldTests.MoveTo(-28);
+            Host.Program.Wait(0.3f);
+            Assert.Equal(PLAYBACK_STATE.STOPPED, Last("event:/World/Torch").State);
+
+            // A run that starts on the bridge (x 30 to 80, z above 20) starts the settlement from there.
+            WorldTests.MoveTo(50, 30);
+            CyroRia.World.S_WorldManager.SetCurrentRegion(WorldRegions.None);
+            S_FMOD_AudioSettings.instance.checkPlayerStartingLocation();
+            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/Music/Settlement").State);
+            Assert.True(S_FMOD_FS_AudioManager.instance.isInSettlement);
+            Assert.False(S_FMOD_FS_AudioManager.instance.enteredCity);
+        }
+
+        [Fact]
+        public void ACompletedRunIsNotTornDownAgainWhenTheRunEnds()
+        {
+            WorldTests.NewRun("AudioRunEnd");
+            for (float x = -58; x >= -62; x -= 0.5f) WorldTests.MoveTo(x);
+            RuntimeManager.GetBus("bus:/Bravalix/Bravalix_SFX").getPaused(out bool paused);
+            Assert.True(paused);
+            int cues = RuntimeManager.Events.Count(e => e.Path == "event:/Music/EndScreen");
+            CyroRia.World.S_WorldManager.OnRunEnded.Invoke();
+            Assert.Equal(cues, RuntimeManager.Events.Count(e => e.Path == "event:/Music/EndScreen"));
+            S_FMOD_AudioSettings.instance.onReturnToMenu();
+            CyroRia.World.S_WorldManager.OnRunEnded.Invoke();
+            Assert.Equal(cues + 1, RuntimeManager.Events.Count(e => e.Path == "event:/Music/EndScreen"));
+        }
+    
+        [Fact]
+        public void HealAndXpNumbersShowOnlyWhileTheSettingsAllowThem()
+        {
+            PlayerPrefs.SetInt("DamageNumbersEnabled", 1);
+            PlayerPrefs.SetInt("DamageNumbers_Heals", 1);
+            PlayerPrefs.SetInt("DamageNumbers_XP", 1);
+            var hero = WorldTests.NewRun("HudNumbers");
+            string Shown() => string.Join("|", UnityEngine.Object.FindObjectsOfType<CyroRia.UI.S_UI_IngameTextDisplay>().SelectMany(d => d.GetComponentsInChildren<TMPro.TMP_Text>()).Select(t => t.text));
+            hero.Stats.SetCurrentHp(50);
+            hero.Stats.Heal(20);
+            CyroRia.Characters.S_Player_Character.AddXP(3);
+            Host.Program.Frames(1);
+            Assert.Contains("+20", Shown());
+            Assert.Contains("+3xp", Shown());
+            Host.Program.Wait(3f);
+
+            PlayerPrefs.SetInt("DamageNumbers_XP", 0);
+            CyroRia.MainMenu.S_MM_Settings.OnDamageNumbersSettingsChanged.Invoke();
+            hero.Stats.Heal(7);
+            CyroRia.Characters.S_Player_Character.AddXP(4);
+            Host.Program.Frames(1);
+            Assert.Contains("+7", Shown());
+            Assert.DoesNotContain("xp", Shown());
+            PlayerPrefs.SetInt("DamageNumbers_XP", 1);
+        }
+    
+        [Fact]
+        public void TheCharacterSheetShowsTheHerosStatsAndItems()
+        {
+            var hero = WorldTests.NewRun("HudSheet");
+            CyroRia.Characters.S_Player_Character.AddXP(12);
+            WorldTests.Press("Player/Pause");
+            var sheet = UnityEngine.Object.FindObjectOfType<CyroRia.UI.S_UI_CharacterDisplayController>();
+            Assert.Equal(CyroRia.UI.S_UI_NavigationBar.IngameUIState.Character, UnityEngine.Object.FindObjectOfType<CyroRia.UI.S_UI_NavigationBar>().CurrentState);
+            var texts = sheet.GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text).ToList();
+            Assert.Contains("Level 2", texts);
+            Assert.Contains("2 / 20 xp", texts);
+            Assert.Contains("Items/ItemName_Sword", texts);
+            Assert.Contains(sheet.GetComponentsInChildren<CyroRia.UI.S_UI_ItemIcon>(true), i => i.AssignedItem == hero.Inventory.EquippedWeapon);
+            WorldTests.Press("Player/Pause");
         }
     }
 }

@@ -22,11 +22,11 @@ namespace Game.Tests
         static int _profiles;
 
         /// <summary>A fresh run in scene 1 on a fresh profile (no account progress carried over), its hero returned.</summary>
-        internal static S_Player_Character Run()
+        internal static S_Player_Character Run(PlayerCharacter character = PlayerCharacter.Warrior)
         {
             Booted.Start();
             Time.timeScale = 1;
-            S_AccountManager.CreateNewProfile("combat" + ++_profiles);
+            S_AccountManager.CreateNewProfile("combat" + ++_profiles).SelectedCharacter = character;
             S_Console.ClearIngameCommands();                                   // as the game does before loading a run
             S_WorldManager.DeleteRunSaveSilently();
             Booted.Scene(1);
@@ -136,6 +136,56 @@ namespace Game.Tests
             Assert.False(enemy.Stats.IsAttacking);                            // its 1 s cooldown
             Host.Program.Wait(0.8f);
             Assert.True(enemy.Stats.IsAttacking);                             // ready again, the brain swings again
+        }
+
+        [Fact]
+        public void KilledEnemyDropsXPAndCoinsAndLowersTheDarknessCounter()
+        {
+            var hero = Run();
+            var stats = (S_StatsController_Player)hero.Stats;
+            var world = S_WorldManager.WorldData;
+            int limit = world.GetCurrentKillLimit(), coins = world.CurrentCoins;
+            var forced = Spawn(at: hero.transform.position + new Vector3(0, 0, 20));
+            Host.Program.Run("killall");                                      // a forced kill counts but drops nothing
+            Assert.False(forced.Alive);
+            Assert.Equal(limit - 1, world.GetCurrentKillLimit());
+            forced.AnimationController.Drop();
+            Assert.Equal(0, stats.CurrentXP);
+
+            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 5));
+            enemy.TakeDamage(Hit(hero, DamageType.Physical, 1000));
+            Assert.False(enemy.Alive);
+            Assert.Equal(limit - 2, world.GetCurrentKillLimit());
+            enemy.AnimationController.Drop();                                 // the death clip's drop event
+            Assert.Equal(5, stats.CurrentXP);
+            Host.Program.Wait(5);
+            Assert.Equal(coins + 1, world.CurrentCoins);                      // the coin flew to the hero
+        }
+
+        [Fact]
+        public void DarknessLimitOpensTheArenaAndTheBossDeathClosesIt()
+        {
+            var hero = Run();
+            var world = S_WorldManager.WorldData;
+            var place = hero.transform.position;
+            Host.Program.Run("setcursekillsremaining 1");
+            Spawn(at: place + new Vector3(0, 0, 5)).TakeDamage(Hit(hero, DamageType.Physical, 1000));
+            Host.Program.Wait(1);
+            Assert.True(S_DarknessArenaController.PlayerInDarkness);
+            var arena = Object.FindObjectOfType<S_DarknessArenaController>();
+            Assert.True((hero.transform.position - arena.transform.position).magnitude < 1);
+            var enemies = Object.FindObjectsOfType<S_Character_EnemyBase>().Where(e => e.Alive).ToArray();
+            var boss = enemies.Single(e => e.IsBoss);
+            Assert.Contains(enemies, e => e.EnemyType == EnemyType.EldritchTentacle);
+            Assert.True(boss.InCombat);
+
+            boss.TakeDamage(Hit(hero, DamageType.True, 100000));
+            Host.Program.Wait(1);
+            Assert.True(S_DarknessArenaController.PlayerIsSafe);
+            Assert.Equal(world.GetKillLimit(), world.GetCurrentKillLimit());
+            Assert.Equal(1, world.CurrentDarknessEncounters);
+            Assert.True((hero.transform.position - place).magnitude < 1);
+            Assert.DoesNotContain(Object.FindObjectsOfType<S_Character_EnemyBase>(), e => e.Alive && e.EnemyType == EnemyType.EldritchTentacle);
         }
 
         /// <summary>A plain character in the run, its stats made by the code and ticked once as its Update does.</summary>
@@ -277,13 +327,13 @@ namespace Game.Tests
             var hero = Run();
             var owner = Spawn(at: hero.transform.position + new Vector3(0, 0, 40));
             var trap = (S_Trap)S_CombatManager.PlantTrap(hero.transform.position, Hit(owner, DamageType.True, 2, DamageFlag.Skill | DamageFlag.TrapDamage),
-                2, 0.5f, 10, 10, false, TrapType.FlameStrike, owner, SkillType.None);
+                2, 0.5f, 3, 3, false, TrapType.FlameStrike, owner, SkillType.None);
             float hp = hero.Stats.CurrentHP;
             Host.Program.Wait(1.1f);
             Assert.Equal(hp - 4, hero.Stats.CurrentHP, 2);                    // stepped in at once, two ticks of 2
-            Host.Program.Wait(8.8f);
+            Host.Program.Wait(1.8f);
             Assert.True(trap.gameObject.activeSelf);
-            trap.DisableTrap();                                                // 0.1 s of its 10 left
+            trap.DisableTrap();                                                // 0.1 s of its 3 left
             Host.Program.Wait(0.3f);
             Assert.False(trap.gameObject.activeSelf);
         }

@@ -182,6 +182,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DeathShowsItsScreenRecordsTheRunAndReturnsToTheCharacterScreen()
+        {
+            var hero = NewRun();
+            S_AccountManager.IncreaseWinStreak();
+            int recorded = S_GameFlow.RunDataManager.RunData.Cache.Count;
+            ((S_StatsController_Player)hero.Stats).AddExp(12);
+            Host.Program.Run("die");
+            Assert.False(File.Exists(WorldFile));
+            Assert.Equal(0, S_AccountManager.WinStreak);
+            var messages = UnityEngine.Object.FindObjectOfType<S_UI_OnscreenMessagesCanvas>();
+            Host.Program.Wait(1);
+            Assert.True(messages.DeathScreen.activeInHierarchy);
+            Assert.Equal("UI/YouDied", messages.GetComponentInChildren<I2.Loc.Localize>().Term);
+
+            Host.Program.Wait(2.5f);
+            var runs = S_GameFlow.RunDataManager.RunData.Cache;
+            Assert.Equal(recorded + 1, runs.Count);
+            var last = runs[runs.Count - 1];
+            Assert.False(last.Victory);
+            Assert.Equal(("2", "0", "Items/ItemName_Sword"), (last.CharacterLevel, last.EnemiesSlain, last.LastEquippedWeapon));
+            Assert.Empty(last.Skills);
+            var screen = UnityEngine.Object.FindObjectOfType<S_UI_RunCompletedScreen>();
+            Assert.Equal("Level 2", Shown(screen, "characterLevelText"));
+
+            // A later load of the menu in this session: no intro, straight to the character screen.
+            typeof(CyroRia.MainMenu.S_MM_Manager).GetField("_alreadyShownIntroScreen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+            UnityEngine.InputSystem.InputSystem.Press("IngamePopup/Confirm");
+            Host.Program.Frames(1);
+            UnityEngine.InputSystem.InputSystem.Release("IngamePopup/Confirm");
+            Host.Program.Wait(9);
+            Assert.Equal(0, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+            Assert.True(CyroRia.MainMenu.S_MM_Manager.ReturnToCharacterScreen);
+            Assert.True(UnityEngine.Object.FindObjectOfType<CyroRia.MainMenu.S_MM_CharacterSelection>().gameObject.activeInHierarchy);
+        }
+
+        [Fact]
         public void CrossingAndReachingTheEndUpdateTheAccountAndRecordAVictory()
         {
             var hero = NewRun();

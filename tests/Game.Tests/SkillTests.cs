@@ -30,6 +30,61 @@ namespace Game.Tests
         static S_Stat St(StatType t, float a) => new S_Stat(t) { Amount = a };
 
         [Fact]
+        public void LevelUpRaisesStatsHealsAndItsOfferAddsThePickedSkill()
+        {
+            var hero = CombatTests.Run();
+            var stats = Stats(hero);
+            Assert.Equal(10, stats.RequiredExp);
+            hero.Stats.SetCurrentHp(50);
+            Type("addxp 25");                                                  // 10 for level 2, 15 of the 20 for level 3
+            Assert.Equal(2, stats.Level);
+            Assert.Equal(15, stats.CurrentXP);
+            Assert.Equal(20, stats.RequiredExp);
+            Host.Program.Frames(2);
+            Assert.Equal(110, hero.Stats.MaxHitPoints);                        // +10 per level
+            Assert.Equal(50 / 100f * 110 + 22, hero.Stats.CurrentHP, 1);       // ratio kept, then 20 percent of max healed
+
+            Host.Program.Run("/press Player/ShowSkillRewards");
+            Host.Program.Frames(30);
+            Assert.True(LevelUpScreen.Visible);
+            var offer = Offered();
+            Assert.Equal(3, offer.Length);
+            var names = LevelUpScreen.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.name == "skillNameTMP").Select(t => t.text).ToArray();
+            Assert.Equal(offer.Select(s => "SkillName_" + s), names);
+            Host.Program.Run("/press IngameRewards/Selection1");
+            Host.Program.Run("/press IngameRewards/Confirm");
+            Host.Program.Frames(60);
+            Assert.False(LevelUpScreen.Visible);
+            Assert.Equal(offer[0], hero.Skills.ActiveSkills.Single().SkillType);
+            Assert.True(S_UI_IngameUI.SkillRewardQueueEmpty);
+        }
+
+        [Fact]
+        public void RerollAndBanishSpendTheirCounts()
+        {
+            var hero = CombatTests.Run();
+            var stats = Stats(hero);
+            Type("addrerolls", "addbanishes", "levelup");
+            Assert.Equal(1, stats.RerollsRemaining);
+            Host.Program.Run("/press Player/ShowSkillRewards");
+            Host.Program.Frames(30);
+            Host.Program.Run("/press IngameRewards/Reroll");
+            Assert.Equal(0, stats.RerollsRemaining);
+            Assert.Equal(3, Offered().Length);
+            Host.Program.Run("/press IngameRewards/Reroll");                   // none left: the offer stays
+            Assert.Equal(0, stats.RerollsRemaining);
+
+            var banished = Offered()[0];
+            Host.Program.Run("/press IngameRewards/Banish");
+            Host.Program.Run("/press IngameRewards/Selection1");
+            Host.Program.Run("/press IngameRewards/Confirm");
+            Host.Program.Frames(60);
+            Assert.Equal(0, stats.BanishesRemaining);
+            Assert.Contains(banished, S_SkillsGenerator.BanishedSkills);
+            Assert.DoesNotContain(banished, S_SkillsGenerator.GetLevelUpSkills(false).Select(s => s.SkillType));
+        }
+
+        [Fact]
         public void SkillLevelsFollowTheirTableThenGrowByTheScalingPastIt()
         {
             var hero = CombatTests.Run();
@@ -189,6 +244,36 @@ namespace Game.Tests
             Assert.True(enemy.HasBuffOfType(BuffType.Thawed));
             chill.GetBuffInstance(SkillType.None, hero, enemy).ApplyBuff();    // thawed: no new chill
             Assert.False(enemy.IsChilled);
+        }
+
+        [Fact]
+        public void VerdalChoiceAppearsAtItsLevelAndThePickAddsItsSpirit()
+        {
+            var hero = CombatTests.Run(PlayerCharacter.Wildheart);
+            Assert.Equal(SkillType.Verdal, hero.Skills.ActiveSkills[0].SkillType);
+            float armor = hero.Stats.GetStatAmount(StatType.Armor);
+            Type("levelup");                                                   // level 2: a skill offer and a spirit's choice
+            Host.Program.Run("/press Player/ShowSkillRewards");
+            Host.Program.Frames(30);
+            Assert.Equal(SkillType.Verdal, Offered()[0]);                      // spirits come as the verdal's bonuses
+            var spirit = ((S_Skill_VerdalBonus)LevelUpScreen.GetComponentsInChildren<S_UI_DetailedSkillDescription>()[0].Skill).Spirit;
+            Host.Program.Run("/press IngameRewards/Selection1");
+            Host.Program.Run("/press IngameRewards/Confirm");
+            Host.Program.Frames(60);
+            Assert.Equal(armor + 5 + (int)spirit, hero.Stats.GetStatAmount(StatType.Armor));
+        }
+
+        [Fact]
+        public void OnHitSkillChillsWhatItsOwnerHitsDirectly()
+        {
+            var hero = CombatTests.Run();
+            Type("addskill Frostbite");
+            var enemy = CombatTests.Spawn(at: hero.transform.position + new Vector3(0, 0, 30));
+            enemy.TakeDamage(new S_Damage(hero, new S_DamageRange(DamageType.Physical, 1), 0, hero.transform.position, false, DamageFlag.Dot));
+            Assert.False(enemy.IsChilled);                                     // over time: no trigger
+            enemy.TakeDamage(new S_Damage(hero, new S_DamageRange(DamageType.Physical, 1), 0, hero.transform.position, false, DamageFlag.Attack));
+            Assert.True(enemy.IsChilled);
+            Assert.Equal(SkillType.Frostbite, enemy.GetBuffOfType(BuffType.Chilled).OwnerSkill);
         }
     }
 }

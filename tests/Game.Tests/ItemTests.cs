@@ -1,0 +1,299 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyroRia;
+using CyroRia.Characters;
+using CyroRia.Inventory;
+using CyroRia.NPC;
+using CyroRia.UI;
+using CyroRia.World;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ItemTests
+    {
+        /// <summary>A fresh run in scene 1 on a new profile, after its start-up waits.</summary>
+        internal static S_Player_Character NewRun(string profile)
+        {
+            Booted.Start();
+            S_AccountManager.SelectProfile(S_AccountManager.CreateNewProfile(profile));
+            CyroRia.Console.S_Console.ClearIngameCommands(); // as the game does before loading a run
+            S_WorldManager.DeleteRunSaveSilently();
+            Time.timeScale = 1;
+            Booted.Scene(1, 5);
+            if (S_RunManager.IsPaused) S_RunManager.Resume();
+            CyroRia.PlayerInput.S_InputManager.SwitchContext(CyroRia.PlayerInput.InputContext.Ingame);
+            return S_Player_Character.instance;
+        }
+
+        internal static T Field<T>(object o, string name)
+        {
+            for (var t = o.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+                if (f != null) return (T)f.GetValue(o);
+            }
+            throw new System.MissingFieldException(name);
+        }
+
+        /// <summary>A console line, then the console closed so that game input reaches the game again.</summary>
+        internal static void Console(string line)
+        {
+            Host.Program.Run(line);
+            Host.Program.Run("/press Console/Toggle");
+        }
+
+        static SO_DropTable Table(int picks, Rarity minimum, params ScriptableObject[] items)
+        {
+            var t = ScriptableObject.CreateInstance<SO_DropTable>();
+            t.Picks = picks;
+            t.MinimumRarity = minimum;
+            t.Drops = items.Select(i => new S_DropTableDefinition { Frequency = 1, Item = i }).ToArray();
+            return t;
+        }
+
+        static int Affixes(S_InventoryItem item) => item.EnchantedStats.Length + item.EnchantedBaseStats.Length;
+
+        [Fact]
+        public void SpawnedItemIsShownAgainstTheWornOneAndKeptWithItsRefund()
+        {
+            var hero = NewRun("items-spawn");
+            var inv = hero.Inventory;
+            var worn = inv.EquippedItems[InventorySlots.MainHand];
+            Assert.Equal("Items/ItemName_Sword", worn.ItemTermName);
+            int coins = S_WorldManager.WorldData.GetCoinAmount();
+
+            Random.InitState(5);
+            Console("spawnitem Sword Rare");
+            Host.Program.Run("/press Player/ShowItemRewards");
+            var popup = Object.FindObjectOfType<S_UI_ItemRewardsController>();
+            Assert.True(popup.Visible);
+            Assert.Same(worn, Field<S_InventoryItem>(popup, "_doubleItemOldShown"));
+            var shown = Field<S_InventoryItem>(popup, "_doubleItemNewShown");
+            Assert.Equal(Rarity.Rare, shown.Rarity);
+            Assert.InRange(Affixes(shown), 2, 6);
+            var stat = shown.EnchantedStats[0];
+            float before = hero.Stats.GetStatAmount(stat.Type);
+
+            Host.Program.Run("/press IngameRewards/Selection1");
+            Host.Program.Wait(1);
+            Assert.Same(shown, inv.EquippedItems[InventorySlots.MainHand]);
+            Assert.Equal(before + stat.Amount, hero.Stats.GetStatAmount(stat.Type), 3);
+            Assert.Equal(coins + worn.CoinWorth, S_WorldManager.WorldData.GetCoinAmount());
+            Assert.False(popup.Visible);
+        }
+
+        [Fact]
+        public void MerchantOpensItsShopAfterTheFirstTalkAndSellsAnItem()
+        {
+            var hero = NewRun("items-shop");
+            var merchant = Object.FindObjectOfType<S_MerchantNPC>();
+            S_WorldManager.WorldData.AddCoin(500);
+            hero.transform.position = merchant.transform.position;
+            Host.Program.Wait(0.2f);
+            Random.InitState(11);
+            Host.Program.Run("/press Player/Interract");
+            Assert.True(S_UI_DialogueController.DialogueRunning);
+            Host.Program.Run("/press IngameDialogs/Continue");
+            Host.Program.Run("/press IngameDialogs/Continue");
+            Host.Program.Wait(1);
+            var shop = Object.FindObjectOfType<S_UI_Shop>();
+            Assert.True(shop.Visible);
+
+            var data = S_WorldManager.WorldData.GetShopData(merchant.name);
+            var offer = data.GetShopItems()[0];
+            int coins = S_WorldManager.WorldData.GetCoinAmount();
+            Host.Program.Run("/click ShopItemPrefab(Clone)");
+            Assert.Equal(coins - offer.Price, S_WorldManager.WorldData.GetCoinAmount());
+            Assert.Same(offer.Item, hero.Inventory.EquippedItems[offer.Item.GetSlot()]);
+            Assert.True(data.ItemIsBought(0));
+
+            // The elixir applies its attribute.
+            int strength = hero.StatsController.TotalBaseStatValue(BaseStatType.Strength);
+            coins = S_WorldManager.WorldData.GetCoinAmount();
+            Host.Program.Run("/click ConsumablePrefab(Clone)");
+            Assert.Equal(coins - 15, S_WorldManager.WorldData.GetCoinAmount());
+            Assert.Equal(strength + 2, hero.StatsController.TotalBaseStatValue(BaseStatType.Strength));
+            Host.Program.Run("/press Shop/Close");
+            Host.Program.Wait(1);
+            Assert.False(shop.Visible);
+            Assert.False(S_RunManager.IsPaused);
+        }
+
+        [Fact]
+        public void RarityRollsReachEveryRarityTheItemAllowsWithTheirAffixCounts()
+        {
+            NewRun("items-rarity");
+            var sword = Resources.Load<SO_ItemBaseDefinition>("Items/Sword");
+            Random.InitState(3);
+            // The sword's unique variant is locked until its prophecy card is claimed.
+            Assert.DoesNotContain(Enumerable.Range(0, 300).Select(_ => S_ItemGenerator._instance.GenerateRandomizedItem(sword)), i => i.Rarity == Rarity.Unique);
+            Console("propheciescomplete QuickAsTheWind");
+            var items = Enumerable.Range(0, 400).Select(_ => S_ItemGenerator._instance.GenerateRandomizedItem(sword)).ToList();
+
+            Assert.All(items.Where(i => i.Rarity == Rarity.Normal), i => Assert.Equal(0, Affixes(i)));
+            Assert.All(items.Where(i => i.Rarity == Rarity.Magic), i => Assert.InRange(Affixes(i), 1, 2));
+            Assert.All(items.Where(i => i.Rarity == Rarity.Rare), i => Assert.InRange(Affixes(i), 2, 6));
+            Assert.Contains(items, i => i.Rarity == Rarity.Magic);
+            Assert.Contains(items, i => i.Rarity == Rarity.Rare);
+            // The sword has no set variant, and its one unique variant drops once per run, with its bonus affix.
+            Assert.DoesNotContain(items, i => i.Rarity == Rarity.Set);
+            var unique = Assert.Single(items, i => i.Rarity == Rarity.Unique);
+            Assert.Equal("Items/ItemName_Cinderblade", unique.ItemTermName);
+            Assert.Equal(2, Affixes(unique));
+            Assert.Null(S_ItemGenerator.GenerateRandomUnique());
+        }
+
+        [Fact]
+        public void DropTablesPickTheirEntriesAndHandOnTheStricterMinimum()
+        {
+            NewRun("items-drops");
+            var gen = S_ItemGenerator._instance;
+            var helmet = Resources.Load<SO_ItemBaseDefinition>("Items/Helmet");
+            Random.InitState(4);
+
+            Assert.Equal(3, gen.GenerateDropFromTable(Table(3, Rarity.None, helmet)).Count(i => i.ItemTermName == "Items/ItemName_Helmet"));
+            Assert.Empty(gen.GenerateDropFromTable(Table(3, Rarity.None, new ScriptableObject[] { null })));
+            var nested = gen.GenerateDropFromTable(Table(5, Rarity.None, Table(1, Rarity.Rare, helmet)));
+            Assert.Equal(5, nested.Count);
+            Assert.All(nested, i => Assert.True(i.Rarity >= Rarity.Rare));
+        }
+
+        [Fact]
+        public void EquippingRefundsTheReplacedItemAndRingsFillRing1ThenRing2()
+        {
+            var hero = NewRun("items-equip");
+            var inv = hero.Inventory;
+            var world = S_WorldManager.WorldData;
+            float hp = hero.Stats.GetStatAmount(StatType.HitPoints);
+            var chest = S_ItemGenerator.GenerateItem(Resources.Load<SO_ItemBaseDefinition>("Items/Chestplate"));
+            inv.EquipItem(chest);
+            Assert.Equal(hp + 10, hero.Stats.GetStatAmount(StatType.HitPoints), 3);
+            int coins = world.GetCoinAmount();
+            inv.EquipItem(S_ItemGenerator.GenerateItem(Resources.Load<SO_ItemBaseDefinition>("Items/Helmet")));
+            Assert.Equal(coins + 2, world.GetCoinAmount());
+
+            var rings = new List<S_InventoryItem>();
+            for (int i = 0; i < 3; i++)
+            {
+                Console("spawnitem Ring Normal");
+                Host.Program.Run("/press Player/ShowItemRewards");
+                rings.Add(Field<List<IReward>>(Object.FindObjectOfType<S_UI_IngameUI>(), "_itemsRewardsQueue")[0] as S_InventoryItem);
+                if (i < 2) Host.Program.Run("/press IngameRewards/Selection1");
+                Host.Program.Wait(1);
+            }
+            Assert.Same(rings[0], inv.EquippedItems[InventorySlots.Ring1]);
+            Assert.Same(rings[1], inv.EquippedItems[InventorySlots.Ring2]);
+            // With both rings worn the popup offers the three: keeping the new one and the first old one swaps out the second.
+            Assert.Equal(3, Field<int>(Object.FindObjectOfType<S_UI_ItemRewardsController>(), "itemsLength"));
+            Host.Program.Run("/press IngameRewards/Selection1");
+            Host.Program.Run("/press IngameRewards/Selection2");
+            Host.Program.Wait(1);
+            Assert.Same(rings[0], inv.EquippedItems[InventorySlots.Ring1]);
+            Assert.Same(rings[2], inv.EquippedItems[InventorySlots.Ring2]);
+        }
+
+        [Fact]
+        public void SwapChangesTheActiveWeaponSetAndItsStats()
+        {
+            var hero = NewRun("items-swap");
+            var inv = hero.Inventory;
+            var sword = inv.EquippedItems[InventorySlots.MainHand];
+            var axe = S_ItemGenerator.GenerateItem(Resources.Load<SO_ItemBaseDefinition>("Items/Greataxe"));
+            inv.EquipItem(axe);
+            Assert.Equal(WeaponSet.OneHanded, inv.CurrentWeaponSet);
+            Assert.Same(sword, inv.CurrentlyEquipedWeapon);
+
+            Host.Program.Run("/press Player/Swap");
+            Assert.Equal(WeaponSet.TwoHanded, inv.CurrentWeaponSet);
+            Assert.Same(axe, inv.CurrentlyEquipedWeapon);
+            Host.Program.Wait(1);
+            Host.Program.Run("/press Player/Swap");
+            Assert.Equal(WeaponSet.OneHanded, inv.CurrentWeaponSet);
+        }
+
+        [Fact]
+        public void AutoRecycleTurnsDropsForCorruptedSlotsIntoCoinsAndKeepsNewRings()
+        {
+            var hero = NewRun("items-recycle");
+            var inv = hero.Inventory;
+            var helmet = Resources.Load<SO_ItemBaseDefinition>("Items/Helmet");
+            var ring = Resources.Load<SO_ItemBaseDefinition>("Items/Ring");
+            Random.InitState(8);
+
+            inv.EquippedItems[InventorySlots.Helmet].CorruptItem();
+            var kept = S_ItemGenerator.GenerateDropAndAutoRecycle(Table(3, Rarity.None, helmet), out int coins);
+            Assert.Empty(kept);
+            Assert.InRange(coins, 3 * 2, 3 * 8);
+
+            inv.EquipItem(S_ItemGenerator.GenerateItem(ring));
+            kept = S_ItemGenerator.GenerateDropAndAutoRecycle(Table(4, Rarity.None, ring), out coins);
+            Assert.Equal(4, kept.Count);
+            Assert.Equal(0, coins);
+        }
+
+        [Fact]
+        public void ShopPricesFollowTheConfigAndRefreshRerollsTheOffer()
+        {
+            var hero = NewRun("items-prices");
+            var merchant = Object.FindObjectOfType<S_MerchantNPC>();
+            S_AccountManager.AddConsequence("MerchantMet");
+            S_WorldManager.WorldData.AddCoin(500);
+            hero.transform.position = merchant.transform.position;
+            Host.Program.Wait(0.2f);
+            Host.Program.Run("/press Player/Interract");
+            var data = S_WorldManager.WorldData.GetShopData(merchant.name);
+            var config = Field<CyroRia.Shop.SO_ShopConfig>(CyroRia.Shop.S_ShopManager._instance, "config");
+            var newItems = data.GetShopItems();
+            Assert.Equal(config.ItemsCount - config.UpgradableItemsCount, newItems.Count);
+            Assert.All(newItems, o => Assert.Equal(10 + o.Item.CoinWorth + 5 * (int)o.Item.Rarity, o.Price));
+            Assert.All(data.GetUpgradeableItems(), o => Assert.Equal(20, o.Price));
+
+            int coins = S_WorldManager.WorldData.GetCoinAmount();
+            Host.Program.Run("/click refreshShopButton");
+            var refreshed = S_WorldManager.WorldData.GetShopData(merchant.name);
+            Assert.Equal(coins - 25, S_WorldManager.WorldData.GetCoinAmount());
+            Assert.Equal(1, refreshed.GetNumberOfRefreshesBought());
+            Assert.DoesNotContain(refreshed.GetShopItems(), o => newItems.Any(n => n.Item == o.Item));
+            Host.Program.Run("/click refreshShopButton");
+            Assert.Equal(coins - 25 - 50, S_WorldManager.WorldData.GetCoinAmount());
+
+            Host.Program.Run("/press Shop/Close");
+            // The offer is kept in the world save: the run loaded again finds the same one.
+            var prices = S_WorldManager.WorldData.GetShopData(merchant.name).GetShopItems().Select(o => o.Price).ToList();
+            S_WorldManager.SaveWorld();
+            Booted.Scene(1, 5);
+            Assert.Equal(prices, S_WorldManager.WorldData.GetShopData(merchant.name).GetShopItems().Select(o => o.Price));
+        }
+
+        [Fact]
+        public void CorruptionOffersTwoVariantsOfTheBestWornItemAndCleanseLiftsItsDetriment()
+        {
+            var hero = NewRun("items-corrupt");
+            var inv = hero.Inventory;
+            inv.EquipItem(S_ItemGenerator.GenerateItem(Resources.Load<SO_ItemBaseDefinition>("Items/Chestplate")));
+            Random.InitState(9);
+            S_ItemGenerator.CorruptItems(); // as the darkness arena calls it
+            var popup = Object.FindObjectOfType<S_UI_ItemRewardsController>();
+            Assert.True(popup.Visible);
+            var offered = S_WorldManager.WorldData.OfferedCorruptedItems;
+            // The chestplate outranks the other Normal items by its level.
+            Assert.Equal("Items/ItemName_Chestplate", offered[0].ItemTermName);
+            Assert.All(offered.Skip(1), v => { Assert.True(v.IsCorrupted); Assert.Single(v.CorruptedStats); Assert.Single(v.CorruptedPositiveStats); });
+            Assert.NotEqual(offered[1].CorruptedStats[0].Type, offered[2].CorruptedStats[0].Type);
+
+            Host.Program.Run("/press IngameRewards/Selection2");
+            Host.Program.Wait(1);
+            var worn = inv.EquippedItems[InventorySlots.Armor];
+            Assert.Same(offered[2], worn);
+            Assert.Null(S_WorldManager.WorldData.OfferedCorruptedItems);
+
+            S_ItemGenerator.CleanseRandomCorruptedItem(); // as a kill calls it
+            worn = inv.EquippedItems[InventorySlots.Armor];
+            Assert.False(worn.IsCorrupted);
+            Assert.Empty(worn.CorruptedStats);
+            Assert.Single(worn.CorruptedPositiveStats);
+        }
+    }
+}
