@@ -224,7 +224,11 @@ namespace Host
 
             var claimScreen = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "PropheciesCanvasPrefab").GetValue(IngameUIPrefab))?.GetComponent<S_UI_PropheciesController>();
             if (claimScreen != null && FieldOf(claimScreen.GetType(), "_selectedProphecyCardDisplay").GetValue(claimScreen) is S_UI_ProphecyCard shownCard && shownCard.GetComponent<Animator>() == null)
-                shownCard.gameObject.AddComponent<Animator>();
+            {
+                var anim = shownCard.gameObject.AddComponent<Animator>();
+                anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new[] { ("Claimed", 1f, "ClaimAnimationFinished") } }; // the card's Claimed clip and its end event
+                Set(shownCard, "_anim", anim);
+            }
             if (claimScreen != null && FieldOf(claimScreen.GetType(), "_cardsRowPrefab").GetValue(claimScreen) is GameObject cardsRow && !(cardsRow.transform is RectTransform))
                 cardsRow.AddComponent<RectTransform>();
             if (claimScreen != null) Leaves((Component)FieldOf(claimScreen.GetType(), "_selectedProphecyCardDisplay").GetValue(claimScreen), 3,

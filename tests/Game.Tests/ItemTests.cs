@@ -122,6 +122,45 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ShopSellsASkillAndASkillActionForTheirPrices()
+        {
+            var hero = NewRun("items-skills");
+            var merchant = Object.FindObjectOfType<S_MerchantNPC>();
+            S_AccountManager.AddConsequence("MerchantMet");
+            S_WorldManager.WorldData.AddCoin(500);
+            hero.transform.position = merchant.transform.position;
+            Host.Program.Wait(0.2f);
+            Random.InitState(12);
+            Host.Program.Run("/press Player/Interract");
+            var data = S_WorldManager.WorldData.GetShopData(merchant.name);
+            var skill = data.GetShopSkills().First();
+            int coins = S_WorldManager.WorldData.GetCoinAmount();
+            Host.Program.Run("/click SkillPrefab(Clone)");
+            Assert.Equal(coins - skill.Value, S_WorldManager.WorldData.GetCoinAmount());
+            Assert.True(hero.Skills.HasSkillOfType(skill.Key));
+
+            // The first action offered is the reroll: it is counted for the level-up screen.
+            coins = S_WorldManager.WorldData.GetCoinAmount();
+            Host.Program.Run("/click SkillActionPrefab(Clone)");
+            Assert.Equal(coins - 10, S_WorldManager.WorldData.GetCoinAmount());
+            Assert.Equal(1, S_WorldManager.WorldData.PlayerSaveData.RerollsBought);
+            Host.Program.Run("/press Shop/Close");
+        }
+
+        [Fact]
+        public void DropLootMakesTheLivingEnemyDropItsXPAndCoinsToTheHero()
+        {
+            var hero = NewRun("items-loot");
+            int coins = S_WorldManager.WorldData.GetCoinAmount();
+            var enemy = CombatTests.Spawn(at: hero.transform.position + new Vector3(0, 0, 5));
+            Console("droploot");
+            Host.Program.Wait(5);
+            Assert.True(enemy.Alive);
+            Assert.Equal(5, ((CyroRia.Stats.S_StatsController_Player)hero.Stats).CurrentXP);
+            Assert.Equal(coins + 1, S_WorldManager.WorldData.GetCoinAmount()); // the coin flew to the hero
+        }
+
+        [Fact]
         public void RarityRollsReachEveryRarityTheItemAllowsWithTheirAffixCounts()
         {
             NewRun("items-rarity");
@@ -273,8 +312,13 @@ namespace Game.Tests
             var hero = NewRun("items-corrupt");
             var inv = hero.Inventory;
             inv.EquipItem(S_ItemGenerator.GenerateItem(Resources.Load<SO_ItemBaseDefinition>("Items/Chestplate")));
+            // The darkness arena, opened by the last kill of the curse and closed by its boss's death, corrupts the items.
+            Host.Program.Run("setcursekillsremaining 1");
+            CombatTests.Spawn(at: hero.transform.position + new Vector3(0, 0, 5)).ForceKill();
+            Host.Program.Wait(1);
             Random.InitState(9);
-            S_ItemGenerator.CorruptItems(); // as the darkness arena calls it
+            Object.FindObjectsOfType<CyroRia.Characters.S_Character_EnemyBase>().Single(e => e.IsBoss).ForceKill();
+            Host.Program.Wait(3);
             var popup = Object.FindObjectOfType<S_UI_ItemRewardsController>();
             Assert.True(popup.Visible);
             var offered = S_WorldManager.WorldData.OfferedCorruptedItems;

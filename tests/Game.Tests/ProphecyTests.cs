@@ -15,13 +15,10 @@ namespace Game.Tests
     {
         static void Kill() => S_WorldManager.OnEnemyDeath.Invoke(new EnemyDeathData { Tags = new EnemyTags[0], StatusEffects = new StatusEffect[0] });
 
-        /// <summary>Confirms the selected card on the claim screen; the card's "Claimed" clip ends with the
-        /// ClaimAnimationFinished event, which the stand-in Animator (no clips) leaves to the caller.</summary>
-        static void Claim(S_UI_PropheciesController screen)
+        static void Claim()
         {
             Host.Program.Run("/press PauseMenu/Confirm");
-            ItemTests.Field<S_UI_ProphecyCard>(screen, "_selectedProphecyCardDisplay").ClaimAnimationFinished();
-            Host.Program.Wait(10);
+            Host.Program.Wait(12); // the claimed clip, then the drawn cards flip one by one
         }
 
         [Fact]
@@ -30,7 +27,8 @@ namespace Game.Tests
             var hero = ItemTests.NewRun("proph-claim");
             ItemTests.Console("propheciesstart Exterminator");
             Assert.True(S_AccountManager.ProphecyActive(ProphecyCardType.Exterminator));
-            for (int i = 0; i < 3; i++) Kill();
+            for (int i = 0; i < 3; i++) CombatTests.Spawn(at: hero.transform.position + new Vector3(0, 0, 20));
+            ItemTests.Console("killall");
             Assert.True(S_AccountManager.GetProphecyFulfilled(ProphecyCardType.Exterminator));
 
             var prophet = Object.FindObjectOfType<S_ProphetNPC>();
@@ -44,14 +42,14 @@ namespace Game.Tests
             Assert.True(screen.Visible);
             // Meeting the prophet fulfils the first card; claiming it draws the cards it unlocks.
             Assert.Equal(new[] { ProphecyCardType.BeginningOfTheEnd, ProphecyCardType.Exterminator }, S_PropheciesManager.GetAllClaimableCards().Select(c => c.CardID));
-            Claim(screen);
+            Claim();
             Assert.True(S_AccountManager.IsProphecyCardCompleted(ProphecyCardType.BeginningOfTheEnd));
             Assert.Equal(1, S_PropheciesManager.UnlockedSkillSlots);
             Assert.True(S_AccountManager.ProphecyActive(ProphecyCardType.HundredManSlayer));
 
             ItemTests.Field<System.Collections.Generic.List<S_UI_ProphecyCardThumbnail>>(screen, "_completedCardsList")
                 .First(t => t.Type == ProphecyCardType.Exterminator).Select(); // a click on the card
-            Claim(screen);
+            Claim();
             Assert.True(S_AccountManager.IsProphecyCardCompleted(ProphecyCardType.Exterminator));
             Assert.Equal(20, S_PropheciesManager.TotalStartingCoins);
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator and its controller: parameters and played states are kept and read back; there are no clips, so nothing animates and no animation events fire.
+// Stand-in for UnityEngine's Animator and its controller: parameters and played states are kept and read back; nothing animates, and a clip's animation event fires only where the scene lists it on the controller.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,6 +12,8 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         public AnimatorControllerParameter[] parameters = new AnimatorControllerParameter[0];
+        // The clip that a trigger starts and its event: the function sent to the object when the clip ends.
+        public (string trigger, float length, string function)[] clipEvents = new (string, float, string)[0];
     }
 
     public struct AnimatorStateInfo
@@ -52,7 +54,24 @@ namespace UnityEngine
         public int GetInteger(string name) => m_Ints.TryGetValue(name, out int v) ? v : 0;
 
         // With no state machine to consume it, a trigger stays set until reset.
-        public void SetTrigger(string name) => m_Bools[name] = true;
+        public void SetTrigger(string name)
+        {
+            m_Bools[name] = true;
+            foreach (var clip in runtimeAnimatorController != null ? runtimeAnimatorController.clipEvents : new (string trigger, float length, string function)[0])
+                if (clip.trigger == name) SendAt(Time.unscaledTime + clip.length, clip.function);
+        }
+
+        void SendAt(float time, string function)
+        {
+            System.Action tick = null;
+            tick = () =>
+            {
+                if (this != null && Time.unscaledTime < time) return;
+                StandInEngine.BeforeUpdate -= tick;
+                if (this != null) gameObject.SendMessage(function);
+            };
+            StandInEngine.BeforeUpdate += tick;
+        }
         public void ResetTrigger(string name) => m_Bools[name] = false;
 
         public void Play(string stateName) => m_States[0] = stateName;
