@@ -1,5 +1,6 @@
 // Scene 1's world content near the start, as the scene file holds it: triggers, interactables, NPCs, dialogues, region audio.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using CyroRia;
 using CyroRia.Audio;
@@ -32,12 +33,15 @@ namespace Host
             var pauseMenu = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "NavigationTabPrefab").GetValue(IngameUIPrefab)).GetComponent<S_UI_NavigationBar>();
             foreach (var popup in new[] { "_backToMenuPrompt", "_gamepadDisconnectedPopup" })
                 ((Component)FieldOf(typeof(S_UI_NavigationBar), popup).GetValue(pauseMenu)).gameObject.SetActive(false);
-            // The prophecy that the toll dialogue starts is one of the run's cards.
-            var toll = ScriptableObject.CreateInstance<CyroRia.ProphecyCards.SO_ProphecyCard>();
-            toll.CardID = ProphecyCardType.ArrowForHire;
+            // The prophecy that the toll dialogue starts and the one that opens the ruin popup are among the run's cards.
             var cards = FieldOf(typeof(CyroRia.ProphecyCards.S_PropheciesManager), "_prophecyCards");
-            cards.SetValue(PropheciesManagerPrefab, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(
-                (CyroRia.ProphecyCards.SO_ProphecyCard[])cards.GetValue(PropheciesManagerPrefab), toll)));
+            foreach (var id in new[] { ProphecyCardType.ArrowForHire, ProphecyCardType.ThreadsOfFate })
+            {
+                var card = ScriptableObject.CreateInstance<CyroRia.ProphecyCards.SO_ProphecyCard>();
+                card.CardID = id;
+                cards.SetValue(PropheciesManagerPrefab, ((CyroRia.ProphecyCards.SO_ProphecyCard[])cards.GetValue(PropheciesManagerPrefab)).Append(card).ToArray());
+            }
+            RuinPopup();
             var floating = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "FloatingDisplaysControllerPrefab").GetValue(IngameUIPrefab)).GetComponent<S_UI_FloatingDisplaysController>();
             var prompt = SelfFaded<S_UI_InteractionActionDisplay>("InteractionAction", "holder");
             Wire(prompt.GetComponent<S_UI_InteractionActionDisplay>());
@@ -139,7 +143,34 @@ namespace Host
             Interactable<S_AbsalomNPC>("Absalom", world, 100, a =>
                 Set(a, "_states", new[] { new S_AbsalomNPC.AbsalomState { Name = "Intro", DialogueOnEnter = Dialogue("Dialogue_Absalom", Node("0", "Dialogue/Absalom/0")) } }));
 
-            PresetRegion(root, 200);
+            // An arena past Absalom: its gate trigger starts two waves of husks, one then two.
+            var arena = Add<S_ArenaController>("Arena", world);
+            arena.transform.position = new Vector3(130, 0, 0);
+            var husk = ((GameObject[])FieldOf(typeof(S_WorldManager), "EnemyPrefabs").GetValue(WorldManagerPrefab))[0];
+            var invasion = ScriptableObject.CreateInstance<SO_InvasionDefinition>();
+            invasion.Waves = new[] { 1, 2 }.Select(n => { var w = ScriptableObject.CreateInstance<SO_EnemyWave>(); w.CountEnemiesToSpawn = n; w.EnemyPool = new[] { husk }; return w; }).ToArray();
+            Set(arena, "invasion", invasion);
+            Set(arena, "spawnPoints", new[] { -4, 4 }.Select(z => { var t = new GameObject("ArenaSpawn").transform; t.SetParent(arena.transform, false); t.localPosition = new Vector3(0, 0, z); return t; }).ToArray());
+            // Scene wiring: entering the arena starts its event.
+            Trigger<S_TriggerEvent>("Arena_Gate", world, 120, new Vector3(1, 4, 8), t => t.OnPlayerEnter.AddListener(arena.StartEvent));
+
+            PresetRegion(root, 200, husk);
+        }
+
+        /// <summary>The ruin popup: its level texts, the level slider with its arrows, hidden until opened.</summary>
+        static void RuinPopup()
+        {
+            var ruin = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "RuinPrefab").GetValue(IngameUIPrefab)).GetComponent<S_UI_Ruin>();
+            var holder = (S_UI_FadeInOut)FieldOf(typeof(S_UI_Ruin), "_holder").GetValue(ruin);
+            Set(ruin, "ruinLevelsText", Enumerable.Range(0, 6).Select(i => Child<TMPro.TextMeshProUGUI>("Ruin" + i, holder)).ToArray());
+            Set(ruin, "ruinPlayerBonusLevelsText", Enumerable.Range(0, 6).Select(i => Child<TMPro.TextMeshProUGUI>("RuinBonus" + i, holder)).ToArray());
+            Object.DestroyImmediate(((Component)FieldOf(typeof(S_UI_Ruin), "ruinLevelSlider").GetValue(ruin)).gameObject);
+            var slider = Slider(holder.transform, "RuinLevelSlider", 0);
+            // Scene wiring: the slider's arrow buttons step it by one.
+            foreach (var (arrow, step) in new (string, UnityEngine.Events.UnityAction)[] { ("_arrowLeft", slider.LeftClicked), ("_arrowRight", slider.RightClicked) })
+                ((Component)FieldOf(typeof(S_MM_Slider), arrow).GetValue(slider)).gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(step);
+            Set(ruin, "ruinLevelSlider", slider);
+            holder.gameObject.SetActive(false);
         }
 
         /// <summary>The on-screen messages' notification prefabs and the unlocked character's portraits.</summary>
@@ -232,7 +263,7 @@ namespace Host
         }
 
         /// <summary>The enemy preset region: a scene root (the world manager looks among roots), one group of two presets.</summary>
-        static void PresetRegion(Transform root, float x)
+        static void PresetRegion(Transform root, float x, GameObject enemy)
         {
             var region = Root("EnemyPresetRegion");
             var group = new GameObject("PresetGroup_Start").AddComponent<S_EnemyPresetGroup>();
@@ -244,6 +275,10 @@ namespace Host
                 presets[i].transform.SetParent(group.transform, false);
                 presets[i].transform.position = new Vector3(x, 0, 0);
                 presets[i].Name = presets[i].name;
+                presets[i].gameObject.SetActive(false);
+                // Each preset holds one placed enemy, its ID the key its death is saved under.
+                var placed = Object.Instantiate(enemy, presets[i].transform).GetComponent<CyroRia.Characters.S_Character_EnemyBase>();
+                placed.CharacterID = presets[i].name + "_Husk";
             }
             Set(group, "_enemyPresets", presets);
             Set(group, "_activationRadius", 20f);

@@ -144,6 +144,10 @@ namespace Game.Tests
             MoveTo(190);
             Host.Program.Wait(2.1f);
             Assert.True(preset.gameObject.activeSelf);
+            var husk = preset.GetPresetEnemies().Single();
+            Assert.True(husk.gameObject.activeInHierarchy && husk.Alive);
+            ItemTests.Console("killall");
+            Assert.True(S_WorldManager.IsEnemyDead(chosen + "_Husk"));
             MoveTo(0);
             Host.Program.Wait(2.1f);
             Assert.False(preset.gameObject.activeSelf);
@@ -155,7 +159,56 @@ namespace Game.Tests
             MoveTo(190);
             Host.Program.Wait(2.1f);
             Assert.Equal(new[] { chosen }, Object.FindObjectsOfType<S_EnemyPreset>().Select(p => p.Name));
+            Assert.Empty(Object.FindObjectOfType<S_EnemyPreset>().GetPresetEnemies());
         }
+
+        [Fact]
+        public void AbsalomOpensTheRuinPopupWhoseLevelStaysWithinTheUnlockedMaximum()
+        {
+            NewRun("WorldRuin");
+            ItemTests.Console("propheciescomplete ThreadsOfFate");
+            for (int i = 1; i < 3; i++) { S_AccountManager.SetRuinLevel(i); S_AccountManager.IncrementMaxRuinLevel(); }
+            S_AccountManager.SetRuinLevel(0);
+            Booted.Scene(1, 1.5f);
+            MoveTo(100);
+            Host.Program.Wait(1f);
+            Assert.Contains("Dialogue/Absalom/0", Texts());
+            Press("IngameDialogs/Continue");
+            Host.Program.Wait(0.5f);
+            Press("Player/Interract");
+            var ruin = Object.FindObjectOfType<S_UI_Ruin>();
+            Assert.True(ruin.Visible && S_RunManager.IsPaused);
+            for (int i = 0; i < 5; i++) Host.Program.Run("/click arrowRight");
+            Assert.Equal(3, S_AccountManager.GetSelectedRuinLevel());
+            Host.Program.Run("/click arrowLeft");
+            Assert.Equal(2, S_AccountManager.GetSelectedRuinLevel());
+            Press("Ruin/Close");
+            Host.Program.Wait(0.5f);
+            Assert.False(ruin.Visible || S_RunManager.IsPaused);
+        }
+
+        [Fact]
+        public void TheArenaStartsItsNextWaveWhenOneIsKilledAndStaysCompleted()
+        {
+            NewRun("WorldArena");
+            MoveTo(120);
+            Assert.Single(ArenaEnemies());
+            ItemTests.Console("killall");
+            Assert.Equal(2, ArenaEnemies().Length);
+            Assert.False(S_WorldManager.IsCompleted("Arena"));
+            ItemTests.Console("killall");
+            Assert.Empty(ArenaEnemies());
+            Assert.True(S_WorldManager.IsCompleted("Arena"));
+
+            Host.Program.Wait(2f);
+            Booted.Scene(1, 1.5f);
+            MoveTo(120);
+            Host.Program.Wait(1f);
+            Assert.Empty(ArenaEnemies());
+        }
+
+        static CyroRia.Characters.S_Character_EnemyBase[] ArenaEnemies() => Object.FindObjectsOfType<CyroRia.Characters.S_Character_EnemyBase>()
+            .Where(e => e.Alive && Vector3.Distance(e.transform.position, new Vector3(130, 0, 0)) < 10).ToArray();
 
         [Fact]
         public void CompletedThingsAreKeptByNameAcrossAContinuedRun()
