@@ -17,7 +17,7 @@ namespace Host
 {
     public static partial class Scenes
     {
-        static GameObject _profilePrefab, _propheciesPrefab, _itemsPrefab, _skillsPrefab, _cardsRowPrefab, _entryPrefab;
+        static GameObject _profilePrefab, _propheciesPrefab, _itemsPrefab, _skillsPrefab, _cardsRowPrefab, _entryPrefab, _previewPrefab;
 
         static partial void MenuScreens(Transform root)
         {
@@ -88,8 +88,7 @@ namespace Host
             display.gameObject.AddComponent<Animator>();
             Set(display, "_skillDescriptionsHoveredDescription", Pool<CyroRia.UI.S_UI_DetailedSkillDescription>("SkillDescription", display.transform, 1));
             Set(prophecies, "_propheciesController", cards);
-            New<Camera>("CompendiumCamera", compendium.transform.parent);
-            Set(compendium, "_compendiumController", CompendiumPages(compendium.transform));
+            Set(compendium, "_compendiumController", Compendium(New<Transform>("Compendium", compendium.transform).gameObject));
             var startGame = New<Button>("StartGame", chars.transform);
             var back = New<Button>("Return", chars.transform);
             Set(chars, "_startGame", startGame);
@@ -195,21 +194,59 @@ namespace Host
             return row;
         }
 
-        /// <summary>The compendium with one page, the world's, listing one entry.</summary>
-        static CyroRia.UI.S_UI_CompendiumScreen CompendiumPages(Transform parent)
+        /// <summary>The compendium as both scenes hold it: a world page and a characters page (friendly and enemy tabs),
+        /// under its hidden holder, with the camera and preview root it finds by name.</summary>
+        static CyroRia.UI.S_UI_CompendiumScreen Compendium(GameObject go)
         {
-            var screen = New<CyroRia.UI.S_UI_CompendiumScreen>("Compendium", parent);
-            var page = New<S_UI_CompendiumCategory_World>("WorldPage", screen.transform);
-            Set(page, "_categoryType", CyroRia.Compendium.ECompendiumCategory.World);
-            var entry = ScriptableObject.CreateInstance<CyroRia.Compendium.SO_CompendiumConfig>();
-            entry.Name = "Aelyndor";
-            entry.Description = new[] { new DescriptionTier { Description = "Compendium/Aelyndor" } };
-            page.Configs = new[] { entry };
-            Set(page, "_elementPrefab", _entryPrefab ??= Prefab<CyroRia.UI.S_UI_CompendiumElement>("CompendiumEntry"));
-            Set(screen, "_panels", new[] { page.gameObject });
-            Wire(page);
+            new GameObject("CompendiumCamera", typeof(Camera)).transform.SetParent(go.transform, false);
+            New<Transform>("CompendiumSetupRoot", go.transform);
+            var holder = Fade("Holder", go.transform);
+            holder.gameObject.SetActive(false);
+            var element = _entryPrefab ??= Prefab<CyroRia.UI.S_UI_CompendiumElement>("CompendiumEntry");
+            var world = New<S_UI_CompendiumCategory_World>("WorldPage", holder.transform);
+            Set(world, "_categoryType", ECompendiumCategory.World);
+            world.Configs = new[] { Entry(ECompendiumConfigType.World, "World_Sanctuary", 1), Entry(ECompendiumConfigType.World, "Aelyndor", 1) };
+            Set(world, "_elementPrefab", element);
+            var chars = New<CyroRia.UI.S_UI_CompendiumCategory_Characters>("CharactersPage", holder.transform);
+            Set(chars, "_categoryType", ECompendiumCategory.Characters);
+            Set(chars, "_subCategoryNavBar", Tabs("CharacterTabs", chars.transform));
+            var merchant = Entry(ECompendiumConfigType.CharacterFriendly, "Merchant", 1, 2, 4);
+            (merchant.Title, merchant.ElementPrefab) = ("Compendium/Merchant_Title", _previewPrefab ??= StandInEngine.NewPrefab("MerchantModel"));
+            Set(chars, "_subCategories", new CyroRia.UI.S_UI_CompendiumCategory_SubCategory[]
+                { Tab("Friendly", chars.transform, element, merchant), Tab("Enemies", chars.transform, element, Entry(ECompendiumConfigType.CharacterEnemy, "Enemy_Husk", 1, 5)) });
+            var screen = go.AddComponent<CyroRia.UI.S_UI_CompendiumScreen>();
+            Set(screen, "_panels", new[] { world.gameObject, chars.gameObject });
+            Set(screen, "_navBar", Tabs("PageTabs", holder.transform));
+            Set(screen, "_holder", holder);
+            Wire(world);
+            Wire(chars);
             Wire(screen);
             return screen;
+        }
+
+        static SO_CompendiumConfig Entry(ECompendiumConfigType type, string name, params int[] tiers)
+        {
+            var entry = ScriptableObject.CreateInstance<SO_CompendiumConfig>();
+            (entry.Type, entry.Name) = (type, name);
+            entry.Description = Array.ConvertAll(tiers, t => new DescriptionTier { Threshold = t, Description = "Compendium/" + name + "_Tier" + t });
+            return entry;
+        }
+
+        static CyroRia.UI.S_UI_CompendiumNavBar Tabs(string name, Transform parent)
+        {
+            var bar = New<CyroRia.UI.S_UI_CompendiumNavBar>(name, parent);
+            bar._navigationButtons = Pool<CyroRia.UI.S_UI_CompendiumNavButton>(name, bar.transform, 2);
+            Wire(bar);
+            return bar;
+        }
+
+        static CyroRia.UI.S_UI_CompendiumCategory_SubCategory Tab(string name, Transform parent, GameObject element, SO_CompendiumConfig entry)
+        {
+            var tab = New<CyroRia.UI.S_UI_CompendiumCategory_SubCategory_Characters>(name, parent);
+            tab.Configs = new[] { entry };
+            Set(tab, "_elementPrefab", element);
+            Wire(tab);
+            return tab;
         }
 
         static T[] Pool<T>(string name, Transform parent, int count) where T : Component

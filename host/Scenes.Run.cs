@@ -13,7 +13,6 @@ using CyroRia.Shop;
 using CyroRia.Skills;
 using CyroRia.Stars;
 using CyroRia.Stats;
-using CyroRia.Compendium;
 using CyroRia.UI;
 using CyroRia.VFX;
 using CyroRia.World;
@@ -51,7 +50,7 @@ namespace Host
         /// <summary>The component each prefab field's prefab carries (the code instantiates it and takes that component).</summary>
         static readonly Dictionary<string, Type> PrefabTypes = new Dictionary<string, Type>
         {
-            ["S_UI_IngameUI.NavigationTabPrefab"] = typeof(S_UI_NavigationBar), ["S_UI_IngameUI.CompendiumScreenPrefab"] = typeof(S_UI_CompendiumScreen),
+            ["S_UI_IngameUI.NavigationTabPrefab"] = typeof(S_UI_NavigationBar),
             ["S_UI_IngameUI.StarsCanvasPrefab"] = typeof(S_UI_WellOfStars), ["S_UI_IngameUI.CharacterDisplayControllerPrefab"] = typeof(S_UI_CharacterDisplayController),
             ["S_UI_IngameUI.PropheciesCanvasPrefab"] = typeof(S_UI_PropheciesController), ["S_UI_IngameUI.IngameSettingsCanvasPrefab"] = typeof(S_UI_IngameSettingsDisplay),
             ["S_UI_IngameUI.StatusBarPrefab"] = typeof(S_UI_StatusBar), ["S_UI_IngameUI.FloatingDisplaysControllerPrefab"] = typeof(S_UI_FloatingDisplaysController),
@@ -63,13 +62,9 @@ namespace Host
             ["S_UI_StatusBar.buffPrefab"] = typeof(S_UI_BuffIcon), ["S_UI_StatusBar.healthGlobeRendererPrefab"] = typeof(S_UI_HealthGlobeCamera),
             ["S_UI_StatusBar.skillIconPrefab"] = typeof(S_UI_SkillIcon), ["S_UI_StatusBar.skillFromItemIconPrefab"] = typeof(S_UI_SkillIcon),
             ["S_UI_CharacterDisplayController.statPrefab"] = typeof(S_UI_StatDisplay), ["S_UI_LevelUpController.skillPrefab"] = typeof(S_UI_DetailedSkillDescription),
-            ["S_UI_CompendiumCategory_Skills._skillGroupPrefab"] = typeof(S_UI_CompendiumElement_SkillGroup),
-            ["S_UI_CompendiumCategory_Weapons._weaponGroupPrefab"] = typeof(S_UI_CompendiumElement_WeaponGroup),
-            ["S_UI_CompendiumCategory_SubCategory._elementPrefab"] = typeof(S_UI_CompendiumElement), ["S_UI_CompendiumCategory_World._elementPrefab"] = typeof(S_UI_CompendiumElement),
             ["S_UI_EnemyHPDisplay.NotchPrefab"] = typeof(RectTransform), ["S_UI_Transmog.TransmogElement"] = typeof(S_UI_Transmog_Element),
             ["S_UI_PropheciesController._hoverBorderAnimated"] = typeof(S_UI_ProphecyCardTravelingBorder),
             ["S_UI_PropheciesController._vfxOverlayFlashPrefab"] = typeof(S_UI_ProphecyFlashOverlayRenderer), ["S_UI_WellOfStars._starsCamPrefab"] = typeof(S_StarsGlobeCam),
-            ["S_UI_CompendiumCategory_Skills._elementPrefab"] = typeof(S_UI_CompendiumElement), ["S_UI_CompendiumCategory_Weapons._elementPrefab"] = typeof(S_UI_CompendiumElement),
             ["S_UI_Shop._SkillPrefab"] = typeof(S_UI_ListSkillCard), ["S_UI_FloatingDisplaysController.healthBarPrefab"] = typeof(S_UI_EnemyHPDisplay),
             ["S_UI_FloatingDisplaysController.damagePrefab"] = typeof(S_UI_IngameTextDisplay),
             ["S_UI_FloatingDisplaysController.selectionReticlePrefab"] = typeof(S_UI_SelectionReticle),
@@ -208,24 +203,6 @@ namespace Host
             next.onClick.AddListener(r.ContinueToMainMenu); // scene: the continue button's onClick calls ContinueToMainMenu
         }).gameObject;
 
-        /// <summary>The pause menu's compendium: one page (the world) with one entry.</summary>
-        static GameObject CompendiumPrefab()
-        {
-            var go = StandInEngine.NewPrefab("CompendiumScreen");
-            var panel = new GameObject("World");
-            panel.transform.SetParent(go.transform, false);
-            var world = panel.AddComponent<S_UI_CompendiumCategory_World>();
-            var entry = ScriptableObject.CreateInstance<SO_CompendiumConfig>();
-            entry.Name = "Aelyndor";
-            world.Configs = new[] { entry };
-            Set(world, "_categoryType", ECompendiumCategory.World);
-            Wire(world);
-            var screen = go.AddComponent<S_UI_CompendiumScreen>();
-            Set(screen, "_panels", new[] { panel });
-            Wire(screen);
-            return go;
-        }
-
         static partial void RunContent(Transform root)
         {
             var run = (S_RunManager)_shared[typeof(S_RunManager)];
@@ -279,18 +256,18 @@ namespace Host
             IngameUIPrefab = RunPrefab<S_UI_IngameUI>("IngameUI", ui =>
             {
                 Set(ui, "IngameSettingsCanvasPrefab", IngameSettingsPrefab());
-                Set(ui, "CompendiumScreenPrefab", CompendiumPrefab());
+                Set(ui, "CompendiumScreenPrefab", Compendium(StandInEngine.NewPrefab("CompendiumScreen")).gameObject);
                 Set(ui, "OnscreenMessagesCanvasPrefab", MessagesPrefab());
                 Set(ui, "RunCompletedCanvasPrefab", RunCompletedPrefab());
                 Set(ui, "CharacterDisplayControllerPrefab", RunPrefab<S_UI_CharacterDisplayController>("CharacterDisplay", d =>
                 {
+                    d.gameObject.AddComponent<RectTransform>(); // a canvas: the holder's layout reads its parent's rect
                     Kids<S_UI_ItemIcon>(d, "slotIcons", 11);
                     Kids<S_UI_BaseStatDisplay>(d, "baseStatDisplays", 4);
                 }).gameObject);
                 Set(ui, "NavigationTabPrefab", RunPrefab<S_UI_NavigationBar>("NavigationTab", n => Kids<S_UI_NavigationButton>(n, "_navigationButtons",
                     typeof(S_UI_NavigationButton_Compendium), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton))).gameObject);
             });
-            new GameObject("CompendiumCamera", typeof(Camera)).transform.SetParent(root, false);
             DarknessArenaPrefab = RunPrefab<S_DarknessArenaController>("DarknessArena", a =>
             {
                 Set(a, "_darknessCamera", Child<Camera>("DarknessCamera", a).transform);

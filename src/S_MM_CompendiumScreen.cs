@@ -45,6 +45,7 @@ public class S_MM_CompendiumScreen : MonoBehaviour, IMMState
     public void LeaveState()
     {
         RemoveInput();
+        _compendiumController.Hide();
         _holder.FadeOut();
     }
 

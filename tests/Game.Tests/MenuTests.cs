@@ -4,6 +4,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using CyroRia;
 using CyroRia.MainMenu;
 using CyroRia.PlayerInput;
+using CyroRia.UI;
 using CyroRia.World;
 using TMPro;
 using UnityEngine;
@@ -204,6 +205,58 @@ namespace Game.Tests
                 InputSystem.RemoveDevice(pad);
                 Do("/press MainMenu/DownButton");
             }
+        }
+
+        /// <summary>A run on a new profile in which the hero walks onto the sanctuary's compendium trigger.</summary>
+        static S_UI_CompendiumCategory_World SanctuaryFound(string profile)
+        {
+            var hero = ItemTests.NewRun(profile);
+            hero.transform.position = GameObject.Find("Compendium_Sanctuary").transform.position;
+            Host.Program.Wait(0.2f);
+            return Object.FindObjectOfType<S_UI_CompendiumScreen>().GetComponentInChildren<S_UI_CompendiumCategory_World>(true);
+        }
+
+        [Fact]
+        public void MainMenuCompendiumListsTheUnlockedEntriesWithTheirTiers()
+        {
+            SanctuaryFound("comp-menu");
+            S_AccountManager.IncrementCompendiumEntryProgress("Merchant");
+            S_AccountManager.IncrementCompendiumEntryProgress("Merchant");
+            Do("/press Player/Pause", "/press PauseMenu/Quit", "/press PauseMenu/Confirm", "/wait 3");
+            DropHandlersOfDestroyedScreens();
+            Assert.True(Shown("_mainMenuScreen"));
+            Do("/click compendium", "/wait 1");
+            var screen = Field<S_UI_CompendiumScreen>(Screen<S_MM_CompendiumScreen>("_compendiumScreen"), "_compendiumController");
+            var world = screen.GetComponentInChildren<S_UI_CompendiumCategory_World>();
+            Assert.True(world._elements[0].IsUnlocked);                // progressed: listed
+            Assert.False(world._elements[1].IsUnlocked);               // never met: locked
+            Assert.Equal("Compendium/World_Sanctuary_Tier1", screen.GetComponentInChildren<S_UI_CompendiumCategory_Description>().Description.text);
+            Do("/press MainMenu/NextSubTab");
+            Assert.False(world.gameObject.activeSelf);
+            Assert.Equal("Compendium/Merchant_Tier1\n\nCompendium/Merchant_Tier2\n\nCompendium/DescriptionLocked_Friendly: 2",
+                screen.GetComponentInChildren<S_UI_CompendiumCategory_Description_Characters>().Description.text);
+            Do("/press MainMenu/Toggle");                              // the characters' second tab: the enemies
+            var enemies = screen.GetComponentInChildren<S_UI_CompendiumCategory_Characters>().GetCurrentActiveSubCategory();
+            Assert.True(enemies.gameObject.activeSelf && !enemies._elements[0].IsUnlocked);
+            Do("/press MainMenu/Return", "/wait 1");
+            Assert.True(Shown("_mainMenuScreen"));
+            Do("/click compendium", "/wait 1", "/press MainMenu/NextSubTab");  // opened again: one press, one page
+            Assert.True(world.gameObject.activeSelf);
+            Do("/press MainMenu/Return", "/wait 1");
+        }
+
+        [Fact]
+        public void PauseMenuCompendiumListsAnEntryFoundInTheRun()
+        {
+            var world = SanctuaryFound("comp-pause");
+            Do("/press Player/Pause", "/press PauseMenu/PreviousTab");
+            Assert.Equal(S_UI_NavigationBar.IngameUIState.Compendium, Object.FindObjectOfType<S_UI_NavigationBar>().CurrentState);
+            Assert.True(world._elements[0].IsUnlocked);                // found in the run: listed, selected and seen
+            Assert.False(world._elements[0].GetIndicatorState());
+            Assert.Equal("Compendium/World_Sanctuary_Tier1", world.GetComponentInParent<S_UI_CompendiumScreen>().GetComponentInChildren<S_UI_CompendiumCategory_Description>().Description.text);
+            Do("/press PauseMenu/Resume");
+            Assert.False(S_RunManager.IsPaused);
+            Assert.Equal(InputContext.Ingame, S_InputManager.CurrentContext);
         }
     }
 }
