@@ -44,6 +44,20 @@ namespace Game.Tests
             Host.Program.Run("/press Console/Toggle");
         }
 
+        /// <summary>A new run whose hero, with 500 coins, has met the merchant before and opens its shop: the shop's data.</summary>
+        static S_ShopData OpenShop(string profile)
+        {
+            var hero = NewRun(profile);
+            var merchant = Object.FindObjectOfType<S_MerchantNPC>();
+            S_AccountManager.AddConsequence("MerchantMet");
+            S_WorldManager.WorldData.AddCoin(500);
+            hero.transform.position = merchant.transform.position;
+            Host.Program.Wait(0.2f);
+            Random.InitState(12);
+            Host.Program.Run("/press Player/Interract");
+            return S_WorldManager.WorldData.GetShopData(merchant.name);
+        }
+
         static SO_DropTable Table(int picks, Rarity minimum, params ScriptableObject[] items)
         {
             var t = ScriptableObject.CreateInstance<SO_DropTable>();
@@ -124,15 +138,8 @@ namespace Game.Tests
         [Fact]
         public void ShopSellsASkillAndASkillActionForTheirPrices()
         {
-            var hero = NewRun("items-skills");
-            var merchant = Object.FindObjectOfType<S_MerchantNPC>();
-            S_AccountManager.AddConsequence("MerchantMet");
-            S_WorldManager.WorldData.AddCoin(500);
-            hero.transform.position = merchant.transform.position;
-            Host.Program.Wait(0.2f);
-            Random.InitState(12);
-            Host.Program.Run("/press Player/Interract");
-            var data = S_WorldManager.WorldData.GetShopData(merchant.name);
+            var data = OpenShop("items-skills");
+            var hero = S_Player_Character.instance;
             var skill = data.GetShopSkills().First();
             int coins = S_WorldManager.WorldData.GetCoinAmount();
             Host.Program.Run("/click SkillPrefab(Clone)");
@@ -275,14 +282,8 @@ namespace Game.Tests
         [Fact]
         public void ShopPricesFollowTheConfigAndRefreshRerollsTheOffer()
         {
-            var hero = NewRun("items-prices");
+            var data = OpenShop("items-prices");
             var merchant = Object.FindObjectOfType<S_MerchantNPC>();
-            S_AccountManager.AddConsequence("MerchantMet");
-            S_WorldManager.WorldData.AddCoin(500);
-            hero.transform.position = merchant.transform.position;
-            Host.Program.Wait(0.2f);
-            Host.Program.Run("/press Player/Interract");
-            var data = S_WorldManager.WorldData.GetShopData(merchant.name);
             var config = Field<CyroRia.Shop.SO_ShopConfig>(CyroRia.Shop.S_ShopManager._instance, "config");
             var newItems = data.GetShopItems();
             Assert.Equal(config.ItemsCount - config.UpgradableItemsCount, newItems.Count);
