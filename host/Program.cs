@@ -40,7 +40,6 @@ namespace Host
         {
             Application.persistentDataPath = Path.GetFullPath(data);
             Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-            Application.dataPath = AppContext.BaseDirectory;
             Directory.CreateDirectory(Application.persistentDataPath);
             StandInEngine.SceneBuilder = Scenes.Build;
             SceneManager.LoadScene(scene);

@@ -53,6 +53,8 @@ namespace Game.Tests
             Assert.True(S_AccountManager.IsProphecyCardCompleted(ProphecyCardType.Exterminator));
             Assert.Equal(20, S_PropheciesManager.TotalStartingCoins);
 
+            Host.Program.Run("/press PauseMenu/Resume");
+            Assert.False(S_RunManager.IsPaused);
             // The next run starts with the card's coins.
             S_WorldManager.DeleteRunSaveSilently();
             Booted.Scene(1, 5);

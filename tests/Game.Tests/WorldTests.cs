@@ -229,23 +229,23 @@ namespace Game.Tests
             NewRun("WorldArchivist");
             var archivist = Object.FindObjectOfType<CyroRia.NPC.S_ArchivistNPC>();
             Assert.True(archivist.IsInteractable());
+            void Talk(string text)
+            {
+                Press("Player/Interract");
+                Host.Program.Wait(1f);
+                Assert.Contains(text, Texts());
+                Press("IngameDialogs/Continue");
+                Host.Program.Wait(0.5f);
+            }
             MoveTo(90);
-            Press("Player/Interract");
-            Host.Program.Wait(1f);
-            Assert.Contains("Dialogue/Archivist/0", Texts());
-            Press("IngameDialogs/Continue");
-            Host.Program.Wait(0.5f);
+            Talk("Dialogue/Archivist/0");
             Assert.True(S_AccountManager.ConsequenceExists("ArchivistMet"));
             Assert.False(archivist.IsInteractable());
 
             S_AccountManager.StartProphecy(ProphecyCardType.Porcupine, 1);
             S_AccountManager.IncrementProphecy(ProphecyCardType.Porcupine);
             Assert.True(archivist.IsInteractable());
-            Press("Player/Interract");
-            Host.Program.Wait(1f);
-            Assert.Contains("Dialogue/Archivist/Card", Texts());
-            Press("IngameDialogs/Continue");
-            Host.Program.Wait(0.5f);
+            Talk("Dialogue/Archivist/Card");
             Assert.True(S_AccountManager.ConsequenceExists("ArchivistUnlocked"));
         }
 

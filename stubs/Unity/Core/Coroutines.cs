@@ -48,13 +48,6 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
@@ -188,7 +181,6 @@ namespace UnityEngine
             entries.Add(new Entry { owner = owner, name = name, at = StandInEngine.timeD + Math.Max(0f, time), repeat = repeat });
         }
         internal static void Cancel(MonoBehaviour owner, string name) => entries.RemoveAll(e => e.owner == (object)owner && (name == null || e.name == name));
-        internal static bool IsInvoking(MonoBehaviour owner, string name) => entries.Exists(e => e.owner == (object)owner && (name == null || e.name == name));
 
         internal static void Run()
         {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum FindObjectsSortMode { None = 0 }
     public enum FindObjectsInactive { Exclude = 0, Include = 1 }
 
@@ -16,8 +15,6 @@ namespace UnityEngine
         internal bool destroyed;
 
         public virtual string name { get => objName; set => objName = value; }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => id;
 
         internal static bool IsAlive(Object o) => (object)o != null && !o.destroyed;
 

@@ -190,7 +190,6 @@ namespace UnityEngine
         {
             var go = new GameObject(src.name) { tag = src.tag, layer = src.layer };
             go.activeSelfFlag = src.activeSelfFlag;
-            go.hideFlags = src.hideFlags;
             map[src] = go;
             foreach (Component c in src.components)
             {

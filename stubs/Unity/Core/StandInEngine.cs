@@ -266,7 +266,6 @@ namespace UnityEngine
             while (fixedD + fdt <= timeD + 1e-7)
             {
                 fixedD += fdt;
-                Time.fixedTime = (float)fixedD;
                 Time.time = (float)fixedD;
                 Time.deltaTime = (float)fdt;
                 ForEachBehaviour("FixedUpdate");

@@ -66,7 +66,6 @@ namespace UnityEngine
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public void Translate(Vector3 translation) => Translate(translation, UnityEngine.Space.Self);
         public void Translate(Vector3 translation, UnityEngine.Space relativeTo)

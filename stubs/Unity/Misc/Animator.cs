@@ -51,7 +51,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => m_Floats[name] = value;
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetInteger(string name, int value) => m_Ints[name] = value;
-        public int GetInteger(string name) => m_Ints.TryGetValue(name, out int v) ? v : 0;
 
         // With no state machine to consume it, a trigger stays set until reset.
         public void SetTrigger(string name)

@@ -41,7 +41,6 @@ namespace UnityEngine
         public TrailModule trails => new TrailModule(this);
 
         public bool isPlaying => m_Playing;
-        public bool isStopped => !m_Playing;
         public int particleCount => 0;
 
         public void Play() => m_Playing = true;

@@ -12,11 +12,6 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current { get; set; }
 
-        // Selection is shared, so focus is tracked even when the scene holds no EventSystem.
-        public GameObject currentSelectedGameObject => s_Selected != null ? s_Selected : null;
-
-        public void SetSelectedGameObject(GameObject selected) => SelectObject(selected);
-
         internal static void SelectObject(GameObject selected)
         {
             if (s_Selected == selected) return;

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public static string persistentDataPath { get; set; } = Path.Combine(Environment.CurrentDirectory, "userdata");
         public static string streamingAssetsPath { get; set; } = Path.Combine(Environment.CurrentDirectory, "StreamingAssets");
-        public static string dataPath { get; set; } = Environment.CurrentDirectory;
         public static string version => "1.0";
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
