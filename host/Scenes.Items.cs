@@ -250,11 +250,8 @@ namespace Host
             Set(merchant, "_firstDialogueFinishedConsequence", "MerchantMet");
             Set(merchant, "_prophetMetConsequence", "ProphetMet");
             Set(merchant, "_shopOffers", new[] { offer });
-            var merchantEntry = ScriptableObject.CreateInstance<CyroRia.Compendium.SO_CompendiumConfig>();
-            merchantEntry.Type = CyroRia.Compendium.ECompendiumConfigType.CharacterFriendly;
-            merchantEntry.Name = "Merchant";
+            var merchantEntry = Entry(CyroRia.Compendium.ECompendiumConfigType.CharacterFriendly, "Merchant", 1, 2, 4);
             merchantEntry.Title = "Compendium/Merchant_Title";
-            merchantEntry.Description = new[] { 1, 2, 4 }.Select(t => new CyroRia.Compendium.DescriptionTier { Threshold = t, Description = "Compendium/Merchant_Tier" + t }).ToArray();
             Set(merchant, "_compendiumConfig", merchantEntry);
             Wire(merchant);
 
