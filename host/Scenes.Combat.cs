@@ -75,8 +75,8 @@ namespace Host
             Wire(trap);
             Set(cm, "TrapPrefabs", new[] { trap.gameObject });
             var chill = ScriptableObject.CreateInstance<SO_ChilledDebuff>();
-            // The chill instance stacks and freezes by itself: its asset's behaviour is none of those the base switch handles.
-            BuffConfig(chill, BuffType.Chilled, StatusEffect.Chilled, (BuffBehaviour)3, 4, 3, new S_Stat(StatType.MovementSpeed) { Amount = -20 });
+            // The chill instance stacks and freezes by itself: its asset names no behaviour for the base switch.
+            BuffConfig(chill, BuffType.Chilled, StatusEffect.Chilled, BuffBehaviour.None, 4, 3, new S_Stat(StatType.MovementSpeed) { Amount = -20 });
             chill.AppliedStatsToBosses = new[] { new S_Stat(StatType.MovementSpeed) { Amount = -10 } };
             Set(cm, "AvailableBuffs", new SO_BaseBuff[]
             {

@@ -464,7 +464,7 @@ public enum DamageFlag
 public enum BaseStatType { Strength = 0, Dexterity = 1, Intelligence = 2, Stamina = 3 }
 
 public enum BuffType { Chilled, Shocked, PotionOfInsight, Trample, Frozen, Dash, Burning, Thawed, Stunned, Shrouded, RoseBleed, Charge, ChampionEnrage, Bleeding, Exposed, DotPoison, DeerEnrage, Blind }
-public enum BuffBehaviour { AddStack, RefreshDuration, AddAndRefresh }
+public enum BuffBehaviour { AddStack, RefreshDuration, AddAndRefresh, None }
 
 /// <summary>
 /// The value goes to the FMOD parameter "armorTypeBoots" (0 none, 1 cloth, 2 medium, 3 heavy).

@@ -406,7 +406,7 @@ public class S_AccountData
         }
     }
 
-    public bool IsCompletedPermanently(string id)
+    public bool IsPermanentlyCompmleted(string id)
     {
         return _completedIds.Contains(id);
     }
@@ -727,7 +727,7 @@ public class S_AccountData
     
     public bool IncrementMaxRuinLevel()
     {
-        if (_ruinData.IncrementMaxRuinLevel())
+        if (_ruinData.IncementMaxRuinLevel())
         {
             return true;
         }

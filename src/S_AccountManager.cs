@@ -373,7 +373,7 @@ public class S_AccountManager : MonoBehaviour
         if(string.IsNullOrEmpty(id))
             return false;
 
-        return _selectedAccountData.IsCompletedPermanently(id);
+        return _selectedAccountData.IsPermanentlyCompmleted(id);
     }
 
     public static void AddToPermanentCompletedList(string id)

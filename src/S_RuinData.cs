@@ -31,7 +31,7 @@ public class S_RuinData
     /// Raises the cap by one only when the player is playing at the current cap, and never past
     /// MAX_RUIN_LEVEL; returns true only when it rose.
     /// </summary>
-    public bool IncrementMaxRuinLevel()
+    public bool IncementMaxRuinLevel()
     {
         if (_maxRuinLevel >= MAX_RUIN_LEVEL)
         {

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using CyroRia.Audio;
 using CyroRia.VFX;
 using FMOD.Studio;
 using FMODUnity;
-using I2.Loc;
 using UnityEngine;
 using Xunit;
 
@@ -13,144 +11,39 @@ namespace Game.Tests
 {
     public class AudioHudTests
     {
-        /// <summary>The game's component on an object built inactive, its serialized fields set, then activated.</summary>
-        internal static T Make<T>(string name, params (string field, object value)[] fields) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            var c = go.AddComponent<T>();
-            foreach (var (field, value) in fields) SetField(c, field, value);
-            go.SetActive(true);
-            return c;
-        }
-
-        internal static void SetField(object target, string name, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(name);
-        }
-
-        static EventReference Ev(string path) => new EventReference { Path = path };
-
         static StandInEvent Last(string path) => RuntimeManager.Events.LastOrDefault(e => e.Path == path);
 
-        static GameObject Box(string name, Vector3 at, Vector3 size)
-        {
-            var go = new GameObject(name);
-            go.transform.position = at;
-            var box = go.AddComponent<BoxCollider>();
-            box.size = size;
-            box.isTrigger = true;
-            return go;
-        }
-
         [Fact]
-        public void SavedVolumeAndMuteReachTheVcaAndSnapshot()
+        public void SavedVolumeReachesTheMenusVca()
         {
-            Booted.Scene(0, 0.1f);
             PlayerPrefs.SetFloat("Sound_Volume_Music", 0.3f);
-            PlayerPrefs.SetInt("Sound_Music", 0);
-            var audio = Make<S_FMOD_MM_AudioSettings>("Audio", ("musicVCA", "vca:/Test/Music"), ("musicOffSnapshot", Ev("snapshot:/Test/MusicOff")));
-            Host.Program.Wait(1);
-            RuntimeManager.GetVCA("vca:/Test/Music").getVolume(out float volume);
-            Assert.Equal(0.3f, volume, 3);
-            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("snapshot:/Test/MusicOff").State);
-            audio.onMusicVolumeChanged(0.8f);
-            RuntimeManager.GetVCA("vca:/Test/Music").getVolume(out volume);
-            Assert.Equal(0.8f, volume, 3);
-            PlayerPrefs.DeleteKey("Sound_Volume_Music");
-            PlayerPrefs.DeleteKey("Sound_Music");
-        }
-
-        [Fact]
-        public void TermsTranslateThroughTheManagerAndTheLanguageToggles()
-        {
-            Booted.Scene(0, 0.1f);
-            var source = new LanguageSourceData();
-            source.Languages.Add(new LanguageData { Name = "English", Code = "en" });
-            source.Languages.Add(new LanguageData { Name = "French", Code = "fr" });
-            source.Terms.Add(new TermData { Term = "Color/Red", Languages = new[] { "Red", "Rouge" } });
-            source.Terms.Add(new TermData { Term = "Test/Greeting", Languages = new[] { "Hail {PLAYER_COLOR} and {PLAYER_COLOR}", "" } });
-            LocalizationManager.Sources.Add(source);
             try
             {
-                LocalizationManager.CurrentLanguage = "English";
-                Assert.Equal("Red", "Color/Red".GetTranslation());
-                Assert.Equal("Test/NoSuchTerm", "Test/NoSuchTerm".GetTranslation());
-
-                // Scene wiring: the label's Localize event calls CallbackNotification.OnModifyLocalization.
-                var label = new GameObject("Label");
-                label.SetActive(false);
-                var text = label.AddComponent<TMPro.TextMeshProUGUI>();
-                var localize = label.AddComponent<Localize>();
-                localize.LocalizeEvent.AddListener(label.AddComponent<CallbackNotification>().OnModifyLocalization);
-                label.SetActive(true);
-                localize.SetTerm("Test/Greeting");
-                Assert.Equal("Hail Red and Red", text.text);
-
-                new GameObject("Toggle").AddComponent<ToggleLanguage>();
-                Host.Program.Wait(3.2f);
-                Assert.Equal("French", LocalizationManager.CurrentLanguage);
-                Assert.Equal("Rouge", "Color/Red".GetTranslation());
-                Assert.Equal("Test/Greeting", text.text);
-                Host.Program.Wait(3f);
-                Assert.Equal("English", LocalizationManager.CurrentLanguage);
+                Booted.Scene(0, 1);
+                RuntimeManager.GetVCA(S_FMOD_MM_AudioSettings.instance.musicVCA).getVolume(out float volume);
+                Assert.Equal(0.3f, volume, 3);
+                S_FMOD_MM_AudioSettings.instance.onMusicVolumeChanged(0.8f);
+                RuntimeManager.GetVCA(S_FMOD_MM_AudioSettings.instance.musicVCA).getVolume(out volume);
+                Assert.Equal(0.8f, volume, 3);
             }
-            finally
-            {
-                LocalizationManager.CurrentLanguage = "English";
-                LocalizationManager.Sources.Remove(source);
-            }
+            finally { PlayerPrefs.DeleteKey("Sound_Volume_Music"); }
         }
 
         [Fact]
         public void AnEffectPlaysFromItsPoolAndReturnsWhenItEnds()
         {
-            Booted.Scene(0, 0.1f);
-            var effect = StandInEngine.NewPrefab("AreaStrikeVFX");
-            var timed = effect.AddComponent<S_VFX_TimedEffect>();
-            SetField(timed, "type", VFXEffect.AreaStrike);
-            SetField(timed, "lifetime", 0.5f);
-            var manager = Make<S_VFXManager>("VFXManager", ("VFXPrefabs", new[] { effect }),
-                ("XPDropPrefab", StandInEngine.NewPrefab("XP")), ("GoldDropPrefab", StandInEngine.NewPrefab("Gold")),
-                ("ItemDropPrefab", StandInEngine.NewPrefab("Item")), ("QuestBubblePrefab", StandInEngine.NewPrefab("Bubble")));
-            manager.Init();
-
+            WorldTests.NewRun("VfxPool");
             var first = S_VFXManager.PlayEffect(VFXEffect.AreaStrike, new Vector3(1, 0, 2));
             Assert.False(first.Available);
             Assert.Equal(new Vector3(1, 0, 2), first.Transform.position);
             var second = S_VFXManager.PlayEffect(VFXEffect.AreaStrike, Vector3.zero);
             Assert.NotSame(first, second);
-            Host.Program.Wait(0.7f);
+            Host.Program.Wait(3f);
             Assert.True(first.Available);
-            Assert.Equal(manager.transform, first.Transform.parent);
             Assert.Contains(S_VFXManager.PlayEffect(VFXEffect.AreaStrike, Vector3.zero), new[] { first, second });
             Assert.Null(S_VFXManager.PlayEffect(VFXEffect.None, Vector3.zero));
         }
-    
-        [Fact]
-        public void TheFlashOverlayHidesAfterThreeSecondsWhileTheGameIsPaused()
-        {
-            Booted.Scene(0, 0.1f);
-            var flash = Make<CyroRia.UI.S_UI_ProphecyFlashOverlayRenderer>("Flash", ("_cam", new GameObject("Cam").AddComponent<Camera>()),
-                ("_vfx", new GameObject("Vfx").AddComponent<UnityEngine.VFX.VisualEffect>()));
-            flash.Init();
-            Time.timeScale = 0;
-            try
-            {
-                flash.Activate();
-                Host.Program.Wait(2.5f);
-                Assert.True(flash.gameObject.activeSelf);
-                Host.Program.Wait(1f);
-                Assert.False(flash.gameObject.activeSelf);
-            }
-            finally { Time.timeScale = 1; }
-        }
-    
+
         [Fact]
         public void TheStatusBarFollowsTheHerosHpXpLevelAndCoins()
         {

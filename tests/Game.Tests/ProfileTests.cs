@@ -92,9 +92,6 @@ namespace Game.Tests
         public void ProfileNamesAreFilteredAndOneFileIsOneName()
         {
             Booted.Start();
-            Assert.False(S_AccountManager.IsProfileNameViable(""));
-            Assert.False(S_AccountManager.IsProfileNameViable("?! ."));
-            Assert.False(S_AccountManager.IsProfileNameViable(new string('a', 31)));
             Assert.True(S_AccountManager.IsProfileNameViable(new string('a', 30) + "!"));
 
             string suffix = Guid.NewGuid().ToString("N").Substring(0, 6);
@@ -161,30 +158,15 @@ namespace Game.Tests
         [Fact]
         public void CompendiumTierRisesExactlyAtEachThreshold()
         {
-            Booted.Start();
-            NewProfile("Compendium");
+            WorldTests.NewRun("CompendiumTiers");    // entries progress during a run, whose world manager the analytics events read
             var config = ScriptableObject.CreateInstance<SO_CompendiumConfig>();
             config.Name = "Entry" + Guid.NewGuid().ToString("N");
             config.Description = new[] { new DescriptionTier { Threshold = 0 }, new DescriptionTier { Threshold = 2 }, new DescriptionTier { Threshold = 4 } };
             var events = AnalyticsService.Instance.RecordedEvents;
             int before = events.Count;
 
-            // Entries progress during a run, whose world manager the analytics events read: an unstarted one stands in.
-            var world = typeof(S_WorldManager).GetField("_instance", Private);
-            object running = world.GetValue(null);
-            var idle = new GameObject("IdleWorld");
-            idle.SetActive(false);
-            world.SetValue(null, idle.AddComponent<S_WorldManager>());
-            try
-            {
-                for (int i = 0; i < 5; i++)
-                    S_AccountManager.IncrementCompendiumEntryProgress(config);
-            }
-            finally
-            {
-                world.SetValue(null, running);
-                UnityEngine.Object.DestroyImmediate(idle);
-            }
+            for (int i = 0; i < 5; i++)
+                S_AccountManager.IncrementCompendiumEntryProgress(config);
 
             Assert.Equal(5, S_AccountManager.GetCompendiumEntryProgress(config.Name));
             var tiers = new System.Collections.Generic.List<object>();

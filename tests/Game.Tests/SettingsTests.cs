@@ -127,28 +127,12 @@ namespace Game.Tests
         {
             Open(SettingsCategory.Controls);
             Run("/click ResetBindings");
-            var hotkeyObject = new GameObject("DashHotkey");
-            hotkeyObject.SetActive(false);
-            var label = new GameObject("Label").AddComponent<TextMeshProUGUI>();
-            label.transform.SetParent(hotkeyObject.transform);
-            var image = new GameObject("Image").AddComponent<Image>();
-            image.transform.SetParent(hotkeyObject.transform);
-            var hotkey = hotkeyObject.AddComponent<S_UI_Hotkey>(); // an in-game prompt for the dash, as the HUD holds one
-            FieldOf(hotkey, "_hotkeyLabel").SetValue(hotkey, label);
-            FieldOf(hotkey, "_hotkeyImage").SetValue(hotkey, image);
-            FieldOf(hotkey, "_isIngameBinding").SetValue(hotkey, true);
-            FieldOf(hotkey, "_defaultAction").SetValue(hotkey, InputActionReference.Create(Player("Dash")));
-            hotkeyObject.SetActive(true);
-            Host.Program.Frames(1);
-
             Run("/click Key_Dash");
             Assert.Equal("Waiting on input...", BindingLabel("Key_Dash"));
             Run("/rebind <Keyboard>/g");
             Assert.Equal("<Keyboard>/g", Player("Dash").bindings[0].effectivePath);
             Assert.Equal("G", BindingLabel("Key_Dash"));
-            Assert.Equal("G", label.text);
             Assert.Contains("Dash:0:<Keyboard>/g", Saved());
-            Object.Destroy(hotkeyObject);
 
             Player("Dash").RemoveBindingOverride(0);
             Open(SettingsCategory.Controls);

@@ -22,11 +22,19 @@ namespace CyroRia.Console
 
         public struct ConsoleActions
         {
-            private readonly InputActionMap m;
-            public ConsoleActions(InputActionMap map) { m = map; }
-            private InputAction A([CallerMemberName] string name = null) => m.FindAction(name);
-            public InputAction Toggle => A(); public InputAction Submit => A(); public InputAction AutoComplete => A();
-            public InputAction PreviousCommand => A(); public InputAction NextCommand => A();
+            private readonly InputActionMap _map;
+            public ConsoleActions(InputActionMap map)
+            {
+                _map = map;
+            }
+
+            private InputAction Action([CallerMemberName] string name = null) => _map.FindAction(name);
+
+            public InputAction Toggle => Action();
+            public InputAction Submit => Action();
+            public InputAction AutoComplete => Action();
+            public InputAction PreviousCommand => Action();
+            public InputAction NextCommand => Action();
         }
     }
 }

@@ -79,10 +79,10 @@ namespace PlayerInput
             return asset;
         }
 
-        private static string Path(string b) =>
-            (b[0] == 'K' ? "<Keyboard>" : b[0] == 'M' ? "<Mouse>" : "<Gamepad>") + b.Substring(1);
+        private static string Path(string binding) =>
+            (binding[0] == 'K' ? "<Keyboard>" : binding[0] == 'M' ? "<Mouse>" : "<Gamepad>") + binding.Substring(1);
 
-        private static string Group(string b) => b[0] == 'G' ? "Gamepad" : "Keyboard";
+        private static string Group(string binding) => binding[0] == 'G' ? "Gamepad" : "Keyboard";
 
         public PlayerActions Player => new PlayerActions(asset.FindActionMap("Player"));
         public MainMenuActions MainMenu => new MainMenuActions(asset.FindActionMap("MainMenu"));
@@ -96,103 +96,202 @@ namespace PlayerInput
 
         public struct PlayerActions
         {
-            private readonly InputActionMap m;
-            public PlayerActions(InputActionMap map) { m = map; }
-            private InputAction A([CallerMemberName] string name = null) => m.FindAction(name);
-            public InputAction Movement => A(); public InputAction Attack => A(); public InputAction UseOffhand => A();
-            public InputAction Swap => A(); public InputAction Interract => A(); public InputAction MouseDeltaX => A();
-            public InputAction MouseDeltaY => A(); public InputAction Pause => A(); public InputAction Zoom => A();
-            public InputAction Dash => A(); public InputAction TargetSelect => A(); public InputAction TargetNearest => A();
-            public InputAction ShowItemRewards => A(); public InputAction ShowSkillRewards => A(); public InputAction UseActiveSkill => A();
-            public static implicit operator InputActionMap(PlayerActions set) => set.m;
+            private readonly InputActionMap _map;
+            public PlayerActions(InputActionMap map)
+            {
+                _map = map;
+            }
+
+            private InputAction Action([CallerMemberName] string name = null) => _map.FindAction(name);
+
+            public InputAction Movement => Action();
+            public InputAction Attack => Action();
+            public InputAction UseOffhand => Action();
+            public InputAction Swap => Action();
+            public InputAction Interract => Action();
+            public InputAction MouseDeltaX => Action();
+            public InputAction MouseDeltaY => Action();
+            public InputAction Pause => Action();
+            public InputAction Zoom => Action();
+            public InputAction Dash => Action();
+            public InputAction TargetSelect => Action();
+            public InputAction TargetNearest => Action();
+            public InputAction ShowItemRewards => Action();
+            public InputAction ShowSkillRewards => Action();
+            public InputAction UseActiveSkill => Action();
+            public static implicit operator InputActionMap(PlayerActions set) => set._map;
         }
 
         public struct MainMenuActions
         {
-            private readonly InputActionMap m;
-            public MainMenuActions(InputActionMap map) { m = map; }
-            private InputAction A([CallerMemberName] string name = null) => m.FindAction(name);
-            public InputAction AnyInput => A(); public InputAction Return => A(); public InputAction Confirm => A();
-            public InputAction RotateCharacter => A(); public InputAction Prophecies => A(); public InputAction DownButton => A();
-            public InputAction UpButton => A(); public InputAction LeftButton => A(); public InputAction RightButton => A();
-            public InputAction Toggle => A(); public InputAction Details => A(); public InputAction Delete => A();
-            public InputAction ScrollView => A(); public InputAction PreviousSubTab => A(); public InputAction NextSubTab => A();
-            public static implicit operator InputActionMap(MainMenuActions set) => set.m;
+            private readonly InputActionMap _map;
+            public MainMenuActions(InputActionMap map)
+            {
+                _map = map;
+            }
+
+            private InputAction Action([CallerMemberName] string name = null) => _map.FindAction(name);
+
+            public InputAction AnyInput => Action();
+            public InputAction Return => Action();
+            public InputAction Confirm => Action();
+            public InputAction RotateCharacter => Action();
+            public InputAction Prophecies => Action();
+            public InputAction DownButton => Action();
+            public InputAction UpButton => Action();
+            public InputAction LeftButton => Action();
+            public InputAction RightButton => Action();
+            public InputAction Toggle => Action();
+            public InputAction Details => Action();
+            public InputAction Delete => Action();
+            public InputAction ScrollView => Action();
+            public InputAction PreviousSubTab => Action();
+            public InputAction NextSubTab => Action();
+            public static implicit operator InputActionMap(MainMenuActions set) => set._map;
         }
 
         public struct PauseMenuActions
         {
-            private readonly InputActionMap m;
-            public PauseMenuActions(InputActionMap map) { m = map; }
-            private InputAction A([CallerMemberName] string name = null) => m.FindAction(name);
-            public InputAction PreviousTab => A(); public InputAction NextTab => A(); public InputAction PreviousSubTab => A();
-            public InputAction NextSubTab => A(); public InputAction SnapNavigate => A(); public InputAction ScrollMenus => A();
-            public InputAction Confirm => A(); public InputAction Quit => A(); public InputAction Toggle => A();
-            public InputAction Details => A(); public InputAction RightButton => A(); public InputAction LeftButton => A();
-            public InputAction UpButton => A(); public InputAction DownButton => A(); public InputAction Resume => A();
-            public static implicit operator InputActionMap(PauseMenuActions set) => set.m;
+            private readonly InputActionMap _map;
+            public PauseMenuActions(InputActionMap map)
+            {
+                _map = map;
+            }
+
+            private InputAction Action([CallerMemberName] string name = null) => _map.FindAction(name);
+
+            public InputAction PreviousTab => Action();
+            public InputAction NextTab => Action();
+            public InputAction PreviousSubTab => Action();
+            public InputAction NextSubTab => Action();
+            public InputAction SnapNavigate => Action();
+            public InputAction ScrollMenus => Action();
+            public InputAction Confirm => Action();
+            public InputAction Quit => Action();
+            public InputAction Toggle => Action();
+            public InputAction Details => Action();
+            public InputAction RightButton => Action();
+            public InputAction LeftButton => Action();
+            public InputAction UpButton => Action();
+            public InputAction DownButton => Action();
+            public InputAction Resume => Action();
+            public static implicit operator InputActionMap(PauseMenuActions set) => set._map;
         }
 
         public struct IngameRewardsActions
         {
-            private readonly InputActionMap m;
-            public IngameRewardsActions(InputActionMap map) { m = map; }
-            private InputAction A([CallerMemberName] string name = null) => m.FindAction(name);
-            public InputAction Selection1 => A(); public InputAction Selection2 => A(); public InputAction Selection3 => A();
-            public InputAction Selection4 => A(); public InputAction Confirm => A(); public InputAction Banish => A();
-            public InputAction Reroll => A(); public InputAction SelectNext => A(); public InputAction SelectPrevious => A();
-            public InputAction StatsAndSkills => A(); public InputAction SnapNavigate => A(); public InputAction ScrollMenus => A();
-            public InputAction Cancel => A();
-            public static implicit operator InputActionMap(IngameRewardsActions set) => set.m;
+            private readonly InputActionMap _map;
+            public IngameRewardsActions(InputActionMap map)
+            {
+                _map = map;
+            }
+
+            private InputAction Action([CallerMemberName] string name = null) => _map.FindAction(name);
+
+            public InputAction Selection1 => Action();
+            public InputAction Selection2 => Action();
+            public InputAction Selection3 => Action();
+            public InputAction Selection4 => Action();
+            public InputAction Confirm => Action();
+            public InputAction Banish => Action();
+            public InputAction Reroll => Action();
+            public InputAction SelectNext => Action();
+            public InputAction SelectPrevious => Action();
+            public InputAction StatsAndSkills => Action();
+            public InputAction SnapNavigate => Action();
+            public InputAction ScrollMenus => Action();
+            public InputAction Cancel => Action();
+            public static implicit operator InputActionMap(IngameRewardsActions set) => set._map;
         }
 
         public struct IngameDialogsActions
         {
-            private readonly InputActionMap m;
-            public IngameDialogsActions(InputActionMap map) { m = map; }
-            private InputAction A([CallerMemberName] string name = null) => m.FindAction(name);
-            public InputAction Selection1 => A(); public InputAction Selection2 => A(); public InputAction Selection3 => A();
-            public InputAction Selection4 => A(); public InputAction Continue => A();
-            public static implicit operator InputActionMap(IngameDialogsActions set) => set.m;
+            private readonly InputActionMap _map;
+            public IngameDialogsActions(InputActionMap map)
+            {
+                _map = map;
+            }
+
+            private InputAction Action([CallerMemberName] string name = null) => _map.FindAction(name);
+
+            public InputAction Selection1 => Action();
+            public InputAction Selection2 => Action();
+            public InputAction Selection3 => Action();
+            public InputAction Selection4 => Action();
+            public InputAction Continue => Action();
+            public static implicit operator InputActionMap(IngameDialogsActions set) => set._map;
         }
 
         public struct IngamePopupActions
         {
-            private readonly InputActionMap m;
-            public IngamePopupActions(InputActionMap map) { m = map; }
-            private InputAction A([CallerMemberName] string name = null) => m.FindAction(name);
-            public InputAction Confirm => A(); public InputAction Cancel => A();
-            public static implicit operator InputActionMap(IngamePopupActions set) => set.m;
+            private readonly InputActionMap _map;
+            public IngamePopupActions(InputActionMap map)
+            {
+                _map = map;
+            }
+
+            private InputAction Action([CallerMemberName] string name = null) => _map.FindAction(name);
+
+            public InputAction Confirm => Action();
+            public InputAction Cancel => Action();
+            public static implicit operator InputActionMap(IngamePopupActions set) => set._map;
         }
 
         public struct ShopActions
         {
-            private readonly InputActionMap m;
-            public ShopActions(InputActionMap map) { m = map; }
-            private InputAction A([CallerMemberName] string name = null) => m.FindAction(name);
-            public InputAction Close => A(); public InputAction Confirm => A(); public InputAction LeftButton => A();
-            public InputAction RightButton => A(); public InputAction UpButton => A(); public InputAction DownButton => A();
-            public static implicit operator InputActionMap(ShopActions set) => set.m;
+            private readonly InputActionMap _map;
+            public ShopActions(InputActionMap map)
+            {
+                _map = map;
+            }
+
+            private InputAction Action([CallerMemberName] string name = null) => _map.FindAction(name);
+
+            public InputAction Close => Action();
+            public InputAction Confirm => Action();
+            public InputAction LeftButton => Action();
+            public InputAction RightButton => Action();
+            public InputAction UpButton => Action();
+            public InputAction DownButton => Action();
+            public static implicit operator InputActionMap(ShopActions set) => set._map;
         }
 
         public struct VirtualKeyboardActions
         {
-            private readonly InputActionMap m;
-            public VirtualKeyboardActions(InputActionMap map) { m = map; }
-            private InputAction A([CallerMemberName] string name = null) => m.FindAction(name);
-            public InputAction Up => A(); public InputAction Down => A(); public InputAction Left => A();
-            public InputAction Right => A(); public InputAction Submit => A(); public InputAction Clear => A();
-            public InputAction Caps => A(); public InputAction Close => A(); public InputAction Backspace => A();
-            public static implicit operator InputActionMap(VirtualKeyboardActions set) => set.m;
+            private readonly InputActionMap _map;
+            public VirtualKeyboardActions(InputActionMap map)
+            {
+                _map = map;
+            }
+
+            private InputAction Action([CallerMemberName] string name = null) => _map.FindAction(name);
+
+            public InputAction Up => Action();
+            public InputAction Down => Action();
+            public InputAction Left => Action();
+            public InputAction Right => Action();
+            public InputAction Submit => Action();
+            public InputAction Clear => Action();
+            public InputAction Caps => Action();
+            public InputAction Close => Action();
+            public InputAction Backspace => Action();
+            public static implicit operator InputActionMap(VirtualKeyboardActions set) => set._map;
         }
 
         public struct RuinActions
         {
-            private readonly InputActionMap m;
-            public RuinActions(InputActionMap map) { m = map; }
-            private InputAction A([CallerMemberName] string name = null) => m.FindAction(name);
-            public InputAction Close => A(); public InputAction UpButton => A(); public InputAction DownButton => A();
-            public static implicit operator InputActionMap(RuinActions set) => set.m;
+            private readonly InputActionMap _map;
+            public RuinActions(InputActionMap map)
+            {
+                _map = map;
+            }
+
+            private InputAction Action([CallerMemberName] string name = null) => _map.FindAction(name);
+
+            public InputAction Close => Action();
+            public InputAction UpButton => Action();
+            public InputAction DownButton => Action();
+            public static implicit operator InputActionMap(RuinActions set) => set._map;
         }
     }
 }

@@ -186,15 +186,13 @@ namespace CyroRia.UI
             _statusBar.UpdateSkillsRewardQueueIcon(_skillsRewardsQueue.Count);
             _statusBar.UpdateItemRewardQueueIcon(_itemsRewardsQueue.Count);
 
-            S_InputManager.OnJoystickDisconnected.AddListener(PauseGamepad);
-            S_InputManager.OnJoystickReconnected.AddListener(GamepadReconnected);
+            S_InputManager.OnJoystickDisconnected.AddListener(() => PauseGamepad());
+            S_InputManager.OnJoystickReconnected.AddListener(() => GamepadReconnected());
         }
 
         private void OnDestroy()
         {
             S_InputManager.PauseMenuContext.Resume.performed -= Resume;
-            S_InputManager.OnJoystickDisconnected.RemoveListener(PauseGamepad);
-            S_InputManager.OnJoystickReconnected.RemoveListener(GamepadReconnected);
         }
 
         #region INGAME UI ACTIONS
