@@ -145,7 +145,22 @@ namespace Host
             var darkness = ScriptableObject.CreateInstance<SO_DarknessConfig>();
             darkness.FirstDarknessEncounterConsequence = "FirstDarknessEncounter";
             darkness.DamagePerTick = new S_DamageInstance { Type = DamageType.True, Amount = 1 };
+            darkness.DamagePerTickIncrement = new S_DamageInstance { Type = DamageType.True, Amount = 1 };
             Set(arena, "_config", darkness);
+            // From the second encounter on, flame strikes: a wind-up where the hero stands, then a blast and a burning trap there.
+            var windup = StandInEngine.NewPrefab("FlameStrikeWindup").AddComponent<S_VFX_StoppableEffect>();
+            Set(windup, "type", VFXEffect.FlameStrikeWindup);
+            Wire(windup);
+            effects.Add(windup.gameObject);
+            Set(vfx, "VFXPrefabs", effects.ToArray());
+            Set(arena, "_flameStrikeWindupVFX", VFXEffect.FlameStrikeWindup);
+            Set(arena, "_flameStrikeCooldown", new FloatRange { Min = 3, Max = 3 });
+            Set(arena, "_flameStrikeWindupTime", 1f);
+            Set(arena, "_flameStrikeAOE", 3f);
+            Set(arena, "_flameStrikeInitialDamage", new S_DamageRange(DamageType.Fire, 10));
+            Set(arena, "_flameStrikeDot", new S_DotInstance { Damage = new S_DamageInstance { Type = DamageType.Fire, Amount = 10 }, DotDuration = 5 });
+            Set(arena, "_flameStrikeTrap", TrapType.FlameStrike);
+            Set(arena, "_skillToAddOnLevel2", necrosis);      // from the third, the boss's aura strikes the hero near it
             Set(arena, "_enemyBoss", boss.gameObject);
             Set(arena, "_shadowEnemyPrefab", shadow.gameObject);
             Set(arena, "_enemyTentacle", tentacle.gameObject);

@@ -188,6 +188,44 @@ namespace Game.Tests
             Assert.DoesNotContain(Object.FindObjectsOfType<S_Character_EnemyBase>(), e => e.Alive && e.EnemyType == EnemyType.EldritchTentacle);
         }
 
+        [Fact]
+        public void LaterDarknessEncountersBringFlameStrikesTheBossSkillAndTheDarknessTick()
+        {
+            var hero = Run();
+            var taken = new System.Collections.Generic.List<S_Damage>();
+            hero.OnDamageReceived.AddListener((d, amount) => taken.Add(d));
+            for (int encounter = 0; encounter < 4; encounter++)
+            {
+                Host.Program.Run("setcursekillsremaining 1");
+                Spawn(at: hero.transform.position + new Vector3(0, 0, 5)).ForceKill();
+                Host.Program.Wait(1);
+                var boss = Object.FindObjectsOfType<S_Character_EnemyBase>().Single(e => e.IsBoss && e.Alive);
+                Assert.Equal(encounter >= 2, boss.Skills.HasSkillOfType(SkillType.NecrosisAura));
+                taken.Clear();
+                if (encounter == 1)
+                {
+                    Host.Program.Wait(4.1f);                                  // 3 s cooldown, 1 s wind-up: the blast where the hero stands, then its trap
+                    Assert.Single(taken, d => d.OwnerSkill == SkillType.FlameStrike && (d.Flags & DamageFlag.Dot) == 0);
+                    Assert.Contains(taken, d => d.OwnerSkill == SkillType.FlameStrike && (d.Flags & DamageFlag.Dot) != 0);
+                    hero.Teleport(hero.transform.position + new Vector3(0, 0, -20));
+                    Host.Program.Wait(0.1f);
+                    taken.Clear();
+                    Host.Program.Wait(1.5f);
+                    Assert.DoesNotContain(taken, d => d.OwnerSkill == SkillType.FlameStrike);
+                }
+                if (encounter == 3)
+                {
+                    hero.Teleport(hero.transform.position + new Vector3(0, 0, -20));  // out of the safe area
+                    Host.Program.Wait(1.2f);
+                    Assert.Equal(2, Assert.Single(taken, d => (d.Flags & DamageFlag.Environment) != 0).Ranges[0].MaxValue);  // 1, grown by 1 a tick
+                }
+                Host.Program.Run("killall");
+                Host.Program.Wait(3);
+                Host.Program.Run("/press IngameRewards/Selection1");              // one of the corrupted variants offered
+                Host.Program.Wait(1);
+            }
+        }
+
         /// <summary>A plain character in the run, its stats made by the code and ticked once as its Update does.</summary>
         static S_Character Dummy(string name, float hp, params S_Stat[] stats)
         {
