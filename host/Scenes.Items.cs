@@ -230,7 +230,11 @@ namespace Host
                 Set(shownCard, "_anim", anim);
             }
             if (claimScreen != null && FieldOf(claimScreen.GetType(), "_cardsRowPrefab").GetValue(claimScreen) is GameObject cardsRow && !(cardsRow.transform is RectTransform))
+            {
                 cardsRow.AddComponent<RectTransform>();
+                for (int i = 0; i < cardsRow.transform.childCount; i++)   // the row's layout: its cards side by side
+                    cardsRow.transform.GetChild(i).localPosition = new Vector3(100 * i, 0, 0);
+            }
             if (claimScreen != null) Leaves((Component)FieldOf(claimScreen.GetType(), "_selectedProphecyCardDisplay").GetValue(claimScreen), 3,
                 "_itemIcon", "_skillIcons", "_skillDescriptionsHoveredDescription", "_permanentStatBonuses");
 

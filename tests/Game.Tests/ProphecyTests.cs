@@ -47,8 +47,8 @@ namespace Game.Tests
             Assert.Equal(1, S_PropheciesManager.UnlockedSkillSlots);
             Assert.True(S_AccountManager.ProphecyActive(ProphecyCardType.HundredManSlayer));
 
-            ItemTests.Field<System.Collections.Generic.List<S_UI_ProphecyCardThumbnail>>(screen, "_completedCardsList")
-                .First(t => t.Type == ProphecyCardType.Exterminator).Select(); // a click on the card
+            Host.Program.Run("/press PauseMenu/RightButton"); // the first card selected, then the one beside it
+            Host.Program.Run("/press PauseMenu/RightButton");
             Claim();
             Assert.True(S_AccountManager.IsProphecyCardCompleted(ProphecyCardType.Exterminator));
             Assert.Equal(20, S_PropheciesManager.TotalStartingCoins);
