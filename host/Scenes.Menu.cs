@@ -18,6 +18,7 @@ namespace Host
     public static partial class Scenes
     {
         static GameObject _profilePrefab, _propheciesPrefab, _itemsPrefab, _skillsPrefab, _cardsRowPrefab, _entryPrefab, _previewPrefab;
+        static GameObject _worldEntryPrefab, _skillGroupPrefab, _weaponGroupPrefab, _skillPreviewPrefab, _weaponPreviewPrefab;
 
         static partial void MenuScreens(Transform root)
         {
@@ -77,7 +78,7 @@ namespace Host
             Set(menu, "_invalidRunConfirm", Button<S_MM_Button>("InvalidRunConfirm", invalid.transform));
             Set(menu, "_propheciesManagerPrefab", _propheciesPrefab ??= PropheciesManager());
             Set(menu, "_itemGeneratorPrefab", _itemsPrefab ??= Prefab<S_ItemGenerator>("ItemGenerator"));
-            Set(menu, "_skillsGeneratorPrefab", _skillsPrefab ??= Prefab<S_SkillsGenerator>("SkillsGenerator"));
+            Set(menu, "_skillsGeneratorPrefab", _skillsPrefab ??= SkillsGenerator());
 
             Set(chars, "characterNameLoc", New<TMPro.TextMeshProUGUI>("characterName", chars.transform).gameObject.AddComponent<I2.Loc.Localize>());
             Set(chars, "characterClassLoc", New<TMPro.TextMeshProUGUI>("characterClass", chars.transform).gameObject.AddComponent<I2.Loc.Localize>());
@@ -95,7 +96,9 @@ namespace Host
             Set(chars, "_return", back);
             Characters(chars);
 
-            Set(history, "_elementPool", Pool<S_MM_RunHistoryElement>("RunHistoryElement", history.transform, 3));
+            var runs = Pool<S_MM_RunHistoryElement>("RunHistoryElement", history.transform, 3);
+            foreach (var run in runs) Kids<CyroRia.UI.S_UI_RunHistorySkillCard>(run, "_skillCards", 6);
+            Set(history, "_elementPool", runs);
             var pagination = New<CyroRia.UI.S_UI_Pagination>("Pagination", history.transform);
             Set(pagination, "_pageButtons", Pool<CyroRia.UI.S_UI_PaginationButton>("Page", pagination.transform, 3));
             Set(history, "_pagination", pagination);
@@ -194,19 +197,32 @@ namespace Host
             return row;
         }
 
-        /// <summary>The compendium as both scenes hold it: a world page and a characters page (friendly and enemy tabs),
-        /// under its hidden holder, with the camera and preview root it finds by name.</summary>
+        /// <summary>The skills generator with the skills of the run's pool, whose configs the compendium and run history read.</summary>
+        static GameObject SkillsGenerator()
+        {
+            var prefab = Prefab<S_SkillsGenerator>("SkillsGenerator");
+            var frostbite = Skill<SO_SkillConfig_Frostbite>(SkillType.Frostbite, SkillGroup.Cryomancer);
+            frostbite.Levels = new[] { new SO_SkillConfig_Frostbite.FrostbiteLevel { ChanceToChill = 100, Stats = new S_Stat[0] } };
+            var necrosis = Skill<SO_SkillConfig_NecrosisAura>(SkillType.NecrosisAura, SkillGroup.None);
+            necrosis.Levels = new[] { new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 4, BonusDamagePerTick = 1 } };
+            Set(prefab.GetComponent<S_SkillsGenerator>(), "skillsPool", new SO_SkillConfig[] { necrosis, frostbite,
+                Passive(SkillType.Ricochet, StatType.ProjectilesChain, 1, 2, 1), Passive(SkillType.AncientKnowledge, StatType.IncreasedSkillDamage, 10, 15, 5) });
+            return prefab;
+        }
+
+        /// <summary>The compendium as both scenes hold it: the world, characters (friendly and enemy tabs), skills and weapons
+        /// pages under its hidden holder, with the camera and preview root it finds by name.</summary>
         static CyroRia.UI.S_UI_CompendiumScreen Compendium(GameObject go)
         {
             new GameObject("CompendiumCamera", typeof(Camera)).transform.SetParent(go.transform, false);
             New<Transform>("CompendiumSetupRoot", go.transform);
             var holder = Fade("Holder", go.transform);
             holder.gameObject.SetActive(false);
-            var element = _entryPrefab ??= Prefab<CyroRia.UI.S_UI_CompendiumElement>("CompendiumEntry");
+            var element = _entryPrefab ??= UIPrefab<CyroRia.UI.S_UI_CompendiumElement>("CompendiumEntry");
             var world = New<S_UI_CompendiumCategory_World>("WorldPage", holder.transform);
             Set(world, "_categoryType", ECompendiumCategory.World);
             world.Configs = new[] { Entry(ECompendiumConfigType.World, "World_Sanctuary", 1), Entry(ECompendiumConfigType.World, "Aelyndor", 1) };
-            Set(world, "_elementPrefab", element);
+            Set(world, "_elementPrefab", _worldEntryPrefab ??= UIPrefab<CyroRia.UI.S_UI_CompendiumElement_World>("CompendiumWorldEntry"));
             var chars = New<CyroRia.UI.S_UI_CompendiumCategory_Characters>("CharactersPage", holder.transform);
             Set(chars, "_categoryType", ECompendiumCategory.Characters);
             Set(chars, "_subCategoryNavBar", Tabs("CharacterTabs", chars.transform));
@@ -214,28 +230,73 @@ namespace Host
             (merchant.Title, merchant.ElementPrefab) = ("Compendium/Merchant_Title", _previewPrefab ??= StandInEngine.NewPrefab("MerchantModel"));
             Set(chars, "_subCategories", new CyroRia.UI.S_UI_CompendiumCategory_SubCategory[]
                 { Tab("Friendly", chars.transform, element, merchant), Tab("Enemies", chars.transform, element, Entry(ECompendiumConfigType.CharacterEnemy, "Enemy_Husk", 1, 5)) });
+            // Skills and weapons are listed in their pages' order: groups by name, then entries.
+            var skills = New<S_UI_CompendiumCategory_Skills>("SkillsPage", holder.transform);
+            Set(skills, "_categoryType", ECompendiumCategory.Skills);
+            skills.Configs = new SO_CompendiumConfig[] { SkillEntry(SkillType.Frostbite, SkillGroup.Cryomancer), SkillEntry(SkillType.NecrosisAura, SkillGroup.None),
+                SkillEntry(SkillType.Ricochet, SkillGroup.None), SkillEntry(SkillType.AncientKnowledge, SkillGroup.None) };
+            Set(skills, "_elementPrefab", element);
+            Set(skills, "_skillGroupPrefab", _skillGroupPrefab ??= Prefab<CyroRia.UI.S_UI_CompendiumElement_SkillGroup>("SkillGroup"));
+            var weapons = New<S_UI_CompendiumCategory_Weapons>("WeaponsPage", holder.transform);
+            Set(weapons, "_categoryType", ECompendiumCategory.Weapons);
+            var weaponText = New<CyroRia.UI.S_UI_CompendiumCategory_Description_Weapons>("Description", weapons.transform);
+            Set(weapons, "_descriptionPanel", weaponText);
+            weapons.Configs = new SO_CompendiumConfig[] { WeaponEntry("Greataxe", CompendiumWeaponType.Axe2H), WeaponEntry("Shield", CompendiumWeaponType.Shield),
+                WeaponEntry("Sword", CompendiumWeaponType.Sword1H), WeaponEntry("Cinderblade", CompendiumWeaponType.Sword1H) };
+            Set(weapons, "_elementPrefab", element);
+            Set(weapons, "_weaponGroupPrefab", _weaponGroupPrefab ??= Prefab<CyroRia.UI.S_UI_CompendiumElement_WeaponGroup>("WeaponGroup"));
             var screen = go.AddComponent<CyroRia.UI.S_UI_CompendiumScreen>();
-            Set(screen, "_panels", new[] { world.gameObject, chars.gameObject });
-            Set(screen, "_navBar", Tabs("PageTabs", holder.transform));
+            Set(screen, "_panels", new[] { world.gameObject, chars.gameObject, skills.gameObject, weapons.gameObject });
+            Set(screen, "_navBar", Tabs("PageTabs", holder.transform, 4));
             Set(screen, "_holder", holder);
-            Wire(world);
-            Wire(chars);
-            Wire(screen);
+            foreach (var page in new Component[] { world, chars, skills, weapons, weaponText, screen })
+                Wire(page);
             return screen;
         }
 
-        static SO_CompendiumConfig Entry(ECompendiumConfigType type, string name, params int[] tiers)
+        static SO_CompendiumConfig Entry(ECompendiumConfigType type, string name, params int[] tiers) => Entry<SO_CompendiumConfig>(type, name, tiers);
+
+        static T Entry<T>(ECompendiumConfigType type, string name, params int[] tiers) where T : SO_CompendiumConfig
         {
-            var entry = ScriptableObject.CreateInstance<SO_CompendiumConfig>();
+            var entry = ScriptableObject.CreateInstance<T>();
             (entry.Type, entry.Name) = (type, name);
             entry.Description = Array.ConvertAll(tiers, t => new DescriptionTier { Threshold = t, Description = "Compendium/" + name + "_Tier" + t });
             return entry;
         }
 
-        static CyroRia.UI.S_UI_CompendiumNavBar Tabs(string name, Transform parent)
+        /// <summary>A skill's entry, named as taking the skill counts it, with its group's tiers (counted per group).</summary>
+        static SO_CompendiumConfig_Skill SkillEntry(SkillType skill, SkillGroup group)
+        {
+            var entry = Entry<SO_CompendiumConfig_Skill>(ECompendiumConfigType.Skill, "SkillName_" + skill, 1);
+            (entry.SkillType, entry.SkillGroup) = (skill, group);
+            entry.ElementPrefab = _skillPreviewPrefab ??= Prefab<CyroRia.UI.S_UI_DetailedSkillDescription>("SkillPreview");
+            entry.SkillGroupConfig = ScriptableObject.CreateInstance<SO_CompendiumConfig_SkillGroup>();
+            entry.SkillGroupConfig.SkillGroup = group;
+            entry.SkillGroupConfig.Description = Array.ConvertAll(new[] { 1, 3 }, t => new DescriptionTier { Threshold = t, Description = "Compendium/SkillGroup_" + group + "_Tier" + t });
+            return entry;
+        }
+
+        /// <summary>A weapon's entry, named by the item's term as finding the item counts it.</summary>
+        static SO_CompendiumConfig_Weapon WeaponEntry(string item, CompendiumWeaponType type)
+        {
+            var entry = Entry<SO_CompendiumConfig_Weapon>(ECompendiumConfigType.Weapon, "Items/ItemName_" + item, 1, 5);
+            entry.WeaponType = type;
+            entry.ElementPrefab = _weaponPreviewPrefab ??= StandInEngine.NewPrefab("WeaponModel");
+            return entry;
+        }
+
+        /// <summary>A UI prefab: its object is a RectTransform, as the compendium's navigation reads entries' positions.</summary>
+        static GameObject UIPrefab<T>(string name) where T : Component
+        {
+            var go = Prefab<T>(name);
+            go.AddComponent<RectTransform>();
+            return go;
+        }
+
+        static CyroRia.UI.S_UI_CompendiumNavBar Tabs(string name, Transform parent, int count = 2)
         {
             var bar = New<CyroRia.UI.S_UI_CompendiumNavBar>(name, parent);
-            bar._navigationButtons = Pool<CyroRia.UI.S_UI_CompendiumNavButton>(name, bar.transform, 2);
+            bar._navigationButtons = Pool<CyroRia.UI.S_UI_CompendiumNavButton>(name, bar.transform, count);
             Wire(bar);
             return bar;
         }

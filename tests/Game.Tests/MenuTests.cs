@@ -120,6 +120,7 @@ namespace Game.Tests
             int before = runs.Count;
             runs.Add(Run("Older"));
             runs.Add(Run("Newer"));
+            runs[^1].Skills.Add(new S_RunSkillData(CyroRia.Skills.S_SkillsGenerator.GenerateSkillOfType(SkillType.Frostbite)));
             try
             {
                 Booted.Scene(0);
@@ -127,6 +128,9 @@ namespace Game.Tests
                 Assert.True(Shown("_runHistoryScreen"));
                 var first = Field<S_MM_RunHistoryElement[]>(Screen<S_MM_RunHistory>("_runHistoryScreen"), "_elementPool")[0];
                 Assert.Equal("Newer", Field<TextMeshProUGUI>(first, "_characterNameText").text);
+                var cards = Field<S_UI_RunHistorySkillCard[]>(first, "_skillCards");   // the run's one skill on its first card
+                Assert.Equal("SkillName_Frostbite", Field<TextMeshProUGUI>(cards[0], "_skillName").text);
+                Assert.False(cards[1].gameObject.activeSelf);
                 Do("/press MainMenu/Return", "/wait 1");
                 Assert.True(Shown("_mainMenuScreen"));
             }
@@ -211,6 +215,7 @@ namespace Game.Tests
         static S_UI_CompendiumCategory_World SanctuaryFound(string profile)
         {
             var hero = ItemTests.NewRun(profile);
+            ItemTests.Console("addskill Frostbite");
             hero.transform.position = GameObject.Find("Compendium_Sanctuary").transform.position;
             Host.Program.Wait(0.2f);
             return Object.FindObjectOfType<S_UI_CompendiumScreen>().GetComponentInChildren<S_UI_CompendiumCategory_World>(true);
@@ -238,6 +243,10 @@ namespace Game.Tests
             Do("/press MainMenu/Toggle");                              // the characters' second tab: the enemies
             var enemies = screen.GetComponentInChildren<S_UI_CompendiumCategory_Characters>().GetCurrentActiveSubCategory();
             Assert.True(enemies.gameObject.activeSelf && !enemies._elements[0].IsUnlocked);
+            Do("/press MainMenu/NextSubTab", "/press MainMenu/NextSubTab");   // the weapons page: the sword of the run found once
+            var weapons = screen.GetComponentInChildren<S_UI_CompendiumCategory_Weapons>();
+            Assert.True(weapons._elements[2].IsUnlocked && !weapons._elements[0].IsUnlocked);
+            Assert.Equal("Compendium/Items/ItemName_Sword_Tier1\n\nCompendium/DescriptionLocked_Weapon: 4", weapons.GetComponentInChildren<S_UI_CompendiumCategory_Description>().Description.text);
             Do("/press MainMenu/Return", "/wait 1");
             Assert.True(Shown("_mainMenuScreen"));
             Do("/click compendium", "/wait 1", "/press MainMenu/NextSubTab");  // opened again: one press, one page
@@ -254,6 +263,15 @@ namespace Game.Tests
             Assert.True(world._elements[0].IsUnlocked);                // found in the run: listed, selected and seen
             Assert.False(world._elements[0].GetIndicatorState());
             Assert.Equal("Compendium/World_Sanctuary_Tier1", world.GetComponentInParent<S_UI_CompendiumScreen>().GetComponentInChildren<S_UI_CompendiumCategory_Description>().Description.text);
+            var logged = new System.Collections.Generic.List<LogType>();
+            Application.LogCallback log = (message, stack, type) => logged.Add(type);
+            Application.logMessageReceived += log;
+            try { Do("/press PauseMenu/DownButton", "/press PauseMenu/NextSubTab", "/press PauseMenu/NextSubTab", "/press PauseMenu/DownButton"); }
+            finally { Application.logMessageReceived -= log; }
+            Assert.DoesNotContain(LogType.Exception, logged);
+            var skills = world.transform.parent.GetComponentInChildren<S_UI_CompendiumCategory_Skills>();   // the skill taken in the run
+            Assert.True(skills._elements[0].IsUnlocked && !skills._elements[1].IsUnlocked);
+            Assert.Equal("Compendium/SkillGroup_Cryomancer_Tier1\n\nCompendium/DescriptionLocked_Skill: 2", skills.GetComponentInChildren<S_UI_CompendiumCategory_Description>().Description.text);
             Do("/press PauseMenu/Resume");
             Assert.False(S_RunManager.IsPaused);
             Assert.Equal(InputContext.Ingame, S_InputManager.CurrentContext);
