@@ -165,7 +165,7 @@ namespace Host
                 if (hero != null)
                 {
                     Set(hero, "StartingHoldables", new[] { Item<SO_HoldableBaseDefinition>("Sword") });
-                    Set(hero, "StartingWearables", new[] { Item<SO_WearableBaseDefinition>("Helmet") });
+                    Set(hero, "StartingWearables", new[] { Item<SO_WearableBaseDefinition>("Helmet"), Item<SO_WearableBaseDefinition>("Boots") });
                 }
 
             // The shop: prices, enchants and the merchant's offer.

@@ -34,6 +34,8 @@ namespace Host
             var audio = Add<S_FMOD_MM_AudioSettings>("MenuAudioSettings", root);
             audio.settingsGameObject = settings.gameObject;
             (audio.masterVCA, audio.musicVCA, audio.sfxVCA, audio.ambienceVCA) = ("vca:/Master", "vca:/Music", "vca:/SFX", "vca:/Ambience");
+            (audio.allSoundOffSnapshot, audio.musicOffSnapshot, audio.sfxOffSnapshot, audio.ambiencesOffSnapshot) =
+                (Ev("snapshot:/AllSoundOff"), Ev("snapshot:/MusicOff"), Ev("snapshot:/SFXOff"), Ev("snapshot:/AmbiencesOff"));
         }
 
         /// <summary>The pause menu's settings canvas, the prefab that S_UI_IngameUI.IngameSettingsCanvasPrefab names: its

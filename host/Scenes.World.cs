@@ -88,7 +88,12 @@ namespace Host
             Set(itemDrop, "speedCurve", Ramp());
             Wire(itemDrop);
             Set(VfxManagerPrefab, "ItemDropPrefab", itemDrop.gameObject);
-            Sound<S_FMOD_Chest>(chest, s => s.thisChest = chest);
+            Sound<S_FMOD_Chest>(chest, s =>
+            {
+                s.thisChest = chest;
+                s.fmodSoundSource = chest.gameObject.AddComponent<StudioEventEmitter>();
+                s.fmodSoundSource.EventReference = Ev("event:/World/ChestOpen");
+            });
 
             var gate = Add<S_Gate>("Gate", world);
             gate.transform.position = new Vector3(55, 0, 0);
@@ -107,7 +112,7 @@ namespace Host
             });
             // Scene wiring: the lever's end of travel opens the gate.
             lever.OnActivated.AddListener(gate.OpenGate);
-            Sound<S_FMOD_Lever>(lever, s => { s.thisLever = lever; s.leverUseSound = Ev("event:/World/LeverUse"); });
+            Sound<S_FMOD_Lever>(lever, s => { s.thisLever = lever; s.leverUseSound = Ev("event:/World/LeverUse"); s.leverEndSound = Ev("event:/World/LeverEnd"); });
 
             Interactable<S_WorldItemPickup>("Pickup_Chestplate", world, 60, p =>
                 Set(p, "GuaranteedItems", new[] { Resources.Load<CyroRia.Inventory.SO_ItemBaseDefinition>("Items/Chestplate") }));

@@ -396,7 +396,6 @@ public class S_FMOD_AudioSettings : MonoBehaviour
     /// </summary>
     public void onRunCompleted()
     {
-        runCompleted = true;
         PlayFlashScreen();
         OnPaused();
     }
@@ -412,13 +411,14 @@ public class S_FMOD_AudioSettings : MonoBehaviour
         endScreenSoundCueInstance.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
     }
     /// <summary>
-    /// runCompleted blocks this teardown; when it is false, a player death and a run end each run
-    /// it, so both firing sends the end cue twice.
+    /// The first call of a run sets runCompleted, so a player death and the run end that it raises
+    /// run this teardown and send the end cue once.
     /// </summary>
     public void onRunStopped()
     {
         if (runCompleted == false)
         {
+            runCompleted = true;
             // Every region manager's static instance must exist here, or this call throws and the
             // rest of the teardown is skipped.
             S_COTF_FmodAudioManager.instance.onRunStopped();

@@ -237,21 +237,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ACompletedRunIsNotTornDownAgainWhenTheRunEnds()
-        {
-            WorldTests.NewRun("AudioRunEnd");
-            for (float x = -58; x >= -62; x -= 0.5f) WorldTests.MoveTo(x);
-            RuntimeManager.GetBus("bus:/Bravalix/Bravalix_SFX").getPaused(out bool paused);
-            Assert.True(paused);
-            int cues = RuntimeManager.Events.Count(e => e.Path == "event:/Music/EndScreen");
-            CyroRia.World.S_WorldManager.OnRunEnded.Invoke();
-            Assert.Equal(cues, RuntimeManager.Events.Count(e => e.Path == "event:/Music/EndScreen"));
-            S_FMOD_AudioSettings.instance.onReturnToMenu();
-            CyroRia.World.S_WorldManager.OnRunEnded.Invoke();
-            Assert.Equal(cues + 1, RuntimeManager.Events.Count(e => e.Path == "event:/Music/EndScreen"));
-        }
-    
-        [Fact]
         public void HealAndXpNumbersShowOnlyWhileTheSettingsAllowThem()
         {
             PlayerPrefs.SetInt("DamageNumbersEnabled", 1);
@@ -291,6 +276,24 @@ namespace Game.Tests
             Assert.Contains("Items/ItemName_Sword", texts);
             Assert.Contains(sheet.GetComponentsInChildren<CyroRia.UI.S_UI_ItemIcon>(true), i => i.AssignedItem == hero.Inventory.EquippedWeapon);
             WorldTests.Press("Player/Pause");
+        }
+    
+        [Fact]
+        public void AnEndedRunPlaysOneEndCueAndCountsOneAttempt()
+        {
+            int Cues() => RuntimeManager.Events.Count(e => e.Path == "event:/Music/EndScreen");
+            WorldTests.NewRun("AudioVictory");
+            int cues = Cues();
+            for (float x = -58; x >= -62; x -= 0.5f) WorldTests.MoveTo(x);    // the end trigger's flash, then the run's end
+            WorldTests.MoveTo(0, 60);
+            Assert.Equal(cues + 1, Cues());
+
+            WorldTests.NewRun("AudioDeath");
+            long attempts = S_AccountManager.TotalAttempts;
+            Host.Program.Run("die");
+            Host.Program.Wait(3);
+            Assert.Equal(cues + 2, Cues());
+            Assert.Equal(attempts + 1, S_AccountManager.TotalAttempts);
         }
     }
 }

@@ -333,7 +333,7 @@ namespace CyroRia.UI
         {
             // The run save is deleted at once, so quitting on the death screen cannot resume the
             // dead run.
-            S_WorldManager.DeleteRunSave();
+            S_WorldManager.DeleteRunSaveSilently();
             _runCompleted.OnEndRunClicked.RemoveAllListeners();
             _runCompleted.OnEndRunClicked.AddListener(OnRunFailed);
             // The run-failed screen only appears once the death screen has hidden, 2 seconds and
