@@ -71,8 +71,9 @@ namespace Host
             switch (w[0])
             {
                 case "/wait": Wait(Num(w[1])); break;
-                case "/press" when !w[1].Contains('/'): // a legacy key by KeyCode name, e.g. "/press T"
-                    Input.PressKey(Enum.Parse<KeyCode>(w[1], true));
+                case "/press" when !w[1].Contains('/'): // legacy keys by KeyCode name, e.g. "/press T" or "/press K+LeftShift"
+                    foreach (var key in w[1].Split('+'))
+                        Input.PressKey(Enum.Parse<KeyCode>(key, true));
                     Frames(1);
                     break;
                 case "/press":
@@ -97,9 +98,12 @@ namespace Host
                     Frames(1);
                     break;
                 case "/click":
-                    var button = Find(arg)?.GetComponent<Button>();
-                    if (button == null) Console.WriteLine("[host] no active button named " + arg);
-                    else button.onClick.Invoke();
+                    var clicked = Find(arg);
+                    var text = clicked?.GetComponent<TMP_InputField>();
+                    if (text != null) { text.Select(); text.ActivateInputField(); } // a click on a text field focuses it
+                    var button = clicked?.GetComponent<Button>();
+                    if (button != null) button.onClick.Invoke();
+                    else if (text == null) Console.WriteLine("[host] no active button or text field named " + arg);
                     Frames(1);
                     break;
                 case "/rebind":

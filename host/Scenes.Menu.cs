@@ -179,10 +179,7 @@ namespace Host
         static GameObject PropheciesManager()
         {
             var prefab = Prefab<S_PropheciesManager>("PropheciesManager");
-            var card = ScriptableObject.CreateInstance<SO_ProphecyCard>();
-            card.CardID = ProphecyCardType.BeginningOfTheEnd;
-            card.name = card.CardID.ToString();
-            Set(prefab.GetComponent<S_PropheciesManager>(), "_prophecyCards", new[] { card });
+            Set(prefab.GetComponent<S_PropheciesManager>(), "_prophecyCards", new[] { Card<SO_ProphecyCard>(ProphecyCardType.BeginningOfTheEnd, default) });
             return prefab;
         }
 
@@ -303,14 +300,47 @@ namespace Host
                 stats[i] = ScriptableObject.CreateInstance<SO_CharacterStats>();
                 stats[i].BaseStats = Array.ConvertAll((BaseStatType[])Enum.GetValues(typeof(BaseStatType)), t => new S_BaseStat(t));
                 stats[i].BaseStatsPerLevel = Array.ConvertAll(stats[i].BaseStats, b => new S_BaseStat(b.Type));
+                Proficiencies(stats[i]);
             }
             Set(chars, "_characterButtons", buttons);
             Set(chars, "_characters", models);
             Set(chars, "_characterStats", stats);
+            Set(chars, "_proficiencyIcons", ProficiencyIcons(chars));
+            var skill = Button<S_MM_Button>("StartingSkill", chars.transform);            // in the details row after the icons
+            skill.transform.localPosition = new Vector3(240, -200, 0);
+            Set(chars, "_startingSkillButton", skill);
             var random = CharacterButton("RandomCharacter", chars.transform, n);
             random.Button.onClick.AddListener(chars.SelectRandomCharacter);               // the random button rolls a character
             Set(chars, "_randomCharacterButton", random);
             Set(chars, "_randomCharacter", CharacterModel("Random", holder));
+        }
+
+        /// <summary>A hero's proficiencies as its stats asset holds them: the one-handed sword mastered, heavy armour worn.</summary>
+        static void Proficiencies(SO_CharacterStats stats)
+        {
+            stats.WeaponProficiencies = new[] { new S_ProficiencyWeapon { WeaponType = WeaponProficiency.Sword1H, Proficiency = ProficiencyType.HighlyProficient } };
+            stats.ArmorProficiencies = new[] { new S_ProficiencyArmor { ArmorType = ArmorType.Heavy, Proficiency = ProficiencyType.Proficient } };
+        }
+
+        /// <summary>A screen's proficiency icons (sword, axe, shield, heavy armour), shown for the hero's proficiencies,
+        /// and the tooltip they share with its mastery texts.</summary>
+        static S_MM_ProficiencyIcon[] ProficiencyIcons(Component screen)
+        {
+            var tooltip = New<RectTransform>("ProficiencyTooltip", screen.transform);
+            Set(screen, "_proficiencyHolder", tooltip.gameObject);
+            var (name, description) = (New<TMPro.TextMeshProUGUI>("MasteryName", tooltip), New<TMPro.TextMeshProUGUI>("MasteryDescription", tooltip));
+            var icons = new S_MM_ProficiencyIcon[4];
+            for (int i = 0; i < icons.Length; i++)
+            {
+                icons[i] = Button<S_MM_ProficiencyIcon>("ProficiencyIcon" + i, screen.transform);
+                icons[i].transform.localPosition = new Vector3(60 * i, -200, 0);
+                Set(icons[i], "_hoveredHolder", tooltip);
+                Set(icons[i], "_masteryNameText", name);
+                Set(icons[i], "_masteryDescriptionText", description);
+                Wire(icons[i]);
+            }
+            (icons[0].WeaponType, icons[1].WeaponType, icons[2].HoldableType, icons[3].ArmorType) = (WeaponProficiency.Sword1H, WeaponProficiency.Axe2H, HoldableType.Shield, ArmorType.Heavy);
+            return icons;
         }
 
         /// <summary>A character button: hovered visuals, label and the selected marker as children 0, 1 and 2.</summary>

@@ -62,7 +62,7 @@ namespace Host
             ["S_UI_StatusBar.buffPrefab"] = typeof(S_UI_BuffIcon), ["S_UI_StatusBar.healthGlobeRendererPrefab"] = typeof(S_UI_HealthGlobeCamera),
             ["S_UI_StatusBar.skillIconPrefab"] = typeof(S_UI_SkillIcon), ["S_UI_StatusBar.skillFromItemIconPrefab"] = typeof(S_UI_SkillIcon),
             ["S_UI_CharacterDisplayController.statPrefab"] = typeof(S_UI_StatDisplay), ["S_UI_LevelUpController.skillPrefab"] = typeof(S_UI_DetailedSkillDescription),
-            ["S_UI_EnemyHPDisplay.NotchPrefab"] = typeof(RectTransform), ["S_UI_Transmog.TransmogElement"] = typeof(S_UI_Transmog_Element),
+            ["S_UI_EnemyHPDisplay.NotchPrefab"] = typeof(RectTransform),
             ["S_UI_PropheciesController._hoverBorderAnimated"] = typeof(S_UI_ProphecyCardTravelingBorder),
             ["S_UI_PropheciesController._vfxOverlayFlashPrefab"] = typeof(S_UI_ProphecyFlashOverlayRenderer), ["S_UI_WellOfStars._starsCamPrefab"] = typeof(S_StarsGlobeCam),
             ["S_UI_Shop._SkillPrefab"] = typeof(S_UI_ListSkillCard), ["S_UI_FloatingDisplaysController.healthBarPrefab"] = typeof(S_UI_EnemyHPDisplay),
@@ -171,6 +171,9 @@ namespace Host
             return trigger;
         }
 
+        /// <summary>SetTransmogPanel(true) as a call on the panel, which Instantiate points at the panel's clone.</summary>
+        static void Open(this S_UI_Transmog panel) => panel.SetTransmogPanel(true);
+
         /// <summary>The death screen's canvas: the death banner under a hidden holder, the black overlay.</summary>
         static GameObject MessagesPrefab() => RunPrefab<S_UI_OnscreenMessagesCanvas>("OnscreenMessagesCanvas", m =>
         {
@@ -215,6 +218,15 @@ namespace Host
             hub.transform.position = new Vector3(40, 0, 40);
             Set(run, "hubPlayerStart", hub);
             Set(run, "hubPlayerStartRequiredConsequence", "HubUnlocked");
+            // The places `teleporttolocation` names (by the object's name without spaces): the hub, Absalom, the enemy presets.
+            var places = new[] { ("Hub", hub.transform.position), ("Absalom", new Vector3(95, 0, 0)), ("Enemy Presets", new Vector3(190, 0, 0)) };
+            Set(run, "_teleportLocations", Array.ConvertAll(places, p =>
+            {
+                var go = new GameObject(p.Item1);
+                go.transform.SetParent(root, false);
+                go.transform.position = p.Item2;
+                return go;
+            }));
 
             var region = Add<S_CameraTrigger>("ChurchRegionTrigger", root); // the start stands in the Church region
             var regionBox = region.gameObject.AddComponent<BoxCollider>();
@@ -247,11 +259,7 @@ namespace Host
             var dash = Asset<SO_SkillConfig_Dash>(d => d.SkillType = SkillType.Dash);
             SkillsGeneratorPrefab = RunPrefab<S_SkillsGenerator>("SkillsGenerator", g => Set(g, "dashConfig", dash));
             ShopManagerPrefab = RunPrefab<S_ShopManager>("ShopManager");
-            var cards = new[] { ScriptableObject.CreateInstance<SO_ProphecyCard>(), ScriptableObject.CreateInstance<SO_ProphecyCard>(), ScriptableObject.CreateInstance<SO_ProphecyCard>() };
-            cards[0].CardID = ProphecyCardType.BeginningOfTheEnd;
-            (cards[1].CardID, cards[1].ProphecyRewardType, cards[1].DarknessCurseLimitBonus) = (ProphecyCardType.WayForward, ProphecyRewardType.DarknessCurseLimitIncrease, 10);
-            (cards[2].CardID, cards[2].ProphecyRewardType, cards[2].StartingCoinsBonus) = (ProphecyCardType.OldDebts, ProphecyRewardType.StartingCoinIncrease, 20);
-            PropheciesManagerPrefab = RunPrefab<S_PropheciesManager>("PropheciesManager", p => Set(p, "_prophecyCards", cards));
+            PropheciesManagerPrefab = RunPrefab<S_PropheciesManager>("PropheciesManager"); // its cards: ItemsContent and WorldContent
             StarsManagerPrefab = RunPrefab<S_StarsManager>("StarsManager");
             IngameUIPrefab = RunPrefab<S_UI_IngameUI>("IngameUI", ui =>
             {
@@ -264,6 +272,23 @@ namespace Host
                     d.gameObject.AddComponent<RectTransform>(); // a canvas: the holder's layout reads its parent's rect
                     Kids<S_UI_ItemIcon>(d, "slotIcons", 11);
                     Kids<S_UI_BaseStatDisplay>(d, "baseStatDisplays", 4);
+                    Set(d, "_proficiencyIcons", ProficiencyIcons(d));
+                    // A transmog panel under each worn slot's icon (Opulence unlocks it), its elements clicked by their own button.
+                    Set(d, "_transmogCard", Card<SO_ProphecyCard>(ProphecyCardType.Opulence, default));
+                    var element = RunPrefab<S_UI_Transmog_Element>("TransmogElement", e => Set(e, "_button", e.gameObject.AddComponent<Button>())).gameObject;
+                    Set(d, "_transmogPanels", Array.ConvertAll(new[] { InventorySlots.Helmet, InventorySlots.Armor, InventorySlots.Gloves, InventorySlots.Boots, InventorySlots.Cape }, slot =>
+                    {
+                        var icon = ((S_UI_ItemIcon[])Get(d, "slotIcons"))[(int)slot];
+                        UnityEngine.Object.DestroyImmediate(((Button)Get(icon, "button")).gameObject);
+                        var button = icon.gameObject.AddComponent<Button>(); // the icon's own button, clicked by its name
+                        Set(icon, "button", button);
+                        var panel = Child<S_UI_Transmog>("Transmog" + slot, icon);
+                        panel.InventorySlot = slot;
+                        Set(panel, "TransmogElement", element);
+                        Wire(panel);
+                        button.onClick.AddListener(panel.Open); // scene: the slot icon's onClick calls SetTransmogPanel(true) on its panel
+                        return panel;
+                    }));
                 }).gameObject);
                 Set(ui, "NavigationTabPrefab", RunPrefab<S_UI_NavigationBar>("NavigationTab", n => Kids<S_UI_NavigationButton>(n, "_navigationButtons",
                     typeof(S_UI_NavigationButton_Compendium), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton))).gameObject);
@@ -292,6 +317,7 @@ namespace Host
                 stats.BaseStats[i] = new S_BaseStat((BaseStatType)i);
                 stats.BaseStatsPerLevel[i] = new S_BaseStat((BaseStatType)i);
             }
+            Proficiencies(stats);
             stats.StartingStats = new[] { new S_Stat(StatType.HitPoints) { Amount = 100 }, new S_Stat(StatType.DashCount) { Amount = 1 } };
             var scaling = ScriptableObject.CreateInstance<SO_StatScaling>();
             scaling.LevelCurve = new AnimationCurve(new Keyframe(1, 10), new Keyframe(30, 300)); // XP needed per level

@@ -33,12 +33,11 @@ namespace Host
             var pauseMenu = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "NavigationTabPrefab").GetValue(IngameUIPrefab)).GetComponent<S_UI_NavigationBar>();
             foreach (var popup in new[] { "_backToMenuPrompt", "_gamepadDisconnectedPopup" })
                 ((Component)FieldOf(typeof(S_UI_NavigationBar), popup).GetValue(pauseMenu)).gameObject.SetActive(false);
-            // The prophecy that the toll dialogue starts and the one that opens the ruin popup are among the run's cards.
+            // The prophecy that the toll dialogue starts, the one that opens the ruin popup and the one that unlocks transmog are among the run's cards.
             var cards = FieldOf(typeof(CyroRia.ProphecyCards.S_PropheciesManager), "_prophecyCards");
-            foreach (var id in new[] { ProphecyCardType.ArrowForHire, ProphecyCardType.ThreadsOfFate })
+            foreach (var id in new[] { ProphecyCardType.ArrowForHire, ProphecyCardType.ThreadsOfFate, ProphecyCardType.Opulence })
             {
-                var card = ScriptableObject.CreateInstance<CyroRia.ProphecyCards.SO_ProphecyCard>();
-                card.CardID = id;
+                var card = Card<CyroRia.ProphecyCards.SO_ProphecyCard>(id, default);
                 cards.SetValue(PropheciesManagerPrefab, ((CyroRia.ProphecyCards.SO_ProphecyCard[])cards.GetValue(PropheciesManagerPrefab)).Append(card).ToArray());
             }
             RuinPopup();
@@ -279,6 +278,7 @@ namespace Host
                 // Each preset holds one placed enemy, its ID the key its death is saved under.
                 var placed = Object.Instantiate(enemy, presets[i].transform).GetComponent<CyroRia.Characters.S_Character_EnemyBase>();
                 placed.CharacterID = presets[i].name + "_Husk";
+                placed.OnPreviouslyKilled.AddListener(() => placed.gameObject.SetActive(false)); // scene: SetActive(false) on its object, so no update runs before its removal
             }
             Set(group, "_enemyPresets", presets);
             Set(group, "_activationRadius", 20f);

@@ -258,5 +258,14 @@ namespace Game.Tests
             Assert.False(S_RunManager.IsPaused);
             Assert.Equal(InputContext.Ingame, S_InputManager.CurrentContext);
         }
+
+        [Fact]
+        public void CharacterSelectionShowsTheHerosProficiencies()
+        {
+            Menu(firstStart: false, eulaAccepted: true, profile: "Proficient");
+            Do("/click newRun", "/wait 1");
+            var icons = Field<S_MM_ProficiencyIcon[]>(Screen<S_MM_CharacterSelection>("_characterSelectionScreen"), "_proficiencyIcons");
+            Assert.Equal(new[] { true, false, false, true }, System.Array.ConvertAll(icons, i => i.gameObject.activeSelf));
+        }
     }
 }

@@ -239,5 +239,35 @@ namespace Game.Tests
             float best = S_AccountManager.GetCurrentProfile().BestRunTime;
             Assert.True(best > 2 && best < 10, best.ToString());
         }
+
+        [Fact]
+        public void TeleportTakesTheHeroToTheLocationNamedWithoutItsSpaces()
+        {
+            var hero = NewRun();
+            Host.Program.Run("teleporttolocation EnemyPresets");
+            Assert.Equal(new Vector3(190, 0, 0), hero.transform.position);
+        }
+
+        [Fact]
+        public void TheSheetShowsTheHerosProficienciesAndOpensTransmogOnceOpulenceIsFulfilled()
+        {
+            NewRun();
+            Host.Program.Run("spawnitem Helmet Magic");
+            Host.Program.Run("/press Console/Toggle");
+            Host.Program.Run("/press Player/Pause");
+            var sheet = UnityEngine.Object.FindObjectOfType<S_UI_CharacterDisplayController>();
+            var icons = ItemTests.Field<CyroRia.MainMenu.S_MM_ProficiencyIcon[]>(sheet, "_proficiencyIcons");
+            Assert.Equal(new[] { true, false, false, true }, Array.ConvertAll(icons, i => i.gameObject.activeSelf));
+            var panel = sheet.GetComponentsInChildren<S_UI_Transmog>(true)[0];
+            Host.Program.Run("/click slotIcons0");
+            Assert.False(panel.gameObject.activeSelf);                          // locked until Opulence is fulfilled
+            Host.Program.Run("propheciescomplete Opulence");
+            Host.Program.Run("/press Console/Toggle");
+            Host.Program.Run("/click slotIcons0");
+            Assert.Equal("Items/ItemName_Helmet", Assert.Single(panel.TransmogElements).ItemTermName);
+            Host.Program.Run("/click TransmogElement(Clone)");                  // a choice closes the panel
+            Assert.False(panel.gameObject.activeSelf);
+            Host.Program.Run("/press Player/Pause");
+        }
     }
 }
