@@ -230,9 +230,7 @@ namespace Host
             config.Tags = tags;
             config.MaxHP = hp;
             config.MinXP = 5; config.MaxXP = 5;
-            config.LootTable = ScriptableObject.CreateInstance<SO_DropTable>();
-            config.LootTable.Picks = 1;
-            config.LootTable.Drops = new[] { new S_DropTableDefinition { Frequency = 1, Item = Resources.Load<ScriptableObject>("Items/StrayStar") } };  // a currency: it drops as coins
+            config.LootTable = DropTable(2, (1, Resources.Load<ScriptableObject>("Items/StrayStar")), (1, LootTable));  // a stray star drops as coins, the loot table as an item
             config.Attacks = new[] { new S_AttackConfig { Name = "Swing", AttackDelay = 0, AttackCooldown = 1,
                 Subattacks = new[] { new S_SubattackConfig { DamageRanges = new[] { new S_DamageRange(DamageType.Physical, 10) }, SwingType = SwingType.SwingLeftToRight, BuffsAppliedOnHit = new SO_BaseBuff[0] } } } };
 

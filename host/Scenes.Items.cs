@@ -1,4 +1,4 @@
-// Scene 1's items and prophecies: stat tables, names and loot, the shop and merchant, prophecy cards and prophet, star perks and well, UI leaves they fill.
+// Scene 1's items and prophecies: stat tables, names and loot, the cleansing boss, the shop and merchant, prophecy cards and prophet, star perks and well, UI leaves they fill.
 using System.Collections.Generic;
 using System.Linq;
 using CyroRia.Dialogue;
@@ -120,7 +120,6 @@ namespace Host
 
         static partial void ItemsContent(Transform root)
         {
-            _lootTable = null;
             var affixes = new[]
             {
                 Affix<SO_ItemStatsTable>("Sturdy", AffixType.Prefix, StatType.Armor, 2, 4),
@@ -133,6 +132,8 @@ namespace Host
                 Affix<SO_ItemStatsTable>("Grim", AffixType.Suffix, StatType.AttackSpeed, 5, 10, corrupted: true),
                 Affix<SO_ItemStatsTable>("Cursed", AffixType.Corrupted, StatType.IncreasedDamageTaken, 5, 10, corrupted: true),
                 Affix<SO_ItemStatsTable>("Frail", AffixType.Corrupted, StatType.HitPointsRegeneration, -2, -1, corrupted: true),
+                Affix<SO_ItemStatsTable>("OfEmbers", AffixType.Suffix, StatType.FireResistance, 5, 10),
+                Affix<SO_ItemStatsTable>("OfFrost", AffixType.Suffix, StatType.FrostResistance, 5, 10),
             };
             ((SO_ItemBaseStatsTable)affixes[5]).BaseStatType = BaseStatType.Strength;
 
@@ -155,11 +156,9 @@ namespace Host
             foreach (var names in new[] { "armorNames", "bootsNames", "capeNames", "glovesNames", "helmetNames", "magicOffhandNames", "necklaceNames", "ringNames", "shieldNames", "rarePrefixes" })
                 Set(gen, names, new[] { "AffixName_" + names + "1", "AffixName_" + names + "2" });
 
-            // The enemies' configs drop from the plain loot table.
-            foreach (var enemy in (GameObject[])FieldOf(typeof(CyroRia.World.S_WorldManager), "EnemyPrefabs").GetValue(WorldManagerPrefab))
-                if (enemy != null && enemy.GetComponent<CyroRia.Characters.S_Character_EnemyBase>() is var e && e != null
-                    && FieldOf(e.GetType(), "config").GetValue(e) is CyroRia.Controllers.SO_EnemyControllerConfig config && config.LootTable == null)
-                    config.LootTable = LootTable;
+            // A boss that the world manager spawns by its type: its death cleanses a corrupted worn item.
+            var nest = Enemy("RatsNest", EnemyType.RatsNest, 300, EnemyTags.Boss);
+            Set(WorldManagerPrefab, "EnemyPrefabs", ((GameObject[])FieldOf(typeof(CyroRia.World.S_WorldManager), "EnemyPrefabs").GetValue(WorldManagerPrefab)).Append(nest.gameObject).ToArray());
 
             foreach (var hero in HeroPrefabs)
                 if (hero != null)
@@ -173,7 +172,8 @@ namespace Host
             shopConfig.ItemPrices = System.Array.ConvertAll(new[] { Rarity.Normal, Rarity.Magic, Rarity.Rare, Rarity.Set, Rarity.Unique },
                 r => new ItemRarityPrices { Rarity = r, Price = new IntRange { Min = 5 * (int)r, Max = 5 * (int)r } });
             shopConfig.SkillPrices = new SkillPrices { BasePrice = new IntRange { Min = 40, Max = 40 }, PricePerLevel = 10 };
-            shopConfig.AvailableEnchants = new[] { affixes[0], affixes[3], affixes[4] };
+            // Enchants: the plain stat tables, more than a rare item's three prefixes and three suffixes can all hold.
+            shopConfig.AvailableEnchants = affixes.Where(a => !a.CorruptedItemsOnly && !(a is SO_ItemBaseStatsTable)).ToArray();
             Set(ShopManagerPrefab, "config", shopConfig);
 
             var offer = ScriptableObject.CreateInstance<SO_ShopOffer>();
@@ -239,6 +239,8 @@ namespace Host
                 if (f.FieldType == typeof(GameObject)) uiPrefabs.Add((GameObject)f.GetValue(IngameUIPrefab));
             if (shopUI != null) uiPrefabs.Add((GameObject)FieldOf(typeof(S_UI_Shop), "_ShopItemPrefab").GetValue(shopUI));
             ItemCardRows(uiPrefabs.ToArray());
+            // The character sheet's skill cards: one per skill slot.
+            Leaves(((GameObject)FieldOf(typeof(S_UI_IngameUI), "CharacterDisplayControllerPrefab").GetValue(IngameUIPrefab)).GetComponent<S_UI_CharacterDisplayController>(), 6, "skillCards");
 
             // The merchant: a trigger to walk into, a one-line first dialogue, and its offer.
             var merchant = Add<S_MerchantNPC>("Merchant", root);

@@ -164,7 +164,9 @@ namespace Game.Tests
             Host.Program.Wait(5);
             Assert.True(enemy.Alive);
             Assert.Equal(5, ((CyroRia.Stats.S_StatsController_Player)hero.Stats).CurrentXP);
-            Assert.Equal(coins + 1, S_WorldManager.WorldData.GetCoinAmount()); // the coin flew to the hero
+            // Each of the loot table's two picks reached the hero: an item kept in the reward queue, or coins (a stray star, a recycled item).
+            int kept = S_WorldManager.WorldData.LastItemsRewardQueue?.Count ?? 0;
+            Assert.InRange(S_WorldManager.WorldData.GetCoinAmount() - coins, 2 - kept, int.MaxValue);
         }
 
         [Fact]
@@ -334,11 +336,24 @@ namespace Game.Tests
             Assert.Same(offered[2], worn);
             Assert.Null(S_WorldManager.WorldData.OfferedCorruptedItems);
 
-            S_ItemGenerator.CleanseRandomCorruptedItem(); // as a kill calls it
+            CombatTests.Spawn("RatsNest").ForceKill(); // a boss other than the darkness's: its death cleanses a corrupted worn item
             worn = inv.EquippedItems[InventorySlots.Armor];
             Assert.False(worn.IsCorrupted);
             Assert.Empty(worn.CorruptedStats);
             Assert.Single(worn.CorruptedPositiveStats);
+        }
+
+        [Fact]
+        public void ShopEnchantsEachWornItemWithAStatItLacks()
+        {
+            OpenShop("items-enchants");
+            var inv = S_Player_Character.instance.Inventory;
+            Random.InitState(29); // a rare ring with armor, speed, life and critical chance: only an enchant of another stat fits it
+            inv.EquipItem(S_ItemGenerator._instance.GenerateRandomizedItem(Resources.Load<SO_ItemBaseDefinition>("Items/Ring"), Rarity.Rare, Rarity.Rare));
+            Host.Program.Run("/click refreshShopButton");
+            var offers = S_WorldManager.WorldData.GetShopData(Object.FindObjectOfType<S_MerchantNPC>().name).GetUpgradeableItems();
+            Assert.Equal(3, offers.Count); // the sword, the helmet and the ring
+            Assert.All(offers, o => Assert.DoesNotContain(inv.EquippedItems[o.Slot].EnchantedStats, s => s.Type == o.Enchant.Type));
         }
     }
 }
