@@ -16,6 +16,8 @@ namespace Host
     {
         public const float Frame = 1f / 60f;
         static string _shownConsoleText = "";
+        static S_Console _console;
+        static readonly System.Reflection.FieldInfo ConsoleTextField = typeof(S_Console).GetField("consoleText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
         public static int Main(string[] args)
         {
@@ -134,10 +136,9 @@ namespace Host
         /// <summary>Prints the lines the console window gained since the last frame.</summary>
         static void PrintConsole()
         {
-            var console = UnityEngine.Object.FindObjectOfType<S_Console>();
-            if (console == null) return;
-            var field = typeof(S_Console).GetField("consoleText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            var text = (field.GetValue(console) as TMP_Text)?.text ?? "";
+            if (_console == null) _console = UnityEngine.Object.FindObjectOfType<S_Console>();
+            if (_console == null) return;
+            var text = (ConsoleTextField.GetValue(_console) as TMP_Text)?.text ?? "";
             if (text == _shownConsoleText) return;
             string added = text.StartsWith(_shownConsoleText) ? text.Substring(_shownConsoleText.Length) : text;
             _shownConsoleText = text;

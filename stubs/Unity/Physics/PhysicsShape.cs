@@ -16,6 +16,9 @@ namespace UnityEngine
 
         public Vector3 Center => (a + b) * 0.5f;
 
+        // The radius of a sphere around Center that holds the whole shape.
+        public float Reach => kind == 2 ? half.magnitude : (b - a).magnitude * 0.5f + r;
+
         static Vector3 OnSegment(Vector3 a, Vector3 b, Vector3 p, out float t)
         {
             Vector3 ab = b - a;

@@ -110,7 +110,9 @@ namespace UnityEngine
                     if (s_Ignored.Contains(key)) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger && !(ra != null && !ra.isKinematic) && !(rb != null && !rb.isKinematic)) continue;
-                    if (PhysicsShape.Gap(shapes[i], shapes[j]) <= (trigger ? 0f : ContactOffset))
+                    float gap = trigger ? 0f : ContactOffset;
+                    if ((shapes[i].Center - shapes[j].Center).magnitude - shapes[i].Reach - shapes[j].Reach > gap) continue;
+                    if (PhysicsShape.Gap(shapes[i], shapes[j]) <= gap)
                         now[key] = new Pair { a = a, b = b, trigger = trigger };
                 }
 
