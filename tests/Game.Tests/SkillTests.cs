@@ -29,6 +29,8 @@ namespace Game.Tests
 
         static S_Stat St(StatType t, float a) => new S_Stat(t) { Amount = a };
 
+        static string StatusBarText => Object.FindObjectOfType<S_UI_StatusBar>().GetComponentsInChildren<TMPro.TMP_Text>().First(x => x.name == "HPText").text;
+
         [Fact]
         public void LevelUpRaisesStatsHealsAndItsOfferAddsThePickedSkill()
         {
@@ -167,54 +169,33 @@ namespace Game.Tests
             Assert.Equal(1.5f, Mult(StatType.FireResistance, -50), 3);         // negative resistance adds linearly
         }
 
-        /// <summary>A plain character in the run, its stats made by the code and ticked once as its Update does.</summary>
-        static S_Character Dummy(string name, float hp)
-        {
-            var c = new GameObject(name).AddComponent<S_Character>();
-            c.Init();
-            c.Stats.AddStat(St(StatType.HitPoints, hp));
-            c.Stats.Tick(0.02f);
-            return c;
-        }
-
-        static SO_BaseBuff Buff(BuffType type, BuffBehaviour behaviour, float duration, int maxStacks, params S_Stat[] stats)
-        {
-            var b = ScriptableObject.CreateInstance<SO_BaseBuff>();
-            b.BuffType = type; b.BuffBehaviour = behaviour; b.Duration = duration; b.MaxStacks = maxStacks; b.AppliedStats = stats;
-            return b;
-        }
-
         [Fact]
         public void BuffsStackRefreshAndExpireByTheirBehaviour()
         {
-            CombatTests.Run();
-            var a = Dummy("Caster", 100);
-            var t = Dummy("Target", 100);
-            var stack = Buff(BuffType.Charge, BuffBehaviour.AddAndRefresh, 2, 3, St(StatType.Armor, 10));
-            for (int i = 0; i < 4; i++) stack.GetBuffInstance(SkillType.None, a, t).ApplyBuff();
-            var inst = t.GetBuffOfType(BuffType.Charge);
-            Assert.Equal(3, inst.CurrentStacks);                               // capped at 3
-            Assert.Equal(30, t.Stats.GetStatAmount(StatType.Armor));
-            Host.Program.Wait(1.5f);
-            stack.GetBuffInstance(SkillType.None, a, t).ApplyBuff();           // refreshes the timer
-            Host.Program.Wait(1.5f);
-            Assert.True(t.HasBuffOfType(BuffType.Charge));
-            Host.Program.Wait(0.6f);
-            Assert.False(t.HasBuffOfType(BuffType.Charge));
-            Assert.Equal(0, t.Stats.GetStatAmount(StatType.Armor));
-
-            var refresh = Buff(BuffType.Shrouded, BuffBehaviour.RefreshDuration, 2, 0, St(StatType.Armor, 10));
-            refresh.GetBuffInstance(SkillType.None, a, t).ApplyBuff();
-            refresh.GetBuffInstance(SkillType.None, a, t).ApplyBuff();
-            Assert.Single(t.ActiveBuffs);
-            Assert.Equal(10, t.Stats.GetStatAmount(StatType.Armor));
-
-            var add = Buff(BuffType.Trample, BuffBehaviour.AddStack, 0, 0, St(StatType.Armor, 5));
-            add.GetBuffInstance(SkillType.None, a, t).ApplyBuff();
-            add.GetBuffInstance(SkillType.None, a, t).ApplyBuff();
-            Assert.Equal(3, t.ActiveBuffs.Count);
-            Assert.Equal(20, t.Stats.GetStatAmount(StatType.Armor));
+            var hero = CombatTests.Run();
+            var t = CombatTests.Spawn(at: hero.transform.position + new Vector3(0, 0, 30));
+            var shock = S_CombatManager.GetBuffOfType(BuffType.Shocked);        // adds and refreshes, 4 s, at most 5
+            for (int i = 0; i < 6; i++) shock.GetBuffInstance(SkillType.None, hero, t).ApplyBuff();
+            Assert.Equal(5, t.GetBuffOfType(BuffType.Shocked).CurrentStacks);
             Host.Program.Wait(3);
+            shock.GetBuffInstance(SkillType.None, hero, t).ApplyBuff();        // refreshes the timer
+            Host.Program.Wait(3);
+            Assert.True(t.HasBuffOfType(BuffType.Shocked));
+            Host.Program.Wait(1.2f);
+            Assert.False(t.HasBuffOfType(BuffType.Shocked));
+
+            float res = t.Stats.GetStatAmount(StatType.AllResistances);
+            var exposed = S_CombatManager.GetBuffOfType(BuffType.Exposed);      // refreshes only
+            exposed.GetBuffInstance(SkillType.None, hero, t).ApplyBuff();
+            exposed.GetBuffInstance(SkillType.None, hero, t).ApplyBuff();
+            Assert.Single(t.ActiveBuffs);
+            Assert.Equal(res - 10, t.Stats.GetStatAmount(StatType.AllResistances));
+
+            var channel = ((SO_SkillConfig_BuffOnChannel)S_SkillsGenerator.GetConfigForSkill(SkillType.BuffOnChannel)).BuffToApplyWhileChanneling;
+            channel.GetBuffInstance(SkillType.None, hero, t).ApplyBuff();      // adds a stack each time, duration 0
+            channel.GetBuffInstance(SkillType.None, hero, t).ApplyBuff();
+            Assert.Equal(3, t.ActiveBuffs.Count);
+            Host.Program.Wait(5);
             Assert.Equal(2, t.ActiveBuffs.Count);                              // duration 0: permanent
         }
 
@@ -274,6 +255,58 @@ namespace Game.Tests
             enemy.TakeDamage(new S_Damage(hero, new S_DamageRange(DamageType.Physical, 1), 0, hero.transform.position, false, DamageFlag.Attack));
             Assert.True(enemy.IsChilled);
             Assert.Equal(SkillType.Frostbite, enemy.GetBuffOfType(BuffType.Chilled).OwnerSkill);
+        }
+
+        [Fact]
+        public void ActiveSkillLaunchesItsOrbOnlyOnceItsCooldownHasRun()
+        {
+            var hero = CombatTests.Run();
+            Type("addskill PulsarOrb");
+            var orb = hero.Skills.ActiveSkills.Single();
+            var enemy = CombatTests.Spawn();
+            Type();                                                           // the console closed again
+            float hp = enemy.Stats.CurrentHP;
+            Host.Program.Run("/press Player/UseActiveSkill");                 // its cooldown starts with the skill
+            Host.Program.Wait(0.5f);
+            Assert.Equal(hp, enemy.Stats.CurrentHP);
+            Host.Program.Wait(4.5f);
+            Assert.True(orb.IsReady);
+            Host.Program.Run("/press Player/UseActiveSkill");
+            Host.Program.Wait(0.5f);
+            Assert.Equal(6, hp - enemy.Stats.CurrentHP, 2);                    // 5, +1 per hero level
+            Assert.False(orb.IsReady);
+            hp = enemy.Stats.CurrentHP;
+            Host.Program.Wait(2.5f);                                          // the orb has ended, the cooldown has not
+            Host.Program.Run("/press Player/UseActiveSkill");
+            Host.Program.Wait(0.5f);
+            Assert.Equal(hp, enemy.Stats.CurrentHP);
+        }
+
+        [Fact]
+        public void KillsRaiseServitorsStackTheirBonusAndGiveBarrier()
+        {
+            var hero = CombatTests.Run();
+            Type("destroyer", "addskill NecrosisAura", "addskill Servitor", "addskill SoulHarvest");   // the aura's hits kill
+            var servitor = hero.Skills.ActiveSkills[1];
+            float bonus = hero.Stats.GetStatAmount(StatType.IncreasedSkillDamage);
+            CombatTests.Spawn();
+            Host.Program.Wait(1);
+            Assert.Equal(0, servitor.TotalStacks);
+            Assert.Equal(10, hero.Stats.CurrentBarrier, 2);
+            Assert.EndsWith("<color=#57BFFB>10</color>", StatusBarText);
+            CombatTests.Spawn();
+            Host.Program.Wait(1);
+            Assert.Equal(1, servitor.TotalStacks);                             // one stack per two kills
+            Assert.Equal(bonus + 5, hero.Stats.GetStatAmount(StatType.IncreasedSkillDamage));
+            Assert.Equal(20, hero.Stats.CurrentBarrier, 2);
+
+            Type("destroyer", "removeskill 0");
+            var enemy = CombatTests.Spawn();
+            Type();
+            Host.Program.Run("/press Player/TargetNearest");
+            Host.Program.Wait(1);
+            Assert.True(enemy.HasBuffOfType(BuffType.DotPoison));             // servitors strike and poison
+            Assert.InRange(enemy.Stats.MaxHitPoints - enemy.Stats.CurrentHP, 2 * 6, 2 * (6 + 7));   // 6 decay each, and some of the 7 its poison deals
         }
     }
 }
