@@ -308,5 +308,36 @@ namespace Game.Tests
             Assert.True(enemy.HasBuffOfType(BuffType.DotPoison));             // servitors strike and poison
             Assert.InRange(enemy.Stats.MaxHitPoints - enemy.Stats.CurrentHP, 2 * 6, 2 * (6 + 7));   // 6 decay each, and some of the 7 its poison deals
         }
+
+        [Fact]
+        public void ChannelledSkillHoldsItsBuffWhileTheOffhandIsUsed()
+        {
+            var hero = CombatTests.Run();
+            Type("addskill BuffOnChannel");
+            hero.Inventory.EquipItem(CyroRia.Inventory.S_ItemGenerator.GenerateItem(Resources.Load<CyroRia.Inventory.SO_ItemBaseDefinition>("Items/Shield")));
+            float armor = hero.Stats.GetStatAmount(StatType.Armor);
+            UnityEngine.InputSystem.InputSystem.Press("Player/UseOffhand", 1f);
+            Host.Program.Frames(2);
+            Assert.Equal(armor + 20, hero.Stats.GetStatAmount(StatType.Armor));
+            UnityEngine.InputSystem.InputSystem.Release("Player/UseOffhand");
+            Host.Program.Frames(2);
+            Assert.Equal(armor, hero.Stats.GetStatAmount(StatType.Armor));
+        }
+
+        [Fact]
+        public void TrailAndSpearsStrikeTheEnemyInCombat()
+        {
+            var hero = CombatTests.Run();
+            Type("addskill EmberTrail", "addskill IceSpears");
+            Host.Program.Wait(4);                                              // two spears grow overhead
+            Assert.Equal(2, hero.Skills.ActiveSkills[1].TotalStacks);
+            var enemy = CombatTests.Spawn();
+            Type();
+            Host.Program.Run("/press Player/TargetNearest");
+            Host.Program.Wait(1);
+            Assert.True(enemy.IsChilled);                                      // the spears' hits
+            Assert.True(enemy.HasBuffOfType(BuffType.Exposed));                // the trail's traps
+            Assert.Equal(0, hero.Skills.ActiveSkills[1].TotalStacks);
+        }
     }
 }
