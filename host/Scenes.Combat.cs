@@ -32,7 +32,11 @@ namespace Host
             var floating = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "FloatingDisplaysControllerPrefab").GetValue(IngameUIPrefab)).GetComponent<S_UI_FloatingDisplaysController>();
             Set(floating, "healthBarPrefab", Wired<S_UI_EnemyHPDisplay>("EnemyHPDisplay").gameObject);
             Set(floating, "damagePrefab", Wired<S_UI_IngameTextDisplay>("DamageText").gameObject);
-            Set(floating, "selectionReticlePrefab", Wired<S_UI_SelectionReticle>("SelectionReticle").gameObject);
+            // The reticle fades its own root in and out: the pool keeps that root inactive until shown.
+            var reticle = Pooled<S_UI_SelectionReticle>("SelectionReticle");
+            Set(reticle, "holder", reticle.gameObject.AddComponent<S_UI_FadeInOut>());
+            Wire(reticle);
+            Set(floating, "selectionReticlePrefab", reticle.gameObject);
 
             // The death screen and the character sheet start hidden (while shown they block the hero's input).
             Hidden("OnscreenMessagesCanvasPrefab", "holder");
@@ -66,6 +70,18 @@ namespace Host
             Set(cm, "AreaSweepPrafab", Pooled<S_AreaSweep>("AreaSweep").gameObject);
             Set(cm, "AreaGrowPrafab", Pooled<S_AreaGrow>("AreaGrow").gameObject);
             Set(cm, "BoxSweepPrefab", Pooled<S_BoxSweep>("BoxSweep").gameObject);
+            // The arrow that the bow's attack launches: it flies straight, its trigger collider touches nothing, its sweep finds what it hits.
+            var arrow = StandInEngine.NewPrefab("Arrow").AddComponent<S_Missile>();
+            Set(arrow, "MissileType", MissileType.Arrow);
+            var body = arrow.gameObject.AddComponent<Rigidbody>();
+            body.useGravity = false;
+            Set(arrow, "Rigidbody", body);
+            var tip = arrow.gameObject.AddComponent<SphereCollider>();
+            tip.isTrigger = true;
+            Set(arrow, "Collider", tip);
+            Set(arrow, "SweepRadius", 0.3f);
+            Wire(arrow);
+            Set(cm, "MisslePrefabs", new[] { arrow.gameObject });
             var trap = StandInEngine.NewPrefab("FlameStrikeTrap").AddComponent<S_Trap>();
             var area = trap.gameObject.AddComponent<SphereCollider>();
             area.isTrigger = true;
@@ -128,7 +144,7 @@ namespace Host
                 if (hero == null) continue;
                 hero.gameObject.layer = PlayerLayer;
                 Set(hero, "StatScalingConfig", scaling);
-                Set(hero, "animationController", Animated(hero.gameObject, typeof(S_AnimationController_Player)));
+                Set(hero, "animationController", Animated(hero.gameObject, typeof(S_AnimationController_Player), hero.PlayerCharacter == PlayerCharacter.Archer ? "Shoot" : "Hit"));
                 var circle = new GameObject("DashCircle", typeof(MeshRenderer));
                 circle.transform.SetParent(hero.transform, false);
                 Set(hero, "dashCircle", circle.transform);
@@ -238,7 +254,7 @@ namespace Host
 
             var go = StandInEngine.NewPrefab(name);
             go.layer = EnemiesLayer;
-            var animation = Animated(go, typeof(S_AnimationController));
+            var animation = Animated(go, typeof(S_AnimationController), "HitR");   // the swing's left-to-right hit
             var ai = go.AddComponent<S_EnemyController>();
             Set(ai, "idleBT", Tree(new S_BehaviorNode { Actions = new[] { Action(AIActionType.Wait, 1) } }));
             Set(ai, "combatBT", Tree(
@@ -263,11 +279,16 @@ namespace Host
             return enemy;
         }
 
-        /// <summary>A "Model" child with an animator whose controller has the attack parameters, and the animation controller of that type.</summary>
-        static S_AnimationController Animated(GameObject go, System.Type type)
+        /// <summary>A "Model" child with an animator whose controller has the attack parameters, the attack clip (windup, the hit event given, done),
+        /// the death clip (drop), the attacking and blocking states, and the animation controller of that type.</summary>
+        static S_AnimationController Animated(GameObject go, System.Type type, string hit)
         {
             var controller = new RuntimeAnimatorController();
-            controller.parameters = new[] { new AnimatorControllerParameter { name = "Attack" }, new AnimatorControllerParameter { name = "AttackFlow" }, new AnimatorControllerParameter { name = "AttackIndex" } };
+            // Only the hero's controller chains attacks with the AttackFlow bool, which its input clears.
+            controller.parameters = System.Array.ConvertAll(type == typeof(S_AnimationController_Player) ? new[] { "Attack", "AttackFlow", "AttackIndex" } : new[] { "Attack", "AttackIndex" },
+                n => new AnimatorControllerParameter { name = n });
+            controller.clipEvents = new[] { ("Attack", 0.2f, "AttackWindup"), ("Attack", 0.3f, hit), ("Attack", 0.5f, "AttackDone"), ("Dead", 1f, "Drop") };
+            controller.states = new[] { ("Attack", 1, "Attacking"), ("Blocking", 1, "Blocking") };
             var anim = new GameObject("Model").AddComponent<Animator>();
             anim.transform.SetParent(go.transform, false);
             anim.runtimeAnimatorController = controller;

@@ -164,7 +164,7 @@ namespace Host
             foreach (var hero in HeroPrefabs)
                 if (hero != null)
                 {
-                    Set(hero, "StartingHoldables", new[] { Item<SO_HoldableBaseDefinition>("Sword") });
+                    Set(hero, "StartingHoldables", new[] { Item<SO_HoldableBaseDefinition>(hero.PlayerCharacter == PlayerCharacter.Archer ? "Bow" : "Sword") });
                     Set(hero, "StartingWearables", new[] { Item<SO_WearableBaseDefinition>("Helmet") });
                 }
 
@@ -239,6 +239,14 @@ namespace Host
                 if (f.FieldType == typeof(GameObject)) uiPrefabs.Add((GameObject)f.GetValue(IngameUIPrefab));
             if (shopUI != null) uiPrefabs.Add((GameObject)FieldOf(typeof(S_UI_Shop), "_ShopItemPrefab").GetValue(shopUI));
             ItemCardRows(uiPrefabs.ToArray());
+            // The coin displays' "Gained" clip, whose event starts the count-up.
+            foreach (var prefab in uiPrefabs)
+                foreach (var coins in prefab.GetComponentsInChildren<S_UI_CoinDisplay>(true))
+                {
+                    var anim = coins.gameObject.AddComponent<Animator>();
+                    anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new[] { ("Gained", 0.5f, "StartAdding") } };
+                    Set(coins, "_anim", anim);
+                }
 
             // The merchant: a trigger to walk into, a one-line first dialogue, and its offer.
             var merchant = Add<S_MerchantNPC>("Merchant", root);

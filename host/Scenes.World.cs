@@ -80,9 +80,15 @@ namespace Host
             var chestLoot = ScriptableObject.CreateInstance<CyroRia.Inventory.SO_DropTable>();
             chestLoot.Picks = 1;
             chestLoot.Drops = new[] { new CyroRia.Inventory.S_DropTableDefinition { Frequency = 1, Item = Resources.Load<CyroRia.Inventory.SO_ItemBaseDefinition>("Items/Chestplate") } };
-            var chest = Interactable<S_Chest>("Chest", world, 40, c => { Set(c, "chestId", "Chest_Start"); Set(c, "LootTable", chestLoot); });
-            // Scene wiring: the chest's opening clip calls DropItems as the lid opens.
-            chest.OnChestOpen.AddListener(chest.DropItems);
+            var chest = Interactable<S_Chest>("Chest", world, 40, c =>
+            {
+                Set(c, "chestId", "Chest_Start");
+                Set(c, "LootTable", chestLoot);
+                // The chest's opening clip, whose event drops the loot as the lid opens.
+                var anim = c.gameObject.AddComponent<Animator>();
+                anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new[] { ("OpenChest", 0.5f, "DropItems") } };
+                Set(c, "chestAnimator", anim);
+            });
             var itemDrop = StandInEngine.NewPrefab("ItemDrop").AddComponent<S_ItemRewardDrop>();
             Set(itemDrop, "rb", itemDrop.gameObject.AddComponent<Rigidbody>());
             Set(itemDrop, "speedCurve", Ramp());

@@ -7,7 +7,9 @@ using CyroRia.Combat;
 using CyroRia.Console;
 using CyroRia.Controllers;
 using CyroRia.Controllers.AI;
+using CyroRia.Inventory;
 using CyroRia.Stats;
+using CyroRia.UI;
 using CyroRia.World;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -56,15 +58,6 @@ namespace Game.Tests
 
         static S_Stat St(StatType t, float a) => new S_Stat(t) { Amount = a };
 
-        /// <summary>The end of an attack clip: the animator leaves the attack state, then the clip's last event.</summary>
-        static void AttackClipEnds(S_Character c)
-        {
-            var anim = c.AnimationController.GetComponent<Animator>();
-            anim.ResetTrigger("Attack");
-            anim.SetBool("AttackFlow", false);
-            c.AnimationController.AttackDone();
-        }
-
         [Fact]
         public void HeroMovesDashesAndTheCameraFollowsAndZooms()
         {
@@ -108,40 +101,42 @@ namespace Game.Tests
             Assert.Contains(hero, enemy.RegisteredEnemies);
             Host.Program.Wait(3);
             Assert.True((enemy.transform.position - hero.transform.position).magnitude < 2, "closed in " + enemy.transform.position);
-            Assert.True(enemy.Stats.IsAttacking);
-            Assert.True(enemy.AnimationController.GetComponent<Animator>().GetBool("Attack"));
+            Assert.True(hero.Stats.CurrentHP < hero.Stats.MaxHitPoints);     // its swing landed
         }
 
         [Fact]
-        public void AttackClipEventsLandTheSweepHitThroughTheFormula()
+        public void HusksSwingHurtsTheHeroAndShakesTheCameraUnlessBlockedOrInGodmode()
         {
             var hero = Run();
-            hero.Stats.AddStat(St(StatType.Armor, 100));
+            hero.Inventory.EquipItem(S_ItemGenerator.GenerateItem(Resources.Load<SO_ItemBaseDefinition>("Items/Shield")));
             hero.Stats.AddStat(St(StatType.HitPointsRegeneration, -hero.Stats.GetStatAmount(StatType.HitPointsRegeneration)));
             var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 1.5f));
-            Host.Program.Wait(1);
-            Assert.True(enemy.Stats.IsAttacking);
+            Host.Program.Run("/press Console/Toggle");                         // the console closed, game input reaches the hero
             var hp = hero.Stats.CurrentHP;
             float armor = hero.Stats.CalculateMultiplier(StatType.Armor);       // 1 / (1 + armor / 100)
-            enemy.AnimationController.AttackWindup();
-            enemy.AnimationController.HitR();
-            Host.Program.Frames(15);
-            Assert.Equal(10 * armor, hp - hero.Stats.CurrentHP, 2);
+            for (int i = 0; i < 180 && hero.Stats.CurrentHP == hp; i++) Host.Program.Frames(1);
+            Assert.Equal(10 * armor, hp - hero.Stats.CurrentHP, 2);             // the swing clip's hit, through the formula
+            Assert.NotEmpty((System.Collections.IList)Field(Object.FindObjectOfType<S_CameraController>(), "_shakers"));
             Assert.Equal(0, hero.Inventory.TotalWeaponDamage);                 // taken, not dealt by the hero's weapon
-            AttackClipEnds(enemy);
-            Host.Program.Frames(2);
-            Assert.False(enemy.Stats.IsAttacking);
-            Assert.False(enemy.Stats.GetAttack(0).Ready);
-            Host.Program.Wait(0.6f);
-            Assert.False(enemy.Stats.IsAttacking);                            // its 1 s cooldown
-            Host.Program.Wait(0.8f);
-            Assert.True(enemy.Stats.IsAttacking);                             // ready again, the brain swings again
+            Host.Program.Wait(0.5f);
+            Assert.False(enemy.Stats.GetAttack(0).Ready);                      // the clip's end finished the attack: its 1 s cooldown runs
+            hp = hero.Stats.CurrentHP;
+            Host.Program.Run("/hold Player/UseOffhand 1 3");
+            Assert.Equal(hp, hero.Stats.CurrentHP);                            // the shield's block force 10 takes the swings
+            Host.Program.Wait(3);
+            Assert.True(hero.Stats.CurrentHP < hp);
+            ItemTests.Console("godmode");
+            ItemTests.Console("heal");
+            Assert.Equal(hero.Stats.MaxHitPoints, hero.Stats.CurrentHP);
+            Host.Program.Wait(3);
+            Assert.Equal(hero.Stats.MaxHitPoints, hero.Stats.CurrentHP);
         }
 
         [Fact]
-        public void KilledEnemyDropsXPAndCoinsAndLowersTheDarknessCounter()
+        public void WarriorsSwordKillsAHuskWhoseXPAndCoinsFlyToTheHero()
         {
             var hero = Run();
+            hero.Stats.AddStat(St(StatType.Armor, 1000));                      // outlasts the husk's swings
             var stats = (S_StatsController_Player)hero.Stats;
             var world = S_WorldManager.WorldData;
             int limit = world.GetCurrentKillLimit(), coins = world.CurrentCoins;
@@ -149,17 +144,54 @@ namespace Game.Tests
             Host.Program.Run("killall");                                      // a forced kill counts but drops nothing
             Assert.False(forced.Alive);
             Assert.Equal(limit - 1, world.GetCurrentKillLimit());
-            forced.AnimationController.Drop();
+            Host.Program.Run("/press Console/Toggle");
+            Host.Program.Wait(1.5f);                                          // past the death clip's drop event
             Assert.Equal(0, stats.CurrentXP);
 
-            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 5));
-            enemy.TakeDamage(Hit(hero, DamageType.Physical, 1000));
+            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 1.5f));
+            Host.Program.Run("/press Console/Toggle");
+            int swings = 0;
+            for (float hp = 100; enemy.Alive && swings < 40; swings++, hp = enemy.Stats.CurrentHP)
+            {
+                Host.Program.Run("/press Player/Attack");
+                Host.Program.Wait(0.6f);
+                Assert.True(enemy.Stats.CurrentHP < hp, $"swing {swings} missed");
+            }
             Assert.False(enemy.Alive);
             Assert.Equal(limit - 2, world.GetCurrentKillLimit());
-            enemy.AnimationController.Drop();                                 // the death clip's drop event
-            Assert.Equal(5, stats.CurrentXP);
             Host.Program.Wait(5);
+            Assert.Equal(5, stats.CurrentXP);
             Assert.Equal(coins + 1, world.CurrentCoins);                      // the coin flew to the hero
+            var shown = Object.FindObjectOfType<S_UI_StatusBar>().GetComponentsInChildren<TMPro.TMP_Text>().Single(t => t.name == "coinAmountText").text;
+            Assert.EndsWith(">" + (coins + 1), shown);                          // the status bar counted up
+        }
+
+        [Fact]
+        public void ArchersArrowHitsAHuskAtRangeAndChainsToTheNext()
+        {
+            var hero = Run(PlayerCharacter.Archer);
+            hero.Stats.AddStat(St(StatType.ProjectilesChain, 1));              // as Ricochet adds it
+            var first = Spawn(at: hero.transform.position + new Vector3(0, 0, 8));
+            var second = Spawn(at: hero.transform.position + new Vector3(3, 0, 10));
+            Host.Program.Run("/press Console/Toggle");
+            Host.Program.Run("/press Player/Attack");
+            Host.Program.Wait(0.3f);
+            Assert.Equal(100, first.Stats.CurrentHP);
+            Host.Program.Wait(0.5f);
+            Assert.InRange(100 - first.Stats.CurrentHP, 4, 6);                 // the bow's 4 to 6
+            Assert.InRange(100 - second.Stats.CurrentHP, 2.8f, 4.2f);          // chained at 0.7 of it
+        }
+
+        [Fact]
+        public void TargetNearestShowsTheReticleOnTheHusk()
+        {
+            var hero = Run();
+            Host.Program.Run("/gamepad");
+            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 15));
+            Host.Program.Run("/press Console/Toggle");
+            Host.Program.Run("/press Player/TargetNearest");
+            Host.Program.Frames(2);
+            Assert.Same(enemy, Object.FindObjectsOfType<S_UI_SelectionReticle>().Single().Target);
         }
 
         [Fact]
@@ -188,14 +220,12 @@ namespace Game.Tests
             Assert.DoesNotContain(Object.FindObjectsOfType<S_Character_EnemyBase>(), e => e.Alive && e.EnemyType == EnemyType.EldritchTentacle);
         }
 
-        /// <summary>A plain character in the run, its stats made by the code and ticked once as its Update does.</summary>
-        static S_Character Dummy(string name, float hp, params S_Stat[] stats)
+        /// <summary>A husk standing idle far from the hero (a full update every 0.25 s), at the HP and with the stats the test gives it.</summary>
+        static S_Character Far(float x, float hp, params S_Stat[] stats)
         {
-            var c = new GameObject(name).AddComponent<S_Character>();
-            c.Init();
-            c.Stats.AddStat(St(StatType.HitPoints, hp));
+            var c = Spawn(at: S_Player_Character.instance.transform.position + new Vector3(x, 0, 40));
             c.Stats.AddStats(stats);
-            c.Stats.Tick(0.02f);
+            c.Stats.SetCurrentHp(hp);
             return c;
         }
 
@@ -203,8 +233,8 @@ namespace Game.Tests
         public void DamageFormulaAppliesArmorResistancesPenetrationCritAndScaling()
         {
             Run();
-            var a = Dummy("Attacker", 100);
-            var t = Dummy("Target", 10000, St(StatType.Armor, 100), St(StatType.FireResistance, -50), St(StatType.FrostResistance, 50), St(StatType.AllResistances, 50));
+            var a = Far(0, 100);
+            var t = Far(5, 10000, St(StatType.Armor, 100), St(StatType.FireResistance, -50), St(StatType.FrostResistance, 50), St(StatType.AllResistances, 50));
             Assert.Equal(50, Taken(a, t, DamageType.Physical, 100), 2);
             Assert.Equal(100, Taken(a, t, DamageType.Fire, 100), 2);           // -50 + 50 all resistances
             Assert.Equal(50, Taken(a, t, DamageType.Frost, 100), 2);           // 50 + 50
@@ -229,9 +259,9 @@ namespace Game.Tests
         public void DodgeIsCappedAndSparesOverTimeDamageBarrierSoaksAllButTrue()
         {
             Run();
+            var a = Far(0, 100);
+            var t = Far(5, 1000000, St(StatType.DodgeChance, 100));
             Random.InitState(5);
-            var a = Dummy("Attacker", 100);
-            var t = Dummy("Target", 1000000, St(StatType.DodgeChance, 100));
             int dodged = 0;
             for (int i = 0; i < 200; i++)
             {
@@ -242,14 +272,14 @@ namespace Game.Tests
             for (int i = 0; i < 20; i++)
                 Assert.Equal(1, Taken(a, t, DamageType.Physical, 1, DamageFlag.Dot | DamageFlag.Skill), 3);
 
-            var b = Dummy("Barriered", 1000);
-            b.Stats.AddBarrier(30);
-            Assert.Equal(20, Taken(a, b, DamageType.Physical, 50), 2);
+            var b = Far(10, 100);
+            b.Stats.AddBarrier(20);
+            Assert.Equal(30, Taken(a, b, DamageType.Physical, 50), 2);
             Assert.Equal(0, b.Stats.CurrentBarrier);
             b.Stats.AddBarrier(1000);
-            Assert.Equal(250, b.Stats.CurrentBarrier);                         // 25 percent of max HP
+            Assert.Equal(25, b.Stats.CurrentBarrier);                          // 25 percent of max HP
             Assert.Equal(10, Taken(a, b, DamageType.True, 10), 2);
-            Assert.Equal(250, b.Stats.CurrentBarrier);
+            Assert.Equal(25, b.Stats.CurrentBarrier);
         }
 
         [Fact]
@@ -273,14 +303,14 @@ namespace Game.Tests
         public void PoiseGainedLaterBreaksOnceIntoAStunAndGrows()
         {
             Run();
-            var a = Dummy("Attacker", 100);
-            var t = Dummy("Target", 1000);
+            var a = Far(0, 100);
+            var t = Far(5, 1000);
             t.Stats.AddStat(St(StatType.Poise, 100));                          // e.g. from an item, after the stats were made
-            t.Stats.Tick(0.02f);
+            Host.Program.Wait(0.3f);
             Assert.False(t.IsStunned);
             Assert.Equal(100, t.Stats.MaxPoise);
             Assert.Equal(0, Taken(a, t, DamageType.Poise, 100), 2);            // poise damage lowers poise, not HP
-            t.Stats.Tick(0.02f);
+            Host.Program.Wait(0.3f);
             Assert.True(t.IsStunned);
             Assert.Equal(120, t.Stats.MaxPoise, 2);
             Assert.Equal(50, Taken(a, t, DamageType.Poise, 50), 2);            // stunned: poise damage goes to HP
@@ -306,19 +336,17 @@ namespace Game.Tests
         public void ArcSweepReachesHalfItsWidthEachSide()
         {
             var hero = Run();
-            var owner = Dummy("Sweeper", 100);
-            owner.transform.position = hero.transform.position + new Vector3(0, 0, 2);
-            float hp = hero.Stats.CurrentHP;
+            var target = Far(0, 100);
             void Sweep(float angle)
             {
-                owner.transform.rotation = Quaternion.LookRotation(Quaternion.Euler(0, 40, 0) * Vector3.back);  // the hero 40 degrees off its front
-                S_CombatManager.GetAreaSweep().Init(owner.transform, Direction.Forward, 3, angle, 0.1f, owner, Hit(owner, DamageType.True, 1));
+                target.Teleport(hero.transform.position + Quaternion.Euler(0, 40, 0) * hero.transform.forward * 2);  // 40 degrees off the hero's front
+                S_CombatManager.GetAreaSweep().Init(hero.transform, Direction.Forward, 3, angle, 0.1f, hero, Hit(hero, DamageType.True, 1));
                 Host.Program.Wait(0.2f);
             }
             Sweep(50);
-            Assert.Equal(hp, hero.Stats.CurrentHP);
+            Assert.Equal(100, target.Stats.CurrentHP);
             Sweep(100);
-            Assert.Equal(hp - 1, hero.Stats.CurrentHP, 2);
+            Assert.Equal(99, target.Stats.CurrentHP, 2);
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator and its controller: parameters and played states are kept and read back; nothing animates, and a clip's animation event fires only where the scene lists it on the controller.
+// Stand-in for UnityEngine's Animator and its controller: parameters and played states are kept and read back; nothing animates, a clip's animation events fire only where the scene lists them on the controller, and a state is reported only where the scene lists it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,8 +12,10 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         public AnimatorControllerParameter[] parameters = new AnimatorControllerParameter[0];
-        // The clip that a trigger starts and its event: the function sent to the object when the clip ends.
-        public (string trigger, float length, string function)[] clipEvents = new (string, float, string)[0];
+        // The events of the clip that a trigger starts: each function is sent to the object at its time into the clip; the clip ends with its last event.
+        public (string trigger, float time, string function)[] clipEvents = new (string, float, string)[0];
+        // The state (named after the parameter) that a parameter puts a layer in, and its tag: a trigger's while its clip plays, a bool's while it is set.
+        public (string parameter, int layer, string tag)[] states = new (string, int, string)[0];
     }
 
     public struct AnimatorStateInfo
@@ -34,6 +36,7 @@ namespace UnityEngine
         readonly Dictionary<string, int> m_Ints = new Dictionary<string, int>();
         readonly Dictionary<int, string> m_States = new Dictionary<int, string>();
         readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
+        readonly HashSet<string> m_Playing = new HashSet<string>();
 
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1f;
@@ -52,22 +55,37 @@ namespace UnityEngine
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetInteger(string name, int value) => m_Ints[name] = value;
 
-        // With no state machine to consume it, a trigger stays set until reset.
+        // A trigger's clip consumes it as the clip begins; set again while its clip plays, it begins the clip again as that ends.
+        // A trigger with no clip stays set until reset.
         public void SetTrigger(string name)
         {
             m_Bools[name] = true;
-            foreach (var clip in runtimeAnimatorController != null ? runtimeAnimatorController.clipEvents : new (string trigger, float length, string function)[0])
-                if (clip.trigger == name) SendAt(Time.unscaledTime + clip.length, clip.function);
+            if (!m_Playing.Contains(name)) Begin(name);
         }
 
-        void SendAt(float time, string function)
+        void Begin(string trigger)
+        {
+            float start = Time.unscaledTime, end = -1;
+            foreach (var clip in runtimeAnimatorController != null ? runtimeAnimatorController.clipEvents : new (string trigger, float time, string function)[0])
+                if (clip.trigger == trigger)
+                {
+                    end = Mathf.Max(end, start + clip.time);
+                    At(start + clip.time, () => gameObject.SendMessage(clip.function));
+                }
+            if (end < 0) return;
+            m_Bools[trigger] = false;
+            m_Playing.Add(trigger);
+            At(end, () => { m_Playing.Remove(trigger); if (GetBool(trigger)) Begin(trigger); });
+        }
+
+        void At(float time, System.Action action)
         {
             System.Action tick = null;
             tick = () =>
             {
                 if (this != null && Time.unscaledTime < time) return;
                 StandInEngine.BeforeUpdate -= tick;
-                if (this != null) gameObject.SendMessage(function);
+                if (this != null) action();
             };
             StandInEngine.BeforeUpdate += tick;
         }
@@ -75,8 +93,13 @@ namespace UnityEngine
 
         public void Play(string stateName) => m_States[0] = stateName;
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-            new AnimatorStateInfo { m_Name = m_States.TryGetValue(layerIndex, out string s) ? s : null };
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            foreach (var state in runtimeAnimatorController != null ? runtimeAnimatorController.states : new (string parameter, int layer, string tag)[0])
+                if (state.layer == layerIndex && (m_Playing.Contains(state.parameter) || GetBool(state.parameter)))
+                    return new AnimatorStateInfo { m_Name = state.parameter, m_Tag = state.tag };
+            return new AnimatorStateInfo { m_Name = m_States.TryGetValue(layerIndex, out string s) ? s : null };
+        }
 
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
 
