@@ -88,7 +88,7 @@ namespace Game.Tests
 
             MoveTo(40);
             Press("Player/Interract");
-            Host.Program.Frames(2);
+            Host.Program.Wait(0.6f);                                      // the opening clip's drop event
             Assert.True(S_WorldManager.IsCompleted("Chest_Start"));
             Assert.Contains(Object.FindObjectsOfType<S_ItemRewardDrop>(), d => Vector3.Distance(d.transform.position, new Vector3(40, 0, 0)) < 3);
 
