@@ -53,7 +53,9 @@ namespace Host
             Road(Interactable<S_GateInteractable>("Door", road, 20, d =>
             {
                 Set(d, "activationCurve", Ramp());
-                Set(d, "gate", Child<Transform>("DoorLeaf", d));
+                var hinge = Child<Transform>("DoorHinge", d);
+                Child<Transform>("DoorEdge", hinge).localPosition = new Vector3(2, 0, 0);
+                Set(d, "gate", hinge);
             }));
 
             // A lift at its lower stop, the trigger on its platform that boards the hero.
@@ -169,6 +171,7 @@ namespace Host
 
             // A husk off the road that the perception trigger tells of the hero.
             var sentry = Object.Instantiate(((GameObject[])FieldOf(typeof(S_WorldManager), "EnemyPrefabs").GetValue(WorldManagerPrefab))[0], road);
+            sentry.name = "Sentry";
             sentry.transform.position = new Vector3(245, 0, -55);
             sentry.GetComponent<CyroRia.Characters.S_Character_EnemyBase>().CharacterID = "Sentry_Husk";
             Road(Trigger<S_ProxyPerceptionTrigger>("SentryAlarm", road, 240, new Vector3(1, 4, 8), t => Set(t, "characterToNotify", sentry.GetComponent<CyroRia.Characters.S_Character>())));
