@@ -178,6 +178,7 @@ namespace Game.Tests
             Press("Player/Interract");
             var ruin = Object.FindObjectOfType<S_UI_Ruin>();
             Assert.True(ruin.Visible && S_RunManager.IsPaused);
+            Assert.Null(GameObject.Find("RuinShrine"));
             for (int i = 0; i < 5; i++) Host.Program.Run("/click arrowRight");
             Assert.Equal(3, S_AccountManager.GetSelectedRuinLevel());
             Host.Program.Run("/click arrowLeft");
@@ -185,6 +186,7 @@ namespace Game.Tests
             Press("Ruin/Close");
             Host.Program.Wait(0.5f);
             Assert.False(ruin.Visible || S_RunManager.IsPaused);
+            Assert.NotNull(GameObject.Find("RuinShrine"));
         }
 
         [Fact]
@@ -250,5 +252,69 @@ namespace Game.Tests
         }
 
         static string Texts() => string.Join("|", Object.FindObjectsOfType<TMP_Text>().Select(t => t.text));
+
+        [Fact]
+        public void APermanentToggleStaysOnInANewWorldAndKeepsItsBridgeUp()
+        {
+            NewRun("WorldToggle");
+            static bool BridgeUp() => Object.FindObjectOfType<CyroRia.Enviroment.S_MagicBridge>().transform.Find("Walkway").gameObject.activeSelf;
+            Assert.False(BridgeUp());
+            MoveTo(10, -30);
+            Press("Player/Interract");
+            Assert.True(S_AccountManager.ConsequenceExists("SideBridgeRaised"));
+            Assert.True(BridgeUp());
+            Assert.False(Object.FindObjectOfType<CyroRia.Enviroment.S_Interractor>().IsInteractable());
+
+            Host.Program.Wait(2f);
+            File.Delete(Path.Combine(Booted.Data, "smplrpg_world.gd"));
+            Booted.Scene(1, 1.5f);
+            Assert.False(S_WorldManager.IsCompleted("Switch_Bridge"));
+            Assert.False(Object.FindObjectOfType<CyroRia.Enviroment.S_Interractor>().IsInteractable());
+            Assert.True(BridgeUp());
+        }
+
+        [Fact]
+        public void TheLiftCarriesTheHeroAndTurnsAtEachBoarding()
+        {
+            var hero = NewRun("WorldLift");
+            var lift = Object.FindObjectOfType<CyroRia.Enviroment.S_Lift>();
+            var animator = lift.GetComponentInChildren<Animator>();
+            MoveTo(30, -30);
+            Assert.Same(lift.transform, hero.transform.parent);
+            Assert.Equal(0.5f, hero.transform.position.y, 2);
+            Assert.True(animator.GetBool("ShouldGoDown"));
+            MoveTo(35, -30);
+            Assert.Null(hero.transform.parent);
+            MoveTo(30, -30);
+            Assert.False(animator.GetBool("ShouldGoDown"));
+        }
+
+        [Fact]
+        public void DestructiblesBreakOnceOnTheHitsTheyAllow()
+        {
+            var hero = NewRun("WorldDestructibles");
+            MoveTo(40, -30);
+            Assert.Null(GameObject.Find("CrateWhole"));
+            Assert.NotNull(GameObject.Find("CratePieces"));
+
+            var rock = Object.FindObjectOfType<CyroRia.Enviroment.S_DestructibleRock>();
+            int broken = 0;
+            rock.OnDestroyed.AddListener(() => broken++);
+            rock.OnHit(hero, DamageType.Fire);
+            Assert.Equal(0, broken);
+            rock.OnHit(hero, DamageType.Physical);
+            rock.OnHit(hero, DamageType.Physical);
+            Assert.Equal(1, broken);
+            Assert.False(rock.GetComponent<BoxCollider>().enabled);
+
+            var wall = Object.FindObjectOfType<CyroRia.Enviroment.S_DestructibleWall>();
+            wall.OnHit(hero, DamageType.Fire);
+            Host.Program.Frames(2);
+            Assert.Contains("UI/TooHard", Texts());
+            Assert.Null(GameObject.Find("WallPieces"));
+            wall.OnHit(hero, DamageType.Physical);
+            Assert.NotNull(GameObject.Find("WallPieces"));
+            Assert.False(wall.GetComponent<BoxCollider>().enabled);
+        }
     }
 }
