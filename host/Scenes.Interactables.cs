@@ -169,11 +169,13 @@ namespace Host
             Road<S_ProphecyCardDestroy>("LamentCandles", road, 230, c => { Set(c, "cardID", ProphecyCardType.WarlordsLament); Set(c, "disableOnly", true); });
             Road<S_ProphecyStartedDestroy>("HeartsAltar", road, 235, c => { Set(c, "cardID", ProphecyCardType.CollectorOfHearts); Set(c, "disableOnly", true); });
 
-            // A husk off the road that the perception trigger tells of the hero.
+            // A husk off the road that the perception trigger tells of the hero; scene wiring: it stands at its post once the hero comes near.
             var sentry = Object.Instantiate(((GameObject[])FieldOf(typeof(S_WorldManager), "EnemyPrefabs").GetValue(WorldManagerPrefab))[0], road);
             sentry.name = "Sentry";
             sentry.transform.position = new Vector3(245, 0, -55);
             sentry.GetComponent<CyroRia.Characters.S_Character_EnemyBase>().CharacterID = "Sentry_Husk";
+            sentry.SetActive(false);
+            Enter("SentryPost", road, 237, () => sentry.SetActive(true));
             Road(Trigger<S_ProxyPerceptionTrigger>("SentryAlarm", road, 240, new Vector3(1, 4, 8), t => Set(t, "characterToNotify", sentry.GetComponent<CyroRia.Characters.S_Character>())));
 
             // A cart that rides its spline once its trigger switches it on; the camera follows it the first time ever.
