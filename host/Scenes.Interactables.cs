@@ -1,11 +1,10 @@
-// Scene 1's other world pieces, as the scene file holds them: along a side road south of the start (z = -30), one every 10 units east.
+// Scene 1's other world pieces, as the scene file holds them: along a side road south of the start (z = -30), eastward from x = 10.
 using System.Linq;
 using CyroRia;
 using CyroRia.Buffs;
 using CyroRia.Compendium;
 using CyroRia.Enviroment;
 using CyroRia.NPC;
-using CyroRia.ProphecyCards;
 using CyroRia.Stats;
 using CyroRia.World;
 using UnityEngine;
@@ -21,15 +20,6 @@ namespace Host
         {
             var road = new GameObject("SideRoad").transform;
             road.SetParent(root, false);
-            // The cards that the archer, the prophecy-bound objects and their console lines name are among the run's cards.
-            var cards = FieldOf(typeof(S_PropheciesManager), "_prophecyCards");
-            foreach (var id in new[] { ProphecyCardType.BeginningOfTheEnd, ProphecyCardType.WarlordsLament, ProphecyCardType.CollectorOfHearts })
-            {
-                var card = ScriptableObject.CreateInstance<SO_ProphecyCard>();
-                card.CardID = id;
-                cards.SetValue(PropheciesManagerPrefab, ((SO_ProphecyCard[])cards.GetValue(PropheciesManagerPrefab)).Append(card).ToArray());
-            }
-
             // A switch kept in the run's save and as an account consequence; the bridge further on appears when it is on.
             var bridge = Road<S_MagicBridge>("MagicBridge", road, 110, b =>
             {
@@ -114,6 +104,7 @@ namespace Host
             Road(Trigger<S_FallKillZone>("Pit", road, 90, new Vector3(4, 4, 4))).transform.position += new Vector3(0, 0, -10);
             Road(Trigger<S_SoftLandingZone>("HayPile", road, 100, new Vector3(2, 4, 8)));
 
+            // A seal that opens on the consequence the shrine's dialogue gives.
             Road<S_Seal>("Seal", road, 120, s => Set(s, "_alwaysOpenOnConsequence", "SealWhispered"));
             Road(Interactable<S_Telescope>("Telescope", road, 130));
             Road<S_RuinLevelActivator>("RuinShrine", road, 140, r => Set(r, "RequiredRuinLevel", 1));
@@ -166,7 +157,7 @@ namespace Host
             // Objects kept or removed by the hero chosen, a consequence, a completed and a started prophecy.
             Road<S_CharacterDestroy>("WarriorBanner", road, 220, c => Set(c, "character", PlayerCharacter.Warrior));
             Road<S_ConsequenceDestroy>("ShrineRubble", road, 225, c => Set(c, "consequenceId", "SealWhispered"));
-            Road<S_ProphecyCardDestroy>("LamentCandles", road, 230, c => { Set(c, "cardID", ProphecyCardType.WarlordsLament); Set(c, "disableOnly", true); });
+            Road<S_ProphecyCardDestroy>("HuntersTrophy", road, 230, c => { Set(c, "cardID", ProphecyCardType.Exterminator); Set(c, "disableOnly", true); });
             Road<S_ProphecyStartedDestroy>("HeartsAltar", road, 235, c => { Set(c, "cardID", ProphecyCardType.CollectorOfHearts); Set(c, "disableOnly", true); });
 
             // A husk off the road that the perception trigger tells of the hero; scene wiring: it stands at its post once the hero comes near.
