@@ -302,7 +302,11 @@ namespace Game.Tests
             rock.OnDestroyed.AddListener(() => broken++);
             rock.OnHit(hero, DamageType.Fire);
             Assert.Equal(0, broken);
-            rock.OnHit(hero, DamageType.Physical);
+            MoveTo(47.7f, -30);
+            Host.Program.Run("/hold Player/Movement 1,0 0.05");           // facing the rock
+            Press("Player/Attack");                                          // the sword's physical blow breaks it
+            Host.Program.Wait(0.7f);
+            Assert.Equal(1, broken);
             rock.OnHit(hero, DamageType.Physical);
             Assert.Equal(1, broken);
             Assert.False(rock.GetComponent<BoxCollider>().enabled);
