@@ -82,14 +82,7 @@ namespace Host
             Set(arrow, "SweepRadius", 0.3f);
             Wire(arrow);
             Set(cm, "MisslePrefabs", new[] { arrow.gameObject });
-            var trap = StandInEngine.NewPrefab("FlameStrikeTrap").AddComponent<S_Trap>();
-            var area = trap.gameObject.AddComponent<SphereCollider>();
-            area.isTrigger = true;
-            Set(trap, "col", area);
-            trap.Type = TrapType.FlameStrike;
-            trap.TrapEffectType = TrapEffectType.Dot;
-            Wire(trap);
-            Set(cm, "TrapPrefabs", new[] { trap.gameObject });
+            Set(cm, "TrapPrefabs", new[] { Trap("FlameStrikeTrap", TrapType.FlameStrike) });
             var chill = ScriptableObject.CreateInstance<SO_ChilledDebuff>();
             // The chill instance stacks and freezes by itself: its asset names no behaviour for the base switch.
             BuffConfig(chill, BuffType.Chilled, StatusEffect.Chilled, BuffBehaviour.None, 4, 3, new S_Stat(StatType.MovementSpeed) { Amount = -20 });
@@ -226,6 +219,19 @@ namespace Host
             Set(d, "speedCurve", Line(0, 0, 1, 1));
             Wire(d);
             return d.gameObject;
+        }
+
+        /// <summary>A trap prefab the combat manager plants: a trigger sphere whose stayers take its damage over time.</summary>
+        static GameObject Trap(string name, TrapType type)
+        {
+            var trap = StandInEngine.NewPrefab(name).AddComponent<S_Trap>();
+            var area = trap.gameObject.AddComponent<SphereCollider>();
+            area.isTrigger = true;
+            Set(trap, "col", area);
+            trap.Type = type;
+            trap.TrapEffectType = TrapEffectType.Dot;
+            Wire(trap);
+            return trap.gameObject;
         }
 
         static T Pooled<T>(string name) where T : Component => StandInEngine.NewPrefab(name).AddComponent<T>();

@@ -82,14 +82,7 @@ namespace Host
 
             Set(cm, "MisslePrefabs", ((GameObject[])FieldOf(cm.GetType(), "MisslePrefabs").GetValue(cm) ?? new GameObject[0])
                 .Concat(new[] { Missile<S_Missile>(MissileType.PulsarMissile), Missile<S_Servitor>(MissileType.Servitor), Missile<S_Missile>(MissileType.IceSpear) }).ToArray());
-            var trap = StandInEngine.NewPrefab("EmberTrailTrap").AddComponent<S_Trap>();
-            var area = trap.gameObject.AddComponent<SphereCollider>();
-            area.isTrigger = true;
-            Set(trap, "col", area);
-            trap.Type = TrapType.EmberTrail;
-            trap.TrapEffectType = TrapEffectType.Dot;
-            Wire(trap);
-            Set(cm, "TrapPrefabs", ((GameObject[])FieldOf(cm.GetType(), "TrapPrefabs").GetValue(cm)).Append(trap.gameObject).ToArray());
+            Set(cm, "TrapPrefabs", ((GameObject[])FieldOf(cm.GetType(), "TrapPrefabs").GetValue(cm)).Append(Trap("EmberTrailTrap", TrapType.EmberTrail)).ToArray());
 
             var vfx = VfxManagerPrefab;
             var orb = StandInEngine.NewPrefab("PulsarOrb").AddComponent<S_VFX_StoppableEffect>();
