@@ -426,4 +426,22 @@ namespace Game.Tests
             Assert.False(enemy.IsBlind);
         }
     }
+
+    public class EnemyKindsTests
+    {
+        [Fact]
+        public void ChampionEnragesBelowHalfThenMeteorsStrikeTheHeroAndLeaveBoulders()
+        {
+            var hero = CombatTests.Run();
+            var champion = CombatTests.Spawn("UndyingChampion", hero.transform.position + new Vector3(0, 0, 30));   // idle, beyond its view
+            champion.Stats.SetCurrentHp(champion.Stats.MaxHitPoints * 0.4f);
+            champion.Teleport(hero.transform.position + new Vector3(0, 0, 8));
+            Host.Program.Wait(2);
+            Assert.True(champion.HasBuffOfType(BuffType.ChampionEnrage));
+            var hp = hero.Stats.CurrentHP;
+            Host.Program.Wait(9);                                                   // a meteor every 4 to 7 s, 1.5 s to its impact
+            Assert.True(hero.Stats.CurrentHP < hp, "meteor hit " + hero.Stats.CurrentHP);
+            Assert.NotNull(Object.FindObjectOfType<CyroRia.Enviroment.S_DestructibleRock>());
+        }
+    }
 }
