@@ -1,4 +1,4 @@
-// Scene 1's other enemies: each kind placed in a preset of its own along the road west of the start, with its class, skills, prefabs and places.
+// Scene 1's other enemies: each kind placed in a preset of its own south of the start, with its class, skills, prefabs and places.
 using System.Collections.Generic;
 using CyroRia.Buffs;
 using CyroRia.Characters;
@@ -54,9 +54,141 @@ namespace Host
             spawnable.Add(champion.gameObject);
             placed.Add(champion);
 
+            // The overseer: keeps its distance from a hero who comes close and shoots bolts at one in sight, not behind it.
+            var overseer = As<S_Character_Enemy_Overseer>(Enemy("Overseer", EnemyType.Unspecified, 80));
+            Attacks(overseer, Attack("Bolt", 8, 12, 2, SwingType.None, MissileType.IstwanBolt));
+            Brain(overseer,
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, true, 4) }, Actions = new[] { Action(AIActionType.KeepDistance, 8) } },
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InLineOfSight, true), Is(AIDecoratorType.EnemyBehindBack, false), Is(AIDecoratorType.IsAttacking, false),
+                    Is(AIDecoratorType.InAttackRange, true, 1), Is(AIDecoratorType.IndexedAttackReady, true, 1) }, Actions = new[] { Action(AIActionType.IndexedAttack, 1) } });
+            placed.Add(overseer);
+
+            // The husk occultist: on entering combat it channels the sacrifice of the husk beside it (its skill casts itself); when
+            // the husk dies a new one rises and the occultist falls. It casts again while its skill is ready and an ally is hurt.
+            var occultist = As<S_Character_Enemy_HuskOccultist>(Enemy("HuskOccultist", EnemyType.Unspecified, 60, EnemyTags.Husk));
+            var sacrifice = Skill<SO_SkillConfig_OccultSacrifice>(SkillType.OccultSacrifice, SkillGroup.None);
+            sacrifice.SacrificialDamage = new S_DamageInstance { Type = DamageType.True, Amount = 20 };
+            sacrifice.TickTime = 1;
+            occultist.Config.AvailableSkills = new SO_SkillConfig[] { sacrifice };
+            var husk = spawnable[0];
+            occultist.PrefabReferences = new[] { husk };
+            Clips(occultist, ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+            Brain(occultist,
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.IsCasting, true) }, Actions = new[] { Action(AIActionType.Wait, 0.5f) } },
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.HasAllies, true), Is(AIDecoratorType.HasInjuredAllies, true), Is(AIDecoratorType.SkillCooldownReady, true, 0) },
+                    Actions = new[] { Action(AIActionType.CastSpell, 0) } });
+            placed.Add(occultist);
+
+            // The rat king: walks to a random drain of its lair, erupts the drain nearest the hero (caustic bombs at the hero, a
+            // poison pool at the drain), spawns rats on its area swings and every 5 to 7 s.
+            var ratKing = As<S_Character_Boss_RatKing>(Enemy("RatKing", EnemyType.Unspecified, 400, EnemyTags.Boss, EnemyTags.Beast));
+            var erupt = Skill<SO_SkillConfig_RatKingErupt>(SkillType.RatKingEruption, SkillGroup.None);
+            erupt.Cooldown = 12;
+            erupt.DamageOverTime = new S_DamageInstance { Type = DamageType.Decay, Amount = 3 };
+            erupt.CloudDamage = new S_DotInstance { Damage = new S_DamageInstance { Type = DamageType.Decay, Amount = 3 }, DotDuration = 3 };
+            ratKing.Config.AvailableSkills = new SO_SkillConfig[] { erupt };
+            Set(ratKing, "_ratsPrefab", husk);
+            Clips(ratKing, ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+            Brain(ratKing,
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.IsUncontrollable, false), Is(AIDecoratorType.IsCasting, false), Is(AIDecoratorType.SkillCooldownReady, true, 0) },
+                    Actions = new[] { Action(AIActionType.CastSpell, 0) } },
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.RandomValueLessThan, true, 0.2f) }, Actions = new[] { Action(AIActionType.MoveToRandomObject) } });
+            Projectile(MissileType.CausticBomb);
+            Trap(TrapType.CausticBomb);
+            placed.Add(ratKing);
+
+            // The matron: her arena around her throne hurts a hero outside it and shrinks with her HP, crushing balls roll at the
+            // hero; below half HP she sometimes returns to her throne.
+            var matron = As<S_Character_Boss_Matron>(Enemy("Matron", EnemyType.Unspecified, 400, EnemyTags.Boss));
+            var arenaSkill = Skill<SO_SkillConfig_MatronArena>(SkillType.MatronArena, SkillGroup.None);
+            arenaSkill.DamageOutsideOfArea = new S_DamageRange(DamageType.Magic, 5);
+            arenaSkill.TickInterval = 1;
+            arenaSkill.Area = 12;
+            arenaSkill.MinArea = 5;
+            var ball = Skill<SO_SkillConfig_MatronCrushingBall>(SkillType.MatronCrushingBall, SkillGroup.None);
+            ball.DamageOnImpact = new S_DamageRange(DamageType.Physical, 15);
+            ball.DamageOnCollision = new S_DamageRange(DamageType.Physical, 10);
+            ball.Cooldown = 6; ball.AreaOfEffect = 2; ball.Delay = 1; ball.BallDuration = 3; ball.BallSpeed = 6;
+            matron.Config.AvailableSkills = new SO_SkillConfig[] { arenaSkill, ball };
+            matron.gameObject.AddComponent<S_FMOD_Matron>();
+            Brain(matron, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.HPAboveThreshold, false, 0.5f), Is(AIDecoratorType.RandomValueLessThan, true, 0.2f) },
+                Actions = new[] { Action(AIActionType.MoveToObject, 0) } });
+            var arenaEffect = Effect<S_VFX_StoppableEffect>(VFXEffect.MatronArena, effects);
+            arenaEffect.gameObject.AddComponent<S_Fader>();
+            Effect<S_VFX_AreaStrike>(VFXEffect.RadiusIndicator, effects);
+            Effect<S_VFX_TimedEffect>(VFXEffect.ArcaneNova, effects);
+            var rolling = StandInEngine.NewPrefab("MatronCrushingBall").AddComponent<S_Skill_MatronCrushingBall_Effect>();
+            Wire(rolling);
+            effects.Add(rolling.gameObject);
+            placed.Add(matron);
+
             Set(vfx, "VFXPrefabs", effects.ToArray());
             Set(WorldManagerPrefab, "EnemyPrefabs", spawnable.ToArray());
-            Presets(placed);
+            var presets = Presets(placed);
+            // The places the kinds' fields name, in their presets: the husk to sacrifice, the rat king's drains (where it walks and
+            // rats come up), the matron's throne.
+            var target = Object.Instantiate(husk, presets[2].transform);
+            target.transform.localPosition = new Vector3(0, 0, 3);
+            target.GetComponent<S_Character_EnemyBase>().CharacterID = presets[2].name + "_Husk";
+            Set(presets[2].GetComponentInChildren<S_Character_Enemy_HuskOccultist>(true), "sacrificeTarget", target.GetComponent<S_Character>());
+            var drains = new S_SewegeDrain[3];
+            for (int i = 0; i < drains.Length; i++)
+            {
+                drains[i] = new GameObject("Drain" + i).AddComponent<S_SewegeDrain>();
+                drains[i].transform.SetParent(presets[3].transform, false);
+                drains[i].transform.localPosition = Quaternion.Euler(0, 120 * i, 0) * new Vector3(0, 0, 8);
+                Wire(drains[i]);
+            }
+            var king = presets[3].GetComponentInChildren<S_Character_Boss_RatKing>(true);
+            Set(king, "_drains", drains);
+            Set(king, "_ratsSpawnLocations", System.Array.ConvertAll(drains, d => d.transform));
+            Set(king.GetComponent<S_EnemyController>(), "referenceTransforms", System.Array.ConvertAll(drains, d => d.transform));
+            var throne = new GameObject("Throne").transform;
+            throne.SetParent(presets[4].transform, false);
+            var queen = presets[4].GetComponentInChildren<S_Character_Boss_Matron>(true);
+            Set(queen, "_arenaCenter", throne);
+            Set(queen.GetComponent<S_EnemyController>(), "referenceTransforms", new[] { throne });
+        }
+
+        static T Effect<T>(VFXEffect type, List<GameObject> effects) where T : Component
+        {
+            var e = StandInEngine.NewPrefab(type.ToString()).AddComponent<T>();
+            Set(e, "type", type);
+            Wire(e);
+            effects.Add(e.gameObject);
+            return e;
+        }
+
+        /// <summary>A lobbed projectile of that type among the combat manager's missiles.</summary>
+        static void Projectile(MissileType type)
+        {
+            var p = StandInEngine.NewPrefab(type.ToString()).AddComponent<S_Projectile>();
+            Set(p, "MissileType", type);
+            Set(p, "MissileCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0)));
+            Wire(p);
+            Missiles(p.gameObject);
+        }
+
+        static void Missiles(GameObject missile)
+        {
+            var all = new List<GameObject>((GameObject[])FieldOf(CombatManagerPrefab.GetType(), "MisslePrefabs").GetValue(CombatManagerPrefab));
+            all.Add(missile);
+            Set(CombatManagerPrefab, "MisslePrefabs", all.ToArray());
+        }
+
+        /// <summary>A damage-over-time trap of that type among the combat manager's traps.</summary>
+        static void Trap(TrapType type)
+        {
+            var trap = StandInEngine.NewPrefab(type + "Trap").AddComponent<S_Trap>();
+            var area = trap.gameObject.AddComponent<SphereCollider>();
+            area.isTrigger = true;
+            Set(trap, "col", area);
+            trap.Type = type;
+            trap.TrapEffectType = TrapEffectType.Dot;
+            Wire(trap);
+            var all = new List<GameObject>((GameObject[])FieldOf(CombatManagerPrefab.GetType(), "TrapPrefabs").GetValue(CombatManagerPrefab));
+            all.Add(trap.gameObject);
+            Set(CombatManagerPrefab, "TrapPrefabs", all.ToArray());
         }
 
         /// <summary>Turns the enemy the shared builder made into its own class, its fields kept.</summary>
@@ -102,11 +234,12 @@ namespace Host
 
         static S_BehaviorDecorator Is(AIDecoratorType type, bool ticked, params float[] values) => new S_BehaviorDecorator(type) { Ticked = ticked, Values = values };
 
-        /// <summary>The combat tree: in combat, the kind's own nodes in order, else the builder's walk to the hero.</summary>
+        /// <summary>The combat tree: in combat, the kind's own nodes in order, then the builder's swing in range and walk to the hero.</summary>
         static void Brain(S_Character_EnemyBase enemy, params S_BehaviorNode[] nodes)
         {
             var all = new List<S_BehaviorNode> { new S_BehaviorNode { Decorators = new[] { new S_BehaviorDecorator(AIDecoratorType.InCombat) } } };
             all.AddRange(nodes);
+            all.Add(new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InAttackRange, true, 0), Is(AIDecoratorType.AnyAttackReady, true) }, Actions = new[] { Action(AIActionType.MainAttack) } });
             all.Add(new S_BehaviorNode { Actions = new[] { Action(AIActionType.MoveToEnemy, 1.5f) } });
             var children = new int[all.Count - 1];
             for (int i = 0; i < children.Length; i++) children[i] = i + 1;
@@ -114,18 +247,20 @@ namespace Host
             Set(enemy.GetComponent<S_EnemyController>(), "combatBT", Tree(all.ToArray()));
         }
 
-        /// <summary>One preset region, a group per enemy 40 m apart going west from the start, each enemy placed in its preset.</summary>
-        static void Presets(List<S_Character_EnemyBase> enemies)
+        /// <summary>One preset region, a group per enemy 40 m south of the start and 40° apart (each reached by walking straight out,
+        /// past none of the others' activation radius), each enemy placed in its preset.</summary>
+        static S_EnemyPreset[] Presets(List<S_Character_EnemyBase> enemies)
         {
+            var presets = new S_EnemyPreset[enemies.Count];
             var region = Root("EnemyPresetRegion_West");
             var groups = new S_EnemyPresetGroup[enemies.Count];
             for (int i = 0; i < enemies.Count; i++)
             {
                 groups[i] = new GameObject("PresetGroup_" + enemies[i].name).AddComponent<S_EnemyPresetGroup>();
                 groups[i].transform.SetParent(region.transform, false);
-                var preset = new GameObject("Preset_" + enemies[i].name).AddComponent<S_EnemyPreset>();
+                var preset = presets[i] = new GameObject("Preset_" + enemies[i].name).AddComponent<S_EnemyPreset>();
                 preset.transform.SetParent(groups[i].transform, false);
-                preset.transform.position = new Vector3(-40 * (i + 1), 0, 0);
+                preset.transform.position = Quaternion.Euler(0, 100 + 40 * i, 0) * new Vector3(0, 0, 40);
                 preset.Name = preset.name;
                 preset.gameObject.SetActive(false);
                 Object.Instantiate(enemies[i].gameObject, preset.transform).GetComponent<S_Character_EnemyBase>().CharacterID = preset.name;
@@ -134,6 +269,7 @@ namespace Host
                 Set(groups[i], "_deactivationRadius", 30f);
             }
             Set(region.AddComponent<S_EnemyPresetRegion>(), "_enemyPresetGroups", groups);
+            return presets;
         }
     }
 }

@@ -443,5 +443,22 @@ namespace Game.Tests
             Assert.True(hero.Stats.CurrentHP < hp, "meteor hit " + hero.Stats.CurrentHP);
             Assert.NotNull(Object.FindObjectOfType<CyroRia.Enviroment.S_DestructibleRock>());
         }
+
+        [Fact]
+        public void OccultistSacrificesTheHuskBesideItWhichRisesAgainAsItFalls()
+        {
+            var hero = CombatTests.Run();
+            hero.Teleport(new Vector3(0, 0, -28));                   // within reach of the occultist's preset, 40 m south
+            Host.Program.Wait(3);
+            var occultist = Object.FindObjectOfType<S_Character_Enemy_HuskOccultist>();
+            var husk = occultist.SacrificeTarget;
+            Assert.True(occultist.AnimationController.GetComponent<Animator>().GetBool("CastSpell"));
+            Assert.True(husk.Stats.CurrentHP < husk.Stats.MaxHitPoints, "drained " + husk.Stats.CurrentHP);   // 20 true damage a second
+            var before = Object.FindObjectsOfType<S_Character_EnemyBase>().Length;
+            Host.Program.Wait(4);
+            Assert.False(husk.Alive);
+            Assert.False(occultist.Alive);
+            Assert.Equal(before + 1, Object.FindObjectsOfType<S_Character_EnemyBase>().Length);          // a husk risen in its place
+        }
     }
 }
