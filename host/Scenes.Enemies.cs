@@ -98,7 +98,7 @@ namespace Host
             placed.Add(ratKing);
 
             // The matron: her arena around her throne hurts a hero outside it and shrinks with her HP, crushing balls roll at the
-            // hero; below half HP she sometimes returns to her throne.
+            // hero, her sword storm sweeps at it; below half HP she sometimes returns to her throne.
             var matron = As<S_Character_Boss_Matron>(Enemy("Matron", EnemyType.Unspecified, 400, EnemyTags.Boss));
             var arenaSkill = Skill<SO_SkillConfig_MatronArena>(SkillType.MatronArena, SkillGroup.None);
             arenaSkill.DamageOutsideOfArea = new S_DamageRange(DamageType.Magic, 5);
@@ -109,10 +109,20 @@ namespace Host
             ball.DamageOnImpact = new S_DamageRange(DamageType.Physical, 15);
             ball.DamageOnCollision = new S_DamageRange(DamageType.Physical, 10);
             ball.Cooldown = 6; ball.AreaOfEffect = 2; ball.Delay = 1; ball.BallDuration = 3; ball.BallSpeed = 6;
-            matron.Config.AvailableSkills = new SO_SkillConfig[] { arenaSkill, ball };
+            var storm = Skill<SO_SkillConfig_Stormseeker>(SkillType.Stormseeker, SkillGroup.None);   // her sword storm, cast as her spell 0
+            storm.Damage = new S_DamageRange(DamageType.Physical, 2);
+            storm.Duration = 3;
+            storm.DistanceBetweenStrikes = 1;
+            storm.VFXEffect = VFXEffect.ArcaneNova;
+            storm.DelayOnVFX = true;
+            matron.Config.AvailableSkills = new SO_SkillConfig[] { storm, arenaSkill, ball };
+            matron.Config.ViewRange = 10;   // a hero walking in meets her after her audio's one-second start
             matron.gameObject.AddComponent<S_FMOD_Matron>();
-            Brain(matron, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.HPAboveThreshold, false, 0.5f), Is(AIDecoratorType.RandomValueLessThan, true, 0.2f) },
-                Actions = new[] { Action(AIActionType.MoveToObject, 0) } });
+            Clips(matron, ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+            Brain(matron,
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 0) }, Actions = new[] { Action(AIActionType.UseSkillInstant, 0) } },
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.HPAboveThreshold, false, 0.5f), Is(AIDecoratorType.RandomValueLessThan, true, 0.2f) },
+                    Actions = new[] { Action(AIActionType.MoveToObject, 0) } });
             var arenaEffect = Effect<S_VFX_StoppableEffect>(VFXEffect.MatronArena, effects);
             arenaEffect.gameObject.AddComponent<S_Fader>();
             Effect<S_VFX_AreaStrike>(VFXEffect.RadiusIndicator, effects);
