@@ -1,4 +1,4 @@
-// Scene 1's other enemies: each kind placed in a preset of its own south of the start, with its class, skills, prefabs and places.
+// Scene 1's other enemies: each kind placed in a preset of its own round the start, with its class, skills, prefabs and places.
 using System.Collections.Generic;
 using CyroRia.Buffs;
 using CyroRia.Characters;
@@ -44,6 +44,7 @@ namespace Host
             var boulder = StandInEngine.NewPrefab("MeteorBoulder").AddComponent<S_DestructibleRock>();
             Wire(boulder);
             Set(champion, "_meteorBoulderPrefab", boulder.gameObject);
+            Projectile(MissileType.Boulder);
             Brain(champion,
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.HPAboveThreshold, false, 0.5f), Is(AIDecoratorType.HasBuffOfType, false, (float)BuffType.ChampionEnrage),
                     Is(AIDecoratorType.SkillCooldownReady, true, 0) }, Actions = new[] { Action(AIActionType.UseSkillInstant, 0) } },
@@ -61,6 +62,13 @@ namespace Host
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, true, 4) }, Actions = new[] { Action(AIActionType.KeepDistance, 8) } },
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InLineOfSight, true), Is(AIDecoratorType.EnemyBehindBack, false), Is(AIDecoratorType.IsAttacking, false),
                     Is(AIDecoratorType.InAttackRange, true, 1), Is(AIDecoratorType.IndexedAttackReady, true, 1) }, Actions = new[] { Action(AIActionType.IndexedAttack, 1) } });
+            var bolt = StandInEngine.NewPrefab("IstwanBolt").AddComponent<S_Missile>();
+            Set(bolt, "MissileType", MissileType.IstwanBolt);
+            Set(bolt, "Rigidbody", bolt.gameObject.AddComponent<Rigidbody>());
+            Set(bolt, "Collider", bolt.gameObject.AddComponent<SphereCollider>());
+            Set(bolt, "SweepRadius", 0.3f);
+            Wire(bolt);
+            Missiles(bolt.gameObject);
             placed.Add(overseer);
 
             // The husk occultist: on entering combat it channels the sacrifice of the husk beside it (its skill casts itself); when
@@ -87,7 +95,6 @@ namespace Host
             erupt.DamageOverTime = new S_DamageInstance { Type = DamageType.Decay, Amount = 3 };
             erupt.CloudDamage = new S_DotInstance { Damage = new S_DamageInstance { Type = DamageType.Decay, Amount = 3 }, DotDuration = 3 };
             ratKing.Config.AvailableSkills = new SO_SkillConfig[] { erupt };
-            Set(ratKing, "_ratsPrefab", husk);
             Clips(ratKing, ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
             Brain(ratKing,
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.IsUncontrollable, false), Is(AIDecoratorType.IsCasting, false), Is(AIDecoratorType.SkillCooldownReady, true, 0) },
@@ -131,6 +138,42 @@ namespace Host
             Wire(rolling);
             effects.Add(rolling.gameObject);
             placed.Add(matron);
+
+            // The rats' nest: while the hero is near it brings up a rat at the spawn hole nearest the hero every 3 to 6 s (at most
+            // four alive), stunning itself each time; it does not move.
+            var rat = Enemy("Rat", EnemyType.Unspecified, 20, EnemyTags.Beast);
+            var nest = As<S_Character_Enemy_RatsNest>(Enemy("RatsNest", EnemyType.RatsNest, 150, EnemyTags.Beast));
+            Set(nest, "_ratsPrefab", rat.gameObject);
+            var holes = new Transform[2];
+            for (int i = 0; i < holes.Length; i++)
+            {
+                holes[i] = new GameObject("RatHole" + i).transform;
+                holes[i].SetParent(nest.transform, false);
+                holes[i].localPosition = new Vector3(i == 0 ? 2 : -2, 0, 0);
+            }
+            Set(nest, "_ratsSpawnLocations", holes);
+            Set(nest.GetComponent<S_EnemyController>(), "combatBT", Tree(new S_BehaviorNode { Actions = new[] { Action(AIActionType.Wait, 1) } }));
+            Set(ratKing, "_ratsPrefab", rat.gameObject);
+            spawnable.Add(nest.gameObject);
+            placed.Add(nest);
+
+            // The gargoyle: crouched and dark until combat, then it stands, glows, and leaps at the hero (a slam on landing).
+            var gargoyle = As<S_Character_Enemy_Gargoyle>(Enemy("Gargoyle", EnemyType.Unspecified, 150));
+            Set(gargoyle, "crouching", true);
+            Attacks(gargoyle, Attack("Slam", 12, 3, 4, SwingType.AreaHit));
+            Jumper(gargoyle);
+            Brain(gargoyle, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, false, 4), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
+                Actions = new[] { Action(AIActionType.JumpAttack, 1.5f, 1) } });
+            placed.Add(gargoyle);
+
+            // The husk noble: its first death is a spell instead, the noble rising black at full HP with the consumed husk's frenzy;
+            // its second death bursts around it.
+            var noble = As<S_Character_Enemy_HuskNoble>(Enemy("HuskNoble", EnemyType.Unspecified, 120, EnemyTags.Husk));
+            Attacks(noble, Attack("Swing", 10, 2, 1), Attack("DeathBurst", 15, 3, 0, SwingType.AreaHit));
+            Set(noble, "_consumedBuff", BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Trample, StatusEffect.None, BuffBehaviour.RefreshDuration, 600,
+                0, new S_Stat(StatType.MovementSpeed) { Amount = 30 }, new S_Stat(StatType.IncreasedPhysicalDamage) { Amount = 30 }));
+            Clips(noble, ("CastSpell", 1, "Cast"));
+            placed.Add(noble);
 
             Set(vfx, "VFXPrefabs", effects.ToArray());
             Set(WorldManagerPrefab, "EnemyPrefabs", spawnable.ToArray());
@@ -201,7 +244,7 @@ namespace Host
             Set(CombatManagerPrefab, "TrapPrefabs", all.ToArray());
         }
 
-        /// <summary>Turns the enemy the shared builder made into its own class, its fields kept.</summary>
+        /// <summary>Turns the enemy the shared builder made into its own class, its fields kept and the class's own filled.</summary>
         static T As<T>(S_Character_EnemyBase made) where T : S_Character_EnemyBase
         {
             var enemy = made.gameObject.AddComponent<T>();
@@ -209,6 +252,7 @@ namespace Host
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
                     f.SetValue(enemy, f.GetValue(made));
             Object.DestroyImmediate(made);
+            Wire(enemy);
             return enemy;
         }
 
@@ -257,8 +301,8 @@ namespace Host
             Set(enemy.GetComponent<S_EnemyController>(), "combatBT", Tree(all.ToArray()));
         }
 
-        /// <summary>One preset region, a group per enemy 40 m south of the start and 40° apart (each reached by walking straight out,
-        /// past none of the others' activation radius), each enemy placed in its preset.</summary>
+        /// <summary>One preset region, a group per enemy 40 m from the start, 40° apart going round from east through south (each
+        /// reached by walking straight out, past none of the others' activation radius), each enemy placed in its preset.</summary>
         static S_EnemyPreset[] Presets(List<S_Character_EnemyBase> enemies)
         {
             var presets = new S_EnemyPreset[enemies.Count];
