@@ -62,13 +62,7 @@ namespace Host
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, true, 4) }, Actions = new[] { Action(AIActionType.KeepDistance, 8) } },
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InLineOfSight, true), Is(AIDecoratorType.EnemyBehindBack, false), Is(AIDecoratorType.IsAttacking, false),
                     Is(AIDecoratorType.InAttackRange, true, 1), Is(AIDecoratorType.IndexedAttackReady, true, 1) }, Actions = new[] { Action(AIActionType.IndexedAttack, 1) } });
-            var bolt = StandInEngine.NewPrefab("IstwanBolt").AddComponent<S_Missile>();
-            Set(bolt, "MissileType", MissileType.IstwanBolt);
-            Set(bolt, "Rigidbody", bolt.gameObject.AddComponent<Rigidbody>());
-            Set(bolt, "Collider", bolt.gameObject.AddComponent<SphereCollider>());
-            Set(bolt, "SweepRadius", 0.3f);
-            Wire(bolt);
-            Missiles(bolt.gameObject);
+            Missile<S_Missile>(MissileType.IstwanBolt);
             placed.Add(overseer);
 
             // The husk occultist: on entering combat it channels the sacrifice of the husk beside it (its skill casts itself); when
@@ -175,6 +169,33 @@ namespace Host
             Clips(noble, ("CastSpell", 1, "Cast"));
             placed.Add(noble);
 
+            // The headmaster: casts an arcane sphere over his head that fires pebbles at the hero, keeps a ghastly inquisitor at his
+            // side (another five seconds after it falls), sends three frost waves from his hall's side nearer the hero, and releases
+            // spheres at 90%, 70% and 40% HP.
+            var headmaster = As<S_Character_Boss_Headmaster>(Enemy("Headmaster", EnemyType.Unspecified, 400, EnemyTags.Boss));
+            var sphereSkill = Skill<SO_SkillConfig_ElderArcaneSphere>(SkillType.ElderArcaneSphere, SkillGroup.None);
+            sphereSkill.Damage = new S_DamageRange(DamageType.Magic, 5);
+            sphereSkill.Cooldown = 12;
+            var frost = Skill<SO_SkillConfig_LudwigFrostWave>(SkillType.LudwigFrostWave, SkillGroup.None);
+            frost.Cooldown = 10; frost.DelayBetweenWaves = 1; frost.WaveSpeed = 6; frost.WaveWidth = 3; frost.WaveDuration = 3;
+            frost.Damage = new S_DamageRange(DamageType.Frost, 10);
+            headmaster.Config.AvailableSkills = new SO_SkillConfig[] { sphereSkill, frost };
+            var sphere = StandInEngine.NewPrefab("ArcaneSphere").AddComponent<S_ArcaneSphere_Effect>();
+            Set(sphere, "mainSystem", sphere.gameObject.AddComponent<ParticleSystem>());
+            Set(sphere, "missileTypeToLaunch", MissileType.ArcaneSpherePebble);
+            Set(sphere, "missilesToShootBeforeCDStars", 5);
+            Set(sphere, "cooldownBetweenMissiles", 1f);
+            Missile<S_Missile_Seeking>(MissileType.ArcaneSpherePebble);
+            Effect<S_VFX_TimedEffect>(VFXEffect.FrostWave, effects);
+            headmaster.PrefabReferences = new[] { sphere.gameObject };
+            headmaster.CharacterVisuals.Overhead.localPosition = new Vector3(0, 3, 0);   // where the sphere appears, clear of his body
+            Set(headmaster, "_arcaneSpherePrefab", sphere.gameObject);
+            Set(headmaster, "_ghastlyInquisitorPrefab", Enemy("GhastlyInquisitor", EnemyType.Unspecified, 60).gameObject);
+            Clips(headmaster, ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+            Brain(headmaster, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 0), Is(AIDecoratorType.IsCasting, false) },
+                Actions = new[] { Action(AIActionType.CastSpell, 0) } });
+            placed.Add(headmaster);
+
             Set(vfx, "VFXPrefabs", effects.ToArray());
             Set(WorldManagerPrefab, "EnemyPrefabs", spawnable.ToArray());
             var presets = Presets(placed);
@@ -201,6 +222,22 @@ namespace Host
             var queen = presets[4].GetComponentInChildren<S_Character_Boss_Matron>(true);
             Set(queen, "_arenaCenter", throne);
             Set(queen.GetComponent<S_EnemyController>(), "referenceTransforms", new[] { throne });
+            // The headmaster's hall: where spheres fly and inquisitors rise, and two rows of frost wave origins facing across it.
+            Transform Place(string name, Vector3 at, float facing = 0)
+            {
+                var t = new GameObject(name).transform;
+                t.SetParent(presets[8].transform, false);
+                t.localPosition = at;
+                t.localRotation = Quaternion.Euler(0, facing, 0);
+                return t;
+            }
+            var master = presets[8].GetComponentInChildren<S_Character_Boss_Headmaster>(true);
+            Set(master, "_sphereTargetLocations", new[] { Place("SphereTarget0", new Vector3(-6, 0, 0)), Place("SphereTarget1", new Vector3(6, 0, 0)), Place("SphereTarget2", new Vector3(0, 0, 6)) });
+            Set(master, "_firstInquisitorSpawnLocation", Place("InquisitorSpawn", new Vector3(3, 0, 0)));
+            Set(master, "_inquisitorsSpawnLocations", new[] { Place("InquisitorSpawn0", new Vector3(-4, 0, 4)), Place("InquisitorSpawn1", new Vector3(4, 0, 4)) });
+            Set(master, "_frostWaveOrigins", new[] { Place("FrostWaveW0", new Vector3(-10, 0, -4), 90), Place("FrostWaveW1", new Vector3(-10, 0, 0), 90),
+                Place("FrostWaveW2", new Vector3(-10, 0, 4), 90), Place("FrostWaveE0", new Vector3(10, 0, -4), -90), Place("FrostWaveE1", new Vector3(10, 0, 0), -90),
+                Place("FrostWaveE2", new Vector3(10, 0, 4), -90) });   // three waves from one side
         }
 
         static T Effect<T>(VFXEffect type, List<GameObject> effects) where T : Component
@@ -220,6 +257,20 @@ namespace Host
             Set(p, "MissileCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0)));
             Wire(p);
             Missiles(p.gameObject);
+        }
+
+        /// <summary>A missile flying straight (no gravity) of that type among the combat manager's missiles.</summary>
+        static void Missile<T>(MissileType type) where T : S_Missile
+        {
+            var m = StandInEngine.NewPrefab(type.ToString()).AddComponent<T>();
+            Set(m, "MissileType", type);
+            var rb = m.gameObject.AddComponent<Rigidbody>();
+            rb.useGravity = false;
+            Set(m, "Rigidbody", rb);
+            Set(m, "Collider", m.gameObject.AddComponent<SphereCollider>());
+            Set(m, "SweepRadius", 0.3f);
+            Wire(m);
+            Missiles(m.gameObject);
         }
 
         static void Missiles(GameObject missile)
