@@ -180,6 +180,7 @@ namespace Host
             frost.Cooldown = 10; frost.DelayBetweenWaves = 1; frost.WaveSpeed = 6; frost.WaveWidth = 3; frost.WaveDuration = 3;
             frost.Damage = new S_DamageRange(DamageType.Frost, 10);
             headmaster.Config.AvailableSkills = new SO_SkillConfig[] { sphereSkill, frost };
+            headmaster.Config.Attacks = new[] { Attack("ArcaneBolt", 8, 10, 2, SwingType.None, MissileType.IstwanBolt) };   // his sphere's pebbles fly as far
             var sphere = StandInEngine.NewPrefab("ArcaneSphere").AddComponent<S_ArcaneSphere_Effect>();
             Set(sphere, "mainSystem", sphere.gameObject.AddComponent<ParticleSystem>());
             Set(sphere, "missileTypeToLaunch", MissileType.ArcaneSpherePebble);
@@ -267,7 +268,9 @@ namespace Host
             var rb = m.gameObject.AddComponent<Rigidbody>();
             rb.useGravity = false;
             Set(m, "Rigidbody", rb);
-            Set(m, "Collider", m.gameObject.AddComponent<SphereCollider>());
+            var body = m.gameObject.AddComponent<SphereCollider>();
+            body.isTrigger = true;    // it hits what its sweep meets
+            Set(m, "Collider", body);
             Set(m, "SweepRadius", 0.3f);
             Wire(m);
             Missiles(m.gameObject);
