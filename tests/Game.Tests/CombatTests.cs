@@ -425,15 +425,14 @@ namespace Game.Tests
             Host.Program.Wait(1.5f);
             Assert.False(enemy.IsBlind);
         }
-    }
 
-    public class EnemyKindsTests
-    {
+        // The other enemy kinds: the champion's special, the occultist's cast, the decorators their trees use.
+
         [Fact]
         public void ChampionEnragesBelowHalfThenMeteorsStrikeTheHeroAndLeaveBoulders()
         {
-            var hero = CombatTests.Run();
-            var champion = CombatTests.Spawn("UndyingChampion", hero.transform.position + new Vector3(0, 0, 30));   // idle, beyond its view
+            var hero = Run();
+            var champion = Spawn("UndyingChampion", hero.transform.position + new Vector3(0, 0, 30));   // idle, beyond its view
             champion.Stats.SetCurrentHp(champion.Stats.MaxHitPoints * 0.4f);
             champion.Teleport(hero.transform.position + new Vector3(0, 0, 8));
             Host.Program.Wait(2);
@@ -447,7 +446,7 @@ namespace Game.Tests
         [Fact]
         public void OccultistSacrificesTheHuskBesideItWhichRisesAgainAsItFalls()
         {
-            var hero = CombatTests.Run();
+            var hero = Run();
             hero.Teleport(new Vector3(0, 0, -28));                   // within reach of the occultist's preset, 40 m south
             Host.Program.Wait(3);
             var occultist = Object.FindObjectOfType<S_Character_Enemy_HuskOccultist>();
@@ -459,6 +458,41 @@ namespace Game.Tests
             Assert.False(husk.Alive);
             Assert.False(occultist.Alive);
             Assert.Equal(before + 1, Object.FindObjectsOfType<S_Character_EnemyBase>().Length);          // a husk risen in its place
+        }
+
+        [Fact]
+        public void DecoratorsReadTheirRuleAndAnUntickedOneInvertsIt()
+        {
+            var hero = Run();
+            var champion = Spawn("UndyingChampion", hero.transform.position + new Vector3(0, 0, 30));   // idle, beyond its view
+            var controller = champion.GetComponent<S_EnemyController>();
+            bool Is(AIDecoratorType type, bool ticked, params float[] values)
+            {
+                var tree = ScriptableObject.CreateInstance<SO_BehaviorTree>();
+                tree.Nodes = new[] { new S_BehaviorNode { Decorators = new[] { new S_BehaviorDecorator(type) { Values = values, Ticked = ticked } } } };
+                return ((S_AI_BrainState[])Field(new S_AI_Brain(tree, controller), "states"))[0].Decorators[0].Evaluate();
+            }
+            Assert.False(Is(AIDecoratorType.DistanceToEnemyLessThan, true, 100));     // no hero in focus yet
+            Assert.True(Is(AIDecoratorType.DistanceToEnemyLessThan, false, 100));
+            Assert.True(Is(AIDecoratorType.SkillCooldownReady, true, 0));
+            Assert.False(Is(AIDecoratorType.SkillCooldownReady, false, 5));          // no such skill: false, ticked or not
+            Assert.True(Is(AIDecoratorType.IndexedAttackReady, true, 3));
+            Assert.True(Is(AIDecoratorType.RandomValueLessThan, true, 1));
+            Assert.False(Is(AIDecoratorType.RandomValueLessThan, true, 0));
+            Assert.True(Is(AIDecoratorType.HPAboveThreshold, true, 0.5f));
+            champion.Stats.SetCurrentHp(champion.Stats.MaxHitPoints * 0.4f);
+            Assert.False(Is(AIDecoratorType.HPAboveThreshold, true, 0.5f));
+            Assert.False(Is(AIDecoratorType.HasBuffOfType, true, (float)BuffType.ChampionEnrage));
+
+            champion.Teleport(hero.transform.position + new Vector3(0, 0, 8));
+            Host.Program.Wait(2);                                                    // in combat: it enrages, leaps, swings
+            Assert.True(Is(AIDecoratorType.HasBuffOfType, true, (float)BuffType.ChampionEnrage));
+            Assert.True(Is(AIDecoratorType.DistanceToEnemyLessThan, true, 10));
+            Assert.False(Is(AIDecoratorType.DistanceToEnemyLessThan, true, 0.1f));
+            Assert.True(Is(AIDecoratorType.InLineOfSight, true));
+            Assert.False(Is(AIDecoratorType.EnemyBehindBack, true));
+            Assert.False(Is(AIDecoratorType.HasAllies, true));                       // the hero fights it alone
+            Assert.True(Is(AIDecoratorType.HasInjuredAllies, true));                 // the hero's foes below 3/4 HP count, itself among them
         }
     }
 }
