@@ -355,8 +355,11 @@ namespace Host
             Set(enemy.GetComponent<S_EnemyController>(), "combatBT", Tree(all.ToArray()));
         }
 
-        /// <summary>One preset region, a group per enemy 40 m from the start, 40° apart going round from east through south (each
-        /// reached by walking straight out, past none of the others' activation radius), each enemy placed in its preset.</summary>
+        /// <summary>Where each preset stands, 45 m from the start: bearings clear of the road along the x axis, far enough apart that
+        /// walking straight out to one passes none of the others' activation radius.</summary>
+        static readonly float[] Bearings = { 120, 150, 180, 210, 240, 300, 340, 20, 60 };
+
+        /// <summary>One preset region, a group per enemy, each enemy placed in its preset.</summary>
         static S_EnemyPreset[] Presets(List<S_Character_EnemyBase> enemies)
         {
             var presets = new S_EnemyPreset[enemies.Count];
@@ -368,7 +371,7 @@ namespace Host
                 groups[i].transform.SetParent(region.transform, false);
                 var preset = presets[i] = new GameObject("Preset_" + enemies[i].name).AddComponent<S_EnemyPreset>();
                 preset.transform.SetParent(groups[i].transform, false);
-                preset.transform.position = Quaternion.Euler(0, 100 + 40 * i, 0) * new Vector3(0, 0, 40);
+                preset.transform.position = Quaternion.Euler(0, Bearings[i], 0) * new Vector3(0, 0, 45);
                 preset.Name = preset.name;
                 preset.gameObject.SetActive(false);
                 Object.Instantiate(enemies[i].gameObject, preset.transform).GetComponent<S_Character_EnemyBase>().CharacterID = preset.name;
