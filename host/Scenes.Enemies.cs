@@ -1,4 +1,4 @@
-// Scene 1's other enemies: each kind placed in a preset of its own round the start, with its class, skills, prefabs and places.
+// Scene 1's other enemies: each kind placed in a lair of its own round the start, with its class, skills, prefabs and places.
 using System.Collections.Generic;
 using CyroRia.Buffs;
 using CyroRia.Characters;
@@ -199,40 +199,40 @@ namespace Host
 
             Set(vfx, "VFXPrefabs", effects.ToArray());
             Set(WorldManagerPrefab, "EnemyPrefabs", spawnable.ToArray());
-            var presets = Presets(placed);
-            // The places the kinds' fields name, in their presets: the husk to sacrifice, the rat king's drains (where it walks and
+            var lairs = Lairs(placed);
+            // The places the kinds' fields name, in their lairs: the husk to sacrifice, the rat king's drains (where it walks and
             // rats come up), the matron's throne.
-            var target = Object.Instantiate(husk, presets[2].transform);
+            var target = Object.Instantiate(husk, lairs[2].transform);
             target.transform.localPosition = new Vector3(0, 0, 3);
-            target.GetComponent<S_Character_EnemyBase>().CharacterID = presets[2].name + "_Husk";
-            Set(presets[2].GetComponentInChildren<S_Character_Enemy_HuskOccultist>(true), "sacrificeTarget", target.GetComponent<S_Character>());
+            target.GetComponent<S_Character_EnemyBase>().CharacterID = lairs[2].name + "_Husk";
+            Set(lairs[2].GetComponentInChildren<S_Character_Enemy_HuskOccultist>(true), "sacrificeTarget", target.GetComponent<S_Character>());
             var drains = new S_SewegeDrain[3];
             for (int i = 0; i < drains.Length; i++)
             {
                 drains[i] = new GameObject("Drain" + i).AddComponent<S_SewegeDrain>();
-                drains[i].transform.SetParent(presets[3].transform, false);
+                drains[i].transform.SetParent(lairs[3].transform, false);
                 drains[i].transform.localPosition = Quaternion.Euler(0, 120 * i, 0) * new Vector3(0, 0, 8);
                 Wire(drains[i]);
             }
-            var king = presets[3].GetComponentInChildren<S_Character_Boss_RatKing>(true);
+            var king = lairs[3].GetComponentInChildren<S_Character_Boss_RatKing>(true);
             Set(king, "_drains", drains);
             Set(king, "_ratsSpawnLocations", System.Array.ConvertAll(drains, d => d.transform));
             Set(king.GetComponent<S_EnemyController>(), "referenceTransforms", System.Array.ConvertAll(drains, d => d.transform));
             var throne = new GameObject("Throne").transform;
-            throne.SetParent(presets[4].transform, false);
-            var queen = presets[4].GetComponentInChildren<S_Character_Boss_Matron>(true);
+            throne.SetParent(lairs[4].transform, false);
+            var queen = lairs[4].GetComponentInChildren<S_Character_Boss_Matron>(true);
             Set(queen, "_arenaCenter", throne);
             Set(queen.GetComponent<S_EnemyController>(), "referenceTransforms", new[] { throne });
             // The headmaster's hall: where spheres fly and inquisitors rise, and two rows of frost wave origins facing across it.
             Transform Place(string name, Vector3 at, float facing = 0)
             {
                 var t = new GameObject(name).transform;
-                t.SetParent(presets[8].transform, false);
+                t.SetParent(lairs[8].transform, false);
                 t.localPosition = at;
                 t.localRotation = Quaternion.Euler(0, facing, 0);
                 return t;
             }
-            var master = presets[8].GetComponentInChildren<S_Character_Boss_Headmaster>(true);
+            var master = lairs[8].GetComponentInChildren<S_Character_Boss_Headmaster>(true);
             Set(master, "_sphereTargetLocations", new[] { Place("SphereTarget0", new Vector3(-6, 0, 0)), Place("SphereTarget1", new Vector3(6, 0, 0)), Place("SphereTarget2", new Vector3(0, 0, 6)) });
             Set(master, "_firstInquisitorSpawnLocation", Place("InquisitorSpawn", new Vector3(3, 0, 0)));
             Set(master, "_inquisitorsSpawnLocations", new[] { Place("InquisitorSpawn0", new Vector3(-4, 0, 4)), Place("InquisitorSpawn1", new Vector3(4, 0, 4)) });
@@ -355,32 +355,32 @@ namespace Host
             Set(enemy.GetComponent<S_EnemyController>(), "combatBT", Tree(all.ToArray()));
         }
 
-        /// <summary>Where each preset stands, 45 m from the start: bearings clear of the road along the x axis, far enough apart that
-        /// walking straight out to one passes none of the others' activation radius.</summary>
+        /// <summary>Where each lair stands, 45 m from the start: bearings clear of the road along the x axis, far enough apart that
+        /// walking straight out to one passes none of the others' wake radius.</summary>
         static readonly float[] Bearings = { 120, 150, 180, 210, 240, 300, 340, 20, 60 };
 
-        /// <summary>One preset region, a group per enemy, each enemy placed in its preset.</summary>
-        static S_EnemyPreset[] Presets(List<S_Character_EnemyBase> enemies)
+        /// <summary>A lair per enemy: a scene root holding the placed enemy (its ID the key its death is saved under), asleep until
+        /// the hero walks into the trigger sphere around it.</summary>
+        static Transform[] Lairs(List<S_Character_EnemyBase> enemies)
         {
-            var presets = new S_EnemyPreset[enemies.Count];
-            var region = Root("EnemyPresetRegion_West");
-            var groups = new S_EnemyPresetGroup[enemies.Count];
+            var lairs = new Transform[enemies.Count];
             for (int i = 0; i < enemies.Count; i++)
             {
-                groups[i] = new GameObject("PresetGroup_" + enemies[i].name).AddComponent<S_EnemyPresetGroup>();
-                groups[i].transform.SetParent(region.transform, false);
-                var preset = presets[i] = new GameObject("Preset_" + enemies[i].name).AddComponent<S_EnemyPreset>();
-                preset.transform.SetParent(groups[i].transform, false);
-                preset.transform.position = Quaternion.Euler(0, Bearings[i], 0) * new Vector3(0, 0, 45);
-                preset.Name = preset.name;
-                preset.gameObject.SetActive(false);
-                Object.Instantiate(enemies[i].gameObject, preset.transform).GetComponent<S_Character_EnemyBase>().CharacterID = preset.name;
-                Set(groups[i], "_enemyPresets", new[] { preset });
-                Set(groups[i], "_activationRadius", 20f);
-                Set(groups[i], "_deactivationRadius", 30f);
+                var at = Quaternion.Euler(0, Bearings[i], 0) * new Vector3(0, 0, 45);
+                lairs[i] = new GameObject("Lair_" + enemies[i].name).transform;
+                lairs[i].SetParent(Root("Lair_" + enemies[i].name + "_Wake").transform, false);
+                lairs[i].position = at;
+                lairs[i].gameObject.SetActive(false);
+                Object.Instantiate(enemies[i].gameObject, lairs[i]).GetComponent<S_Character_EnemyBase>().CharacterID = lairs[i].name;
+                var wake = new GameObject("Wake").AddComponent<SphereCollider>();
+                wake.transform.SetParent(lairs[i].parent, false);
+                wake.transform.position = at;
+                wake.radius = 20;
+                wake.isTrigger = true;
+                var lair = lairs[i].gameObject;
+                wake.gameObject.AddComponent<S_TriggerEvent>().OnPlayerEnter.AddListener(() => lair.SetActive(true));   // the scene's wiring: the trigger wakes the lair
             }
-            Set(region.AddComponent<S_EnemyPresetRegion>(), "_enemyPresetGroups", groups);
-            return presets;
+            return lairs;
         }
     }
 }
