@@ -197,6 +197,42 @@ namespace Host
                 Actions = new[] { Action(AIActionType.CastSpell, 0) } });
             placed.Add(headmaster);
 
+            // Istwan: sends a line of lightning strikes ahead of him, takes to the air with five spears that he hurls before landing
+            // in a nova, and when his three inquisitors have fallen and his HP drops past a threshold, raises them again.
+            var istwan = Enemy("Istwan", EnemyType.Unspecified, 400, EnemyTags.Boss);
+            var istwanAnimation = As<S_AnimationController_Istwan>(istwan.AnimationController);
+            Set(istwan, "animationController", istwanAnimation);
+            var strikes = Skill<SO_SkillConfig_IstwanLightningStrikes>(SkillType.IstwanLightningStrikes, SkillGroup.None);
+            strikes.Damage = new S_DamageRange(DamageType.Lightning, 6);
+            strikes.NovaDamage = new S_DamageRange(DamageType.Lightning, 5);
+            strikes.AreaOverTime = Line(0, 1, 1, 1);
+            strikes.DistanceBetweenStrikes = 1;
+            strikes.Duration = 3;
+            var holyJump = Skill<SO_SkillConfig_IstwanHolyJump>(SkillType.IstwanHolyJump, SkillGroup.None);
+            holyJump.Cooldown = 15;
+            holyJump.BuffWhenFlying = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Shrouded, StatusEffect.None, BuffBehaviour.RefreshDuration, 3);
+            holyJump.FlyCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 3), new Keyframe(2, 3), new Keyframe(2.3f, 0));   // up, hover, down
+            holyJump.Damage = new S_DamageRange(DamageType.Lightning, 8);
+            holyJump.NovaDamage = new S_DamageRange(DamageType.Lightning, 5);
+            var revive = Skill<SO_SkillConfig_IstwanRevive>(SkillType.IstwanRevive, SkillGroup.None);
+            revive.Cooldown = 5;
+            revive.Thresholds = new float[] { 75, 40 };
+            revive.UnstunnableBuff = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Charge, StatusEffect.None, BuffBehaviour.RefreshDuration, 5);
+            istwan.Config.AvailableSkills = new SO_SkillConfig[] { strikes, holyJump, revive };
+            Attacks(istwan, Attack("LandingStrike", 12, 3, 0, SwingType.AreaHit), Attack("Landing", 12, 3, 0, SwingType.AreaHit));   // the holy jump's landing
+            Clips(istwan, ("LightningAttack", 0.3f, "LightningBuff"), ("LightningAttack", 0.6f, "LightningAttack"),
+                ("HolyJump", 0.2f, "TakeOff"), ("HolyJump", 0.4f, "AirBuff"), ("HolyJump", 2.5f, "BeginLanding"), ("HolyJump", 2.8f, "AreaHit"),
+                ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+            Brain(istwan,
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 2) }, Actions = new[] { Action(AIActionType.CastSpell, 2) } },
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 1), Is(AIDecoratorType.DistanceToEnemyLessThan, true, 10) },
+                    Actions = new[] { Action(AIActionType.UseSkillInstant, 1) } },
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 0), Is(AIDecoratorType.InLineOfSight, true) },
+                    Actions = new[] { Action(AIActionType.UseSkillInstant, 0) } });
+            foreach (var effect in new[] { VFXEffect.IstwanAura, VFXEffect.Windfury, VFXEffect.LightningNova, VFXEffect.WindfurySpammable, VFXEffect.IstwanReviveAOE, VFXEffect.ReviveTarget })
+                Effect<S_VFX_TimedEffect>(effect, effects);
+            placed.Add(istwan);
+
             Set(vfx, "VFXPrefabs", effects.ToArray());
             Set(WorldManagerPrefab, "EnemyPrefabs", spawnable.ToArray());
             var lairs = Lairs(placed);
@@ -239,6 +275,16 @@ namespace Host
             Set(master, "_frostWaveOrigins", new[] { Place("FrostWaveW0", new Vector3(-10, 0, -4), 90), Place("FrostWaveW1", new Vector3(-10, 0, 0), 90),
                 Place("FrostWaveW2", new Vector3(-10, 0, 4), 90), Place("FrostWaveE0", new Vector3(10, 0, -4), -90), Place("FrostWaveE1", new Vector3(10, 0, 0), -90),
                 Place("FrostWaveE2", new Vector3(10, 0, 4), -90) });   // three waves from one side
+            // Istwan's three inquisitors, his allies from the start.
+            var inquisitors = new List<S_Character>();
+            for (int i = 0; i < 3; i++)
+            {
+                var inquisitor = Object.Instantiate((GameObject)FieldOf(master.GetType(), "_ghastlyInquisitorPrefab").GetValue(master), lairs[9]).GetComponent<S_Character_EnemyBase>();
+                inquisitor.transform.localPosition = Quaternion.Euler(0, 120 * i, 0) * new Vector3(0, 0, 3);
+                inquisitor.CharacterID = lairs[9].name + "_Inquisitor" + i;
+                inquisitors.Add(inquisitor);
+            }
+            Set(lairs[9].GetComponentInChildren<S_Character_EnemyBase>(true), "startingAllies", inquisitors);
         }
 
         static T Effect<T>(VFXEffect type, List<GameObject> effects) where T : Component
@@ -298,11 +344,11 @@ namespace Host
             Set(CombatManagerPrefab, "TrapPrefabs", all.ToArray());
         }
 
-        /// <summary>Turns the enemy the shared builder made into its own class, its fields kept and the class's own filled.</summary>
-        static T As<T>(S_Character_EnemyBase made) where T : S_Character_EnemyBase
+        /// <summary>Turns a component the shared builder made into its own subclass, its fields kept and the subclass's own filled.</summary>
+        static T As<T>(Component made) where T : Component
         {
             var enemy = made.gameObject.AddComponent<T>();
-            for (var t = typeof(S_Character_EnemyBase); t != typeof(MonoBehaviour); t = t.BaseType)
+            for (var t = made.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
                     f.SetValue(enemy, f.GetValue(made));
             Object.DestroyImmediate(made);
@@ -357,7 +403,7 @@ namespace Host
 
         /// <summary>Where each lair stands, 45 m from the start: bearings clear of the road along the x axis, far enough apart that
         /// walking straight out to one passes none of the others' wake radius.</summary>
-        static readonly float[] Bearings = { 120, 150, 180, 210, 240, 300, 340, 20, 60 };
+        static readonly float[] Bearings = { 120, 150, 180, 210, 240, 300, 330, 0, 30, 60 };
 
         /// <summary>A lair per enemy: a scene root holding the placed enemy (its ID the key its death is saved under), asleep until
         /// the hero walks into the trigger sphere around it.</summary>
