@@ -26,6 +26,7 @@ namespace Host
             // The undying champion: swings, leaps at a far hero (a slam on landing), enrages below half HP, then calls meteors
             // that leave boulders; a broken boulder throws shards.
             var champion = As<S_Character_Boss_Champion>(Enemy("UndyingChampion", EnemyType.UndyingChampion, 400, EnemyTags.Boss));
+            // Its attacks by the indices its class and tree name: 1 its cleave, 3 the leap's slam, 4 the shards, 5 the meteor's strike.
             Attacks(champion, Attack("Cleave", 10, 2, 0), Attack("Cleave", 10, 2, 0), Attack("Slam", 15, 3, 3, SwingType.AreaHit),
                 Attack("Shards", 5, 6, 1, SwingType.None, MissileType.Boulder), Attack("ColossalStrike", 20, 3, 3, SwingType.AreaHit));
             var enrage = Skill<SO_SkillConfig_BuffOnDemand>(SkillType.ChampionEnrage, SkillGroup.None);
@@ -34,7 +35,7 @@ namespace Host
             enrage.Cooldown = 10;
             champion.Config.AvailableSkills = new SO_SkillConfig[] { enrage };
             Jumper(champion);
-            Clips(champion, ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+            Clips(champion, CastClip);
             var meteor = StandInEngine.NewPrefab("MeteorSlower").AddComponent<S_VFX_Meteor>();
             Set(meteor, "type", VFXEffect.MeteorSlower);
             Set(meteor, "_impactDelay", 1.5f);
@@ -74,7 +75,7 @@ namespace Host
             occultist.Config.AvailableSkills = new SO_SkillConfig[] { sacrifice };
             var husk = spawnable[0];
             occultist.PrefabReferences = new[] { husk };
-            Clips(occultist, ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+            Clips(occultist, CastClip);
             Brain(occultist,
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.IsCasting, true) }, Actions = new[] { Action(AIActionType.Wait, 0.5f) } },
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.HasAllies, true), Is(AIDecoratorType.HasInjuredAllies, true), Is(AIDecoratorType.SkillCooldownReady, true, 0) },
@@ -89,7 +90,7 @@ namespace Host
             erupt.DamageOverTime = new S_DamageInstance { Type = DamageType.Decay, Amount = 3 };
             erupt.CloudDamage = new S_DotInstance { Damage = new S_DamageInstance { Type = DamageType.Decay, Amount = 3 }, DotDuration = 3 };
             ratKing.Config.AvailableSkills = new SO_SkillConfig[] { erupt };
-            Clips(ratKing, ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+            Clips(ratKing, CastClip);
             Brain(ratKing,
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.IsUncontrollable, false), Is(AIDecoratorType.IsCasting, false), Is(AIDecoratorType.SkillCooldownReady, true, 0) },
                     Actions = new[] { Action(AIActionType.CastSpell, 0) } },
@@ -119,7 +120,7 @@ namespace Host
             matron.Config.AvailableSkills = new SO_SkillConfig[] { storm, arenaSkill, ball };
             matron.Config.ViewRange = 10;   // a hero walking in meets her after her audio's one-second start
             matron.gameObject.AddComponent<S_FMOD_Matron>();
-            Clips(matron, ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+            Clips(matron, CastClip);
             Brain(matron,
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 0) }, Actions = new[] { Action(AIActionType.UseSkillInstant, 0) } },
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.HPAboveThreshold, false, 0.5f), Is(AIDecoratorType.RandomValueLessThan, true, 0.2f) },
@@ -192,7 +193,7 @@ namespace Host
             headmaster.CharacterVisuals.Overhead.localPosition = new Vector3(0, 3, 0);   // where the sphere appears, clear of his body
             Set(headmaster, "_arcaneSpherePrefab", sphere.gameObject);
             Set(headmaster, "_ghastlyInquisitorPrefab", Enemy("GhastlyInquisitor", EnemyType.Unspecified, 60).gameObject);
-            Clips(headmaster, ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+            Clips(headmaster, CastClip);
             Brain(headmaster, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 0), Is(AIDecoratorType.IsCasting, false) },
                 Actions = new[] { Action(AIActionType.CastSpell, 0) } });
             placed.Add(headmaster);
@@ -220,9 +221,9 @@ namespace Host
             revive.UnstunnableBuff = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Charge, StatusEffect.None, BuffBehaviour.RefreshDuration, 5);
             istwan.Config.AvailableSkills = new SO_SkillConfig[] { strikes, holyJump, revive };
             Attacks(istwan, Attack("LandingStrike", 12, 3, 0, SwingType.AreaHit), Attack("Landing", 12, 3, 0, SwingType.AreaHit));   // the holy jump's landing
+            Clips(istwan, CastClip);
             Clips(istwan, ("LightningAttack", 0.3f, "LightningBuff"), ("LightningAttack", 0.6f, "LightningAttack"),
-                ("HolyJump", 0.2f, "TakeOff"), ("HolyJump", 0.4f, "AirBuff"), ("HolyJump", 2.5f, "BeginLanding"), ("HolyJump", 2.8f, "AreaHit"),
-                ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd"));
+                ("HolyJump", 0.2f, "TakeOff"), ("HolyJump", 0.4f, "AirBuff"), ("HolyJump", 2.5f, "BeginLanding"), ("HolyJump", 2.8f, "AreaHit"));
             Brain(istwan,
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 2) }, Actions = new[] { Action(AIActionType.CastSpell, 2) } },
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 1), Is(AIDecoratorType.DistanceToEnemyLessThan, true, 10) },
@@ -378,6 +379,9 @@ namespace Host
             Set(enemy, "jumpingConfig", jump);
             Clips(enemy, ("Jump", 0.1f, "AttackWindup"), ("Jump", 0.8f, "AreaHit"), ("Jump", 1, "AttackDone"));
         }
+
+        /// <summary>The spell clip: its cast event half-way, its end event at its end.</summary>
+        static readonly (string, float, string)[] CastClip = { ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd") };
 
         /// <summary>Clips of the enemy's own controller beside the builder's: the trigger that starts each and the event it sends.</summary>
         static void Clips(S_Character_EnemyBase enemy, params (string, float, string)[] clips)
