@@ -156,10 +156,6 @@ namespace Host
             foreach (var names in new[] { "armorNames", "bootsNames", "capeNames", "glovesNames", "helmetNames", "magicOffhandNames", "necklaceNames", "ringNames", "shieldNames", "rarePrefixes" })
                 Set(gen, names, new[] { "AffixName_" + names + "1", "AffixName_" + names + "2" });
 
-            // A boss that the world manager spawns by its type: its death cleanses a corrupted worn item.
-            var nest = Enemy("RatsNest", EnemyType.RatsNest, 300, EnemyTags.Boss);
-            Set(WorldManagerPrefab, "EnemyPrefabs", ((GameObject[])FieldOf(typeof(CyroRia.World.S_WorldManager), "EnemyPrefabs").GetValue(WorldManagerPrefab)).Append(nest.gameObject).ToArray());
-
             foreach (var hero in HeroPrefabs)
                 if (hero != null)
                 {

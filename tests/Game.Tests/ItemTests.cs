@@ -336,7 +336,10 @@ namespace Game.Tests
             Assert.Same(offered[2], worn);
             Assert.Null(S_WorldManager.WorldData.OfferedCorruptedItems);
 
-            CombatTests.Spawn("RatsNest").ForceKill(); // a boss other than the darkness's: its death cleanses a corrupted worn item
+            // A boss other than the darkness's and the champion: the rat king, woken in its lair; its death cleanses a corrupted worn item.
+            var king = Object.FindObjectsByType<S_Character_Boss_RatKing>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single();
+            WorldTests.MoveTo(king.transform.position.x, king.transform.position.z - 15);
+            king.ForceKill();
             worn = inv.EquippedItems[InventorySlots.Armor];
             Assert.False(worn.IsCorrupted);
             Assert.Empty(worn.CorruptedStats);
