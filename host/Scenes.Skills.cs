@@ -1,4 +1,5 @@
-// Scene 1's skill pool beyond its first four: one skill of each kind the skill code runs, with the missiles, traps and effects they spawn.
+// Scene 1's skill pool beyond its first four: one skill of each kind the skill code runs, with the missiles, traps and effects they spawn,
+// and the pool of the unique items' skills.
 using System.Linq;
 using CyroRia.Buffs;
 using CyroRia.Combat;
@@ -79,6 +80,8 @@ namespace Host
 
             var pool = (SO_SkillConfig[])FieldOf(SkillsGeneratorPrefab.GetType(), "skillsPool").GetValue(SkillsGeneratorPrefab);
             Set(SkillsGeneratorPrefab, "skillsPool", pool.Concat(new SO_SkillConfig[] { pulsar, ember, channel, servitor, spears, harvest }).ToArray());
+            // The unique items' skills: the effigy's stacks of its enchanted stats per kill.
+            Set(SkillsGeneratorPrefab, "itemsSkillsPool", new[] { Resources.Load<SO_SkillConfig>("Skills/TwistedCrowEffigy") });
 
             Set(cm, "MisslePrefabs", ((GameObject[])FieldOf(cm.GetType(), "MisslePrefabs").GetValue(cm) ?? new GameObject[0])
                 .Concat(new[] { Missile<S_Missile>(MissileType.PulsarMissile), Missile<S_Servitor>(MissileType.Servitor), Missile<S_Missile>(MissileType.IceSpear) }).ToArray());

@@ -339,5 +339,23 @@ namespace Game.Tests
             Assert.True(enemy.HasBuffOfType(BuffType.Exposed));                // the trail's traps
             Assert.Equal(0, hero.Skills.ActiveSkills[1].TotalStacks);
         }
+
+        [Fact]
+        public void TheEffigysSkillAddsAStackOfItsEnchantedStatPerKill()
+        {
+            var hero = CombatTests.Run();
+            Type("spawnuniqueitem TwistedCrowEffigy");
+            Host.Program.Run("/press Player/ShowItemRewards");
+            Host.Program.Run("/press IngameRewards/Selection1");
+            Host.Program.Wait(1);
+            var effigy = hero.Inventory.EquippedItems[InventorySlots.Necklace];
+            Assert.Equal(0, hero.Stats.GetStatAmount(StatType.BonusPhysicalDamage));
+            CombatTests.Spawn();
+            CombatTests.Spawn();
+            Type("killall");
+            Host.Program.Wait(1);
+            Assert.Equal(2, effigy.EnchantedStats[0].Amount);                  // one per kill
+            Assert.Equal(2, hero.Stats.GetStatAmount(StatType.BonusPhysicalDamage));
+        }
     }
 }
