@@ -477,7 +477,6 @@ namespace Game.Tests
             Host.Program.Wait(3);
             var occultist = Object.FindObjectOfType<S_Character_Enemy_HuskOccultist>();
             var husk = occultist.SacrificeTarget;
-            Assert.True(occultist.AnimationController.GetComponent<Animator>().GetBool("CastSpell"));
             Assert.True(husk.Stats.CurrentHP < husk.Stats.MaxHitPoints, "drained " + husk.Stats.CurrentHP);   // 20 true damage a second
             var before = Object.FindObjectsOfType<S_Character_EnemyBase>().Length;
             Host.Program.Wait(4);

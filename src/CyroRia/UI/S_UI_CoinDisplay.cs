@@ -92,15 +92,12 @@ namespace CyroRia.UI
             _countingIE = StartCoroutine(CountingIE());
         }
 
-        /// <summary>
-        /// The counter increments at least once before the target is checked, so starting with the
-        /// current amount already at the target still adds one.
-        /// </summary>
         private IEnumerator CountingIE()
         {
             // Realtime waits keep counting while timeScale is zero, such as in a paused menu.
             yield return new WaitForSecondsRealtime(tickInterval);
-            _currentAmount++;
+            if (_currentAmount < _desiredAmount)
+                _currentAmount++;
             UpdateTextAmount();
             if (_currentAmount < _desiredAmount)
             {
