@@ -62,12 +62,13 @@ namespace Host
                 Set(d, "_rigidbodies", new[] { Child<Rigidbody>("Piece", pieces) });
             });
             // The rock and the wall stand on a layer that the combat mask holds, so that blows find them.
-            Road<S_DestructibleRock>("Rock", road, 50, r =>
+            var rock = Road<S_DestructibleRock>("Rock", road, 50, r =>
             {
                 r.gameObject.layer = LayerMask.NameToLayer("Enemies");
                 Set(r, "_colliderToTurnOffOnDestroy", r.gameObject.AddComponent<BoxCollider>());
                 Set(r, "_allowedDamageTypes", new[] { DamageType.Physical });
             });
+            Set(rock, "_effect", null);   // a rock standing in the world is no part of a pooled boulder effect: broken, it is destroyed
             Road<S_DestructibleWall>("Wall", road, 60, w =>
             {
                 w.gameObject.layer = LayerMask.NameToLayer("Enemies");
