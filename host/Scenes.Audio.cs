@@ -1,9 +1,11 @@
-// The FMOD components as the scene files hold them: in scene 1 the hero's, the husk's and the arrow missile's sound scripts
+// The FMOD components as the scene files hold them: in scene 1 the hero's, the enemies' and the arrow missile's sound scripts
 // with their events; in scene 0 the menu's audio manager and the sounds of its campfire, corpse and crows, beside the beggars.
 using System.Linq;
 using CyroRia.Audio;
+using CyroRia.Characters;
 using CyroRia.Combat;
 using CyroRia.MainMenu;
+using CyroRia.VFX;
 using CyroRia.World;
 using UnityEngine;
 
@@ -20,8 +22,53 @@ namespace Host
                 (sound.footstepCue, sound.attackSwingCue, sound.attackHitCue) = (Ev("event:/Player/Footstep"), Ev("event:/Player/AttackSwing"), Ev("event:/Player/AttackHit"));
                 (sound.dashCue, sound.hitReceiveCue, sound.levelUpCue) = (Ev("event:/Player/Dash"), Ev("event:/Player/HitReceive"), Ev("event:/Player/LevelUp"));
             }
-            var husk = ((GameObject[])FieldOf(typeof(S_WorldManager), "EnemyPrefabs").GetValue(WorldManagerPrefab)).First(e => e.name == "Husk").AddComponent<S_FMOD_HuskRaider>();
-            (husk.enemySound, husk.enemyAttackSound, husk.enemyFootstepSound) = (Ev("event:/Enemies/Husk"), Ev("event:/Enemies/HuskAttack"), Ev("event:/Enemies/HuskFootstep"));
+            // Each enemy kind's own script where the game has one: on the spawnable prefabs, the lairs' enemies and the inquisitor
+            // the headmaster raises; then on the champion's meteor, the matron's ball and the headmaster's sphere.
+            var enemies = ((GameObject[])FieldOf(typeof(S_WorldManager), "EnemyPrefabs").GetValue(WorldManagerPrefab))
+                .Concat(_roots.SelectMany(r => r.GetComponentsInChildren<S_Character_EnemyBase>(true)).Select(e => e.gameObject)).ToList();
+            var master = enemies.Select(e => e.GetComponent<S_Character_Boss_Headmaster>()).First(m => m != null);
+            enemies.Add((GameObject)FieldOf(master.GetType(), "_ghastlyInquisitorPrefab").GetValue(master));
+            foreach (var enemy in enemies)
+                switch (enemy.GetComponent<S_Character_EnemyBase>().Config.CharacterName)
+                {
+                    case "Husk":
+                        var husk = enemy.AddComponent<S_FMOD_HuskRaider>();
+                        (husk.enemySound, husk.enemyAttackSound, husk.enemyFootstepSound) = (Ev("event:/Enemies/Husk"), Ev("event:/Enemies/HuskAttack"), Ev("event:/Enemies/HuskFootstep"));
+                        break;
+                    case "Gargoyle":
+                        var gargoyle = enemy.AddComponent<S_FMOD_Gargoyle>();
+                        (gargoyle.gargoyleSound, gargoyle.gargoyleMovementSound) = (Ev("event:/Enemies/Gargoyle"), Ev("event:/Enemies/GargoyleMovement"));
+                        break;
+                    case "Overseer":
+                        var overseer = enemy.AddComponent<S_FMOD_Overseer>();
+                        (overseer.overseerSound, overseer.overseerMovementSound) = (Ev("event:/Enemies/Overseer"), Ev("event:/Enemies/OverseerMovement"));
+                        break;
+                    case "EldritchTentacle":
+                        enemy.AddComponent<S_FMOD_Tentacle>().tentacleSound = Ev("event:/Enemies/Tentacle");
+                        break;
+                    case "GhastlyInquisitor":
+                        var inquisitor = enemy.AddComponent<S_FMOD_Inquisitor>();
+                        (inquisitor.inquisitorSound, inquisitor.inquisitorMovementSound) = (Ev("event:/Enemies/Inquisitor"), Ev("event:/Enemies/InquisitorMovement"));
+                        break;
+                    case "UndyingChampion":
+                        var champion = enemy.AddComponent<S_FMOD_UndyingChampion>();
+                        (champion.undyingChampion, champion.undyingChampionSound) = (enemy.GetComponent<S_Character_Boss_Champion>(), Ev("event:/Enemies/UndyingChampion"));
+                        enemy.AddComponent<S_FMOD_UndyingChampionCombat>().undyingChampionObject = enemy;
+                        break;
+                    case "Matron":
+                        var matron = enemy.GetComponent<S_FMOD_Matron>();
+                        (matron.matronBaseSound, matron.matronAttackSound) = (Ev("event:/Enemies/Matron"), Ev("event:/Enemies/MatronAttack"));
+                        (matron.matronMovementSound, matron.matronArenaSound) = (Ev("event:/Enemies/MatronMovement"), Ev("event:/Enemies/MatronArena"));
+                        break;
+                }
+            var effects = (GameObject[])FieldOf(typeof(S_VFXManager), "VFXPrefabs").GetValue(VfxManagerPrefab);
+            var meteor = effects.First(e => e.name == "MeteorSlower").AddComponent<S_FMOD_Meteor>();
+            (meteor.meteorFallSound, meteor.vfxScript) = (Ev("event:/Enemies/MeteorFall"), meteor.GetComponent<S_VFX_TimedEffect>());
+            var ball = effects.First(e => e.name == "MatronCrushingBall").AddComponent<S_FMOD_CrushingBall>();
+            (ball.crushingBallSound, ball.crushingBallEffect) = (Ev("event:/Enemies/MatronCrushingBall"), ball.GetComponent<S_Skill_MatronCrushingBall_Effect>());
+            var sphere = ((GameObject)FieldOf(master.GetType(), "_arcaneSpherePrefab").GetValue(master)).AddComponent<S_FMOD_ArcaneSphere>();
+            (sphere.arcaneSphereSound, sphere.arcaneSphereScript) = (Ev("event:/Enemies/ArcaneSphere"), sphere.GetComponent<S_ArcaneSphere_Effect>());
+            sphere.arcaneSphereScript.fmodScript = sphere;
             foreach (var missile in (GameObject[])FieldOf(typeof(S_CombatManager), "MisslePrefabs").GetValue(CombatManagerPrefab))
             {
                 if (missile.GetComponent<IMissile>().Type != MissileType.Arrow) continue;
