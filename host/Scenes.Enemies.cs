@@ -92,6 +92,9 @@ namespace Host
             erupt.CloudDamage = new S_DotInstance { Damage = new S_DamageInstance { Type = DamageType.Decay, Amount = 3 }, DotDuration = 3 };
             ratKing.Config.AvailableSkills = new SO_SkillConfig[] { erupt };
             Clips(ratKing, CastClip);
+            ratKing.Config.Attacks = new[] { Attack("Stomp", 10, 2, 1, SwingType.AreaHit) };   // its swing is an area stomp
+            var kingClips = ratKing.AnimationController.GetComponent<Animator>().runtimeAnimatorController;
+            kingClips.clipEvents = System.Array.ConvertAll(kingClips.clipEvents, c => c.function == "HitR" ? (c.trigger, c.time, "AreaHit") : c);
             Brain(ratKing,
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.IsUncontrollable, false), Is(AIDecoratorType.IsCasting, false), Is(AIDecoratorType.SkillCooldownReady, true, 0) },
                     Actions = new[] { Action(AIActionType.CastSpell, 0) } },
@@ -170,6 +173,8 @@ namespace Host
             Set(noble, "_consumedBuff", BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Trample, StatusEffect.None, BuffBehaviour.RefreshDuration, 600,
                 0, new S_Stat(StatType.MovementSpeed) { Amount = 30 }, new S_Stat(StatType.IncreasedPhysicalDamage) { Amount = 30 }));
             Clips(noble, ("CastSpell", 1, "Cast"));
+            Brain(noble, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InAttackRange, true, 0), Is(AIDecoratorType.IndexedAttackReady, false, 0) },
+                Actions = new[] { Action(AIActionType.Guard, 1) } });   // guards between its swings
             placed.Add(noble);
 
             // The headmaster: casts an arcane sphere over his head that fires pebbles at the hero, keeps a ghastly inquisitor at his
@@ -359,6 +364,7 @@ namespace Host
         {
             var controller = enemy.AnimationController.GetComponent<Animator>().runtimeAnimatorController;
             controller.clipEvents = [.. controller.clipEvents, .. clips];
+            if (clips.Any(c => c.Item1 == "CastSpell")) controller.states = [.. controller.states, ("CastSpell", 1, "Casting")];   // its cast state
         }
 
         static S_BehaviorDecorator Is(AIDecoratorType type, bool ticked, params float[] values) => new S_BehaviorDecorator(type) { Ticked = ticked, Values = values };

@@ -71,8 +71,7 @@ namespace CyroRia.Controllers.AI
 							brainStateActions.Add(new S_AI_Action_UseSkillInstant(behaviorTree.Nodes[i].Actions[j], controller));
 							break;
 						case AIActionType.Guard:
-							// Guard uses the base action class with no subtype behaviour.
-							brainStateActions.Add(new S_AI_Action(behaviorTree.Nodes[i].Actions[j], controller));
+							brainStateActions.Add(new S_AI_Action_Wait(behaviorTree.Nodes[i].Actions[j], controller));
 							break;
 						case AIActionType.JumpAttack:
 							brainStateActions.Add(new S_AI_Action_JumpAttack(behaviorTree.Nodes[i].Actions[j], controller));
