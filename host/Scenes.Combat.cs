@@ -147,6 +147,16 @@ namespace Host
             var boss = Enemy("EldritchGod", EnemyType.EldritchGod, 500, EnemyTags.Boss, EnemyTags.DarknessEnemy);
             var shadow = Enemy("Shadow", EnemyType.Unspecified, 50, EnemyTags.DarknessEnemy);
             var tentacle = Enemy("EldritchTentacle", EnemyType.EldritchTentacle, 200, EnemyTags.DarknessEnemy);
+            // Its attack 1, from afar every 5 s, throws spikes that land round the hero.
+            var spikes = Skill<SO_SkillConfig_TentacleSpikes>(SkillType.TentacleSpikes, SkillGroup.None);
+            spikes.MissileType = MissileType.TentacleSpike;
+            spikes.AttackIndex = 1;
+            spikes.SpikesCount = 3;
+            tentacle.Config.AvailableSkills = new SO_SkillConfig[] { spikes };
+            Attacks(tentacle, Attack("Spikes", 3, 8, 5, SwingType.None));
+            Brain(tentacle, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InAttackRange, true, 1), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
+                Actions = new[] { Action(AIActionType.IndexedAttack, 1) } });
+            Missiles(Missile<S_Missile_Seeking>(MissileType.TentacleSpike));
             Set(WorldManagerPrefab, "EnemyPrefabs", new[] { husk.gameObject, boss.gameObject, tentacle.gameObject });
 
             var arena = DarknessArenaPrefab;

@@ -241,6 +241,7 @@ namespace Host
                 Effect<S_VFX_TimedEffect>(effect, effects);
             placed.Add(istwan);
 
+            Effect<S_VFX_StoppableEffect>(VFXEffect.AdjustableRadiusIndicator, effects);   // where the tentacle's spikes land
             Set(vfx, "VFXPrefabs", effects.ToArray());
             Set(WorldManagerPrefab, "EnemyPrefabs", spawnable.ToArray());
             var lairs = Lairs(placed);

@@ -486,6 +486,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void IstwanRaisesHisFallenInquisitorsWithOneCastBelowHisThreshold()
+        {
+            var hero = Run();
+            hero.Teleport(Quaternion.Euler(0, 60, 0) * new Vector3(0, 0, 37));   // within sight of Istwan's lair, 45 m north-east
+            Host.Program.Wait(2);
+            var istwan = Object.FindObjectsOfType<S_Character_EnemyBase>().First(e => e.name.StartsWith("Istwan"));
+            int casts = 0;
+            istwan.OnSpellCast.AddListener(() => casts++);
+            foreach (var inquisitor in istwan.Allies.ToArray()) inquisitor.Stats.Die(SkillType.None, DamageType.Physical);
+            istwan.Stats.SetCurrentHp(istwan.Stats.MaxHitPoints * 0.7f);           // below his 75% threshold
+            Host.Program.Wait(3);
+            Assert.Equal(1, casts);                                                  // its cast clip plays once
+            Assert.All(istwan.Allies, a => Assert.True(a.Alive));
+        }
+
+        [Fact]
         public void DecoratorsReadTheirRuleAndAnUntickedOneInvertsIt()
         {
             var hero = Run();
