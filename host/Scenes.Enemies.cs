@@ -45,6 +45,7 @@ namespace Host
             effects.Add(meteor.gameObject);
             var boulder = StandInEngine.NewPrefab("MeteorBoulder").AddComponent<S_DestructibleRock>();
             Wire(boulder);
+            Set(boulder, "_effect", null);   // an instantiated boulder is no pooled effect: broken, it is destroyed
             Set(champion, "_meteorBoulderPrefab", boulder.gameObject);
             Projectile(MissileType.Boulder);
             Brain(champion,
