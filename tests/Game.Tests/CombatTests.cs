@@ -184,12 +184,21 @@ namespace Game.Tests
         public void TargetNearestShowsTheReticleOnTheHusk()
         {
             var hero = Run();
-            Host.Program.Run("/gamepad");
-            var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 15));
-            Host.Program.Run("/press Console/Toggle");
-            Host.Program.Run("/press Player/TargetNearest");
-            Host.Program.Frames(2);
-            Assert.Same(enemy, Object.FindObjectsOfType<S_UI_SelectionReticle>().Single().Target);
+            var pad = InputSystem.AddDevice<Gamepad>();   // TargetNearest is the gamepad's toggle
+            try
+            {
+                var enemy = Spawn(at: hero.transform.position + new Vector3(0, 0, 15));
+                Host.Program.Run("/press Console/Toggle");
+                Host.Program.Run("/press Player/TargetNearest");
+                Host.Program.Frames(2);
+                Assert.Same(enemy, Object.FindObjectsOfType<S_UI_SelectionReticle>().Single().Target);
+            }
+            finally
+            {
+                Booted.Scene(0);
+                InputSystem.RemoveDevice(pad);
+                Host.Program.Run("/press MainMenu/DownButton");
+            }
         }
 
         [Fact]
