@@ -113,13 +113,8 @@ namespace Host
             dash.SkillType = SkillType.Dash;
             dash.DashBuff = dashBuff;
             Set(SkillsGeneratorPrefab, "dashConfig", dash);
-            // The skills a run offers: one that strikes on its own timer, one that chills on hit, two that add stats (levels and growth past them).
-            var necrosis = Skill<SO_SkillConfig_NecrosisAura>(SkillType.NecrosisAura, SkillGroup.None);
-            necrosis.Area = 6;
-            necrosis.TickInterval = 1;
-            necrosis.Levels = new[] { new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 4, BonusDamagePerTick = 1 },
-                new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 6, BonusDamagePerTick = 1 } };
-            necrosis.ScalingPastMaxLevel = new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 1, BonusDamagePerTick = 0.5f };
+            var pool = FirstSkills();
+            var necrosis = pool[0];
             // The Wildheart's verdal: a spirit's choice at levels 2 and 4, each spirit adding its stats.
             var verdal = Skill<SO_SkillConfig_Verdal>(SkillType.Verdal, SkillGroup.None);
             verdal.LevelsAtWhichChoicesAppear = new[] { 2, 4 };
@@ -127,11 +122,7 @@ namespace Host
                 { Spirit = v, BaseStatBonuses = new S_BaseStat[0], StatBonuses = new[] { new S_Stat(StatType.Armor) { Amount = 5 + (int)v } } });
             Set(SkillsGeneratorPrefab, "verdalConfig", verdal);
             Set(HeroPrefabs[(int)PlayerCharacter.Wildheart], "StartingSkills", new SO_SkillConfig[] { verdal });
-            var frostbite = Skill<SO_SkillConfig_Frostbite>(SkillType.Frostbite, SkillGroup.Cryomancer);    // chills what its owner hits
-            frostbite.Levels = new[] { new SO_SkillConfig_Frostbite.FrostbiteLevel { ChanceToChill = 100, Stats = new S_Stat[0] } };
-            frostbite.ScalingPastMaxLevel = new SO_SkillConfig_Frostbite.FrostbiteLevel { ChanceToChill = 0, Stats = new S_Stat[0] };
-            Set(SkillsGeneratorPrefab, "skillsPool", new SO_SkillConfig[] { necrosis, frostbite,
-                Passive(SkillType.Ricochet, StatType.ProjectilesChain, 1, 2, 1), Passive(SkillType.AncientKnowledge, StatType.IncreasedSkillDamage, 10, 15, 5) });
+            Set(SkillsGeneratorPrefab, "skillsPool", pool);
             foreach (var hero in HeroPrefabs)
             {
                 if (hero == null) continue;
@@ -183,14 +174,7 @@ namespace Host
             Set(arena, "_enemyBoss", boss.gameObject);
             Set(arena, "_shadowEnemyPrefab", shadow.gameObject);
             Set(arena, "_enemyTentacle", tentacle.gameObject);
-            var points = new Transform[2];
-            for (int i = 0; i < points.Length; i++)
-            {
-                points[i] = new GameObject("TentacleSpawn" + i).transform;
-                points[i].SetParent(arena.transform, false);
-                points[i].localPosition = new Vector3(i == 0 ? 8 : -8, 0, 0);
-            }
-            Set(arena, "_enemySpawnPoints", points);
+            Set(arena, "_enemySpawnPoints", Pair("TentacleSpawn", arena.transform, 8));
             ((Transform)FieldOf(arena.GetType(), "_darknessCamera").GetValue(arena)).gameObject.AddComponent<Camera>();
             new GameObject("FmodDarknessOffset").transform.SetParent(root, false);   // the arena's audio returns its listener here
             ((Transform)FieldOf(arena.GetType(), "_enemySpawnPosition").GetValue(arena)).localPosition = new Vector3(0, 0, 10);
@@ -200,6 +184,23 @@ namespace Host
         {
             var screen = ((GameObject)FieldOf(typeof(S_UI_IngameUI), uiPrefab).GetValue(IngameUIPrefab)).GetComponent<MonoBehaviour>();
             ((Component)FieldOf(screen.GetType(), holder).GetValue(screen)).gameObject.SetActive(false);
+        }
+
+        /// <summary>The skills a run offers first: one that strikes on its own timer, one that chills on hit, two that add stats
+        /// (levels and growth past them). Both scenes' skills generators hold them.</summary>
+        static SO_SkillConfig[] FirstSkills()
+        {
+            var necrosis = Skill<SO_SkillConfig_NecrosisAura>(SkillType.NecrosisAura, SkillGroup.None);
+            necrosis.Area = 6;
+            necrosis.TickInterval = 1;
+            necrosis.Levels = new[] { new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 4, BonusDamagePerTick = 1 },
+                new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 6, BonusDamagePerTick = 1 } };
+            necrosis.ScalingPastMaxLevel = new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 1, BonusDamagePerTick = 0.5f };
+            var frostbite = Skill<SO_SkillConfig_Frostbite>(SkillType.Frostbite, SkillGroup.Cryomancer);    // chills what its owner hits
+            frostbite.Levels = new[] { new SO_SkillConfig_Frostbite.FrostbiteLevel { ChanceToChill = 100, Stats = new S_Stat[0] } };
+            frostbite.ScalingPastMaxLevel = new SO_SkillConfig_Frostbite.FrostbiteLevel { ChanceToChill = 0, Stats = new S_Stat[0] };
+            return new SO_SkillConfig[] { necrosis, frostbite,
+                Passive(SkillType.Ricochet, StatType.ProjectilesChain, 1, 2, 1), Passive(SkillType.AncientKnowledge, StatType.IncreasedSkillDamage, 10, 15, 5) };
         }
 
         static T Skill<T>(SkillType type, SkillGroup group) where T : SO_SkillConfig
@@ -242,6 +243,19 @@ namespace Host
             trap.TrapEffectType = TrapEffectType.Dot;
             Wire(trap);
             return trap.gameObject;
+        }
+
+        /// <summary>Two places under parent, x to its right and to its left.</summary>
+        static Transform[] Pair(string name, Transform parent, float x)
+        {
+            var points = new Transform[2];
+            for (int i = 0; i < points.Length; i++)
+            {
+                points[i] = new GameObject(name + i).transform;
+                points[i].SetParent(parent, false);
+                points[i].localPosition = new Vector3(i == 0 ? x : -x, 0, 0);
+            }
+            return points;
         }
 
         static T Pooled<T>(string name) where T : Component => StandInEngine.NewPrefab(name).AddComponent<T>();

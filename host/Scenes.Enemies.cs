@@ -145,14 +145,7 @@ namespace Host
             var rat = Enemy("Rat", EnemyType.Unspecified, 20, EnemyTags.Beast);
             var nest = As<S_Character_Enemy_RatsNest>(Enemy("RatsNest", EnemyType.RatsNest, 150, EnemyTags.Beast));
             Set(nest, "_ratsPrefab", rat.gameObject);
-            var holes = new Transform[2];
-            for (int i = 0; i < holes.Length; i++)
-            {
-                holes[i] = new GameObject("RatHole" + i).transform;
-                holes[i].SetParent(nest.transform, false);
-                holes[i].localPosition = new Vector3(i == 0 ? 2 : -2, 0, 0);
-            }
-            Set(nest, "_ratsSpawnLocations", holes);
+            Set(nest, "_ratsSpawnLocations", Pair("RatHole", nest.transform, 2));
             Set(nest.GetComponent<S_EnemyController>(), "combatBT", Tree(new S_BehaviorNode { Actions = new[] { Action(AIActionType.Wait, 1) } }));
             Set(ratKing, "_ratsPrefab", rat.gameObject);
             spawnable.Add(nest.gameObject);

@@ -198,12 +198,7 @@ namespace Host
         static GameObject SkillsGenerator()
         {
             var prefab = Prefab<S_SkillsGenerator>("SkillsGenerator");
-            var frostbite = Skill<SO_SkillConfig_Frostbite>(SkillType.Frostbite, SkillGroup.Cryomancer);
-            frostbite.Levels = new[] { new SO_SkillConfig_Frostbite.FrostbiteLevel { ChanceToChill = 100, Stats = new S_Stat[0] } };
-            var necrosis = Skill<SO_SkillConfig_NecrosisAura>(SkillType.NecrosisAura, SkillGroup.None);
-            necrosis.Levels = new[] { new SO_SkillConfig_NecrosisAura.NecrosisAuraLevel { BaseDamage = 4, BonusDamagePerTick = 1 } };
-            Set(prefab.GetComponent<S_SkillsGenerator>(), "skillsPool", new SO_SkillConfig[] { necrosis, frostbite,
-                Passive(SkillType.Ricochet, StatType.ProjectilesChain, 1, 2, 1), Passive(SkillType.AncientKnowledge, StatType.IncreasedSkillDamage, 10, 15, 5) });
+            Set(prefab.GetComponent<S_SkillsGenerator>(), "skillsPool", FirstSkills());
             return prefab;
         }
 
