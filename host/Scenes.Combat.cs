@@ -330,7 +330,7 @@ namespace Host
             // Only the hero's controller chains attacks with the AttackFlow bool, which its input clears.
             controller.parameters = System.Array.ConvertAll(type == typeof(S_AnimationController_Player) ? new[] { "Attack", "AttackFlow", "AttackIndex" } : new[] { "Attack", "AttackIndex" },
                 n => new AnimatorControllerParameter { name = n });
-            controller.clipEvents = new[] { ("Attack", 0.2f, "AttackWindup"), ("Attack", 0.3f, hit), ("Attack", 0.5f, "AttackDone"), ("Dead", 1f, "Drop") };
+            controller.clipEvents = new (string, float, string, object)[] { ("Attack", 0.2f, "AttackWindup", null), ("Attack", 0.3f, hit, null), ("Attack", 0.5f, "AttackDone", null), ("Dead", 1f, "Drop", null) };
             controller.states = new[] { ("Attack", 1, "Attacking"), ("Blocking", 1, "Blocking") };
             var anim = new GameObject("Model").AddComponent<Animator>();
             anim.transform.SetParent(go.transform, false);

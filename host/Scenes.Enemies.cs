@@ -95,7 +95,7 @@ namespace Host
             Clips(ratKing, CastClip);
             ratKing.Config.Attacks = new[] { Attack("Stomp", 10, 2, 1, SwingType.AreaHit) };   // its swing is an area stomp
             var kingClips = ratKing.AnimationController.GetComponent<Animator>().runtimeAnimatorController;
-            kingClips.clipEvents = System.Array.ConvertAll(kingClips.clipEvents, c => c.function == "HitR" ? (c.trigger, c.time, "AreaHit") : c);
+            kingClips.clipEvents = System.Array.ConvertAll(kingClips.clipEvents, c => c.function == "HitR" ? (c.trigger, c.time, "AreaHit", c.argument) : c);
             Brain(ratKing,
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.IsUncontrollable, false), Is(AIDecoratorType.IsCasting, false), Is(AIDecoratorType.SkillCooldownReady, true, 0) },
                     Actions = new[] { Action(AIActionType.CastSpell, 0) } },
@@ -166,7 +166,7 @@ namespace Host
             Attacks(noble, Attack("Swing", 10, 2, 1), Attack("DeathBurst", 15, 3, 0, SwingType.AreaHit));
             Set(noble, "_consumedBuff", BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Trample, StatusEffect.None, BuffBehaviour.RefreshDuration, 600,
                 0, new S_Stat(StatType.MovementSpeed) { Amount = 30 }, new S_Stat(StatType.IncreasedPhysicalDamage) { Amount = 30 }));
-            Clips(noble, ("CastSpell", 1, "Cast"));
+            Clips(noble, ("CastSpell", 1, "Cast", null));
             Brain(noble, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InAttackRange, true, 0), Is(AIDecoratorType.IndexedAttackReady, false, 0) },
                 Actions = new[] { Action(AIActionType.Guard, 1) } });   // guards between its swings
             placed.Add(noble);
@@ -223,8 +223,8 @@ namespace Host
             istwan.Config.AvailableSkills = new SO_SkillConfig[] { strikes, holyJump, revive };
             Attacks(istwan, Attack("LandingStrike", 12, 3, 0, SwingType.AreaHit), Attack("Landing", 12, 3, 0, SwingType.AreaHit));   // the holy jump's landing
             Clips(istwan, CastClip);
-            Clips(istwan, ("LightningAttack", 0.3f, "LightningBuff"), ("LightningAttack", 0.6f, "LightningAttack"),
-                ("HolyJump", 0.2f, "TakeOff"), ("HolyJump", 0.4f, "AirBuff"), ("HolyJump", 2.5f, "BeginLanding"), ("HolyJump", 2.8f, "AreaHit"));
+            Clips(istwan, ("LightningAttack", 0.3f, "LightningBuff", null), ("LightningAttack", 0.6f, "LightningAttack", null),
+                ("HolyJump", 0.2f, "TakeOff", null), ("HolyJump", 0.4f, "AirBuff", null), ("HolyJump", 2.5f, "BeginLanding", null), ("HolyJump", 2.8f, "AreaHit", null));
             Brain(istwan,
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 2) }, Actions = new[] { Action(AIActionType.CastSpell, 2) } },
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 1), Is(AIDecoratorType.DistanceToEnemyLessThan, true, 10) },
@@ -348,14 +348,14 @@ namespace Host
             jump.JumpCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
             jump.JumpTime = 0.6f;
             Set(enemy, "jumpingConfig", jump);
-            Clips(enemy, ("Jump", 0.1f, "AttackWindup"), ("Jump", 0.8f, "AreaHit"), ("Jump", 1, "AttackDone"));
+            Clips(enemy, ("Jump", 0.1f, "AttackWindup", null), ("Jump", 0.8f, "AreaHit", null), ("Jump", 1, "AttackDone", null));
         }
 
         /// <summary>The spell clip: its cast event half-way, its end event at its end.</summary>
-        static readonly (string, float, string)[] CastClip = { ("CastSpell", 0.5f, "Cast"), ("CastSpell", 1, "CastEnd") };
+        static readonly (string, float, string, object)[] CastClip = { ("CastSpell", 0.5f, "Cast", null), ("CastSpell", 1, "CastEnd", null) };
 
-        /// <summary>Clips of the enemy's own controller beside the builder's: the trigger that starts each and the event it sends.</summary>
-        static void Clips(S_Character_EnemyBase enemy, params (string, float, string)[] clips)
+        /// <summary>Clips of the enemy's own controller beside the builder's: the trigger that starts each, the event it sends and the event's argument.</summary>
+        static void Clips(S_Character_EnemyBase enemy, params (string, float, string, object)[] clips)
         {
             var controller = enemy.AnimationController.GetComponent<Animator>().runtimeAnimatorController;
             controller.clipEvents = [.. controller.clipEvents, .. clips];

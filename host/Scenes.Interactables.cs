@@ -86,8 +86,8 @@ namespace Host
             {
                 var animator = g.gameObject.AddComponent<Animator>();
                 // The Execute clip and its events: interaction off as it starts, the blood at the cut, interaction back at its end.
-                animator.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new[] {
-                    ("Execute", 0f, "DisableInteract"), ("Execute", 1f, "BloodSplatter"), ("Execute", 2f, "EnableInteract") } };
+                animator.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new (string, float, string, object)[] {
+                    ("Execute", 0f, "DisableInteract", null), ("Execute", 1f, "BloodSplatter", null), ("Execute", 2f, "EnableInteract", null) } };
                 Set(g, "animator", animator);
                 Set(g, "bloodEffect", Child<UnityEngine.VFX.VisualEffect>("Blood", g, false));
             }));

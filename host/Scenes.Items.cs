@@ -222,7 +222,7 @@ namespace Host
             if (claimScreen != null && FieldOf(claimScreen.GetType(), "_selectedProphecyCardDisplay").GetValue(claimScreen) is S_UI_ProphecyCard shownCard && shownCard.GetComponent<Animator>() == null)
             {
                 var anim = shownCard.gameObject.AddComponent<Animator>();
-                anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new[] { ("Claimed", 1f, "ClaimAnimationFinished") } }; // the card's Claimed clip and its end event
+                anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new (string, float, string, object)[] { ("Claimed", 1f, "ClaimAnimationFinished", null) } }; // the card's Claimed clip and its end event
                 Set(shownCard, "_anim", anim);
             }
             if (claimScreen != null && FieldOf(claimScreen.GetType(), "_cardsRowPrefab").GetValue(claimScreen) is GameObject cardsRow && !(cardsRow.transform is RectTransform))
@@ -246,7 +246,7 @@ namespace Host
                 foreach (var coins in prefab.GetComponentsInChildren<S_UI_CoinDisplay>(true))
                 {
                     var anim = coins.gameObject.AddComponent<Animator>();
-                    anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new[] { ("Gained", 0.5f, "StartAdding") } };
+                    anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new (string, float, string, object)[] { ("Gained", 0.5f, "StartAdding", null) } };
                     Set(coins, "_anim", anim);
                 }
 

@@ -85,7 +85,7 @@ namespace Host
                 Set(c, "LootTable", chestLoot);
                 // The chest's opening clip, whose event drops the loot as the lid opens.
                 var anim = c.gameObject.AddComponent<Animator>();
-                anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new[] { ("OpenChest", 0.5f, "DropItems") } };
+                anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new (string, float, string, object)[] { ("OpenChest", 0.5f, "DropItems", null) } };
                 Set(c, "chestAnimator", anim);
             });
             var itemDrop = StandInEngine.NewPrefab("ItemDrop").AddComponent<S_ItemRewardDrop>();

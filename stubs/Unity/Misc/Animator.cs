@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator and its controller: parameters and played states are kept and read back; nothing animates, a clip's animation events fire only where the scene lists them on the controller, and a state is reported only where the scene lists it.
+// Stand-in for UnityEngine's Animator and its controller: parameters and played states are kept and read back; nothing animates, a clip's animation events (each with its argument) fire only where the scene lists them on the controller, and a state is reported only where the scene lists it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,10 +12,14 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         public AnimatorControllerParameter[] parameters = new AnimatorControllerParameter[0];
-        // The events of the clip that a trigger starts: each function is sent to the object at its time into the clip; the clip ends with its last event.
-        public (string trigger, float time, string function)[] clipEvents = new (string, float, string)[0];
+        // The events of the clip that a trigger or a held state starts: each function is sent to the object with its argument (a string, a float, an int or null)
+        // at its time into the clip; the clip ends with its last event.
+        public (string trigger, float time, string function, object argument)[] clipEvents = new (string, float, string, object)[0];
         // The state (named after the parameter) that a parameter puts a layer in, and its tag: a trigger's while its clip plays, a bool's while it is set.
         public (string parameter, int layer, string tag)[] states = new (string, int, string)[0];
+        // A state that parameters hold while any of them is non-zero (a float) or set (a bool): its clip, listed under the state's name, loops while it holds,
+        // each event sent only while it holds.
+        public (string state, string[] parameters)[] heldStates = new (string, string[])[0];
     }
 
     public struct AnimatorStateInfo
@@ -49,9 +53,17 @@ namespace UnityEngine
             runtimeAnimatorController != null && runtimeAnimatorController.parameters != null
                 ? runtimeAnimatorController.parameters : new AnimatorControllerParameter[0];
 
-        public void SetBool(string name, bool value) => m_Bools[name] = value;
+        public void SetBool(string name, bool value)
+        {
+            m_Bools[name] = value;
+            BeginHeld();
+        }
         public bool GetBool(string name) => m_Bools.TryGetValue(name, out bool v) && v;
-        public void SetFloat(string name, float value) => m_Floats[name] = value;
+        public void SetFloat(string name, float value)
+        {
+            m_Floats[name] = value;
+            BeginHeld();
+        }
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetInteger(string name, int value) => m_Ints[name] = value;
 
@@ -66,16 +78,35 @@ namespace UnityEngine
         void Begin(string trigger)
         {
             float start = Time.unscaledTime, end = -1;
-            foreach (var clip in runtimeAnimatorController != null ? runtimeAnimatorController.clipEvents : new (string trigger, float time, string function)[0])
+            bool held = IsHeld(trigger);
+            foreach (var clip in runtimeAnimatorController != null ? runtimeAnimatorController.clipEvents : new (string trigger, float time, string function, object argument)[0])
                 if (clip.trigger == trigger)
                 {
                     end = Mathf.Max(end, start + clip.time);
-                    At(start + clip.time, () => gameObject.SendMessage(clip.function));
+                    At(start + clip.time, () => { if (!held || IsHeld(trigger)) gameObject.SendMessage(clip.function, clip.argument); });
                 }
             if (end < 0) return;
             m_Bools[trigger] = false;
             m_Playing.Add(trigger);
-            At(end, () => { m_Playing.Remove(trigger); if (GetBool(trigger)) Begin(trigger); });
+            At(end, () => { m_Playing.Remove(trigger); if (GetBool(trigger) || IsHeld(trigger)) Begin(trigger); });
+        }
+
+        // Begins the clip of each held state that its parameters now hold and whose clip is not playing.
+        void BeginHeld()
+        {
+            if (runtimeAnimatorController == null) return;
+            foreach (var held in runtimeAnimatorController.heldStates)
+                if (!m_Playing.Contains(held.state) && IsHeld(held.state)) Begin(held.state);
+        }
+
+        bool IsHeld(string state)
+        {
+            if (runtimeAnimatorController != null)
+                foreach (var held in runtimeAnimatorController.heldStates)
+                    if (held.state == state)
+                        foreach (string parameter in held.parameters)
+                            if (GetFloat(parameter) != 0 || GetBool(parameter)) return true;
+            return false;
         }
 
         void At(float time, System.Action action)
