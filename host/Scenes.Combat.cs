@@ -135,6 +135,7 @@ namespace Host
             }
 
             var husk = Enemy("Husk", EnemyType.Unspecified, 100, EnemyTags.Husk);
+            Clips(husk, ("Attack", 0.2f, "FMOD_GenericAttackStart", "MaceAttack_Begin"), ("Attack", 0.3f, "FMOD_GenericAttackStart", "MaceAttack_Hit"));   // its mace swing's cues
             var boss = Enemy("EldritchGod", EnemyType.EldritchGod, 500, EnemyTags.Boss, EnemyTags.DarknessEnemy);
             var shadow = Enemy("Shadow", EnemyType.Unspecified, 50, EnemyTags.DarknessEnemy);
             var tentacle = Enemy("EldritchTentacle", EnemyType.EldritchTentacle, 200, EnemyTags.DarknessEnemy);
@@ -145,6 +146,7 @@ namespace Host
             spikes.SpikesCount = 3;
             tentacle.Config.AvailableSkills = new SO_SkillConfig[] { spikes };
             Attacks(tentacle, Attack("Spikes", 3, 8, 5, SwingType.None));
+            Clips(tentacle, ("Attack", 0.1f, "FMOD_GenericEnemyAnimationEvent", "RangedAttack_Windup"), ("Attack", 0.2f, "FMOD_GenericEnemyAnimationEvent", "RangedAttack_Begin"));
             Brain(tentacle, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InAttackRange, true, 1), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
                 Actions = new[] { Action(AIActionType.IndexedAttack, 1) } });
             Missiles(Missile<S_Missile_Seeking>(MissileType.TentacleSpike));
@@ -323,15 +325,18 @@ namespace Host
         }
 
         /// <summary>A "Model" child with an animator whose controller has the attack parameters, the attack clip (windup, the hit event given, done),
-        /// the death clip (drop), the attacking and blocking states, and the animation controller of that type.</summary>
+        /// the death clip (drop), the attacking and blocking states, the walk (a step of each foot) while its speeds are non-zero, left at death
+        /// or stun, and the animation controller of that type.</summary>
         static S_AnimationController Animated(GameObject go, System.Type type, string hit)
         {
             var controller = new RuntimeAnimatorController();
             // Only the hero's controller chains attacks with the AttackFlow bool, which its input clears.
             controller.parameters = System.Array.ConvertAll(type == typeof(S_AnimationController_Player) ? new[] { "Attack", "AttackFlow", "AttackIndex" } : new[] { "Attack", "AttackIndex" },
                 n => new AnimatorControllerParameter { name = n });
-            controller.clipEvents = new (string, float, string, object)[] { ("Attack", 0.2f, "AttackWindup", null), ("Attack", 0.3f, hit, null), ("Attack", 0.5f, "AttackDone", null), ("Dead", 1f, "Drop", null) };
+            controller.clipEvents = new (string, float, string, object)[] { ("Attack", 0.2f, "AttackWindup", null), ("Attack", 0.3f, hit, null), ("Attack", 0.5f, "AttackDone", null), ("Dead", 1f, "Drop", null),
+                ("Locomotion", 0.3f, "FootL", null), ("Locomotion", 0.6f, "FootR", null) };
             controller.states = new[] { ("Attack", 1, "Attacking"), ("Blocking", 1, "Blocking") };
+            controller.heldStates = new[] { ("Locomotion", new[] { "ForwardSpeed", "RightSpeed" }, new[] { "Dead", "Stunned" }) };
             var anim = new GameObject("Model").AddComponent<Animator>();
             anim.transform.SetParent(go.transform, false);
             anim.runtimeAnimatorController = controller;

@@ -66,6 +66,7 @@ namespace Host
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InLineOfSight, true), Is(AIDecoratorType.EnemyBehindBack, false), Is(AIDecoratorType.IsAttacking, false),
                     Is(AIDecoratorType.InAttackRange, true, 1), Is(AIDecoratorType.IndexedAttackReady, true, 1) }, Actions = new[] { Action(AIActionType.IndexedAttack, 1) } });
             Missiles(Missile<S_Missile>(MissileType.IstwanBolt));
+            Clips(overseer, ("Attack", 0.1f, "FMOD_BowDraw", "Begin"));   // its sound's draw cue
             placed.Add(overseer);
 
             // The husk occultist: on entering combat it channels the sacrifice of the husk beside it (its skill casts itself); when
@@ -156,6 +157,9 @@ namespace Host
             Set(gargoyle, "crouching", true);
             Attacks(gargoyle, Attack("Slam", 12, 3, 4, SwingType.AreaHit));
             Jumper(gargoyle);
+            Clips(gargoyle, ("Attack", 0.2f, "FMOD_GenericEnemyAnimationEvent", "GroundAttack_Windup"), ("Attack", 0.25f, "FMOD_GenericEnemyAnimationEvent", "GroundAttack_Swing"),
+                ("Attack", 0.3f, "FMOD_GenericEnemyAnimationEvent", "GroundAttack_Hit"), ("Jump", 0, "FMOD_GenericEnemyAnimationEvent", "JumpAttack_Windup"),
+                ("Jump", 0.1f, "FMOD_GenericEnemyAnimationEvent", "JumpAttack_Jump"), ("Jump", 0.7f, "FMOD_GenericEnemyAnimationEvent", "JumpAttack_Land"));   // its sound's cues
             Brain(gargoyle, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, false, 4), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
                 Actions = new[] { Action(AIActionType.JumpAttack, 1.5f, 1) } });
             placed.Add(gargoyle);

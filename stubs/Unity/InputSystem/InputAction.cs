@@ -63,15 +63,18 @@ namespace UnityEngine.InputSystem
 
         public T ReadValue<T>() => enabled ? Convert<T>(_value) : default;
 
-        /// <summary>Host: feeds a value (a button gives 1) and raises started and performed if enabled.</summary>
+        /// <summary>Host: feeds a value (a button gives 1) and raises started and performed if enabled. Fed again while held, a button
+        /// performs no more and a value action performs only when its value changes.</summary>
         public void Press(object value = null)
         {
+            object last = _value;
             _value = value ?? 1f;
             _pressedControl = InputSystem.PressControl(this, _value);
             if (!enabled) return;
-            if (_phase != InputActionPhase.Started && _phase != InputActionPhase.Performed)
+            bool waiting = _phase != InputActionPhase.Started && _phase != InputActionPhase.Performed;
+            if (waiting)
                 Raise(started, InputActionPhase.Started);
-            if (enabled) Raise(performed, InputActionPhase.Performed);
+            if (enabled && (waiting || (type != InputActionType.Button && !Equals(last, _value)))) Raise(performed, InputActionPhase.Performed);
         }
 
         /// <summary>Host: drops the value back to its default and raises canceled if the action was in progress.</summary>

@@ -18,8 +18,8 @@ namespace UnityEngine
         // The state (named after the parameter) that a parameter puts a layer in, and its tag: a trigger's while its clip plays, a bool's while it is set.
         public (string parameter, int layer, string tag)[] states = new (string, int, string)[0];
         // A state that parameters hold while any of them is non-zero (a float) or set (a bool): its clip, listed under the state's name, loops while it holds,
-        // each event sent only while it holds.
-        public (string state, string[] parameters)[] heldStates = new (string, string[])[0];
+        // each event sent only while it holds. Setting one of the leaving parameters (a trigger or a bool) leaves it until its own parameters are set again.
+        public (string state, string[] parameters, string[] leftBy)[] heldStates = new (string, string[], string[])[0];
     }
 
     public struct AnimatorStateInfo
@@ -41,6 +41,7 @@ namespace UnityEngine
         readonly Dictionary<int, string> m_States = new Dictionary<int, string>();
         readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
         readonly HashSet<string> m_Playing = new HashSet<string>();
+        readonly HashSet<string> m_Left = new HashSet<string>();
 
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1f;
@@ -56,13 +57,13 @@ namespace UnityEngine
         public void SetBool(string name, bool value)
         {
             m_Bools[name] = value;
-            BeginHeld();
+            Held(name, value);
         }
         public bool GetBool(string name) => m_Bools.TryGetValue(name, out bool v) && v;
         public void SetFloat(string name, float value)
         {
             m_Floats[name] = value;
-            BeginHeld();
+            Held(name, false);
         }
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetInteger(string name, int value) => m_Ints[name] = value;
@@ -72,6 +73,7 @@ namespace UnityEngine
         public void SetTrigger(string name)
         {
             m_Bools[name] = true;
+            Held(name, true);
             if (!m_Playing.Contains(name)) Begin(name);
         }
 
@@ -91,17 +93,21 @@ namespace UnityEngine
             At(end, () => { m_Playing.Remove(trigger); if (GetBool(trigger) || IsHeld(trigger)) Begin(trigger); });
         }
 
-        // Begins the clip of each held state that its parameters now hold and whose clip is not playing.
-        void BeginHeld()
+        // After a parameter is set: a held state it leaves is left, one it holds is back, and each held state that now holds begins its clip unless it plays.
+        void Held(string parameter, bool set)
         {
             if (runtimeAnimatorController == null) return;
             foreach (var held in runtimeAnimatorController.heldStates)
+            {
+                if (set && System.Array.IndexOf(held.leftBy, parameter) >= 0) m_Left.Add(held.state);
+                if (System.Array.IndexOf(held.parameters, parameter) >= 0) m_Left.Remove(held.state);
                 if (!m_Playing.Contains(held.state) && IsHeld(held.state)) Begin(held.state);
+            }
         }
 
         bool IsHeld(string state)
         {
-            if (runtimeAnimatorController != null)
+            if (runtimeAnimatorController != null && !m_Left.Contains(state))
                 foreach (var held in runtimeAnimatorController.heldStates)
                     if (held.state == state)
                         foreach (string parameter in held.parameters)
@@ -144,6 +150,7 @@ namespace UnityEngine
             m_Floats.Clear();
             m_Ints.Clear();
             m_States.Clear();
+            m_Left.Clear();
         }
     }
 }

@@ -7,6 +7,8 @@ namespace UnityEngine
     internal static class PhysicsWorld
     {
         const float ContactOffset = 0.01f;
+        // How fast the ground's friction (Unity's default 0.6, times gravity) slows a body on it.
+        const float Friction = 0.6f * 9.81f;
 
         sealed class Pair
         {
@@ -87,6 +89,14 @@ namespace UnityEngine
                 Vector3 v = rb.linearVelocity;
                 if (rb.useGravity) v.y = 0f;
                 if (v.sqrMagnitude > 0f) rb.transform.position += v * dt;
+                // A body on the ground that nothing drove since the last step slows to rest.
+                if (rb.useGravity && !rb.m_Driven && v.sqrMagnitude > 0f)
+                {
+                    float speed = v.magnitude;
+                    v *= Mathf.Max(0f, speed - Friction * dt) / speed;
+                    rb.linearVelocity = new Vector3(v.x, rb.linearVelocity.y, v.z);
+                }
+                rb.m_Driven = false;
             }
 
             List<Collider> live = Live();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Rigidbody: a body moved by its linear velocity each fixed step on a flat world.
+// Stand-in for UnityEngine's Rigidbody: a body moved by its linear velocity each fixed step on a flat world; on the ground, a body that nothing drives slows to rest.
 using System;
 using System.Collections.Generic;
 
@@ -15,7 +15,15 @@ namespace UnityEngine
     {
         internal static readonly List<Rigidbody> s_All = new List<Rigidbody>();
 
-        public Vector3 linearVelocity;
+        Vector3 m_Velocity;
+        // Whether the velocity was set since the last fixed step.
+        internal bool m_Driven;
+
+        public Vector3 linearVelocity
+        {
+            get => m_Velocity;
+            set { m_Velocity = value; m_Driven = true; }
+        }
         public Vector3 angularVelocity;
         public bool isKinematic;
         public bool useGravity = true;
