@@ -116,6 +116,8 @@ namespace Game.Tests
             float armor = hero.Stats.CalculateMultiplier(StatType.Armor);       // 1 / (1 + armor / 100)
             for (int i = 0; i < 180 && hero.Stats.CurrentHP == hp; i++) Host.Program.Frames(1);
             Assert.Equal(10 * armor, hp - hero.Stats.CurrentHP, 2);             // the swing clip's hit, through the formula
+            var cue = FMODUnity.RuntimeManager.Events.Last(e => e.Path == "event:/Enemies/HuskAttack");
+            Assert.Equal((1f, 2f, 1), (cue.Parameters["HuskRaider_AttackType"], cue.Parameters["Enemy_AttackPhase"], cue.Starts));   // the hit's event argument, a mace attack's hit
             Assert.NotEmpty((System.Collections.IList)Field(Object.FindObjectOfType<S_CameraController>(), "_shakers"));
             Assert.Equal(0, hero.Inventory.TotalWeaponDamage);                 // taken, not dealt by the hero's weapon
             Host.Program.Wait(0.5f);

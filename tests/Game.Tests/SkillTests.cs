@@ -322,6 +322,9 @@ namespace Game.Tests
             UnityEngine.InputSystem.InputSystem.Release("Player/UseOffhand");
             Host.Program.Frames(2);
             Assert.Equal(armor, hero.Stats.GetStatAmount(StatType.Armor));
+            Host.Program.Run("/hold Player/UseOffhand 1 0.1");                   // a held button performs once: one buff, gone on release
+            Assert.Equal(armor, hero.Stats.GetStatAmount(StatType.Armor));
+            Assert.False(hero.HasBuffOfType(BuffType.Shrouded));
         }
 
         [Fact]
