@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator and its controller: parameters and played states are kept and read back; nothing animates, a clip's animation events fire only where the scene lists them on the controller, and a state is reported only where the scene lists it.
+// Stand-in for UnityEngine's Animator and its controller: parameters and played states are kept and read back; nothing animates, a clip's animation events (each with its argument) fire only where the scene lists them on the controller, and a state is reported only where the scene lists it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,10 +12,14 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         public AnimatorControllerParameter[] parameters = new AnimatorControllerParameter[0];
-        // The events of the clip that a trigger starts: each function is sent to the object at its time into the clip; the clip ends with its last event.
-        public (string trigger, float time, string function)[] clipEvents = new (string, float, string)[0];
+        // The events of the clip that a trigger or a held state starts: each function is sent to the object with its argument (a string, a float, an int or null)
+        // at its time into the clip; the clip ends with its last event.
+        public (string trigger, float time, string function, object argument)[] clipEvents = new (string, float, string, object)[0];
         // The state (named after the parameter) that a parameter puts a layer in, and its tag: a trigger's while its clip plays, a bool's while it is set.
         public (string parameter, int layer, string tag)[] states = new (string, int, string)[0];
+        // A state that parameters hold while any of them is non-zero (a float) or set (a bool): its clip, listed under the state's name, loops while it holds,
+        // each event sent only while it holds. Setting one of the leaving parameters (a trigger or a bool) leaves it until its own parameters are set again.
+        public (string state, string[] parameters, string[] leftBy)[] heldStates = new (string, string[], string[])[0];
     }
 
     public struct AnimatorStateInfo
@@ -37,6 +41,7 @@ namespace UnityEngine
         readonly Dictionary<int, string> m_States = new Dictionary<int, string>();
         readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
         readonly HashSet<string> m_Playing = new HashSet<string>();
+        readonly HashSet<string> m_Left = new HashSet<string>();
 
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1f;
@@ -49,9 +54,17 @@ namespace UnityEngine
             runtimeAnimatorController != null && runtimeAnimatorController.parameters != null
                 ? runtimeAnimatorController.parameters : new AnimatorControllerParameter[0];
 
-        public void SetBool(string name, bool value) => m_Bools[name] = value;
+        public void SetBool(string name, bool value)
+        {
+            m_Bools[name] = value;
+            Held(name, value);
+        }
         public bool GetBool(string name) => m_Bools.TryGetValue(name, out bool v) && v;
-        public void SetFloat(string name, float value) => m_Floats[name] = value;
+        public void SetFloat(string name, float value)
+        {
+            m_Floats[name] = value;
+            Held(name, false);
+        }
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetInteger(string name, int value) => m_Ints[name] = value;
 
@@ -60,22 +73,46 @@ namespace UnityEngine
         public void SetTrigger(string name)
         {
             m_Bools[name] = true;
+            Held(name, true);
             if (!m_Playing.Contains(name)) Begin(name);
         }
 
         void Begin(string trigger)
         {
             float start = Time.unscaledTime, end = -1;
-            foreach (var clip in runtimeAnimatorController != null ? runtimeAnimatorController.clipEvents : new (string trigger, float time, string function)[0])
+            bool held = IsHeld(trigger);
+            foreach (var clip in runtimeAnimatorController != null ? runtimeAnimatorController.clipEvents : new (string trigger, float time, string function, object argument)[0])
                 if (clip.trigger == trigger)
                 {
                     end = Mathf.Max(end, start + clip.time);
-                    At(start + clip.time, () => gameObject.SendMessage(clip.function));
+                    At(start + clip.time, () => { if (!held || IsHeld(trigger)) gameObject.SendMessage(clip.function, clip.argument); });
                 }
             if (end < 0) return;
             m_Bools[trigger] = false;
             m_Playing.Add(trigger);
-            At(end, () => { m_Playing.Remove(trigger); if (GetBool(trigger)) Begin(trigger); });
+            At(end, () => { m_Playing.Remove(trigger); if (GetBool(trigger) || IsHeld(trigger)) Begin(trigger); });
+        }
+
+        // After a parameter is set: a held state it leaves is left, one it holds is back, and each held state that now holds begins its clip unless it plays.
+        void Held(string parameter, bool set)
+        {
+            if (runtimeAnimatorController == null) return;
+            foreach (var held in runtimeAnimatorController.heldStates)
+            {
+                if (set && System.Array.IndexOf(held.leftBy, parameter) >= 0) m_Left.Add(held.state);
+                if (System.Array.IndexOf(held.parameters, parameter) >= 0) m_Left.Remove(held.state);
+                if (!m_Playing.Contains(held.state) && IsHeld(held.state)) Begin(held.state);
+            }
+        }
+
+        bool IsHeld(string state)
+        {
+            if (runtimeAnimatorController != null && !m_Left.Contains(state))
+                foreach (var held in runtimeAnimatorController.heldStates)
+                    if (held.state == state)
+                        foreach (string parameter in held.parameters)
+                            if (GetFloat(parameter) != 0 || GetBool(parameter)) return true;
+            return false;
         }
 
         void At(float time, System.Action action)
@@ -113,6 +150,7 @@ namespace UnityEngine
             m_Floats.Clear();
             m_Ints.Clear();
             m_States.Clear();
+            m_Left.Clear();
         }
     }
 }
