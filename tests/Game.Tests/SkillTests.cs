@@ -357,5 +357,35 @@ namespace Game.Tests
             Assert.Equal(2, effigy.EnchantedStats[0].Amount);                  // one per kill
             Assert.Equal(2, hero.Stats.GetStatAmount(StatType.BonusPhysicalDamage));
         }
+
+        [Fact]
+        public void DashChargesTheEnemyAheadAndLeavesAPoisonTrapWhereItStarted()
+        {
+            var hero = CombatTests.Run();
+            Type("godmode", "addskill ToxicTrap", "addskill Charge");
+            var start = hero.transform.position;
+            var enemy = CombatTests.Spawn(at: start + new Vector3(0, 0, 5));
+            Type();
+            Host.Program.Run("/press Player/Dash");
+            Host.Program.Wait(0.5f);
+            Assert.Equal(enemy.Stats.MaxHitPoints - 10, enemy.Stats.CurrentHP, 2);    // the charge's blow on arrival
+            Assert.True(enemy.HasBuffOfType(BuffType.Stunned));
+            var trap = Object.FindObjectsOfType<S_Trap>().Single();
+            Assert.Equal(TrapType.ToxicTrap, trap.Type);
+            Assert.True((trap.transform.position - start).magnitude < 0.5f);
+            Assert.False(trap.Activated);                                      // armed by the first enemy to step in
+        }
+
+        [Fact]
+        public void BerserkGivesItsStatsPerPercentOfHPMissing()
+        {
+            var hero = CombatTests.Run();
+            Type("addskill Berserk");
+            float damage = hero.Stats.GetStatAmount(StatType.IncreasedPhysicalDamage), speed = hero.Stats.GetStatAmount(StatType.AttackSpeed);
+            hero.Stats.SetCurrentHp(60);
+            Host.Program.Frames(2);
+            Assert.Equal(damage + 40, hero.Stats.GetStatAmount(StatType.IncreasedPhysicalDamage), 2);
+            Assert.Equal(speed + 20, hero.Stats.GetStatAmount(StatType.AttackSpeed), 2);
+        }
     }
 }
