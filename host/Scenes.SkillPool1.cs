@@ -164,7 +164,7 @@ namespace Host
             // The gust is an area strike; it comes after the one already listed, so the pool takes it.
             var gust = Effect<S_VFX_AreaStrike>(VFXEffect.Windfury, effects);
             var gustSound = gust.gameObject.AddComponent<S_FMOD_Windfury>();
-            (gustSound.windfuryScript, gustSound.windfuryVfx, gustSound.windfurySoundCue) = (gust, gust.gameObject.AddComponent<UnityEngine.VFX.VisualEffect>(), Ev("event:/Skills/Windfury"));
+            (gustSound.windfuryScript, gustSound.windfuryVfx, gustSound.windfurySoundCue) = (gust, gust.Effect, Ev("event:/Skills/Windfury"));
             var twister = Effect<S_VFX_TimedEffect>(VFXEffect.Tornado, effects);
             Set(twister, "lifetime", 6f);   // outlives the tornado's five ticks
             Wire(twister.gameObject.AddComponent<S_Skill_Tornado_Effect>());
