@@ -1,4 +1,4 @@
-// Scene 1's skill pool, the trickster's, windseeker's and barbarian's skills: their configs, and the traps, missiles and
+// Scene 1's skill pool, the trickster's, windseeker's and barbarian's skills and the swirling arcana: their configs, and the traps, missiles and
 // effects they spawn, with the sound scripts of the bolt and the windfury gust.
 using System.Collections.Generic;
 using System.Linq;
