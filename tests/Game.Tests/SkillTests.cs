@@ -357,5 +357,46 @@ namespace Game.Tests
             Assert.Equal(2, effigy.EnchantedStats[0].Amount);                  // one per kill
             Assert.Equal(2, hero.Stats.GetStatAmount(StatType.BonusPhysicalDamage));
         }
+
+        [Fact]
+        public void HitsTakenStrikeBackChillTheAttackerAndStackGrudges()
+        {
+            var hero = CombatTests.Run();
+            Type("addskill Retribution", "addskill FrozenArmor", "addskill HoldingGrudges");
+            var grudges = hero.Skills.ActiveSkills[2];
+            float armor = hero.Stats.GetStatAmount(StatType.Armor);            // the items' and the frozen armor's 10
+            var husk = CombatTests.Spawn();
+            for (int i = 0; i < 180 && hero.Stats.CurrentHP == hero.Stats.MaxHitPoints; i++) Host.Program.Frames(1);
+            Host.Program.Frames(10);                                           // retribution's area grows over 0.1 s
+            Assert.Equal(1, grudges.TotalStacks);
+            Assert.True(husk.IsChilled);                                       // the frozen armor's reflected frost
+            Assert.Equal(5 + 0.1f * armor + 5, husk.Stats.MaxHitPoints - husk.Stats.CurrentHP, 2);   // retribution's 5 and 0.1 per armor, then 5 frost
+            Assert.Equal(armor + 2 + 2, hero.Stats.GetStatAmount(StatType.Armor));   // a grudge's 2, and retribution's 2 for the husk it struck
+        }
+
+        [Fact]
+        public void TheShieldsWardBlocksAHitAndTheFifthAttackBreathesFire()
+        {
+            var hero = CombatTests.Run();
+            Type("addskill ShieldBash", "addskill DragonsBreath");
+            hero.Inventory.EquipItem(CyroRia.Inventory.S_ItemGenerator.GenerateItem(Resources.Load<CyroRia.Inventory.SO_ItemBaseDefinition>("Items/Shield")));
+            Host.Program.Frames(2);
+            Assert.Contains(hero.ActiveBuffs, b => b is S_DamageAbsorptionBuffInstance);
+            var husk = CombatTests.Spawn();
+            Type();                                                            // the console closed again
+            for (int i = 0; i < 180 && hero.ActiveBuffs.Any(b => b is S_DamageAbsorptionBuffInstance); i++) Host.Program.Frames(1);
+            Assert.Equal(hero.Stats.MaxHitPoints, hero.Stats.CurrentHP);       // the husk's hit from the front is blocked, the ward spent
+            Assert.False(hero.Skills.ActiveSkills[0].IsReady);
+
+            int attacks = 0;
+            hero.OnAttack.AddListener(() => attacks++);
+            for (int i = 0; i < 10 && !husk.IsBurning; i++)
+            {
+                Host.Program.Run("/press Player/Attack");
+                Host.Program.Wait(0.6f);
+                Assert.Equal(attacks >= 5, husk.IsBurning);
+            }
+            Assert.Equal(SkillType.DragonsBreath, husk.GetBuffOfType(BuffType.Burning).OwnerSkill);
+        }
     }
 }
