@@ -73,12 +73,21 @@ namespace FMODUnity
         public static VCA GetVCA(string path) => new VCA { path = path ?? "" };
     }
 
+    // When an emitter starts its event by itself.
+    public enum EmitterGameEvent { None, ObjectStart }
+
     public class StudioEventEmitter : MonoBehaviour
     {
         public EventReference EventReference;
+        public EmitterGameEvent PlayEvent;
 
         EventInstance instance;
         readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
+
+        void Start()
+        {
+            if (PlayEvent == EmitterGameEvent.ObjectStart) Play();
+        }
 
         // An emitter without an event plays nothing.
         public void Play()
