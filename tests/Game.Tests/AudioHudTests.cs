@@ -188,5 +188,22 @@ namespace Game.Tests
             Assert.Equal(cues + 2, Cues());
             Assert.Equal(attempts + 1, S_AccountManager.TotalAttempts);
         }
+
+        [Fact]
+        public void WalkingWestFromTheSettlementsEdgeIntoTheCollegeChangesTheMusicAndSetsTheArea()
+        {
+            WorldTests.NewRun("AudioWorldRegions");
+            for (float x = -8; x >= -17; x -= 1) WorldTests.MoveTo(x);     // across the settlement's outer band into its inner one
+            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/Music/Settlement").State);
+            RuntimeManager.StudioSystem.getParameterByName("settlementThresholdDistance", out float toGate);
+            Assert.Equal(3f, toGate, 1);                                      // still outside the city gate at x -20
+            for (float x = -17; x >= -32; x -= 1) WorldTests.MoveTo(x);    // the gate, the bridge, the college's border at x -30
+            Assert.Equal(PLAYBACK_STATE.STOPPED, Last("event:/Music/Settlement").State);
+            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/Music/College").State);
+            Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/Ambience/College").State);
+            Assert.Equal(WorldRegions.College, CyroRia.World.S_WorldManager.WorldData.CurrentRegion);
+            RuntimeManager.StudioSystem.getParameterByName("CollegeArea", out float area);
+            Assert.Equal(1f, area);
+        }
     }
 }
