@@ -20,12 +20,6 @@ namespace Host
             var buffs = (SO_BaseBuff[])FieldOf(cm.GetType(), "AvailableBuffs").GetValue(cm);
             SO_BaseBuff Buff(BuffType type) => buffs.First(b => b.BuffType == type);
 
-            // Self-shrouding on demand: the buff lands when the cast does.
-            var enshroud = Skill<SO_SkillConfig_BuffOnDemand>(SkillType.Enshroud, SkillGroup.Trickster);
-            enshroud.VFXEffect = VFXEffect.Enshroud;
-            enshroud.Buff = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Shrouded, StatusEffect.Shrouded, BuffBehaviour.RefreshDuration, 3);
-            enshroud.Cooldown = 8;
-
             // The swirling axes' bonus: more axes, more damage, read by the carnage skill.
             var reaver = Skill<SO_SkillConfig_CarnageReaver>(SkillType.CarnageReaver, SkillGroup.Barbarian);
             reaver.IncreasedNumberOfAxes = 2;
@@ -88,14 +82,14 @@ namespace Host
                 new SO_SkillConfig_AstralShower.AstralShowerLevel { ShardDamage = new S_DamageRange(DamageType.Magic, 12) } };
             shower.ScalingPastMaxLevel = new SO_SkillConfig_AstralShower.AstralShowerLevel { ShardDamage = new S_DamageRange(DamageType.Magic, 2) };
 
-            // Where a dash ends, the enemies around are exposed.
+            // Where a dash ends, the enemies around are chilled.
             var voidStep = Skill<SO_SkillConfig_VoidStep>(SkillType.VoidStep, SkillGroup.Trickster);
             voidStep.AreaOfEffect = 5;
-            voidStep.StatusEffect = StatusEffect.Exposed;
-            voidStep.BuffConfig = Buff(BuffType.Exposed);
+            voidStep.StatusEffect = StatusEffect.Chilled;
+            voidStep.BuffConfig = Buff(BuffType.Chilled);
 
             Set(SkillsGeneratorPrefab, "skillsPool", ((SO_SkillConfig[])FieldOf(SkillsGeneratorPrefab.GetType(), "skillsPool").GetValue(SkillsGeneratorPrefab))
-                .Concat(new SO_SkillConfig[] { enshroud, reaver, boulder, decay, corruption, porcupine, keepsakes, rosethorn, goreEye, shower, voidStep }).ToArray());
+                .Concat(new SO_SkillConfig[] { reaver, boulder, decay, corruption, porcupine, keepsakes, rosethorn, goreEye, shower, voidStep }).ToArray());
             // The unique items' skills: the executioner's helmet grows with execute kills, the treads' boots with the distance walked.
             Set(SkillsGeneratorPrefab, "itemsSkillsPool", ((SO_SkillConfig[])FieldOf(SkillsGeneratorPrefab.GetType(), "itemsSkillsPool").GetValue(SkillsGeneratorPrefab))
                 .Concat(new[] { Resources.Load<SO_SkillConfig>("Skills/Executioner"), Resources.Load<SO_SkillConfig>("Skills/TreadsOfVoyage") }).ToArray());
@@ -105,7 +99,6 @@ namespace Host
 
             var vfx = VfxManagerPrefab;
             var effects = new List<GameObject>((GameObject[])FieldOf(vfx.GetType(), "VFXPrefabs").GetValue(vfx));
-            Effect<S_VFX_TimedEffect>(VFXEffect.Enshroud, effects);
             Effect<S_VFX_AreaStrike>(VFXEffect.SoulDecay, effects);
             Effect<S_VFX_TimedEffect>(VFXEffect.Corruption, effects);
             Effect<S_VFX_TimedEffect>(VFXEffect.FireImpact, effects);

@@ -357,5 +357,32 @@ namespace Game.Tests
             Assert.Equal(2, effigy.EnchantedStats[0].Amount);                  // one per kill
             Assert.Equal(2, hero.Stats.GetStatAmount(StatType.BonusPhysicalDamage));
         }
+
+        [Fact]
+        public void StepRayKeepsakesBoulderAndCurseStrikeTheEnemiesAround()
+        {
+            var hero = CombatTests.Run();
+            Type("addskill VoidStep", "addskill GoreEye", "addskill SaintsKeepsakes", "addskill BoulderBreaker", "addskill SoulDecay");
+            var skills = hero.Skills.ActiveSkills;
+            var enemy = CombatTests.Spawn();
+            Type();
+            Host.Program.Run("/press Player/TargetNearest");
+            Host.Program.Run("/press Player/Dash");
+            Host.Program.Wait(0.5f);
+            Assert.True(enemy.IsChilled);                                      // where the dash ends
+            Host.Program.Run("/press Player/Attack");
+            Host.Program.Wait(1);
+            Assert.True(enemy.IsBlind);                                        // the ray while attacking
+            Host.Program.Run("/press Player/Attack");
+            Host.Program.Wait(1);
+            Assert.True(skills[2].DamageDone > 0);                             // the keepsakes' hit on a blind enemy
+            Host.Program.Wait(1.5f);                                           // the boulder's cooldown
+            Host.Program.Run("/press Player/Attack");
+            Host.Program.Wait(1.5f);
+            Assert.Contains(Object.FindObjectsOfType<CyroRia.Enviroment.S_DestructibleRock>(), r => r.name.StartsWith("VFX_LodgedBoulder"));
+            Assert.True(skills[3].DamageDone > 0);                             // the landing's area hit
+            Host.Program.Wait(2);
+            Assert.True(enemy.HasBuffOfType(BuffType.Exposed));                // the curse, once its cooldown is over
+        }
     }
 }
