@@ -69,8 +69,8 @@ namespace Host
 
             // While attacking, a ray toward the faced enemy, hurting and blinding what stands in it.
             var goreEye = Skill<SO_SkillConfig_GoreEye>(SkillType.GoreEye, SkillGroup.Astromancer);
-            goreEye.BaseDamagePerTick = new S_DamageInstance { Type = DamageType.Magic, Amount = 2 };
-            goreEye.DamagePerLevel = new S_DamageInstance { Type = DamageType.Magic, Amount = 1 };
+            goreEye.BaseDamagePerTick = new S_DamageInstance { Type = DamageType.Physical, Amount = 2 };
+            goreEye.DamagePerLevel = new S_DamageInstance { Type = DamageType.Physical, Amount = 1 };
             goreEye.BuffToApply = Buff(BuffType.Blind);
             goreEye.TickInterval = 0.25f;
 

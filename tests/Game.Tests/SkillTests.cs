@@ -382,7 +382,7 @@ namespace Game.Tests
             Assert.Contains(Object.FindObjectsOfType<CyroRia.Enviroment.S_DestructibleRock>(), r => r.name.StartsWith("VFX_LodgedBoulder"));
             Assert.True(skills[3].DamageDone > 0);                             // the landing's area hit
             Host.Program.Wait(2);
-            Assert.True(enemy.HasBuffOfType(BuffType.Exposed));                // the curse, once its cooldown is over
+            Assert.Equal(20, enemy.Stats.GetStatAmount(StatType.IncreasedDamageTaken));   // the curse, once its cooldown is over
         }
     }
 }
