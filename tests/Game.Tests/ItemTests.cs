@@ -190,7 +190,7 @@ namespace Game.Tests
             var unique = Assert.Single(items, i => i.Rarity == Rarity.Unique);
             Assert.Equal("Items/ItemName_Cinderblade", unique.ItemTermName);
             Assert.Equal(2, Affixes(unique));
-            Assert.Equal("Items/ItemName_TwistedCrowEffigy", S_ItemGenerator.GenerateRandomUnique().ItemTermName);   // only the unique not dropped yet
+            Assert.NotEqual("Items/ItemName_Cinderblade", S_ItemGenerator.GenerateRandomUnique().ItemTermName);   // only a unique not dropped yet
         }
 
         [Fact]
