@@ -1,4 +1,4 @@
-// Scene 1's skill pool, third part: the warlock's curses, the rock, thorn and astral skills, the step skills, and the unique
+// Scene 1's skill pool, third part: the warlock's curses, the rock, thorn, ray and astral skills, the void step, and the unique
 // helmet's and boots' skills, with the missiles and effects they spawn.
 using System.Collections.Generic;
 using System.Linq;
