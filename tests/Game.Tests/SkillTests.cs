@@ -431,5 +431,32 @@ namespace Game.Tests
             }
             Assert.Equal(SkillType.DragonsBreath, husk.GetBuffOfType(BuffType.Burning).OwnerSkill);
         }
+
+        [Fact]
+        public void StepRayKeepsakesBoulderAndCurseStrikeTheEnemiesAround()
+        {
+            var hero = CombatTests.Run();
+            Type("addskill VoidStep", "addskill GoreEye", "addskill SaintsKeepsakes", "addskill BoulderBreaker", "addskill SoulDecay");
+            var skills = hero.Skills.ActiveSkills;
+            var enemy = CombatTests.Spawn();
+            Type();
+            Host.Program.Run("/press Player/TargetNearest");
+            Host.Program.Run("/press Player/Dash");
+            Host.Program.Wait(0.5f);
+            Assert.True(enemy.IsChilled);                                      // where the dash ends
+            Host.Program.Run("/press Player/Attack");
+            Host.Program.Wait(1);
+            Assert.True(enemy.IsBlind);                                        // the ray while attacking
+            Host.Program.Run("/press Player/Attack");
+            Host.Program.Wait(1);
+            Assert.True(skills[2].DamageDone > 0);                             // the keepsakes' hit on a blind enemy
+            Host.Program.Wait(1.5f);                                           // the boulder's cooldown
+            Host.Program.Run("/press Player/Attack");
+            Host.Program.Wait(1.5f);
+            Assert.Contains(Object.FindObjectsOfType<CyroRia.Enviroment.S_DestructibleRock>(), r => r.name.StartsWith("VFX_LodgedBoulder"));
+            Assert.True(skills[3].DamageDone > 0);                             // the landing's area hit
+            Host.Program.Wait(2);
+            Assert.Equal(20, enemy.Stats.GetStatAmount(StatType.IncreasedDamageTaken));   // the curse, once its cooldown is over
+        }
     }
 }
