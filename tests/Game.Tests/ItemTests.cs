@@ -4,6 +4,7 @@ using CyroRia;
 using CyroRia.Characters;
 using CyroRia.Inventory;
 using CyroRia.NPC;
+using CyroRia.Stats;
 using CyroRia.UI;
 using CyroRia.World;
 using UnityEngine;
@@ -357,6 +358,24 @@ namespace Game.Tests
             var offers = S_WorldManager.WorldData.GetShopData(Object.FindObjectOfType<S_MerchantNPC>().name).GetUpgradeableItems();
             Assert.Equal(4, offers.Count); // the sword, the helmet, the boots and the ring
             Assert.All(offers, o => Assert.DoesNotContain(inv.EquippedItems[o.Slot].EnchantedStats, s => s.Type == o.Enchant.Type));
+        }
+
+        [Fact]
+        public void TheSetBonusHoldsWhileBothWardenPiecesAreWorn()
+        {
+            var hero = NewRun("items-set");
+            var armor = new List<float>();
+            foreach (var piece in new[] { "WardenHelm", "WardenBoots" })
+            {
+                Console("spawnuniqueitem " + piece);
+                Host.Program.Run("/press Player/ShowItemRewards");
+                Host.Program.Run("/press IngameRewards/Selection1");
+                Host.Program.Wait(1);
+                armor.Add(hero.Stats.GetStatAmount(StatType.Armor));
+            }
+            Assert.Equal(2, hero.Inventory.CountItemsFromSet("Items/SetName_Warden"));
+            // The boots' 2 armor replace the plain boots' none, and the second piece brings the set's 10.
+            Assert.Equal(armor[0] + 2 + 10, armor[1], 3);
         }
     }
 }
