@@ -170,6 +170,9 @@ namespace Game.Tests
             for (int i = 1; i < 3; i++) { S_AccountManager.SetRuinLevel(i); S_AccountManager.IncrementMaxRuinLevel(); }
             S_AccountManager.SetRuinLevel(0);
             Booted.Scene(1, 1.5f);
+            // An enemy far off the way, its HP before and after the ruin level leaves 0.
+            var husk = CombatTests.Spawn(at: new Vector3(-300, 0, -300));
+            float hp = husk.Stats.MaxHitPoints;
             MoveTo(100);
             Host.Program.Wait(1f);
             Assert.Contains("Dialogue/Absalom/0", Texts());
@@ -187,6 +190,7 @@ namespace Game.Tests
             Host.Program.Wait(0.5f);
             Assert.False(ruin.Visible || S_RunManager.IsPaused);
             Assert.NotNull(GameObject.Find("RuinShrine"));
+            Assert.Equal(hp * 1.2f, husk.Stats.MaxHitPoints, 3); // from ruin level 1 on: a fifth more
         }
 
         [Fact]
