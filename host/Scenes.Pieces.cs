@@ -67,9 +67,9 @@ namespace Host
             foreach (var enemy in enemies)
                 enemy.Config.RuinScaling ??= ruin;
 
-            // The champion's swing winds up with fire in his right hand.
+            // The champion's cleave (his attack 1) winds up with fire in his right hand.
             var champion = enemies.First(e => e.EnemyType == EnemyType.UndyingChampion);
-            champion.Config.Attacks[0].Subattacks[0].WindupVFX = VFXEffect.UndyingChampionFireWindup;
+            champion.Config.Attacks[1].Subattacks[0].WindupVFX = VFXEffect.UndyingChampionFireWindup;
             var windup = StandInEngine.NewPrefab("UndyingChampionFireWindup").AddComponent<S_VFX_AttachableEffect>();
             Set(windup, "type", VFXEffect.UndyingChampionFireWindup);
             windup.Anchor = VFXAnchor.OwnerRightHand;
