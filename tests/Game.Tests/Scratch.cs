@@ -21,6 +21,17 @@ namespace Game.Tests
             Host.Program.Wait(0.5f);
             P($"window after walking under: Close {anim.GetCurrentAnimatorStateInfo(0).IsName("Close")} Open {anim.GetCurrentAnimatorStateInfo(0).IsName("Open")} Closed {anim.GetCurrentAnimatorStateInfo(0).IsName("Closed")}");
 
+            ItemTests.Console("spawnitem Bow Normal");
+            Host.Program.Run("/press Player/ShowItemRewards");
+            Host.Program.Run("/press IngameRewards/Selection1");
+            Host.Program.Wait(1);
+            var bow = Object.FindObjectOfType<CyroRia.Inventory.S_BowVisual>();
+            P($"bow {bow?.name} nock {bow?.transform.Find("Nock").position}");
+            Host.Program.Run("/press Player/Attack");
+            Host.Program.Frames(15);
+            P($"bow drawn: nock {bow?.transform.Find("Nock").position} right hand {hero.CharacterVisuals.RightHand.position} string scale {bow?.transform.Find("StringPoint1").localScale}");
+            Host.Program.Wait(1);
+            P($"bow released: nock {bow?.transform.Find("Nock").position}");
             var holder = (RectTransform)Object.FindObjectOfType<CyroRia.Console.S_Console>().transform.Find("Holder");
             P($"console height before {holder.sizeDelta.y}");
             Host.Program.Run("/press Console/Toggle");
