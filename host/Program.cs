@@ -104,12 +104,13 @@ namespace Host
                     var text = clicked?.GetComponent<TMP_InputField>();
                     if (text != null) { text.Select(); text.ActivateInputField(); } // a click on a text field focuses it
                     var button = clicked?.GetComponent<Button>();
-                    var pressed = clicked?.GetComponent<UnityEngine.EventSystems.IPointerDownHandler>();
+                    // A handle that is neither (such as the console's resizer) is pressed: down now, up a frame later.
+                    var pressed = button == null && text == null ? clicked?.GetComponent<UnityEngine.EventSystems.IPointerDownHandler>() : null;
                     if (button != null) button.onClick.Invoke();
-                    else if (pressed != null) pressed.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null)); // a press on a handle: down now, up a frame later
+                    else if (pressed != null) pressed.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
                     else if (text == null) Console.WriteLine("[host] no active button, text field or handle named " + arg);
                     Frames(1);
-                    if (button == null && pressed != null) clicked.GetComponent<UnityEngine.EventSystems.IPointerUpHandler>()?.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null));
+                    if (pressed != null) clicked.GetComponent<UnityEngine.EventSystems.IPointerUpHandler>()?.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null));
                     break;
                 case "/rebind":
                     Console.WriteLine("[host] rebind " + (InputSystem.CompletePendingRebind(arg) ? "done" : "not taken"));
