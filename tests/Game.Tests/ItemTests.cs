@@ -374,7 +374,7 @@ namespace Game.Tests
                 armor.Add(hero.Stats.GetStatAmount(StatType.Armor));
             }
             Assert.Equal(2, hero.Inventory.CountItemsFromSet("Items/SetName_Warden"));
-            // The boots' 2 armor replace the plain boots' none, and the second piece brings the set's 10.
+            // The boots bring their 2 armor and, as the second piece, the set's 10.
             Assert.Equal(armor[0] + 2 + 10, armor[1], 3);
         }
     }
