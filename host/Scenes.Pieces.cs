@@ -1,4 +1,4 @@
-// Scene 1's remaining pieces, as the scene file holds them: the settlement north of the hub (its well, a window, a gate its prophecy opens),
+// Scene 1's remaining pieces, as the scene file holds them: the settlement north of the main way, east of the hub (its well, a window, a gate its prophecy opens),
 // the enemies' ruin scaling, the champion's windup effect and the reward popup's slot previews.
 using System.Linq;
 using CyroRia;
