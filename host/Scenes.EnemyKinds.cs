@@ -293,7 +293,7 @@ namespace Host
                 body.gameObject.layer = EnemiesLayer;
                 body.gameObject.AddComponent<SphereCollider>();
                 body.transform.SetParent(Of(deer), false);
-                body.transform.localPosition = Quaternion.Euler(0, 90 * i, 0) * new Vector3(0, 0, 6);
+                body.transform.localPosition = Quaternion.Euler(0, 45 + 90 * i, 0) * new Vector3(0, 0, 6);   // off the way in from the start
             }
 
             // The world's presets: the rats' pack and the hound, where each held a husk.
