@@ -31,6 +31,7 @@ namespace Host
             var plagueRat = Quadruped(Enemy("PlagueRat", EnemyType.Unspecified, 30, EnemyTags.Beast));
             plagueRat.Config.AvailableSkills = new SO_SkillConfig[] { PlagueBreath() };
             Breather(plagueRat);
+            RatClips(plagueRat);
             Sounds<S_FMOD_PlagueRat>(plagueRat.gameObject, "Enemies");
 
             // The alpha rat: breathes as the plague rat does, and in combat frenzies the rats and other allies around it until it dies.
@@ -43,6 +44,7 @@ namespace Host
             aura.AllowedEnemyTypes = new[] { EnemyType.Unspecified };
             alphaRat.Config.AvailableSkills = new SO_SkillConfig[] { PlagueBreath(), aura };
             Breather(alphaRat);
+            RatClips(alphaRat);
             Sounds<S_FMOD_AlphaRat>(alphaRat.gameObject, "Enemies");
             placed.Add(alphaRat);
 
@@ -50,6 +52,8 @@ namespace Host
             var hound = Quadruped(Enemy("DecayingHound", EnemyType.Unspecified, 80, EnemyTags.Beast));
             Attacks(hound, Attack("LeapBite", 12, 3, 4, SwingType.AreaHit));
             Jumper(hound);
+            Steps(hound, "FMOD_Foot", "Walk");
+            Clips(hound, ("Attack", 0.2f, "FMOD_AttackBegin", "Hound_Left"), ("Jump", 0.1f, "FMOD_AttackBegin", "Hound_JumpBegin"), ("Jump", 0.8f, "FMOD_AttackBegin", "Hound_JumpEnd"));
             Brain(hound, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, false, 4), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
                 Actions = new[] { Action(AIActionType.JumpAttack, 1.5f, 1) } });
             Sounds<S_FMOD_DecayingHound>(hound.gameObject, "Enemies");
@@ -63,6 +67,8 @@ namespace Host
             heal.HealAmountRange = new FloatRange { Min = 30, Max = 30 };
             cleric.Config.AvailableSkills = new SO_SkillConfig[] { heal };
             Attacks(cleric, Attack("MagicPebble", 6, 10, 2, SwingType.None, MissileType.MagicPebble));
+            Clips(cleric, ("Attack", 0.1f, "FMOD_GenericAttackStart", "MagicSwing_Begin"), ("Attack", 0.2f, "FMOD_GenericAttackStart", "MagicPebble"),
+                ("Attack", 0.3f, "FMOD_GenericAttackStart", "MagicSwing_Hit"));   // its swing's and its throw's cues, on the one attack clip
             Brain(cleric,
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.HasInjuredAllies, true), Is(AIDecoratorType.SkillCooldownReady, true, 0) },
                     Actions = new[] { Action(AIActionType.UseSkillInstant, 0) } },
@@ -77,6 +83,9 @@ namespace Host
             stomp.HealAmountRange = new FloatRange { Min = 20, Max = 20 };
             herald.Config.AvailableSkills = new SO_SkillConfig[] { stomp };
             Attacks(herald, Attack("Stomp", 12, 3, 4, SwingType.AreaHit));
+            Steps(herald, "FMOD_Footstep", 1f);
+            Clips(herald, ("Attack", 0.05f, "FMOD_Breath", "In"), ("Attack", 0.1f, "FMOD_Inquisitor_AttackStart_RFoot", "Begin"), ("Attack", 0.2f, "FMOD_Inquisitor_AttackSword", "Swing"),
+                ("Attack", 0.3f, "FMOD_Inquisitor_AttackStart_RFoot", "Stomp"), ("Attack", 0.5f, "FMOD_Breath", "Out"));
             Brain(herald, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InAttackRange, true, 1), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
                 Actions = new[] { Action(AIActionType.IndexedAttack, 1) } });
             Sounds<S_FMOD_Herald>(herald.gameObject, "Enemies");
@@ -85,6 +94,10 @@ namespace Host
             var executor = Enemy("Executor", EnemyType.Unspecified, 150);
             Attacks(executor, Attack("JumpAttack", 15, 3, 5, SwingType.AreaHit));
             Jumper(executor);
+            Steps(executor, "FMOD_Footstep", 1f);
+            Clips(executor, ("Attack", 0.05f, "FMOD_Breath", "In"), ("Attack", 0.1f, "FMOD_Inquisitor_AttackSword", "GruntStart"), ("Attack", 0.3f, "FMOD_Inquisitor_AttackSword", "Swing"),
+                ("Attack", 0.45f, "FMOD_Inquisitor_AttackSword", "GruntEnd"), ("Attack", 0.5f, "FMOD_Breath", "Out"),
+                ("Jump", 0.05f, "FMOD_Inquisitor_AttackSword", "JumpAttackStart"), ("Jump", 0.8f, "FMOD_Inquisitor_AttackSword", "Land"));
             Brain(executor, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, false, 4), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
                 Actions = new[] { Action(AIActionType.JumpAttack, 1.5f, 1) } });
             Sounds<S_FMOD_Executor>(executor.gameObject, "Enemies");
@@ -97,6 +110,8 @@ namespace Host
             enshroud.Buff = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Shrouded, StatusEffect.None, BuffBehaviour.RefreshDuration, 3);
             enshroud.Cooldown = 10;
             assassin.Config.AvailableSkills = new SO_SkillConfig[] { enshroud };
+            Clips(assassin, ("Attack", 0.1f, "FMOD_GenericAttackStart", "DaggerSlash_Begin"), ("Attack", 0.2f, "FMOD_GenericAttackStart", "DaggerThrow_Begin"),
+                ("Attack", 0.3f, "FMOD_GenericAttackStart", "DaggerSlash_Hit"));
             Thrower(assassin, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 0), Is(AIDecoratorType.HasBuffOfType, false, (float)BuffType.Shrouded) },
                 Actions = new[] { Action(AIActionType.UseSkillInstant, 0) } });
             Sounds<S_FMOD_HuskAssassin>(assassin.gameObject, "Enemies");
@@ -105,6 +120,8 @@ namespace Host
             // The husk beggar: throws daggers from afar.
             var beggar = Enemy("HuskBeggar", EnemyType.Unspecified, 40, EnemyTags.Husk);
             Thrower(beggar);
+            Clips(beggar, ("Attack", 0.1f, "FMOD_GenericAttackStart", "RunJumpAttack_Begin"), ("Attack", 0.2f, "FMOD_GenericAttackStart", "DaggerThrow_Begin"),
+                ("Attack", 0.3f, "FMOD_GenericAttackStart", "RunJumpAttack_Hit"));
             Sounds<S_FMOD_HuskBeggar>(beggar.gameObject, "Enemies");
             placed.Add(beggar);
 
@@ -126,7 +143,10 @@ namespace Host
             burn.ExplosionDamage = new S_DamageRange(DamageType.Fire, 15);
             burn.ExplosionArea = 3;
             mudman.Config.AvailableSkills = new SO_SkillConfig[] { armor, burn };
-            Clips(mudman, CastClip);
+            Clips(mudman, [("CastSpell", 0.1f, "FMOD_GenericEnemyAnimationEvent", "Buff_Windup"), .. CastClip, ("CastSpell", 0.6f, "FMOD_GenericEnemyAnimationEvent", "Buff_Enabled")]);   // its burn's cast
+            Steps(mudman, "FMOD_Footstep", 1f);
+            Clips(mudman, ("Attack", 0.05f, "FMOD_Breath", "In"), ("Attack", 0.1f, "FMOD_GenericEnemyAnimationEvent", "SingleAttack_Windup"),
+                ("Attack", 0.3f, "FMOD_GenericEnemyAnimationEvent", "SingleAttack_Swing"), ("Attack", 0.5f, "FMOD_Breath", "Out"));
             Brain(mudman);
             Sounds<S_FMOD_HuskMudman>(mudman.gameObject, "Enemies");
             placed.Add(mudman);
@@ -134,6 +154,8 @@ namespace Host
             // The justiciar: throws lightning bombs at the hero from afar.
             var justiciar = Enemy("Justiciar", EnemyType.Unspecified, 100);
             Attacks(justiciar, Attack("LightningBomb", 10, 10, 3, SwingType.None, MissileType.LightningBomb));
+            Steps(justiciar, "FMOD_Footstep", 1f);
+            Clips(justiciar, ("Attack", 0.05f, "FMOD_Breath", "In"), ("Attack", 0.2f, "FMOD_ProjectileThrow", null), ("Attack", 0.5f, "FMOD_Breath", "Out"));
             Brain(justiciar, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InAttackRange, true, 1), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
                 Actions = new[] { Action(AIActionType.IndexedAttack, 1) } });
             Sounds<S_FMOD_Justiciar>(justiciar.gameObject, "Enemies");
@@ -149,8 +171,12 @@ namespace Host
             seeker.DistanceBetweenStrikes = 1;
             seeker.VFXEffect = VFXEffect.ArcaneNova;
             seeker.DelayOnVFX = true;
-            regulator.Config.AvailableSkills = new SO_SkillConfig[] { mark, seeker };
-            Brain(regulator, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 1) }, Actions = new[] { Action(AIActionType.UseSkillInstant, 1) } });
+            regulator.Config.AvailableSkills = new SO_SkillConfig[] { seeker, mark };   // the stormseeker casts spell 0, itself
+            Clips(regulator, CastClip);
+            Steps(regulator, "FMOD_Footstep", 1f);
+            Clips(regulator, ("Attack", 0.05f, "FMOD_Breath", "In"), ("Attack", 0.1f, "FMOD_Inquisitor_AttackStart_RFoot", "Begin"),
+                ("Attack", 0.3f, "FMOD_Inquisitor_AttackStart_RFoot", "Stomp"), ("Attack", 0.5f, "FMOD_Breath", "Out"));
+            Brain(regulator, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 0) }, Actions = new[] { Action(AIActionType.UseSkillInstant, 0) } });
             Sounds<S_FMOD_Regulator>(regulator.gameObject, "Enemies");
             placed.Add(regulator);
 
@@ -166,6 +192,12 @@ namespace Host
             Sounds<S_FMOD_ScholarAdept>(adept.gameObject, "Enemies");
             var apprentice = Enemy("ScholarApprentice", EnemyType.Unspecified, 50);
             Sounds<S_FMOD_ScholarApprentice>(apprentice.gameObject, "Enemies");
+            foreach (var scholar in new[] { elder, adept, apprentice })
+            {
+                Steps(scholar, "FMOD_Footstep", 1f);
+                Clips(scholar, ("Attack", 0.05f, "FMOD_Breath", "In"), ("Attack", 0.1f, "FMOD_Inquisitor_AttackSword", "Windup"),
+                    ("Attack", 0.3f, "FMOD_Inquisitor_AttackSword", "Swing"), ("Attack", 0.5f, "FMOD_Breath", "Out"));
+            }
 
             // The monstrosity: charges a hero further off, stomping as it runs and stunned when the charge ends; each charge sprays caustic
             // bombs round the hero; each of its hits poisons the hero more the lower its own HP.
@@ -178,7 +210,7 @@ namespace Host
             charge.Duration = 3;
             charge.DamageRange = new S_DamageRange(DamageType.Physical, 8);
             charge.MovementSpeedBonus = 50;
-            charge.Cooldown = 10;
+            charge.Cooldown = 5;
             charge.StunBuff = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Stunned, StatusEffect.Stunned, BuffBehaviour.RefreshDuration, 1);
             charge.StunDuration = 1;
             var venom = Skill<SO_SkillConfig_MonstrosityVenom>(SkillType.MonstrosityVenom, SkillGroup.None);
@@ -186,7 +218,7 @@ namespace Host
             venom.MinDamageOverTime = new S_DamageInstance { Type = DamageType.Decay, Amount = 1 };
             venom.MaxDamageOverTime = new S_DamageInstance { Type = DamageType.Decay, Amount = 5 };
             monstrosity.Config.AvailableSkills = new SO_SkillConfig[] { spray, charge, venom };   // the charge casts spell 0, the spray
-            Clips(monstrosity, CastClip);
+            Clips(monstrosity, [.. CastClip, ("Attack", 0.1f, "FMOD_GenericAttackStart", "Attack_Begin")]);
             Brain(monstrosity, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, false, 5), Is(AIDecoratorType.SkillCooldownReady, true, 1) },
                 Actions = new[] { Action(AIActionType.UseSkillInstant, 1) } });
             Sounds<S_FMOD_EnemyBase>(monstrosity.gameObject, "Enemies");
@@ -208,7 +240,7 @@ namespace Host
             var callDead = Skill<SO_SkillConfig_DeerCallDead>(SkillType.DeerCallDead, SkillGroup.None);
             callDead.DamagePerRancor = new S_DamageRange(DamageType.Magic, 4);
             deer.Config.AvailableSkills = new SO_SkillConfig[] { astral, callDead };
-            Clips(deer, [("CastSpell", 0.2f, "CastWindup"), .. CastClip]);
+            Clips(deer, [("CastSpell", 0.2f, "CastWindup", null), .. CastClip, ("Attack", 0.1f, "FMOD_GenericAttackStart", "Attack_Begin")]);
             Brain(deer, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 0), Is(AIDecoratorType.IsCasting, false) },
                 Actions = new[] { Action(AIActionType.CastSpell, 0) } });
             Sounds<S_FMOD_EnemyBase>(deer.gameObject, "Enemies");
@@ -319,6 +351,17 @@ namespace Host
             return enemy;
         }
 
+        /// <summary>A rat's steps and its jump bite's two phases, as its sound script hears them.</summary>
+        static void RatClips(S_Character_EnemyBase rat)
+        {
+            Steps(rat, "FMOD_RatFootstep", null);
+            Clips(rat, ("Attack", 0.1f, "FMOD_JumpBite", "Jump"), ("Attack", 0.3f, "FMOD_JumpBite", "Bite"));
+        }
+
+        /// <summary>Each step of the walk clip also sent as the kind's sound script hears it.</summary>
+        static void Steps(S_Character_EnemyBase enemy, string function, object argument) =>
+            Clips(enemy, ("Locomotion", 0.3f, function, argument), ("Locomotion", 0.6f, function, argument));
+
         static SO_SkillConfig_PlagueBreath PlagueBreath()
         {
             var breath = Skill<SO_SkillConfig_PlagueBreath>(SkillType.PlagueBreath, SkillGroup.None);
@@ -336,7 +379,7 @@ namespace Host
         /// <summary>The spell clip with its wind-up, and a tree that breathes (spell 0) at a hero close by.</summary>
         static void Breather(S_Character_EnemyBase enemy)
         {
-            Clips(enemy, [("CastSpell", 0.2f, "CastWindup"), .. CastClip]);
+            Clips(enemy, [("CastSpell", 0.2f, "CastWindup", null), .. CastClip]);
             Brain(enemy, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, true, 4), Is(AIDecoratorType.SkillCooldownReady, true, 0),
                 Is(AIDecoratorType.IsCasting, false) }, Actions = new[] { Action(AIActionType.CastSpell, 0) } });
         }

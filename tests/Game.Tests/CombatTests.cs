@@ -544,5 +544,35 @@ namespace Game.Tests
             Assert.False(Is(AIDecoratorType.HasAllies, true));                       // the hero fights it alone
             Assert.True(Is(AIDecoratorType.HasInjuredAllies, true));                 // the hero's foes below 3/4 HP count, itself among them
         }
+
+        [Fact]
+        public void AlphaRatFrenziesItsPackInCombatUntilItDiesAndTheClericHealsItsMostWoundedAlly()
+        {
+            Run();
+            Host.Program.Run("godmode");
+            Host.Program.Run("teleporttolocation AlphaRatLair");                  // 10 m short of the pack, within its sight
+            Host.Program.Wait(1.5f);
+            var alpha = Object.FindObjectsOfType<S_Character_EnemyBase>().First(e => e.CharacterID == "Lair_AlphaRat");
+            Assert.True(alpha.InCombat);
+            var rats = alpha.Allies.ToArray();
+            Assert.Equal(2, rats.Length);
+            Assert.All(rats, rat => Assert.True(rat.HasBuffOfType(BuffType.Trample)));   // the aura's frenzy on the rats round it
+            Assert.False(alpha.HasBuffOfType(BuffType.Trample));                    // not on itself
+            alpha.Stats.Die(SkillType.None, DamageType.Physical);
+            Host.Program.Frames(2);
+            Assert.All(rats, rat => Assert.False(rat.HasBuffOfType(BuffType.Trample)));
+
+            Host.Program.Run("teleporttolocation DeprivedClericLair");
+            Host.Program.Wait(1.5f);
+            var cleric = Object.FindObjectsOfType<S_Character_EnemyBase>().First(e => e.CharacterID == "Lair_DeprivedCleric");
+            var herald = Assert.Single(cleric.Allies);
+            Assert.True(cleric.InCombat);
+            herald.Stats.SetCurrentHp(herald.Stats.MaxHitPoints * 0.5f);
+            Host.Program.Wait(2.5f);                                                // once its throw is done
+            Assert.Equal(herald.Stats.MaxHitPoints * 0.5f + 30, herald.Stats.CurrentHP, 1);   // its heal of 30 on the wounded herald
+            herald.Stats.SetCurrentHp(herald.Stats.MaxHitPoints * 0.5f);
+            Host.Program.Wait(1);
+            Assert.Equal(herald.Stats.MaxHitPoints * 0.5f, herald.Stats.CurrentHP, 1);        // not again within its 8 s cooldown
+        }
     }
 }

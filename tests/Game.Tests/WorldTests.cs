@@ -144,10 +144,11 @@ namespace Game.Tests
             MoveTo(190);
             Host.Program.Wait(2.1f);
             Assert.True(preset.gameObject.activeSelf);
-            var husk = preset.GetPresetEnemies().Single();
-            Assert.True(husk.gameObject.activeInHierarchy && husk.Alive);
+            var pack = preset.GetPresetEnemies();                                   // the rats or the hound
+            Assert.NotEmpty(pack);
+            Assert.All(pack, e => Assert.True(e.gameObject.activeInHierarchy && e.Alive));
             ItemTests.Console("killall");
-            Assert.True(S_WorldManager.IsEnemyDead(chosen + "_Husk"));
+            Assert.All(pack, e => Assert.True(S_WorldManager.IsEnemyDead(e.CharacterID)));
             MoveTo(0);
             Host.Program.Wait(2.1f);
             Assert.False(preset.gameObject.activeSelf);
