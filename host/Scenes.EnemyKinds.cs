@@ -204,13 +204,16 @@ namespace Host
             var monstrosity = Enemy("Monstrosity", EnemyType.Unspecified, 200, EnemyTags.Beast);
             var spray = Skill<SO_SkillConfig_MonstrostiyCausticSpray>(SkillType.MonstrosityCausticSpray, SkillGroup.None);
             spray.CloudDamage = new S_DotInstance { Damage = new S_DamageInstance { Type = DamageType.Decay, Amount = 3 }, DotDuration = 3 };
+            spray.Cooldown = 0;   // ready for the first charge
             var charge = Skill<SO_SkillConfig_MonstrosityCharge>(SkillType.MonstrosityCharge, SkillGroup.None);
             charge.Buff = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Trample, StatusEffect.None, BuffBehaviour.RefreshDuration, 3,
                 0, new S_Stat(StatType.MovementSpeed) { Amount = 50 });
             charge.Duration = 3;
-            charge.DamageRange = new S_DamageRange(DamageType.Physical, 8);
+            charge.DamageRange = new S_DamageRange(DamageType.Physical, 5);
+            charge.Area = 2;
+            charge.MinimumDistanceBetweenStomps = 2;   // a stomp every 2 m it runs
             charge.MovementSpeedBonus = 50;
-            charge.Cooldown = 5;
+            charge.Cooldown = 0;   // ready when it first meets the hero
             charge.StunBuff = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Stunned, StatusEffect.Stunned, BuffBehaviour.RefreshDuration, 1);
             charge.StunDuration = 1;
             var venom = Skill<SO_SkillConfig_MonstrosityVenom>(SkillType.MonstrosityVenom, SkillGroup.None);
@@ -317,6 +320,13 @@ namespace Host
             var rats = new List<S_Character> { Beside(plagueRat.gameObject, Of(alphaRat), new Vector3(-2, 0, 1), "PlagueRat0"), Beside(plagueRat.gameObject, Of(alphaRat), new Vector3(2, 0, 1), "PlagueRat1") };
             Set(Of(alphaRat).GetComponentInChildren<S_Character_EnemyBase>(true), "startingAllies", rats);
             Set(Of(cleric).GetComponentInChildren<S_Character_EnemyBase>(true), "startingAllies", new List<S_Character> { Beside(herald.gameObject, Of(cleric), new Vector3(0, 0, -3), "Herald") });
+            // The cursed cleric's body beside the cleric, its rig turning to a hero who walks into its sphere while it is enabled.
+            var cursed = new GameObject("CursedClericBody").AddComponent<CyroRia.NPC.S_CursedClericBody>();
+            cursed.transform.SetParent(Of(cleric), false);
+            cursed.transform.localPosition = new Vector3(3, 0, 3);
+            var lookSphere = cursed.gameObject.AddComponent<SphereCollider>();
+            (lookSphere.isTrigger, lookSphere.radius) = (true, 15);
+            Wire(cursed);
             Beside(adept.gameObject, Of(elder), new Vector3(-3, 0, -2), "ScholarAdept");
             Beside(apprentice.gameObject, Of(elder), new Vector3(3, 0, -2), "ScholarApprentice");
             for (int i = 0; i < 4; i++)
