@@ -7,7 +7,6 @@ using System.Reflection;
 using CyroRia.Buffs;
 using CyroRia.Characters;
 using CyroRia.Combat;
-using CyroRia.Controllers;
 using CyroRia.Controllers.AI;
 using CyroRia.Enviroment;
 using CyroRia.Skills;
