@@ -54,6 +54,7 @@ namespace Host
                 var e = (S_VFX_TimedEffect)StandInEngine.NewPrefab(effect.ToString()).AddComponent(type);
                 Set(e, "type", effect);
                 Wire(e);
+                if (e is S_VFX_AreaStrike strike) strike.fmodScript.vfxSoundCue = Ev("event:/VFX/" + effect);   // the strike's sound
                 effects.Add(e.gameObject);
             }
             var blood = StandInEngine.NewPrefab("BloodSplatter").AddComponent<S_VFX_TimedEffect>();

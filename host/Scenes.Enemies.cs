@@ -155,7 +155,7 @@ namespace Host
             var gargoyle = As<S_Character_Enemy_Gargoyle>(Enemy("Gargoyle", EnemyType.Unspecified, 150));
             Set(gargoyle, "crouching", true);
             Attacks(gargoyle, Attack("Slam", 12, 3, 4, SwingType.AreaHit));
-            Jumper(gargoyle);
+            Jumper(gargoyle, 20);   // its leap at 20 m/s, taken off at once
             Brain(gargoyle, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, false, 4), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
                 Actions = new[] { Action(AIActionType.JumpAttack, 1.5f, 1) } });
             placed.Add(gargoyle);
@@ -340,13 +340,28 @@ namespace Host
             new S_AttackConfig { Name = name, AttackDelay = 0, AttackCooldown = cooldown, Subattacks = new[] { new S_SubattackConfig { DamageRanges = new[] { new S_DamageRange(DamageType.Physical, damage) },
                 AttackRange = range, AreaOfEffect = swing == SwingType.AreaHit ? range : 0, SwingType = swing, MissileType = missile, BuffsAppliedOnHit = new SO_BaseBuff[0] } } };
 
-        /// <summary>A jump along a plain arc that takes off on the jump clip's wind-up event and lands 0.6 s later; the clip's
-        /// area hit and end events follow the landing.</summary>
-        static void Jumper(S_Character_EnemyBase enemy)
+        /// <summary>A jump along a plain arc that takes off on the jump clip's wind-up event and lands 0.6 s later, or, given a
+        /// forward speed, one that takes off at once and lasts its length over that speed; the clip's area hit and end events
+        /// follow the landing, its state tagged attacking while it plays so that the landing's attack ends with it.</summary>
+        static void Jumper(S_Character_EnemyBase enemy, float forwardSpeed = 0)
         {
-            var jump = ScriptableObject.CreateInstance<SO_EventBasedJump>();
-            jump.JumpCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
-            jump.JumpTime = 0.6f;
+            var arc = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
+            ScriptableObject jump;
+            if (forwardSpeed > 0)
+            {
+                var trajectory = ScriptableObject.CreateInstance<SO_JumpTrajectory>();
+                (trajectory.JumpCurve, trajectory.JumpForwardVelocity) = (arc, forwardSpeed);
+                jump = trajectory;
+            }
+            else
+            {
+                var timed = ScriptableObject.CreateInstance<SO_EventBasedJump>();
+                (timed.JumpCurve, timed.JumpTime) = (arc, 0.6f);
+                jump = timed;
+            }
+            var controller = enemy.AnimationController.GetComponent<Animator>().runtimeAnimatorController;
+            controller.states = [.. controller.states, ("Jump", 1, "Attacking")];
+
             Set(enemy, "jumpingConfig", jump);
             Clips(enemy, ("Jump", 0.1f, "AttackWindup"), ("Jump", 0.8f, "AreaHit"), ("Jump", 1, "AttackDone"));
         }
@@ -377,9 +392,10 @@ namespace Host
             Set(enemy.GetComponent<S_EnemyController>(), "combatBT", Tree(all.ToArray()));
         }
 
-        /// <summary>Where each lair stands, 45 m from the start: bearings clear of the road along the x axis, far enough apart that
-        /// walking straight out to one passes none of the others' wake radius.</summary>
-        static readonly float[] Bearings = { 120, 150, 180, 210, 240, 300, 330, 0, 30, 60 };
+        /// <summary>Where each lair stands from the start, its bearing and distance: clear of the road along the x axis and of the
+        /// side road south of it (the first three beyond that road), far enough apart that walking straight out to one passes none
+        /// of the others' wake radius.</summary>
+        static readonly (float bearing, float distance)[] LairPlaces = { (150, 90), (165, 90), (180, 90), (210, 45), (240, 45), (300, 45), (330, 45), (0, 45), (30, 45), (60, 45) };
 
         /// <summary>A lair per enemy: a scene root holding the placed enemy (its ID the key its death is saved under), asleep until
         /// the hero walks into the trigger sphere around it.</summary>
@@ -388,7 +404,7 @@ namespace Host
             var lairs = new Transform[enemies.Count];
             for (int i = 0; i < enemies.Count; i++)
             {
-                var at = Quaternion.Euler(0, Bearings[i], 0) * new Vector3(0, 0, 45);
+                var at = Quaternion.Euler(0, LairPlaces[i].bearing, 0) * new Vector3(0, 0, LairPlaces[i].distance);
                 lairs[i] = new GameObject("Lair_" + enemies[i].name).transform;
                 lairs[i].SetParent(Root("Lair_" + enemies[i].name + "_Wake").transform, false);
                 lairs[i].position = at;

@@ -293,6 +293,13 @@ namespace Host
                 Set(ui, "NavigationTabPrefab", RunPrefab<S_UI_NavigationBar>("NavigationTab", n => Kids<S_UI_NavigationButton>(n, "_navigationButtons",
                     typeof(S_UI_NavigationButton_Compendium), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton))).gameObject);
             });
+            // The skill icons' stack count stands inside its holder, hidden with it.
+            var statusBar = (GameObject)Get(IngameUIPrefab, "StatusBarPrefab");
+            foreach (var field in new[] { "skillIconPrefab", "skillFromItemIconPrefab" })
+            {
+                var icon = ((GameObject)Get(statusBar.GetComponent<S_UI_StatusBar>(), field)).GetComponent<S_UI_SkillIcon>();
+                ((Component)Get(icon, "stacksText")).transform.SetParent(((GameObject)Get(icon, "stacksHolder")).transform, false);
+            }
             DarknessArenaPrefab = RunPrefab<S_DarknessArenaController>("DarknessArena", a =>
             {
                 Set(a, "_darknessCamera", Child<Camera>("DarknessCamera", a).transform);

@@ -326,6 +326,7 @@ namespace Host
             var sanctuary = Add<S_COTF_FmodAudioManager>("COTF_AudioManager", world);
             Set(sanctuary, "musicCue", Ev("event:/Music/Sanctuary"));
             Set(sanctuary, "ambience", Ev("event:/Ambience/Sanctuary"));
+            Set(sanctuary, "sanctuarySnapshot", Ev("snapshot:/Sanctuary"));
             Set(sanctuary, "audioListener", listener);
             // The sanctuary's areas: its outer edge at x 24-26 and its inner area at x 26-34 (entered from the west).
             Trigger<S_FMOD_AreaChanger_SOTF_Outer>("Sanctuary_Outer", world, 25, new Vector3(2, 4, 8));
