@@ -50,17 +50,20 @@ namespace Host
             (2, Item<SO_ItemBaseDefinition>("Ring")));
         static SO_DropTable _lootTable;
 
-        /// <summary>A prefab field of owner that the code instantiates for its T (a button too for the shop's cards).</summary>
+        /// <summary>A prefab field of owner that the code instantiates for its T (a button too for the shop's cards, on a rect that
+        /// its row's layout places).</summary>
         static void ButtonPrefab<T>(Component owner, string field, bool button = true) where T : Component
         {
             if (owner == null) return;
             if (FieldOf(owner.GetType(), field).GetValue(owner) is GameObject g && g != null && g.GetComponent<T>() != null)
             {
                 if (button && g.GetComponent<UnityEngine.UI.Button>() == null) g.AddComponent<UnityEngine.UI.Button>();
+                if (button && !(g.transform is RectTransform)) g.AddComponent<RectTransform>();
                 return;
             }
             var go = StandInEngine.NewPrefab(field.TrimStart('_'));
             if (button) go.AddComponent<UnityEngine.UI.Button>();
+            if (button) go.AddComponent<RectTransform>();
             Wire(go.AddComponent<T>());
             Set(owner, field, go);
         }
@@ -211,6 +214,16 @@ namespace Host
                 elixir.Price = offer.ElixirPrice;
                 ((GameObject)FieldOf(typeof(S_UI_Shop), "_ConsumablePrefab").GetValue(shopUI)).GetComponent<S_UI_ShopConsumable>().Definitions = new[] { elixir };
                 if (refresh.GetComponent<UnityEngine.UI.Button>() == null) refresh.AddComponent<UnityEngine.UI.Button>();
+                if (!(refresh.transform is RectTransform)) refresh.AddComponent<RectTransform>();
+                // The shop's rows one under another, the refresh button below them; each row's layout places its entries side by side.
+                var rows = new[] { "_itemsHolder", "_skillActionsHolder", "_consumablesHolder", "_skillsHolder" };
+                for (int i = 0; i < rows.Length; i++)
+                {
+                    var row = (RectTransform)Get(shopUI, rows[i]);
+                    row.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+                    row.position = new Vector3(0, -150 * i, 0);
+                }
+                refresh.transform.position = new Vector3(0, -150 * rows.Length, 0);
             }
 
             var messages = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "OnscreenMessagesCanvasPrefab").GetValue(IngameUIPrefab))?.GetComponent<S_UI_OnscreenMessagesCanvas>();
