@@ -121,6 +121,35 @@ namespace Host
             return c;
         }
 
+        /// <summary>The prophecy deck that both scenes' prophecies managers hold: the first card drawn when the prophet is met and what
+        /// it unlocks, the cards that claiming the kill card unlocks (a damage card and a stat card), and the cards the world's pieces
+        /// start (the toll dialogue's, the ruin popup's and transmog's).</summary>
+        static SO_ProphecyCard[] Deck()
+        {
+            var killCard = Card<SO_ProphecyCard_KillCount>(ProphecyCardType.Exterminator, ProphecyRewardType.StartingCoinIncrease, c => { c.KillCount = 3; c.StartingCoinsBonus = 20; });
+            var cards = new SO_ProphecyCard[]
+            {
+                Card<SO_ProphecyCard_Prerequisite>(ProphecyCardType.BeginningOfTheEnd, ProphecyRewardType.MaxSkillSlots, c => c.PrerequisiteConsequence = "ProphetMet"),
+                killCard,
+                Card<SO_ProphecyCard_KillCount>(ProphecyCardType.HundredManSlayer, ProphecyRewardType.DarknessCurseLimitIncrease, c => { c.KillCount = 5; c.DarknessCurseLimitBonus = 10; }),
+                Card<SO_ProphecyCard_KillCount>(ProphecyCardType.Juggernaut, ProphecyRewardType.PermanentStatBoost, c => { c.KillCount = 2; c.BonusPermanentStats = new[] { new S_Stat(StatType.HitPoints) { Amount = 10 } }; }),
+                Card<SO_ProphecyCard_TimedEvent>(ProphecyCardType.QuickAsTheWind, ProphecyRewardType.ItemAddedToPool, c =>
+                {
+                    c.TimedEventType = TimedProphecyEventType.KillEnemies; c.Amount = 2; c.TimeInSeconds = 10; c.Repetitions = 2;
+                    c.ItemsToAddToPool = new SO_ItemBaseDefinition[] { Item<SO_ItemBaseDefinition>("Cinderblade") };
+                }),
+                Card<SO_ProphecyCard_SpecificEvent>(ProphecyCardType.CollectorOfHearts, ProphecyRewardType.None, c => { c.EventType = SpecificProphecyEventType.AcquireStrayStars; c.Amount = 3; }),
+                Card<SO_ProphecyCard_DamageEvent>(ProphecyCardType.Carnage, ProphecyRewardType.None, c => { c.DamageSourceSpecifier = DamageSourceSpecifier.DamageDealt; c.DamageAmount = 1000; }),
+                Card<SO_ProphecyCard_StatRequirement>(ProphecyCardType.StandYourGround, ProphecyRewardType.None, c => c.RequiredStats = new[] { new S_Stat(StatType.Armor) { Amount = 50 } }),
+                Card<SO_ProphecyCard>(ProphecyCardType.ArrowForHire, default),
+                Card<SO_ProphecyCard>(ProphecyCardType.ThreadsOfFate, default),
+                Card<SO_ProphecyCard>(ProphecyCardType.Opulence, default),
+            };
+            cards[0].UnlocksCards = new[] { cards[1], cards[2], cards[3], cards[4], cards[5] };
+            killCard.UnlocksCards = new[] { cards[6], cards[7] };
+            return cards;
+        }
+
         static partial void ItemsContent(Transform root)
         {
             var affixes = new[]
@@ -278,23 +307,7 @@ namespace Host
             Set(merchant, "_compendiumConfig", merchantEntry);
             Wire(merchant);
 
-            // Prophecy cards: the first card drawn when the prophet is met, and what it unlocks.
-            var killCard = Card<SO_ProphecyCard_KillCount>(ProphecyCardType.Exterminator, ProphecyRewardType.StartingCoinIncrease, c => { c.KillCount = 3; c.StartingCoinsBonus = 20; });
-            var cards = new SO_ProphecyCard[]
-            {
-                Card<SO_ProphecyCard_Prerequisite>(ProphecyCardType.BeginningOfTheEnd, ProphecyRewardType.MaxSkillSlots, c => c.PrerequisiteConsequence = "ProphetMet"),
-                killCard,
-                Card<SO_ProphecyCard_KillCount>(ProphecyCardType.HundredManSlayer, ProphecyRewardType.DarknessCurseLimitIncrease, c => { c.KillCount = 5; c.DarknessCurseLimitBonus = 10; }),
-                Card<SO_ProphecyCard_KillCount>(ProphecyCardType.Juggernaut, ProphecyRewardType.PermanentStatBoost, c => { c.KillCount = 2; c.BonusPermanentStats = new[] { new S_Stat(StatType.HitPoints) { Amount = 10 } }; }),
-                Card<SO_ProphecyCard_TimedEvent>(ProphecyCardType.QuickAsTheWind, ProphecyRewardType.ItemAddedToPool, c =>
-                {
-                    c.TimedEventType = TimedProphecyEventType.KillEnemies; c.Amount = 2; c.TimeInSeconds = 10; c.Repetitions = 2;
-                    c.ItemsToAddToPool = new SO_ItemBaseDefinition[] { Item<SO_ItemBaseDefinition>("Cinderblade") };
-                }),
-                Card<SO_ProphecyCard_SpecificEvent>(ProphecyCardType.CollectorOfHearts, ProphecyRewardType.None, c => { c.EventType = SpecificProphecyEventType.AcquireStrayStars; c.Amount = 3; }),
-            };
-            cards[0].UnlocksCards = new[] { cards[1], cards[2], cards[3], cards[4], cards[5] };
-            Set(PropheciesManagerPrefab, "_prophecyCards", cards);
+            Set(PropheciesManagerPrefab, "_prophecyCards", Deck());
 
             var prophet = Add<S_ProphetNPC>("Prophet", root);
             prophet.transform.position = new Vector3(-6, 0, 0);

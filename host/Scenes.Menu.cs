@@ -2,6 +2,8 @@
 // prefabs and entries, and the UnityEvent wiring that the code leaves to the scene. Each screen object is its own
 // fade holder, hidden until entered; the intro is shown as the scene opens.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using CyroRia;
 using CyroRia.Characters;
 using CyroRia.Compendium;
@@ -89,7 +91,9 @@ namespace Host
             display.gameObject.AddComponent<Animator>();
             Set(display, "_skillDescriptionsHoveredDescription", Pool<CyroRia.UI.S_UI_DetailedSkillDescription>("SkillDescription", display.transform, 1));
             Set(prophecies, "_propheciesController", cards);
-            Set(compendium, "_compendiumController", Compendium(New<Transform>("Compendium", compendium.transform).gameObject));
+            var compendiumScreen = Compendium(New<Transform>("Compendium", compendium.transform).gameObject);
+            CompendiumEntries(compendiumScreen, _skillsPrefab.GetComponent<S_SkillsGenerator>());
+            Set(compendium, "_compendiumController", compendiumScreen);
             var startGame = New<Button>("StartGame", chars.transform);
             var back = New<Button>("Return", chars.transform);
             Set(chars, "_startGame", startGame);
@@ -178,11 +182,11 @@ namespace Host
             return go;
         }
 
-        /// <summary>The prophecies manager with the first card of the deck, the one the game always starts.</summary>
+        /// <summary>The prophecies manager with the run's deck, whose cards the prophecies screen lists.</summary>
         static GameObject PropheciesManager()
         {
             var prefab = Prefab<S_PropheciesManager>("PropheciesManager");
-            Set(prefab.GetComponent<S_PropheciesManager>(), "_prophecyCards", new[] { Card<SO_ProphecyCard>(ProphecyCardType.BeginningOfTheEnd, default) });
+            Set(prefab.GetComponent<S_PropheciesManager>(), "_prophecyCards", Deck());
             return prefab;
         }
 
@@ -222,19 +226,15 @@ namespace Host
             (merchant.Title, merchant.ElementPrefab) = ("Compendium/Merchant_Title", _previewPrefab ??= StandInEngine.NewPrefab("MerchantModel"));
             Set(chars, "_subCategories", new CyroRia.UI.S_UI_CompendiumCategory_SubCategory[]
                 { Tab("Friendly", chars.transform, element, merchant), Tab("Enemies", chars.transform, element, Entry(ECompendiumConfigType.CharacterEnemy, "Enemy_Husk", 1, 5)) });
-            // Skills and weapons are listed in their pages' order: groups by name, then entries.
+            // Skills and weapons are listed in their pages' order: groups by name, then entries (CompendiumEntries fills them).
             var skills = New<S_UI_CompendiumCategory_Skills>("SkillsPage", holder.transform);
             Set(skills, "_categoryType", ECompendiumCategory.Skills);
-            skills.Configs = new SO_CompendiumConfig[] { SkillEntry(SkillType.Frostbite, SkillGroup.Cryomancer), SkillEntry(SkillType.NecrosisAura, SkillGroup.None),
-                SkillEntry(SkillType.Ricochet, SkillGroup.None), SkillEntry(SkillType.AncientKnowledge, SkillGroup.None) };
             Set(skills, "_elementPrefab", element);
             Set(skills, "_skillGroupPrefab", _skillGroupPrefab ??= Prefab<CyroRia.UI.S_UI_CompendiumElement_SkillGroup>("SkillGroup"));
             var weapons = New<S_UI_CompendiumCategory_Weapons>("WeaponsPage", holder.transform);
             Set(weapons, "_categoryType", ECompendiumCategory.Weapons);
             var weaponText = New<CyroRia.UI.S_UI_CompendiumCategory_Description_Weapons>("Description", weapons.transform);
             Set(weapons, "_descriptionPanel", weaponText);
-            weapons.Configs = new SO_CompendiumConfig[] { WeaponEntry("Greataxe", CompendiumWeaponType.Axe2H), WeaponEntry("Shield", CompendiumWeaponType.Shield),
-                WeaponEntry("Sword", CompendiumWeaponType.Sword1H), WeaponEntry("Cinderblade", CompendiumWeaponType.Sword1H) };
             Set(weapons, "_elementPrefab", element);
             Set(weapons, "_weaponGroupPrefab", _weaponGroupPrefab ??= Prefab<CyroRia.UI.S_UI_CompendiumElement_WeaponGroup>("WeaponGroup"));
             var screen = go.AddComponent<CyroRia.UI.S_UI_CompendiumScreen>();
@@ -244,6 +244,27 @@ namespace Host
             foreach (var page in new Component[] { world, chars, skills, weapons, weaponText, screen })
                 Wire(page);
             return screen;
+        }
+
+        /// <summary>The compendium's skills and weapons pages, once the scene's content is whole: an entry for each skill of the
+        /// skills generator's pools (the skills it can make to show) and for each weapon and off-hand among the item definitions.</summary>
+        static void CompendiumEntries(CyroRia.UI.S_UI_CompendiumScreen screen, S_SkillsGenerator generator)
+        {
+            var pages = (GameObject[])Get(screen, "_panels");
+            var skills = ((SO_SkillConfig[])Get(generator, "skillsPool")).Concat((SO_SkillConfig[])Get(generator, "itemsSkillsPool") ?? new SO_SkillConfig[0]);
+            pages[2].GetComponent<S_UI_CompendiumCategory_Skills>().Configs = skills.GroupBy(c => c.SkillType).Select(g => (SO_CompendiumConfig)SkillEntry(g.Key, g.First().SkillGroup)).ToArray();
+            var weapons = new List<SO_CompendiumConfig>();
+            foreach (var item in Resources.LoadAll<SO_HoldableBaseDefinition>("Items"))
+            {
+                string name = item.ItemNameTerm.Replace("Items/ItemName_", "");
+                if (item is SO_WeaponBaseDefinition weapon)
+                {
+                    var proficiency = ((WeaponProficiency[])Enum.GetValues(typeof(WeaponProficiency))).FirstOrDefault(weapon.FitsIntoProficiency);
+                    if (proficiency != WeaponProficiency.None) weapons.Add(WeaponEntry(name, Enum.Parse<CompendiumWeaponType>(proficiency.ToString())));
+                }
+                else weapons.Add(WeaponEntry(name, item.HoldableType == HoldableType.Shield ? CompendiumWeaponType.Shield : CompendiumWeaponType.MagicOffhand));
+            }
+            pages[3].GetComponent<S_UI_CompendiumCategory_Weapons>().Configs = weapons.ToArray();
         }
 
         static SO_CompendiumConfig Entry(ECompendiumConfigType type, string name, params int[] tiers) => Entry<SO_CompendiumConfig>(type, name, tiers);

@@ -33,13 +33,6 @@ namespace Host
             var pauseMenu = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "NavigationTabPrefab").GetValue(IngameUIPrefab)).GetComponent<S_UI_NavigationBar>();
             foreach (var popup in new[] { "_backToMenuPrompt", "_gamepadDisconnectedPopup" })
                 ((Component)FieldOf(typeof(S_UI_NavigationBar), popup).GetValue(pauseMenu)).gameObject.SetActive(false);
-            // The prophecy that the toll dialogue starts, the one that opens the ruin popup and the one that unlocks transmog are among the run's cards.
-            var cards = FieldOf(typeof(CyroRia.ProphecyCards.S_PropheciesManager), "_prophecyCards");
-            foreach (var id in new[] { ProphecyCardType.ArrowForHire, ProphecyCardType.ThreadsOfFate, ProphecyCardType.Opulence })
-            {
-                var card = Card<CyroRia.ProphecyCards.SO_ProphecyCard>(id, default);
-                cards.SetValue(PropheciesManagerPrefab, ((CyroRia.ProphecyCards.SO_ProphecyCard[])cards.GetValue(PropheciesManagerPrefab)).Append(card).ToArray());
-            }
             RuinPopup();
             var floating = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "FloatingDisplaysControllerPrefab").GetValue(IngameUIPrefab)).GetComponent<S_UI_FloatingDisplaysController>();
             var prompt = SelfFaded<S_UI_InteractionActionDisplay>("InteractionAction", "holder");

@@ -482,7 +482,7 @@ namespace Game.Tests
         public void OccultistSacrificesTheHuskBesideItWhichRisesAgainAsItFalls()
         {
             var hero = Run();
-            hero.Teleport(new Vector3(0, 0, -33));                   // within sight of the occultist's preset, 45 m south
+            hero.Teleport(new Vector3(0, 0, -78));                   // within sight of the occultist's preset, 90 m south
             Host.Program.Wait(3);
             var occultist = Object.FindObjectOfType<S_Character_Enemy_HuskOccultist>();
             var husk = occultist.SacrificeTarget;

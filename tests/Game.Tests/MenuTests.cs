@@ -211,6 +211,10 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The page's entry of that name.</summary>
+        static S_UI_CompendiumElement Entry(System.Collections.Generic.List<S_UI_CompendiumElement> entries, string name) =>
+            System.Linq.Enumerable.Single(entries, e => Field<CyroRia.Compendium.SO_CompendiumConfig>(e, "_config").Name == name);
+
         /// <summary>A run on a new profile in which the hero walks onto the sanctuary's compendium trigger.</summary>
         static S_UI_CompendiumCategory_World SanctuaryFound(string profile)
         {
@@ -245,7 +249,7 @@ namespace Game.Tests
             Assert.True(enemies.gameObject.activeSelf && !enemies._elements[0].IsUnlocked);
             Do("/press MainMenu/NextSubTab", "/press MainMenu/NextSubTab");   // the weapons page: the sword of the run found once
             var weapons = screen.GetComponentInChildren<S_UI_CompendiumCategory_Weapons>();
-            Assert.True(weapons._elements[2].IsUnlocked && !weapons._elements[0].IsUnlocked);
+            Assert.True(Entry(weapons._elements, "Items/ItemName_Sword").IsUnlocked && !Entry(weapons._elements, "Items/ItemName_Greataxe").IsUnlocked);
             Assert.Equal("Compendium/Items/ItemName_Sword_Tier1\n\nCompendium/DescriptionLocked_Weapon: 4", weapons.GetComponentInChildren<S_UI_CompendiumCategory_Description>().Description.text);
             Do("/press MainMenu/Return", "/wait 1");
             Assert.True(Shown("_mainMenuScreen"));
@@ -270,7 +274,7 @@ namespace Game.Tests
             finally { Application.logMessageReceived -= log; }
             Assert.DoesNotContain(LogType.Exception, logged);
             var skills = world.transform.parent.GetComponentInChildren<S_UI_CompendiumCategory_Skills>();   // the skill taken in the run
-            Assert.True(skills._elements[0].IsUnlocked && !skills._elements[1].IsUnlocked);
+            Assert.True(Entry(skills._elements, "SkillName_Frostbite").IsUnlocked && !Entry(skills._elements, "SkillName_NecrosisAura").IsUnlocked);
             Assert.Equal("Compendium/SkillGroup_Cryomancer_Tier1\n\nCompendium/DescriptionLocked_Skill: 2", skills.GetComponentInChildren<S_UI_CompendiumCategory_Description>().Description.text);
             Do("/press PauseMenu/Resume");
             Assert.False(S_RunManager.IsPaused);
