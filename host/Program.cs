@@ -104,7 +104,7 @@ namespace Host
                     var text = clicked?.GetComponent<TMP_InputField>();
                     if (text != null) { text.Select(); text.ActivateInputField(); } // a click on a text field focuses it
                     var button = clicked?.GetComponent<Button>();
-                    if (button != null && !button.interactable) Console.WriteLine("[host] " + arg + " is not interactable");
+                    if (button != null && !button.IsInteractable()) Console.WriteLine("[host] " + arg + " is not interactable");
                     else if (button != null) button.onClick.Invoke();
                     else if (text == null) Console.WriteLine("[host] no active button or text field named " + arg);
                     Frames(1);

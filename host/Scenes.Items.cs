@@ -51,21 +51,23 @@ namespace Host
         static SO_DropTable _lootTable;
 
         /// <summary>A prefab field of owner that the code instantiates for its T (a button too for the shop's cards, on a rect that
-        /// its row's layout places).</summary>
+        /// its row's layout places, its canvas group on the card itself so that hiding a bought card locks its button).</summary>
         static void ButtonPrefab<T>(Component owner, string field, bool button = true) where T : Component
         {
             if (owner == null) return;
-            if (FieldOf(owner.GetType(), field).GetValue(owner) is GameObject g && g != null && g.GetComponent<T>() != null)
+            var go = FieldOf(owner.GetType(), field).GetValue(owner) as GameObject;
+            if (go == null || go.GetComponent<T>() == null)
             {
-                if (button && g.GetComponent<UnityEngine.UI.Button>() == null) g.AddComponent<UnityEngine.UI.Button>();
-                if (button && !(g.transform is RectTransform)) g.AddComponent<RectTransform>();
-                return;
+                go = StandInEngine.NewPrefab(field.TrimStart('_'));
+                if (button) go.AddComponent<UnityEngine.UI.Button>();
+                Wire(go.AddComponent<T>());
+                Set(owner, field, go);
             }
-            var go = StandInEngine.NewPrefab(field.TrimStart('_'));
-            if (button) go.AddComponent<UnityEngine.UI.Button>();
-            if (button) go.AddComponent<RectTransform>();
-            Wire(go.AddComponent<T>());
-            Set(owner, field, go);
+            if (!button) return;
+            if (go.GetComponent<UnityEngine.UI.Button>() == null) go.AddComponent<UnityEngine.UI.Button>();
+            if (!(go.transform is RectTransform)) go.AddComponent<RectTransform>();
+            if (typeof(T).GetField("_canvasGroup", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null)
+                Set(go.GetComponent<T>(), "_canvasGroup", go.GetComponent<CanvasGroup>() ?? go.AddComponent<CanvasGroup>());
         }
 
         /// <summary>The stat rows that each item card under these prefabs instantiates: a text line.</summary>
@@ -220,7 +222,7 @@ namespace Host
             }
             offer.RefreshShop = Action(SkillAction.RefreshShop, 25);
             offer.AvailableSkillActions = new[] { Action(SkillAction.Reroll, 10), Action(SkillAction.Banish, 10), Action(SkillAction.HealPot, 20), Action(SkillAction.ExperiencePot, 30) };
-            offer.AvailableConsumableItems = new SO_ConsumableBaseDefinition[] { Item<SO_ConsumableBaseDefinition>("ElixirOfStrength") };
+            offer.AvailableConsumableItems = new[] { "ElixirOfStrength", "ElixirOfDexterity", "ElixirOfIntelligence" }.Select(Item<SO_ConsumableBaseDefinition>).ToArray();   // the shop's three places
 
             var shopUI = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "ShopPrefab").GetValue(IngameUIPrefab))?.GetComponent<S_UI_Shop>();
             if (shopUI != null)

@@ -1,6 +1,7 @@
 // Scene 1's run content: the run manager's prefabs, configs, starts, camera and floor, as the scene file holds them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using CyroRia;
 using CyroRia.Characters;
@@ -293,13 +294,11 @@ namespace Host
                 Set(ui, "NavigationTabPrefab", RunPrefab<S_UI_NavigationBar>("NavigationTab", n => Kids<S_UI_NavigationButton>(n, "_navigationButtons",
                     typeof(S_UI_NavigationButton_Compendium), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton), typeof(S_UI_NavigationButton))).gameObject);
             });
-            // The skill icons' stack count stands inside its holder, hidden with it.
-            var statusBar = (GameObject)Get(IngameUIPrefab, "StatusBarPrefab");
-            foreach (var field in new[] { "skillIconPrefab", "skillFromItemIconPrefab" })
-            {
-                var icon = ((GameObject)Get(statusBar.GetComponent<S_UI_StatusBar>(), field)).GetComponent<S_UI_SkillIcon>();
+            // Each skill icon's stack count stands inside its holder, hidden with it: the status bar's own icons and its icon prefabs'.
+            var statusBar = ((GameObject)Get(IngameUIPrefab, "StatusBarPrefab")).GetComponent<S_UI_StatusBar>();
+            foreach (var icon in statusBar.GetComponentsInChildren<S_UI_SkillIcon>(true).Concat(new[] { "skillIconPrefab", "skillFromItemIconPrefab" }
+                .Select(field => ((GameObject)Get(statusBar, field)).GetComponent<S_UI_SkillIcon>())))
                 ((Component)Get(icon, "stacksText")).transform.SetParent(((GameObject)Get(icon, "stacksHolder")).transform, false);
-            }
             DarknessArenaPrefab = RunPrefab<S_DarknessArenaController>("DarknessArena", a =>
             {
                 Set(a, "_darknessCamera", Child<Camera>("DarknessCamera", a).transform);

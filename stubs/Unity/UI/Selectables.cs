@@ -11,6 +11,15 @@ namespace UnityEngine.UI
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
 
+        // Interactable while its own flag is set and no enabled canvas group on it or above it forbids it.
+        public bool IsInteractable()
+        {
+            for (var t = transform; t != null; t = t.parent)
+                foreach (var group in t.GetComponents<CanvasGroup>())
+                    if (group.enabled && !group.interactable) return false;
+            return m_Interactable;
+        }
+
         public virtual void Select() => EventSystem.SelectObject(gameObject);
 
         public virtual void OnSelect(BaseEventData eventData) { }
@@ -28,7 +37,7 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
-            if (enabled && gameObject.activeInHierarchy && interactable) m_OnClick.Invoke();
+            if (enabled && gameObject.activeInHierarchy && IsInteractable()) m_OnClick.Invoke();
         }
     }
 
