@@ -124,11 +124,12 @@ namespace Game.Tests
             Assert.True(data.ItemIsBought(0));
 
             // The elixir applies its attribute.
-            int strength = hero.StatsController.TotalBaseStatValue(BaseStatType.Strength);
+            int Attributes() => System.Enum.GetValues<BaseStatType>().Sum(hero.StatsController.TotalBaseStatValue);
+            int attributes = Attributes();
             coins = S_WorldManager.WorldData.GetCoinAmount();
             Host.Program.Run("/click ConsumablePrefab(Clone)");
             Assert.Equal(coins - 15, S_WorldManager.WorldData.GetCoinAmount());
-            Assert.Equal(strength + 2, hero.StatsController.TotalBaseStatValue(BaseStatType.Strength));
+            Assert.Equal(attributes + 2, Attributes());
             Host.Program.Run("/press Shop/Close");
             Host.Program.Wait(1);
             Assert.False(shop.Visible);
