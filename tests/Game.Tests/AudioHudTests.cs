@@ -98,6 +98,7 @@ namespace Game.Tests
             for (float x = 20; x <= 32; x += 1) WorldTests.MoveTo(x);
             Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/Music/Sanctuary").State);
             Assert.Equal(PLAYBACK_STATE.PLAYING, Last("event:/Ambience/Sanctuary").State);
+            Assert.Equal(1, Last("snapshot:/Sanctuary").Starts);
             for (float x = 32; x >= 20; x -= 1) WorldTests.MoveTo(x);
             Assert.Equal(PLAYBACK_STATE.STOPPED, Last("event:/Music/Sanctuary").State);
 

@@ -171,6 +171,7 @@ namespace Game.Tests
             hero.Stats.AddStat(St(StatType.ProjectilesChain, 1));              // as Ricochet adds it
             var first = Spawn(at: hero.transform.position + new Vector3(0, 0, 8));
             var second = Spawn(at: hero.transform.position + new Vector3(3, 0, 10));
+            int events = FMODUnity.RuntimeManager.Events.Count;
             Host.Program.Run("/press Console/Toggle");
             Host.Program.Run("/press Player/Attack");
             Host.Program.Wait(0.3f);
@@ -178,6 +179,7 @@ namespace Game.Tests
             Host.Program.Wait(0.5f);
             Assert.InRange(100 - first.Stats.CurrentHP, 4, 6);                 // the bow's 4 to 6
             Assert.InRange(100 - second.Stats.CurrentHP, 2.8f, 4.2f);          // chained at 0.7 of it
+            Assert.DoesNotContain(FMODUnity.RuntimeManager.Events.Skip(events), e => e.Path == "");   // each sound of the hits has its event
         }
 
         [Fact]
