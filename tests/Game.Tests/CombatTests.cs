@@ -546,5 +546,19 @@ namespace Game.Tests
             Assert.False(Is(AIDecoratorType.HasAllies, true));                       // the hero fights it alone
             Assert.True(Is(AIDecoratorType.HasInjuredAllies, true));                 // the hero's foes below 3/4 HP count, itself among them
         }
+
+        [Fact]
+        public void ChampionSwingsAgainAfterTheSlamOfItsLeap()
+        {
+            var hero = Run();
+            Random.InitState(1);                                                     // its leap's roll taken
+            var champion = Spawn("UndyingChampion", hero.transform.position + new Vector3(0, 0, 30));   // idle, beyond its view
+            champion.Teleport(hero.transform.position + new Vector3(0, 0, 8));
+            Host.Program.Wait(1.5f);
+            float slammed = hero.Stats.CurrentHP;
+            Assert.True(slammed < 100, "slammed to " + slammed);                    // it leapt and landed beside the hero
+            Host.Program.Wait(2);
+            Assert.True(hero.Stats.CurrentHP < slammed, "then " + hero.Stats.CurrentHP);   // the landing's attack over, it swings again
+        }
     }
 }
