@@ -101,11 +101,11 @@ namespace Host
                     break;
                 case "/click":
                     var clicked = Find(arg);
+                    if (clicked?.GetComponent<Button>() is Button locked && !locked.IsInteractable()) { Console.WriteLine("[host] " + arg + " is not interactable"); Frames(1); break; } // as the UI: a locked button takes no click
                     var text = clicked?.GetComponent<TMP_InputField>();
                     if (text != null) { text.Select(); text.ActivateInputField(); } // a click on a text field focuses it
                     var button = clicked?.GetComponent<Button>();
-                    if (button != null && !button.IsInteractable()) Console.WriteLine("[host] " + arg + " is not interactable");
-                    else if (button != null) button.onClick.Invoke();
+                    if (button != null) button.onClick.Invoke();
                     else if (text == null) Console.WriteLine("[host] no active button or text field named " + arg);
                     Frames(1);
                     break;

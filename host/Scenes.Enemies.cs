@@ -155,10 +155,11 @@ namespace Host
             var gargoyle = As<S_Character_Enemy_Gargoyle>(Enemy("Gargoyle", EnemyType.Unspecified, 150));
             Set(gargoyle, "crouching", true);
             Attacks(gargoyle, Attack("Slam", 12, 3, 4, SwingType.AreaHit));
-            Jumper(gargoyle, 20);   // its leap at 20 m/s, taken off at once
+            Jumper(gargoyle);
             Brain(gargoyle, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, false, 4), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
                 Actions = new[] { Action(AIActionType.JumpAttack, 1.5f, 1) } });
             placed.Add(gargoyle);
+            Leaper(gargoyle, 20);
 
             // The husk noble: its first death is a spell instead, the noble rising black at full HP with the consumed husk's frenzy;
             // its second death bursts around it.
@@ -340,30 +341,28 @@ namespace Host
             new S_AttackConfig { Name = name, AttackDelay = 0, AttackCooldown = cooldown, Subattacks = new[] { new S_SubattackConfig { DamageRanges = new[] { new S_DamageRange(DamageType.Physical, damage) },
                 AttackRange = range, AreaOfEffect = swing == SwingType.AreaHit ? range : 0, SwingType = swing, MissileType = missile, BuffsAppliedOnHit = new SO_BaseBuff[0] } } };
 
-        /// <summary>A jump along a plain arc that takes off on the jump clip's wind-up event and lands 0.6 s later, or, given a
-        /// forward speed, one that takes off at once and lasts its length over that speed; the clip's area hit and end events
-        /// follow the landing, its state tagged attacking while it plays so that the landing's attack ends with it.</summary>
-        static void Jumper(S_Character_EnemyBase enemy, float forwardSpeed = 0)
+        /// <summary>A jump along a plain arc that takes off on the jump clip's wind-up event and lands 0.6 s later; the clip's
+        /// area hit and end events follow the landing, its state tagged attacking while it plays so that the landing's attack ends
+        /// with it.</summary>
+        static void Jumper(S_Character_EnemyBase enemy)
         {
-            var arc = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
-            ScriptableObject jump;
-            if (forwardSpeed > 0)
-            {
-                var trajectory = ScriptableObject.CreateInstance<SO_JumpTrajectory>();
-                (trajectory.JumpCurve, trajectory.JumpForwardVelocity) = (arc, forwardSpeed);
-                jump = trajectory;
-            }
-            else
-            {
-                var timed = ScriptableObject.CreateInstance<SO_EventBasedJump>();
-                (timed.JumpCurve, timed.JumpTime) = (arc, 0.6f);
-                jump = timed;
-            }
             var controller = enemy.AnimationController.GetComponent<Animator>().runtimeAnimatorController;
             controller.states = [.. controller.states, ("Jump", 1, "Attacking")];
-
+            var jump = ScriptableObject.CreateInstance<SO_EventBasedJump>();
+            jump.JumpCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
+            jump.JumpTime = 0.6f;
             Set(enemy, "jumpingConfig", jump);
             Clips(enemy, ("Jump", 0.1f, "AttackWindup"), ("Jump", 0.8f, "AreaHit"), ("Jump", 1, "AttackDone"));
+        }
+
+        /// <summary>In place of the jumper's clip-timed jump, one along the same arc that takes off at once and lasts its length
+        /// over the forward speed.</summary>
+        static void Leaper(S_Character_EnemyBase enemy, float forwardSpeed)
+        {
+            var leap = ScriptableObject.CreateInstance<SO_JumpTrajectory>();
+            leap.JumpCurve = ((SO_EventBasedJump)Get(enemy, "jumpingConfig")).JumpCurve;
+            leap.JumpForwardVelocity = forwardSpeed;
+            Set(enemy, "jumpingConfig", leap);
         }
 
         /// <summary>The spell clip: its cast event half-way, its end event at its end.</summary>
