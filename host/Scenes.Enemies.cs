@@ -163,6 +163,7 @@ namespace Host
             Brain(gargoyle, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.DistanceToEnemyLessThan, false, 4), Is(AIDecoratorType.IndexedAttackReady, true, 1) },
                 Actions = new[] { Action(AIActionType.JumpAttack, 1.5f, 1) } });
             placed.Add(gargoyle);
+            Leaper(gargoyle, 20);
 
             // The husk noble: its first death is a spell instead, the noble rising black at full HP with the consumed husk's frenzy;
             // its second death bursts around it.
@@ -345,14 +346,27 @@ namespace Host
                 AttackRange = range, AreaOfEffect = swing == SwingType.AreaHit ? range : 0, SwingType = swing, MissileType = missile, BuffsAppliedOnHit = new SO_BaseBuff[0] } } };
 
         /// <summary>A jump along a plain arc that takes off on the jump clip's wind-up event and lands 0.6 s later; the clip's
-        /// area hit and end events follow the landing.</summary>
+        /// area hit and end events follow the landing, its state tagged attacking while it plays so that the landing's attack ends
+        /// with it.</summary>
         static void Jumper(S_Character_EnemyBase enemy)
         {
+            var controller = enemy.AnimationController.GetComponent<Animator>().runtimeAnimatorController;
+            controller.states = [.. controller.states, ("Jump", 1, "Attacking")];
             var jump = ScriptableObject.CreateInstance<SO_EventBasedJump>();
             jump.JumpCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
             jump.JumpTime = 0.6f;
             Set(enemy, "jumpingConfig", jump);
             Clips(enemy, ("Jump", 0.1f, "AttackWindup", null), ("Jump", 0.8f, "AreaHit", null), ("Jump", 1, "AttackDone", null));
+        }
+
+        /// <summary>In place of the jumper's clip-timed jump, one along the same arc that takes off at once and lasts its length
+        /// over the forward speed.</summary>
+        static void Leaper(S_Character_EnemyBase enemy, float forwardSpeed)
+        {
+            var leap = ScriptableObject.CreateInstance<SO_JumpTrajectory>();
+            leap.JumpCurve = ((SO_EventBasedJump)Get(enemy, "jumpingConfig")).JumpCurve;
+            leap.JumpForwardVelocity = forwardSpeed;
+            Set(enemy, "jumpingConfig", leap);
         }
 
         /// <summary>The spell clip: its cast event half-way, its end event at its end.</summary>
@@ -381,9 +395,10 @@ namespace Host
             Set(enemy.GetComponent<S_EnemyController>(), "combatBT", Tree(all.ToArray()));
         }
 
-        /// <summary>Where each lair stands, 45 m from the start: bearings clear of the road along the x axis, far enough apart that
-        /// walking straight out to one passes none of the others' wake radius.</summary>
-        static readonly float[] Bearings = { 120, 150, 180, 210, 240, 300, 330, 0, 30, 60 };
+        /// <summary>Where each lair stands from the start, its bearing and distance: clear of the road along the x axis and of the
+        /// side road south of it (the first three beyond that road), far enough apart that walking straight out to one passes none
+        /// of the others' wake radius.</summary>
+        static readonly (float bearing, float distance)[] LairPlaces = { (150, 90), (165, 90), (180, 90), (210, 45), (240, 45), (300, 45), (330, 45), (0, 45), (30, 45), (60, 45) };
 
         /// <summary>A lair per enemy: a scene root holding the placed enemy (its ID the key its death is saved under), asleep until
         /// the hero walks into the trigger sphere around it.</summary>
@@ -392,7 +407,7 @@ namespace Host
             var lairs = new Transform[enemies.Count];
             for (int i = 0; i < enemies.Count; i++)
             {
-                var at = Quaternion.Euler(0, Bearings[i], 0) * new Vector3(0, 0, 45);
+                var at = Quaternion.Euler(0, LairPlaces[i].bearing, 0) * new Vector3(0, 0, LairPlaces[i].distance);
                 lairs[i] = new GameObject("Lair_" + enemies[i].name).transform;
                 lairs[i].SetParent(Root("Lair_" + enemies[i].name + "_Wake").transform, false);
                 lairs[i].position = at;

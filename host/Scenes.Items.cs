@@ -50,19 +50,24 @@ namespace Host
             (2, Item<SO_ItemBaseDefinition>("Ring")));
         static SO_DropTable _lootTable;
 
-        /// <summary>A prefab field of owner that the code instantiates for its T (a button too for the shop's cards).</summary>
+        /// <summary>A prefab field of owner that the code instantiates for its T (a button too for the shop's cards, on a rect that
+        /// its row's layout places, its canvas group on the card itself so that hiding a bought card locks its button).</summary>
         static void ButtonPrefab<T>(Component owner, string field, bool button = true) where T : Component
         {
             if (owner == null) return;
-            if (FieldOf(owner.GetType(), field).GetValue(owner) is GameObject g && g != null && g.GetComponent<T>() != null)
+            var go = FieldOf(owner.GetType(), field).GetValue(owner) as GameObject;
+            if (go == null || go.GetComponent<T>() == null)
             {
-                if (button && g.GetComponent<UnityEngine.UI.Button>() == null) g.AddComponent<UnityEngine.UI.Button>();
-                return;
+                go = StandInEngine.NewPrefab(field.TrimStart('_'));
+                if (button) go.AddComponent<UnityEngine.UI.Button>();
+                Wire(go.AddComponent<T>());
+                Set(owner, field, go);
             }
-            var go = StandInEngine.NewPrefab(field.TrimStart('_'));
-            if (button) go.AddComponent<UnityEngine.UI.Button>();
-            Wire(go.AddComponent<T>());
-            Set(owner, field, go);
+            if (!button) return;
+            if (go.GetComponent<UnityEngine.UI.Button>() == null) go.AddComponent<UnityEngine.UI.Button>();
+            if (!(go.transform is RectTransform)) go.AddComponent<RectTransform>();
+            if (typeof(T).GetField("_canvasGroup", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null)
+                Set(go.GetComponent<T>(), "_canvasGroup", go.GetComponent<CanvasGroup>() ?? go.AddComponent<CanvasGroup>());
         }
 
         /// <summary>The stat rows that each item card under these prefabs instantiates: a text line.</summary>
@@ -116,6 +121,35 @@ namespace Host
             c.CardPrerequisite += id;
             setup?.Invoke(c);
             return c;
+        }
+
+        /// <summary>The prophecy deck that both scenes' prophecies managers hold: the first card drawn when the prophet is met and what
+        /// it unlocks, the cards that claiming the kill card unlocks (a damage card and a stat card), and the cards the world's pieces
+        /// start (the toll dialogue's, the ruin popup's and transmog's).</summary>
+        static SO_ProphecyCard[] Deck()
+        {
+            var killCard = Card<SO_ProphecyCard_KillCount>(ProphecyCardType.Exterminator, ProphecyRewardType.StartingCoinIncrease, c => { c.KillCount = 3; c.StartingCoinsBonus = 20; });
+            var cards = new SO_ProphecyCard[]
+            {
+                Card<SO_ProphecyCard_Prerequisite>(ProphecyCardType.BeginningOfTheEnd, ProphecyRewardType.MaxSkillSlots, c => c.PrerequisiteConsequence = "ProphetMet"),
+                killCard,
+                Card<SO_ProphecyCard_KillCount>(ProphecyCardType.HundredManSlayer, ProphecyRewardType.DarknessCurseLimitIncrease, c => { c.KillCount = 5; c.DarknessCurseLimitBonus = 10; }),
+                Card<SO_ProphecyCard_KillCount>(ProphecyCardType.Juggernaut, ProphecyRewardType.PermanentStatBoost, c => { c.KillCount = 2; c.BonusPermanentStats = new[] { new S_Stat(StatType.HitPoints) { Amount = 10 } }; }),
+                Card<SO_ProphecyCard_TimedEvent>(ProphecyCardType.QuickAsTheWind, ProphecyRewardType.ItemAddedToPool, c =>
+                {
+                    c.TimedEventType = TimedProphecyEventType.KillEnemies; c.Amount = 2; c.TimeInSeconds = 10; c.Repetitions = 2;
+                    c.ItemsToAddToPool = new SO_ItemBaseDefinition[] { Item<SO_ItemBaseDefinition>("Cinderblade") };
+                }),
+                Card<SO_ProphecyCard_SpecificEvent>(ProphecyCardType.CollectorOfHearts, ProphecyRewardType.None, c => { c.EventType = SpecificProphecyEventType.AcquireStrayStars; c.Amount = 3; }),
+                Card<SO_ProphecyCard_DamageEvent>(ProphecyCardType.Carnage, ProphecyRewardType.None, c => { c.DamageSourceSpecifier = DamageSourceSpecifier.DamageDealt; c.DamageAmount = 1000; }),
+                Card<SO_ProphecyCard_StatRequirement>(ProphecyCardType.StandYourGround, ProphecyRewardType.None, c => c.RequiredStats = new[] { new S_Stat(StatType.Armor) { Amount = 50 } }),
+                Card<SO_ProphecyCard>(ProphecyCardType.ArrowForHire, default),
+                Card<SO_ProphecyCard>(ProphecyCardType.ThreadsOfFate, default),
+                Card<SO_ProphecyCard>(ProphecyCardType.Opulence, default),
+            };
+            cards[0].UnlocksCards = new[] { cards[1], cards[2], cards[3], cards[4], cards[5] };
+            killCard.UnlocksCards = new[] { cards[6], cards[7] };
+            return cards;
         }
 
         static partial void ItemsContent(Transform root)
@@ -188,7 +222,7 @@ namespace Host
             }
             offer.RefreshShop = Action(SkillAction.RefreshShop, 25);
             offer.AvailableSkillActions = new[] { Action(SkillAction.Reroll, 10), Action(SkillAction.Banish, 10), Action(SkillAction.HealPot, 20), Action(SkillAction.ExperiencePot, 30) };
-            offer.AvailableConsumableItems = new SO_ConsumableBaseDefinition[] { Item<SO_ConsumableBaseDefinition>("ElixirOfStrength") };
+            offer.AvailableConsumableItems = new[] { "ElixirOfStrength", "ElixirOfDexterity", "ElixirOfIntelligence" }.Select(Item<SO_ConsumableBaseDefinition>).ToArray();   // the shop's three places
 
             var shopUI = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "ShopPrefab").GetValue(IngameUIPrefab))?.GetComponent<S_UI_Shop>();
             if (shopUI != null)
@@ -211,6 +245,16 @@ namespace Host
                 elixir.Price = offer.ElixirPrice;
                 ((GameObject)FieldOf(typeof(S_UI_Shop), "_ConsumablePrefab").GetValue(shopUI)).GetComponent<S_UI_ShopConsumable>().Definitions = new[] { elixir };
                 if (refresh.GetComponent<UnityEngine.UI.Button>() == null) refresh.AddComponent<UnityEngine.UI.Button>();
+                if (!(refresh.transform is RectTransform)) refresh.AddComponent<RectTransform>();
+                // The shop's rows one under another, the refresh button below them; each row's layout places its entries side by side.
+                var rows = new[] { "_itemsHolder", "_skillActionsHolder", "_consumablesHolder", "_skillsHolder" };
+                for (int i = 0; i < rows.Length; i++)
+                {
+                    var row = (RectTransform)Get(shopUI, rows[i]);
+                    row.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+                    row.position = new Vector3(0, -150 * i, 0);
+                }
+                refresh.transform.position = new Vector3(0, -150 * rows.Length, 0);
             }
 
             var messages = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "OnscreenMessagesCanvasPrefab").GetValue(IngameUIPrefab))?.GetComponent<S_UI_OnscreenMessagesCanvas>();
@@ -265,23 +309,7 @@ namespace Host
             Set(merchant, "_compendiumConfig", merchantEntry);
             Wire(merchant);
 
-            // Prophecy cards: the first card drawn when the prophet is met, and what it unlocks.
-            var killCard = Card<SO_ProphecyCard_KillCount>(ProphecyCardType.Exterminator, ProphecyRewardType.StartingCoinIncrease, c => { c.KillCount = 3; c.StartingCoinsBonus = 20; });
-            var cards = new SO_ProphecyCard[]
-            {
-                Card<SO_ProphecyCard_Prerequisite>(ProphecyCardType.BeginningOfTheEnd, ProphecyRewardType.MaxSkillSlots, c => c.PrerequisiteConsequence = "ProphetMet"),
-                killCard,
-                Card<SO_ProphecyCard_KillCount>(ProphecyCardType.HundredManSlayer, ProphecyRewardType.DarknessCurseLimitIncrease, c => { c.KillCount = 5; c.DarknessCurseLimitBonus = 10; }),
-                Card<SO_ProphecyCard_KillCount>(ProphecyCardType.Juggernaut, ProphecyRewardType.PermanentStatBoost, c => { c.KillCount = 2; c.BonusPermanentStats = new[] { new S_Stat(StatType.HitPoints) { Amount = 10 } }; }),
-                Card<SO_ProphecyCard_TimedEvent>(ProphecyCardType.QuickAsTheWind, ProphecyRewardType.ItemAddedToPool, c =>
-                {
-                    c.TimedEventType = TimedProphecyEventType.KillEnemies; c.Amount = 2; c.TimeInSeconds = 10; c.Repetitions = 2;
-                    c.ItemsToAddToPool = new SO_ItemBaseDefinition[] { Item<SO_ItemBaseDefinition>("Cinderblade") };
-                }),
-                Card<SO_ProphecyCard_SpecificEvent>(ProphecyCardType.CollectorOfHearts, ProphecyRewardType.None, c => { c.EventType = SpecificProphecyEventType.AcquireStrayStars; c.Amount = 3; }),
-            };
-            cards[0].UnlocksCards = new[] { cards[1], cards[2], cards[3], cards[4], cards[5] };
-            Set(PropheciesManagerPrefab, "_prophecyCards", cards);
+            Set(PropheciesManagerPrefab, "_prophecyCards", Deck());
 
             var prophet = Add<S_ProphetNPC>("Prophet", root);
             prophet.transform.position = new Vector3(-6, 0, 0);

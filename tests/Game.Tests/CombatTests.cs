@@ -173,6 +173,7 @@ namespace Game.Tests
             hero.Stats.AddStat(St(StatType.ProjectilesChain, 1));              // as Ricochet adds it
             var first = Spawn(at: hero.transform.position + new Vector3(0, 0, 8));
             var second = Spawn(at: hero.transform.position + new Vector3(3, 0, 10));
+            int events = FMODUnity.RuntimeManager.Events.Count;
             Host.Program.Run("/press Console/Toggle");
             Host.Program.Run("/press Player/Attack");
             Host.Program.Wait(0.3f);
@@ -180,6 +181,7 @@ namespace Game.Tests
             Host.Program.Wait(0.5f);
             Assert.InRange(100 - first.Stats.CurrentHP, 4, 6);                 // the bow's 4 to 6
             Assert.InRange(100 - second.Stats.CurrentHP, 2.8f, 4.2f);          // chained at 0.7 of it
+            Assert.DoesNotContain(FMODUnity.RuntimeManager.Events.Skip(events), e => e.Path == "");   // each sound of the hits has its event
         }
 
         [Fact]
@@ -484,7 +486,7 @@ namespace Game.Tests
         public void OccultistSacrificesTheHuskBesideItWhichRisesAgainAsItFalls()
         {
             var hero = Run();
-            hero.Teleport(new Vector3(0, 0, -33));                   // within sight of the occultist's preset, 45 m south
+            hero.Teleport(new Vector3(0, 0, -78));                   // within sight of the occultist's preset, 90 m south
             Host.Program.Wait(3);
             var occultist = Object.FindObjectOfType<S_Character_Enemy_HuskOccultist>();
             var husk = occultist.SacrificeTarget;
@@ -575,6 +577,20 @@ namespace Game.Tests
             herald.Stats.SetCurrentHp(herald.Stats.MaxHitPoints * 0.5f);
             Host.Program.Wait(1);
             Assert.Equal(herald.Stats.MaxHitPoints * 0.5f, herald.Stats.CurrentHP, 1);        // not again within its 8 s cooldown
+        }
+
+        [Fact]
+        public void ChampionSwingsAgainAfterTheSlamOfItsLeap()
+        {
+            var hero = Run();
+            Random.InitState(1);                                                     // its leap's roll taken
+            var champion = Spawn("UndyingChampion", hero.transform.position + new Vector3(0, 0, 30));   // idle, beyond its view
+            champion.Teleport(hero.transform.position + new Vector3(0, 0, 8));
+            Host.Program.Wait(1.5f);
+            float slammed = hero.Stats.CurrentHP;
+            Assert.True(slammed < 100, "slammed to " + slammed);                    // it leapt and landed beside the hero
+            Host.Program.Wait(2);
+            Assert.True(hero.Stats.CurrentHP < slammed, "then " + hero.Stats.CurrentHP);   // the landing's attack over, it swings again
         }
     }
 }
