@@ -199,7 +199,6 @@ namespace UnityEngine
             foreach (Component c in go.components.ToArray()) FinishComponent(c);
             foreach (Transform child in go.transform.children.ToArray()) DestroyTree(child.gameObject);
             go.destroyed = true;
-            RemoveRef(objects, go);
         }
 
         static void FinishComponent(Component c)
@@ -211,7 +210,6 @@ namespace UnityEngine
             {
                 Coroutines.StopAll(mb);
                 Invokes.Cancel(mb, null);
-                RemoveRef(behaviours, mb);
             }
         }
 
@@ -289,6 +287,14 @@ namespace UnityEngine
             pendingDestroy.RemoveAll(p => p.at <= timeD);
             foreach (var p in due) DestroyNow(p.obj);
             if (pendingScene >= 0) LoadPendingScene();
+            Sweep();
+        }
+
+        // Destroyed objects leave the registry here, once a frame, rather than one by one as they go.
+        static void Sweep()
+        {
+            objects.RemoveAll(g => g.destroyed);
+            behaviours.RemoveAll(b => b.destroyed);
         }
 
         static void SetFrameTime(float scaled)
@@ -304,20 +310,23 @@ namespace UnityEngine
                 try { d(); } catch (Exception e) { Debug.LogException(e); }
         }
 
+        // Behaviours added while a pass runs wait for the next pass; destroyed ones stay listed until the frame's sweep.
         static void RunStarts()
         {
-            foreach (MonoBehaviour mb in behaviours.ToArray())
-                if (!mb.started && mb.awoken && mb.isActiveAndEnabled)
-                {
-                    mb.started = true;
-                    Messages.Run(mb, "Start");
-                }
+            for (int i = 0, count = behaviours.Count; i < count; i++)
+            {
+                MonoBehaviour mb = behaviours[i];
+                if (mb.started || !mb.awoken || !mb.isActiveAndEnabled) continue;
+                mb.started = true;
+                Messages.Run(mb, "Start");
+            }
         }
 
         static void ForEachBehaviour(string message)
         {
-            foreach (MonoBehaviour mb in behaviours.ToArray())
+            for (int i = 0, count = behaviours.Count; i < count; i++)
             {
+                MonoBehaviour mb = behaviours[i];
                 if (!mb.started || !mb.isActiveAndEnabled) continue;
                 MethodInfo m = Messages.Find(mb.GetType(), message, 0);
                 if (m != null) Messages.Call(mb, m, null);
