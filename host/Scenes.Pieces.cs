@@ -31,7 +31,7 @@ namespace Host
             Trigger<S_SettlementWindow>("SettlementWindow", settlement, 80, new Vector3(2, 4, 2), w =>
             {
                 var anim = w.gameObject.AddComponent<Animator>();
-                anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new[] { ("DumpFeces", 0.5f, "PlayEffect") } };
+                anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new (string, float, string, object)[] { ("DumpFeces", 0.5f, "PlayEffect", null) } };
                 Set(w, "_animator", anim);
                 Set(w, "_effect", Child<VisualEffect>("FecesEffect", w));
             }).transform.position += North;
