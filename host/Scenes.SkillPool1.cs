@@ -16,8 +16,6 @@ namespace Host
         static partial void SkillPoolContent1(Transform root)
         {
             var cm = CombatManagerPrefab;
-            var buffs = (SO_BaseBuff[])FieldOf(cm.GetType(), "AvailableBuffs").GetValue(cm);
-            SO_BaseBuff Buff(BuffType type) => buffs.First(b => b.BuffType == type);
             S_DotInstance OverTime(DamageType type, float amount, float duration) => new S_DotInstance { Damage = new S_DamageInstance { Type = type, Amount = amount }, DotDuration = duration };
 
             // On dash: a poison trap where the owner stood, armed after half a second, poisoning and exposing the first to step in.

@@ -16,8 +16,6 @@ namespace Host
         static partial void SkillPoolContent2(Transform root)
         {
             var cm = CombatManagerPrefab;
-            var buffs = (SO_BaseBuff[])FieldOf(cm.GetType(), "AvailableBuffs").GetValue(cm);
-            SO_BaseBuff Buff(BuffType type) => buffs.First(b => b.BuffType == type);
             S_DotInstance Burn(float amount) => new S_DotInstance { Damage = new S_DamageInstance { Type = DamageType.Fire, Amount = amount }, DotDuration = 3 };
 
             // When hit: an area around its owner strikes harder the more armor it has, each enemy struck giving a stack of armor.

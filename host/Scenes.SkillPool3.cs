@@ -16,9 +16,6 @@ namespace Host
     {
         static partial void SkillPoolContent3(Transform root)
         {
-            var cm = CombatManagerPrefab;
-            var buffs = (SO_BaseBuff[])FieldOf(cm.GetType(), "AvailableBuffs").GetValue(cm);
-            SO_BaseBuff Buff(BuffType type) => buffs.First(b => b.BuffType == type);
 
             // The swirling axes' bonus: more axes, more damage, read by the carnage skill.
             var reaver = Skill<SO_SkillConfig_CarnageReaver>(SkillType.CarnageReaver, SkillGroup.Barbarian);

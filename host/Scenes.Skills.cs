@@ -15,8 +15,6 @@ namespace Host
         static partial void SkillsContent(Transform root)
         {
             var cm = CombatManagerPrefab;
-            var buffs = (SO_BaseBuff[])FieldOf(cm.GetType(), "AvailableBuffs").GetValue(cm);
-            SO_BaseBuff Buff(BuffType type) => buffs.First(b => b.BuffType == type);
 
             // The active skill: an orb launched and recalled by Player/UseActiveSkill, firing a missile now and then on the owner's hits.
             var pulsar = Skill<SO_SkillConfig_PulsarOrb>(SkillType.PulsarOrb, SkillGroup.Astromancer);
@@ -101,6 +99,9 @@ namespace Host
         }
 
         /// <summary>A missile of that type: a body flying straight without gravity, whose sweep finds what it hits (its collider a trigger, so the floor stops nothing).</summary>
+        /// <summary>The combat manager's buff of that type, as the skills' configs name it.</summary>
+        static SO_BaseBuff Buff(BuffType type) => ((SO_BaseBuff[])FieldOf(CombatManagerPrefab.GetType(), "AvailableBuffs").GetValue(CombatManagerPrefab)).First(b => b.BuffType == type);
+
         static GameObject Missile<T>(MissileType type) where T : S_Missile
         {
             var m = StandInEngine.NewPrefab(type.ToString()).AddComponent<T>();
