@@ -260,6 +260,7 @@ namespace Host
                     Effect<S_VFX_TimedEffect>(effect, effects);
             if (!effects.Any(e => e.GetComponent<IPoolableVFX>().EffectType == VFXEffect.PlagueBreathWindup))
                 Effect<S_VFX_AttachableEffect>(VFXEffect.PlagueBreathWindup, effects).Anchor = VFXAnchor.OwnerHead;
+            Sounds<S_FMOD_SpellCast_Instant_VFX>(effects.First(e => e.GetComponent<IPoolableVFX>().EffectType == VFXEffect.PlagueBreath), "VFX");
             Set(vfx, "VFXPrefabs", effects.ToArray());
             var missiles = (GameObject[])FieldOf(CombatManagerPrefab.GetType(), "MisslePrefabs").GetValue(CombatManagerPrefab);
             if (!missiles.Any(m => m.GetComponent<IMissile>().Type == MissileType.MagicPebble))
@@ -286,15 +287,12 @@ namespace Host
                     case MissileType.ArcaneBomb when missile.GetComponent<S_Fmod_Projectile_ArcaneBomb>() == null:
                         Sounds<S_Fmod_Projectile_ArcaneBomb>(missile, "Projectiles");
                         break;
-                    case MissileType.CausticBomb when missile.GetComponent<S_Fmod_Projectile_CausticBomb>() == null:
-                        Sounds<S_Fmod_Projectile_CausticBomb>(missile, "Projectiles");
-                        break;
                 }
 
             // The lairs, on a ring beyond the others, clear of the road along the x axis and of the hub; the cleric's herald, the
             // alpha's rats, the elder's scholars and the deer's dead beside them.
             var lairs = Lairs(placed.Take(8).ToList()).Concat(Lairs(placed.Skip(8).ToList())).ToArray();
-            var ring = new (float, float)[] { (15, 90), (45, 90), (135, 90), (165, 90), (195, 90), (225, 90), (315, 90), (345, 90), (0, 135), (60, 135), (120, 135), (180, 135) };
+            var ring = new (float, float)[] { (15, 90), (45, 90), (135, 90), (255, 135), (195, 90), (225, 90), (315, 90), (345, 90), (0, 135), (60, 135), (120, 135), (180, 135) };
             var run = (CyroRia.S_RunManager)_shared[typeof(CyroRia.S_RunManager)];
             var places = new List<GameObject>((GameObject[])FieldOf(run.GetType(), "_teleportLocations").GetValue(run));
             for (int i = 0; i < lairs.Length; i++)

@@ -124,6 +124,9 @@ namespace Host
                     case MissileType.ArcaneSpherePebble:
                         Sound<S_Fmod_Projectile_ArcaneSpherePebble>(missile.transform, s => (s.thisMissile, s.missileSound) = (missile.GetComponent<S_Missile>(), Ev("event:/Projectiles/ArcaneSpherePebble")));
                         break;
+                    case MissileType.Rock:
+                        Sound<S_Fmod_Projectile_Rock>(missile.transform, s => (s.thisMissile, s.missileLaunchSound, s.missileHitSound) = (missile.GetComponent<S_Missile>(), Ev("event:/Projectiles/RockFlight"), Ev("event:/Projectiles/RockHit")));
+                        break;
                 }
         }
 
