@@ -101,10 +101,10 @@ namespace Host
                     break;
                 case "/click":
                     var clicked = Find(arg);
-                    if (clicked?.GetComponent<Button>() is Button locked && !locked.IsInteractable()) { Console.WriteLine("[host] " + arg + " is not interactable"); Frames(1); break; } // as the UI: a locked button takes no click
+                    var button = clicked?.GetComponent<Button>();
+                    if (button != null && !button.IsInteractable()) { Console.WriteLine("[host] " + arg + " is not interactable"); Frames(1); break; } // as the UI: a locked button takes no click
                     var text = clicked?.GetComponent<TMP_InputField>();
                     if (text != null) { text.Select(); text.ActivateInputField(); } // a click on a text field focuses it
-                    var button = clicked?.GetComponent<Button>();
                     // A handle that is neither (such as the console's resizer) is pressed: down now, up a frame later.
                     var pressed = button == null && text == null ? clicked?.GetComponent<UnityEngine.EventSystems.IPointerDownHandler>() : null;
                     if (button != null) button.onClick.Invoke();

@@ -236,7 +236,7 @@ namespace Host
                     Actions = new[] { Action(AIActionType.UseSkillInstant, 1) } },
                 new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 0), Is(AIDecoratorType.InLineOfSight, true) },
                     Actions = new[] { Action(AIActionType.UseSkillInstant, 0) } });
-            foreach (var effect in new[] { VFXEffect.IstwanAura, VFXEffect.Windfury, VFXEffect.LightningNova, VFXEffect.WindfurySpammable, VFXEffect.IstwanReviveAOE, VFXEffect.ReviveTarget })
+            foreach (var effect in new[] { VFXEffect.IstwanAura, VFXEffect.LightningNova, VFXEffect.WindfurySpammable, VFXEffect.IstwanReviveAOE, VFXEffect.ReviveTarget })
                 Effect<S_VFX_TimedEffect>(effect, effects);
             placed.Add(istwan);
 
@@ -305,13 +305,14 @@ namespace Host
         }
 
         /// <summary>A lobbed projectile of that type among the combat manager's missiles.</summary>
-        static void Projectile(MissileType type)
+        static S_Projectile Projectile(MissileType type)
         {
             var p = StandInEngine.NewPrefab(type.ToString()).AddComponent<S_Projectile>();
             Set(p, "MissileType", type);
             Set(p, "MissileCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0)));
             Wire(p);
             Missiles(p.gameObject);
+            return p;
         }
 
         static void Missiles(GameObject missile)

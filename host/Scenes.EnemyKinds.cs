@@ -253,41 +253,23 @@ namespace Host
                 .Select(e => e.GetComponent<S_Character_EnemyBase>()).First(e => e.EnemyType == EnemyType.EldritchTentacle);
             Set(tentacle, "animationController", As<S_AnimationController_Tentacle>(tentacle.AnimationController));
 
-            // What the kinds' attacks and skills spawn.
-            foreach (var effect in new[] { VFXEffect.PlagueBreath, VFXEffect.RatAuraOrigin, VFXEffect.ClericHeal, VFXEffect.Enshroud, VFXEffect.FireNova, VFXEffect.Windfury,
-                VFXEffect.ArcaneNova, VFXEffect.RadiusIndicator })
-                if (!effects.Any(e => e.GetComponent<IPoolableVFX>().EffectType == effect))
-                    Effect<S_VFX_TimedEffect>(effect, effects);
-            if (!effects.Any(e => e.GetComponent<IPoolableVFX>().EffectType == VFXEffect.PlagueBreathWindup))
-                Effect<S_VFX_AttachableEffect>(VFXEffect.PlagueBreathWindup, effects).Anchor = VFXAnchor.OwnerHead;
+            // What the kinds' attacks and skills spawn (the effects that others' skills spawn stand in the pool already), the missiles
+            // with their sounds.
+            foreach (var effect in new[] { VFXEffect.PlagueBreath, VFXEffect.RatAuraOrigin, VFXEffect.ClericHeal, VFXEffect.Enshroud })
+                Effect<S_VFX_TimedEffect>(effect, effects);
+            Effect<S_VFX_AttachableEffect>(VFXEffect.PlagueBreathWindup, effects).Anchor = VFXAnchor.OwnerHead;
             Sounds<S_FMOD_SpellCast_Instant_VFX>(effects.First(e => e.GetComponent<IPoolableVFX>().EffectType == VFXEffect.PlagueBreath), "VFX");
             Set(vfx, "VFXPrefabs", effects.ToArray());
-            var missiles = (GameObject[])FieldOf(CombatManagerPrefab.GetType(), "MisslePrefabs").GetValue(CombatManagerPrefab);
-            if (!missiles.Any(m => m.GetComponent<IMissile>().Type == MissileType.MagicPebble))
-                Missiles(Missile<S_Missile_Seeking>(MissileType.MagicPebble));
-            if (!missiles.Any(m => m.GetComponent<IMissile>().Type == MissileType.ThrowingDagger))
-                Missiles(Missile<S_Missile>(MissileType.ThrowingDagger));
-            if (!missiles.Any(m => m.GetComponent<IMissile>().Type == MissileType.Rancor))
-                Missiles(Missile<S_Missile>(MissileType.Rancor));
-            foreach (var type in new[] { MissileType.LightningBomb, MissileType.ArcaneBomb })
-                if (!missiles.Any(m => m.GetComponent<IMissile>().Type == type))
-                    Projectile(type);
-            foreach (var missile in (GameObject[])FieldOf(CombatManagerPrefab.GetType(), "MisslePrefabs").GetValue(CombatManagerPrefab))
-                switch (missile.GetComponent<IMissile>().Type)
-                {
-                    case MissileType.MagicPebble when missile.GetComponent<S_Fmod_Projectile_MagicPebble>() == null:
-                        Sounds<S_Fmod_Projectile_MagicPebble>(missile, "Projectiles").thisMissile = missile.GetComponent<S_Missile>();
-                        break;
-                    case MissileType.ThrowingDagger when missile.GetComponent<S_Fmod_Projectile_ThrowingDagger>() == null:
-                        Sounds<S_Fmod_Projectile_ThrowingDagger>(missile, "Projectiles").thisMissile = missile.GetComponent<S_Missile>();
-                        break;
-                    case MissileType.LightningBomb when missile.GetComponent<S_Fmod_LightningBomb>() == null:
-                        Sounds<S_Fmod_LightningBomb>(missile, "Projectiles").thisProjectile = missile.GetComponent<S_Projectile>();
-                        break;
-                    case MissileType.ArcaneBomb when missile.GetComponent<S_Fmod_Projectile_ArcaneBomb>() == null:
-                        Sounds<S_Fmod_Projectile_ArcaneBomb>(missile, "Projectiles");
-                        break;
-                }
+            var pebble = Missile<S_Missile_Seeking>(MissileType.MagicPebble);
+            Sounds<S_Fmod_Projectile_MagicPebble>(pebble, "Projectiles").thisMissile = pebble.GetComponent<S_Missile>();
+            var dagger = Missile<S_Missile>(MissileType.ThrowingDagger);
+            Sounds<S_Fmod_Projectile_ThrowingDagger>(dagger, "Projectiles").thisMissile = dagger.GetComponent<S_Missile>();
+            Missiles(pebble);
+            Missiles(dagger);
+            Missiles(Missile<S_Missile>(MissileType.Rancor));
+            var lightning = Projectile(MissileType.LightningBomb);
+            Sounds<S_Fmod_LightningBomb>(lightning.gameObject, "Projectiles").thisProjectile = lightning;
+            Sounds<S_Fmod_Projectile_ArcaneBomb>(Projectile(MissileType.ArcaneBomb).gameObject, "Projectiles");
 
             // The lairs, on a ring beyond the others, clear of the road along the x axis and of the hub; the cleric's herald, the
             // alpha's rats, the elder's scholars and the deer's dead beside them.

@@ -159,14 +159,13 @@ namespace Host
             var chain = StandInEngine.NewPrefab("ChainLightning").AddComponent<S_Skill_ChainLightning_Effect>();
             Wire(chain);
             effects.AddRange(new[] { wisp.gameObject, chain.gameObject });
-            // The gust is an area strike; it comes after the one already listed, so the pool takes it.
+            // The gust is an area strike, which Istwan's windfury plays too.
             var gust = Effect<S_VFX_AreaStrike>(VFXEffect.Windfury, effects);
             var gustSound = gust.gameObject.AddComponent<S_FMOD_Windfury>();
             (gustSound.windfuryScript, gustSound.windfuryVfx, gustSound.windfurySoundCue) = (gust, gust.Effect, Ev("event:/Skills/Windfury"));
             var twister = Effect<S_VFX_TimedEffect>(VFXEffect.Tornado, effects);
             Set(twister, "lifetime", 6f);   // outlives the tornado's five ticks
             Wire(twister.gameObject.AddComponent<S_Skill_Tornado_Effect>());
-            Effect<S_VFX_AreaStrike>(VFXEffect.FireNova, effects);
             Effect<S_VFX_AreaStrike>(VFXEffect.Trample, effects);
             foreach (var type in new[] { VFXEffect.SwirlingCarnage, VFXEffect.SwirlingArcana })
             {
