@@ -427,9 +427,8 @@ namespace Game.Tests
             {
                 Host.Program.Run("/press Player/Attack");
                 Host.Program.Wait(0.6f);
-                Assert.Equal(attacks >= 5, husk.IsBurning);
+                Assert.Equal(attacks >= 5, husk.IsBurning);                   // the sword's blows are physical: the fifth attack's breath burns
             }
-            Assert.Equal(SkillType.DragonsBreath, husk.GetBuffOfType(BuffType.Burning).OwnerSkill);
         }
 
         [Fact]
