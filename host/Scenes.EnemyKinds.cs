@@ -106,11 +106,11 @@ namespace Host
             var assassin = Enemy("HuskAssassin", EnemyType.Unspecified, 60, EnemyTags.Husk);
             var enshroud = Skill<SO_SkillConfig_BuffOnDemand>(SkillType.Enshroud, SkillGroup.None);
             enshroud.VFXEffect = VFXEffect.Enshroud;
-            enshroud.Buff = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Shrouded, StatusEffect.None, BuffBehaviour.RefreshDuration, 3);
+            enshroud.Buff = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Shrouded, StatusEffect.Shrouded, BuffBehaviour.RefreshDuration, 3);
             enshroud.Cooldown = 10;
             assassin.Config.AvailableSkills = new SO_SkillConfig[] { enshroud };
-            Clips(assassin, ("Attack", 0.1f, "FMOD_GenericAttackStart", "DaggerSlash_Begin"), ("Attack", 0.2f, "FMOD_GenericAttackStart", "DaggerThrow_Begin"),
-                ("Attack", 0.3f, "FMOD_GenericAttackStart", "DaggerSlash_Hit"));
+            Clips(assassin, [.. CastClip, ("Attack", 0.1f, "FMOD_GenericAttackStart", "DaggerSlash_Begin"), ("Attack", 0.2f, "FMOD_GenericAttackStart", "DaggerThrow_Begin"),
+                ("Attack", 0.3f, "FMOD_GenericAttackStart", "DaggerSlash_Hit")]);
             Thrower(assassin, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.SkillCooldownReady, true, 0), Is(AIDecoratorType.HasBuffOfType, false, (float)BuffType.Shrouded) },
                 Actions = new[] { Action(AIActionType.UseSkillInstant, 0) } });
             Sounds<S_FMOD_HuskAssassin>(assassin.gameObject, "Enemies");
@@ -185,6 +185,8 @@ namespace Host
             var bounce = Skill<SO_SkillConfig_ElderAttack>(SkillType.ElderAttack, SkillGroup.None);
             bounce.Jumps = 2;
             elder.Config.AvailableSkills = new SO_SkillConfig[] { bounce };
+            Brain(elder, new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.InAttackRange, false, 0) }, Actions = new[] { Action(AIActionType.MoveToEnemy, 8) } },
+                new S_BehaviorNode { Decorators = new[] { Is(AIDecoratorType.AnyAttackReady, false) }, Actions = new[] { Action(AIActionType.Wait, 0.5f) } });   // it walks into its bombs' reach and throws from there
             Sounds<S_FMOD_ScholarElder>(elder.gameObject, "Enemies");
             placed.Add(elder);
             var adept = Enemy("ScholarAdept", EnemyType.Unspecified, 80);
@@ -314,7 +316,7 @@ namespace Host
                 body.gameObject.layer = EnemiesLayer;
                 body.gameObject.AddComponent<SphereCollider>();
                 body.transform.SetParent(Of(deer), false);
-                body.transform.localPosition = Quaternion.Euler(0, 45 + 90 * i, 0) * new Vector3(0, 0, 6);   // off the way in from the start
+                body.transform.localPosition = -Of(deer).position.normalized * 14 + Quaternion.Euler(0, 45 + 90 * i, 0) * new Vector3(0, 0, 4);   // round where it lands, 4 m past a hero at its lair's place
             }
 
             // The world's presets: the rats' pack and the hound, where each held a husk.
