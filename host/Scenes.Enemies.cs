@@ -300,6 +300,7 @@ namespace Host
             var e = StandInEngine.NewPrefab(type.ToString()).AddComponent<T>();
             Set(e, "type", type);
             Wire(e);
+            if (e is S_VFX_AreaStrike strike) strike.fmodScript.vfxSoundCue = Ev("event:/VFX/" + type);   // the strike's sound
             effects.Add(e.gameObject);
             return e;
         }

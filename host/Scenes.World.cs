@@ -303,7 +303,8 @@ namespace Host
             audio.sfxOffSnapshot = Ev("snapshot:/SFXOff");
             audio.ambiencesOffSnapshot = Ev("snapshot:/AmbiencesOff");
             audio.pauseSnapshot = Ev("snapshot:/Pause");
-            audio.buttonPress = Ev("event:/UI/ButtonPress");
+            (audio.flashScreen, audio.buttonHover, audio.buttonPress) = (Ev("event:/UI/FlashScreen"), Ev("event:/UI/ButtonHover"), Ev("event:/UI/ButtonPress"));
+            (audio.pickupXP, audio.endRunMusic) = (Ev("event:/UI/PickupXP"), Ev("event:/Music/EndRun"));
             audio.endScreenSoundCue = Ev("event:/Music/EndScreen");
             var listener = new GameObject("FmodListener");
             listener.transform.SetParent(world, false);
@@ -321,9 +322,12 @@ namespace Host
             Set(sanctuary, "ambience", Ev("event:/Ambience/Sanctuary"));
             Set(sanctuary, "sanctuarySnapshot", Ev("snapshot:/Sanctuary"));
             Set(sanctuary, "audioListener", listener);
-            // The sanctuary's areas: its outer edge at x 24-26 and its inner area at x 26-34 (entered from the west).
+            // The sanctuary's areas: its outer edge at x 24-26 and its inner area at x 26-34 (entered from the west); on the road
+            // west to the settlement its inner area at x -1 to -9 and its outer edge at x -9 to -11 (left westward).
             Trigger<S_FMOD_AreaChanger_SOTF_Outer>("Sanctuary_Outer", world, 25, new Vector3(2, 4, 8));
             Trigger<S_FMOD_AreaChanger_SOTF_Inner>("Sanctuary_Inner", world, 30, new Vector3(8, 4, 8));
+            Trigger<S_FMOD_AreaChanger_SOTF_Inner>("Sanctuary_Inner_West", world, -5, new Vector3(8, 4, 8));
+            Trigger<S_FMOD_AreaChanger_SOTF_Outer>("Sanctuary_Outer_West", world, -10, new Vector3(2, 4, 8));
             var fs = Add<S_FMOD_FS_AudioManager>("FS_AudioManager", world);
             Set(fs, "musicCue", Ev("event:/Music/Settlement"));
             Set(fs, "ambience", Ev("event:/Ambience/Settlement"));
@@ -340,6 +344,7 @@ namespace Host
             }
             var snapshots = Add<S_FMOD_CameraTrigger_SnapshotChange>("Catacombs_Snapshot", world);
             snapshots.cameraTriggerObject_01 = snapshots.cameraTriggerObject_02 = elsewhere;
+            snapshots.mixSnapshot = Ev("snapshot:/Catacombs");
             Set(_shared[typeof(S_FMOD_Gutters_AudioManager)], "catacombsSnapshotGameObject", snapshots.gameObject);
             Set(_shared[typeof(S_FMOD_Estate_AudioManager)], "mainStaircaseObject", Add<S_FMOD_Estate_MainStaircaseLogic>("Estate_MainStaircase", world).gameObject);
         }
