@@ -321,6 +321,7 @@ namespace Host
             Set(sanctuary, "musicCue", Ev("event:/Music/Sanctuary"));
             Set(sanctuary, "ambience", Ev("event:/Ambience/Sanctuary"));
             Set(sanctuary, "sanctuarySnapshot", Ev("snapshot:/Sanctuary"));
+            Set(sanctuary, "firstCrossingStinger", Ev("event:/Music/FirstCrossingStinger"));
             Set(sanctuary, "audioListener", listener);
             // The sanctuary's areas: its outer edge at x 24-26 and its inner area at x 26-34 (entered from the west); on the road
             // west to the settlement its inner area at x -1 to -9 and its outer edge at x -9 to -11 (left westward).
@@ -346,6 +347,8 @@ namespace Host
             snapshots.cameraTriggerObject_01 = snapshots.cameraTriggerObject_02 = elsewhere;
             snapshots.mixSnapshot = Ev("snapshot:/Catacombs");
             Set(_shared[typeof(S_FMOD_Gutters_AudioManager)], "catacombsSnapshotGameObject", snapshots.gameObject);
+            Set(_shared[typeof(S_FMOD_DA_AudioManager)], "ambience", Ev("event:/Ambience/DarknessArena"));
+            Set(_shared[typeof(S_FMOD_DA_AudioManager)], "darknessArenaSnapshot", Ev("snapshot:/DarknessArena"));
             Set(_shared[typeof(S_FMOD_Estate_AudioManager)], "mainStaircaseObject", Add<S_FMOD_Estate_MainStaircaseLogic>("Estate_MainStaircase", world).gameObject);
         }
 
