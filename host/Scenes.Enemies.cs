@@ -109,6 +109,12 @@ namespace Host
             // The matron: her arena around her throne hurts a hero outside it and shrinks with her HP, crushing balls roll at the
             // hero, her sword storm sweeps at it; below half HP she sometimes returns to her throne.
             var matron = As<S_Character_Boss_Matron>(Enemy("Matron", EnemyType.Unspecified, 400, EnemyTags.Boss));
+            // An archer whose arrow-for-hire card is drawn meets her as a friend, once: she talks, cleanses a corrupted worn item,
+            // drops her loot and fades, and her throne dissolves (wired at her lair).
+            Set(matron, "dialogueAvailableForCharacter", PlayerCharacter.Archer);
+            Set(matron, "RequiredProphecy", ProphecyCardType.ArrowForHire);
+            Set(matron, "dialogueOnCompletingQuest", Dialogue("Dialogue_Matron", Node("0", "Dialogue/Matron/0", "1"), Node("1", "Dialogue/Matron/1", "", "MatronSpared")));
+            Set(matron, "DialogueConsequenceBlocker", "MatronSpared");
             var arenaSkill = Skill<SO_SkillConfig_MatronArena>(SkillType.MatronArena, SkillGroup.None);
             arenaSkill.DamageOutsideOfArea = new S_DamageRange(DamageType.Magic, 5);
             arenaSkill.TickInterval = 1;
@@ -267,6 +273,13 @@ namespace Host
             var queen = lairs[4].GetComponentInChildren<S_Character_Boss_Matron>(true);
             Set(queen, "_arenaCenter", throne);
             Set(queen.GetComponent<S_EnemyController>(), "referenceTransforms", new[] { throne });
+            // Her throne dissolves as her friendly meeting ends.
+            var seat = throne.gameObject.AddComponent<S_MatronThrone>();
+            Set(seat, "Curve", Ramp());
+            Set(seat, "Mesh", throne.gameObject.AddComponent<MeshRenderer>());
+            Set(seat, "_corporealMaterial", new Material((Shader)null));
+            Set(seat, "_dissolveMaterial", new Material((Shader)null));
+            queen.OnDialogueCompleted.AddListener(seat.Dissapear);   // scene: the matron's OnDialogueCompleted calls the throne's Dissapear
             // The headmaster's hall: where spheres fly and inquisitors rise, and two rows of frost wave origins facing across it.
             Transform Place(string name, Vector3 at, float facing = 0)
             {

@@ -31,7 +31,8 @@ namespace Host
             Trigger<S_SettlementWindow>("SettlementWindow", settlement, 80, new Vector3(2, 4, 2), w =>
             {
                 var anim = w.gameObject.AddComponent<Animator>();
-                anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new (string, float, string, object)[] { ("DumpFeces", 0.5f, "PlayEffect", null) } };
+                anim.runtimeAnimatorController = new RuntimeAnimatorController { clipEvents = new (string, float, string, object)[] { ("Close", 0.5f, "SetIsOpenToFalse", null),
+                    ("DumpFeces", 0.5f, "PlayEffect", null), ("DumpFeces", 1, "SetIsOpenToTrue", null) } };   // the dump opens the window, which stays open
                 Set(w, "_animator", anim);
                 Set(w, "_effect", Child<VisualEffect>("FecesEffect", w));
             }).transform.position += North;

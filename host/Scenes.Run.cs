@@ -20,6 +20,8 @@ using CyroRia.World;
 using I2.Loc;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 
 namespace Host
@@ -247,6 +249,17 @@ namespace Host
             environment.transform.SetSiblingIndex(0);
             Set(environment, "EnvironmentPresets", new[] { Asset<SO_EnvironmentPreset>() });
             Wire(environment);
+
+            // The run's global volume: its profile's vignette and bloom, which the post-processing settings turn on and off.
+            var volume = new GameObject("PostProcessingVolume").AddComponent<Volume>();
+            volume.transform.SetParent(root, false);
+            var vignette = ScriptableObject.CreateInstance<Vignette>();
+            vignette.intensity.value = 0.3f;
+            var bloom = ScriptableObject.CreateInstance<Bloom>();
+            bloom.intensity.value = 0.8f;
+            volume.sharedProfile = ScriptableObject.CreateInstance<VolumeProfile>();
+            volume.sharedProfile.components.AddRange(new VolumeComponent[] { vignette, bloom });
+            Set(volume.gameObject.AddComponent<S_PostProcessingVolumeController>(), "_volume", volume);
 
             var camera = Add<S_CameraController>("PlayerCamera", root);
             Set(run, "playerCamera", camera.gameObject);

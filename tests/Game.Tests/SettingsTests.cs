@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using CyroRia;
+using CyroRia.Enviroment;
 using CyroRia.MainMenu;
 using CyroRia.PlayerInput;
 using CyroRia.UI;
@@ -10,6 +11,7 @@ using FMODUnity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using Xunit;
 
@@ -251,6 +253,21 @@ namespace Game.Tests
             Run("/press PauseMenu/Confirm");
             Assert.False(display.AnyPopupActive);
             S_InputManager.SwitchContext(InputContext.MainMenu);
+        }
+
+        [Fact]
+        public void ThePauseMenusBloomToggleTurnsTheRunsBloomOffAndOn()
+        {
+            WorldTests.NewRun("SettingsBloom");
+            Field<UnityEngine.Rendering.Volume>(Object.FindObjectOfType<S_PostProcessingVolumeController>(), "_volume").profile.TryGet(out Bloom bloom);
+            Run("/press Player/Pause");
+            Run("/press PauseMenu/NextTab");
+            Run("/press PauseMenu/NextSubTab");
+            Run("/click postProcessing_Bloom");
+            Assert.Equal(0, bloom.intensity.value);
+            Run("/click postProcessing_Bloom");
+            Assert.True(bloom.intensity.value > 0);
+            Run("/press PauseMenu/Resume");
         }
     }
 }

@@ -12,7 +12,7 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         public AnimatorControllerParameter[] parameters = new AnimatorControllerParameter[0];
-        // The events of the clip that a trigger or a held state starts: each function is sent to the object with its argument (a string, a float, an int or null)
+        // The events of the clip that a trigger, a played state or a held state starts: each function is sent to the object with its argument (a string, a float, an int or null)
         // at its time into the clip; the clip ends with its last event.
         public (string trigger, float time, string function, object argument)[] clipEvents = new (string, float, string, object)[0];
         // The state (named after the parameter) that a parameter puts a layer in, and its tag: a trigger's while its clip plays, a bool's while it is set.
@@ -128,7 +128,12 @@ namespace UnityEngine
         }
         public void ResetTrigger(string name) => m_Bools[name] = false;
 
-        public void Play(string stateName) => m_States[0] = stateName;
+        // A played state starts its clip, where the controller lists it, as a trigger does.
+        public void Play(string stateName)
+        {
+            m_States[0] = stateName;
+            if (!m_Playing.Contains(stateName)) Begin(stateName);
+        }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
