@@ -118,6 +118,7 @@ namespace Host
                     Frames(1);
                     break;
                 case "/look": Look(arg); break;
+                case "/mouse": Input.MoveMouse(new Vector2(Num(w[1]), Num(w[2]))); Frames(1); break;
                 case "/gamepad": InputSystem.AddDevice<Gamepad>(); Frames(1); break;
                 case "/quit": StandInEngine.Quit(); break;
                 default: Console.WriteLine("[host] unknown command " + w[0]); break;
@@ -158,7 +159,7 @@ namespace Host
         {
             var go = Find(name) ?? Resources.FindObjectsOfTypeAll<GameObject>().FirstOrDefault(g => g.name == name);
             if (go == null) { Console.WriteLine("[look] nothing named " + name); return; }
-            Console.WriteLine($"[look] {go.name} at {go.transform.position} active {go.activeInHierarchy}");
+            Console.WriteLine($"[look] {go.name} at {go.transform.position} active {go.activeInHierarchy}" + (go.transform is RectTransform rect ? $" size {rect.rect.size}" : ""));
             foreach (var t in go.GetComponentsInChildren<TMP_Text>())
                 if (!string.IsNullOrEmpty(t.text)) Console.WriteLine($"[look]   {t.gameObject.name}: {t.text}");
         }

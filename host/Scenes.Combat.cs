@@ -84,24 +84,7 @@ namespace Host
             Wire(arrow);
             Set(cm, "MisslePrefabs", new[] { arrow.gameObject });
             Set(cm, "TrapPrefabs", new[] { Trap("FlameStrikeTrap", TrapType.FlameStrike) });
-            var chill = ScriptableObject.CreateInstance<SO_ChilledDebuff>();
-            // The chill instance stacks and freezes by itself: its asset names no behaviour for the base switch.
-            BuffConfig(chill, BuffType.Chilled, StatusEffect.Chilled, BuffBehaviour.None, 4, 3, new S_Stat(StatType.MovementSpeed) { Amount = -20 });
-            chill.AppliedStatsToBosses = new[] { new S_Stat(StatType.MovementSpeed) { Amount = -10 } };
-            Set(cm, "AvailableBuffs", new SO_BaseBuff[]
-            {
-                chill,
-                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Frozen, StatusEffect.Frozen, BuffBehaviour.RefreshDuration, 2),
-                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Thawed, StatusEffect.Thawed, BuffBehaviour.RefreshDuration, 3),
-                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Stunned, StatusEffect.Stunned, BuffBehaviour.RefreshDuration, 1),
-                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Shocked, StatusEffect.Shocked, BuffBehaviour.AddAndRefresh, 4, 5),
-                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Exposed, StatusEffect.Exposed, BuffBehaviour.RefreshDuration, 4, 0, new S_Stat(StatType.AllResistances) { Amount = -10 }),
-                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Blind, StatusEffect.Blind, BuffBehaviour.RefreshDuration, 3),
-                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.PotionOfInsight, StatusEffect.None, BuffBehaviour.RefreshDuration, 60),
-                Dot(BuffType.Burning, StatusEffect.Burning, DamageType.Fire),
-                Dot(BuffType.Bleeding, StatusEffect.Bleeding, DamageType.Physical),
-                Dot(BuffType.DotPoison, StatusEffect.Poisoned, DamageType.Decay),
-            });
+            Set(cm, "AvailableBuffs", Buffs());
 
             var scaling = ScriptableObject.CreateInstance<SO_StatScaling>();
             scaling.LevelCurve = Line(1, 10, 100, 1000);  // 10 XP per level
@@ -259,6 +242,29 @@ namespace Host
                 points[i].localPosition = new Vector3(i == 0 ? x : -x, 0, 0);
             }
             return points;
+        }
+
+        /// <summary>The combat manager's buffs, which the skills' configs name (the menu's skills generator holds the same configs).</summary>
+        static SO_BaseBuff[] Buffs()
+        {
+            var chill = ScriptableObject.CreateInstance<SO_ChilledDebuff>();
+            // The chill instance stacks and freezes by itself: its asset names no behaviour for the base switch.
+            BuffConfig(chill, BuffType.Chilled, StatusEffect.Chilled, BuffBehaviour.None, 4, 3, new S_Stat(StatType.MovementSpeed) { Amount = -20 });
+            chill.AppliedStatsToBosses = new[] { new S_Stat(StatType.MovementSpeed) { Amount = -10 } };
+            return new SO_BaseBuff[]
+            {
+                chill,
+                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Frozen, StatusEffect.Frozen, BuffBehaviour.RefreshDuration, 2),
+                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Thawed, StatusEffect.Thawed, BuffBehaviour.RefreshDuration, 3),
+                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Stunned, StatusEffect.Stunned, BuffBehaviour.RefreshDuration, 1),
+                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Shocked, StatusEffect.Shocked, BuffBehaviour.AddAndRefresh, 4, 5),
+                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Exposed, StatusEffect.Exposed, BuffBehaviour.RefreshDuration, 4, 0, new S_Stat(StatType.AllResistances) { Amount = -10 }),
+                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Blind, StatusEffect.Blind, BuffBehaviour.RefreshDuration, 3),
+                BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.PotionOfInsight, StatusEffect.None, BuffBehaviour.RefreshDuration, 60),
+                Dot(BuffType.Burning, StatusEffect.Burning, DamageType.Fire),
+                Dot(BuffType.Bleeding, StatusEffect.Bleeding, DamageType.Physical),
+                Dot(BuffType.DotPoison, StatusEffect.Poisoned, DamageType.Decay),
+            };
         }
 
         static T Pooled<T>(string name) where T : Component => StandInEngine.NewPrefab(name).AddComponent<T>();

@@ -229,6 +229,10 @@ namespace Host
             {
                 Set(shopUI, "config", shopConfig);
                 ButtonPrefab<S_UI_ShopItem>(shopUI, "_ShopItemPrefab");
+                // The entry's item card and worn-item card under its cards holder, which the entry shows and hides.
+                var entry = ((GameObject)Get(shopUI, "_ShopItemPrefab")).GetComponent<S_UI_ShopItem>();
+                foreach (var card in new[] { "_itemCard", "_currentItemCard" })
+                    ((Component)Get(entry, card)).transform.SetParent((RectTransform)Get(entry, "_cardsHolder"), false);
                 ButtonPrefab<S_UI_SkillAction>(shopUI, "_SkillActionPrefab");
                 ButtonPrefab<S_UI_ShopConsumable>(shopUI, "_ConsumablePrefab");
                 ButtonPrefab<S_UI_ListSkillCard>(shopUI, "_SkillPrefab");
@@ -246,15 +250,20 @@ namespace Host
                 ((GameObject)FieldOf(typeof(S_UI_Shop), "_ConsumablePrefab").GetValue(shopUI)).GetComponent<S_UI_ShopConsumable>().Definitions = new[] { elixir };
                 if (refresh.GetComponent<UnityEngine.UI.Button>() == null) refresh.AddComponent<UnityEngine.UI.Button>();
                 if (!(refresh.transform is RectTransform)) refresh.AddComponent<RectTransform>();
-                // The shop's rows one under another, the refresh button below them; each row's layout places its entries side by side.
+                // The shop's rows one under another, the refresh button below them, all under the window's fade holder, hidden until
+                // the shop is shown; each row's layout places its entries side by side.
+                var holder = ((Component)Get(shopUI, "_holder")).transform;
                 var rows = new[] { "_itemsHolder", "_skillActionsHolder", "_consumablesHolder", "_skillsHolder" };
                 for (int i = 0; i < rows.Length; i++)
                 {
                     var row = (RectTransform)Get(shopUI, rows[i]);
+                    row.SetParent(holder, false);
                     row.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
                     row.position = new Vector3(0, -150 * i, 0);
                 }
+                refresh.transform.SetParent(holder, false);
                 refresh.transform.position = new Vector3(0, -150 * rows.Length, 0);
+                holder.gameObject.SetActive(false);
             }
 
             var messages = ((GameObject)FieldOf(typeof(S_UI_IngameUI), "OnscreenMessagesCanvasPrefab").GetValue(IngameUIPrefab))?.GetComponent<S_UI_OnscreenMessagesCanvas>();

@@ -190,19 +190,24 @@ namespace Host
             return prefab;
         }
 
-        /// <summary>A row of three card thumbnails for the prophecies list.</summary>
+        /// <summary>A row of three card thumbnails for the prophecies list, side by side as the row's layout places them.</summary>
         static GameObject CardsRow()
         {
             var row = StandInEngine.NewPrefab("CardsRow");
-            Pool<CyroRia.UI.S_UI_ProphecyCardThumbnail>("Card", row.transform, 3);
+            row.AddComponent<RectTransform>();
+            var cards = Pool<CyroRia.UI.S_UI_ProphecyCardThumbnail>("Card", row.transform, 3);
+            for (int i = 0; i < cards.Length; i++)
+                cards[i].transform.localPosition = new Vector3(100 * i, 0, 0);
             return row;
         }
 
-        /// <summary>The skills generator with the skills of the run's pool, whose configs the compendium and run history read.</summary>
+        /// <summary>The skills generator with the run's skill pool and unique items' skills, whose configs the compendium and run history read.</summary>
         static GameObject SkillsGenerator()
         {
             var prefab = Prefab<S_SkillsGenerator>("SkillsGenerator");
-            Set(prefab.GetComponent<S_SkillsGenerator>(), "skillsPool", FirstSkills());
+            var (skills, items) = SkillPool(Buffs());
+            Set(prefab.GetComponent<S_SkillsGenerator>(), "skillsPool", FirstSkills().Concat(skills).ToArray());
+            Set(prefab.GetComponent<S_SkillsGenerator>(), "itemsSkillsPool", items);
             return prefab;
         }
 

@@ -13,9 +13,8 @@ namespace Host
 {
     public static partial class Scenes
     {
-        static partial void SkillPoolContent1(Transform root)
+        static SO_SkillConfig[] SkillPool1()
         {
-            var cm = CombatManagerPrefab;
             S_DotInstance OverTime(DamageType type, float amount, float duration) => new S_DotInstance { Damage = new S_DamageInstance { Type = type, Amount = amount }, DotDuration = duration };
 
             // On dash: a poison trap where the owner stood, armed after half a second, poisoning and exposing the first to step in.
@@ -142,10 +141,13 @@ namespace Host
             var carnage = Swirling(SkillType.SwirlingCarnage, SkillGroup.Barbarian, VFXEffect.SwirlingCarnage, DamageType.Physical);
             var arcana = Swirling(SkillType.SwirlingArcana, SkillGroup.Astromancer, VFXEffect.SwirlingArcana, DamageType.Magic);
 
-            var pool = (SO_SkillConfig[])FieldOf(SkillsGeneratorPrefab.GetType(), "skillsPool").GetValue(SkillsGeneratorPrefab);
-            Set(SkillsGeneratorPrefab, "skillsPool", pool.Concat(new SO_SkillConfig[]
-                { toxic, venom, caustic, wrath, cyclone, windfury, spark, tornado, blood, execute, charge, berserk, carnage, arcana }).ToArray());
+            return new SO_SkillConfig[]
+                { toxic, venom, caustic, wrath, cyclone, windfury, spark, tornado, blood, execute, charge, berserk, carnage, arcana };
+        }
 
+        static partial void SkillPoolContent1(Transform root)
+        {
+            var cm = CombatManagerPrefab;
             Set(cm, "TrapPrefabs", ((GameObject[])FieldOf(cm.GetType(), "TrapPrefabs").GetValue(cm)).Append(Trap("ToxicTrap", TrapType.ToxicTrap)).ToArray());
             var bolt = Missile<S_Missile>(MissileType.Lightningbolt);
             var boltSound = bolt.AddComponent<S_Fmod_LightningBolt>();

@@ -13,9 +13,8 @@ namespace Host
 {
     public static partial class Scenes
     {
-        static partial void SkillPoolContent2(Transform root)
+        static SO_SkillConfig[] SkillPool2()
         {
-            var cm = CombatManagerPrefab;
             S_DotInstance Burn(float amount) => new S_DotInstance { Damage = new S_DamageInstance { Type = DamageType.Fire, Amount = amount }, DotDuration = 3 };
 
             // When hit: an area around its owner strikes harder the more armor it has, each enemy struck giving a stack of armor.
@@ -132,10 +131,13 @@ namespace Host
             deadeye.ChanceToSlow = 25;
             deadeye.Cooldown = 5;
 
-            var pool = (SO_SkillConfig[])FieldOf(SkillsGeneratorPrefab.GetType(), "skillsPool").GetValue(SkillsGeneratorPrefab);
-            Set(SkillsGeneratorPrefab, "skillsPool", pool.Concat(new SO_SkillConfig[] { retribution, grudges, trample, impact, meteor, orb, breath, armor, bash, overload,
-                howling, gamble, tectonic, deadeye }).ToArray());
+            return new SO_SkillConfig[] { retribution, grudges, trample, impact, meteor, orb, breath, armor, bash, overload,
+                howling, gamble, tectonic, deadeye };
+        }
 
+        static partial void SkillPoolContent2(Transform root)
+        {
+            var cm = CombatManagerPrefab;
             Missiles(Missile<S_Missile>(MissileType.MagmaOrb));
             var lingering = Trap("MeteorLingeringBurnTrap", TrapType.MeteorLingeringBurn);
             Set(cm, "TrapPrefabs", ((GameObject[])FieldOf(cm.GetType(), "TrapPrefabs").GetValue(cm)).Append(lingering).ToArray());

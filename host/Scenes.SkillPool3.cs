@@ -14,7 +14,7 @@ namespace Host
 {
     public static partial class Scenes
     {
-        static partial void SkillPoolContent3(Transform root)
+        static SO_SkillConfig[] SkillPool3()
         {
 
             // The swirling axes' bonus: more axes, more damage, read by the carnage skill.
@@ -85,12 +85,11 @@ namespace Host
             voidStep.StatusEffect = StatusEffect.Chilled;
             voidStep.BuffConfig = Buff(BuffType.Chilled);
 
-            Set(SkillsGeneratorPrefab, "skillsPool", ((SO_SkillConfig[])FieldOf(SkillsGeneratorPrefab.GetType(), "skillsPool").GetValue(SkillsGeneratorPrefab))
-                .Concat(new SO_SkillConfig[] { reaver, boulder, decay, corruption, porcupine, keepsakes, rosethorn, goreEye, shower, voidStep }).ToArray());
-            // The unique items' skills: the executioner's helmet grows with execute kills, the treads' boots with the distance walked.
-            Set(SkillsGeneratorPrefab, "itemsSkillsPool", ((SO_SkillConfig[])FieldOf(SkillsGeneratorPrefab.GetType(), "itemsSkillsPool").GetValue(SkillsGeneratorPrefab))
-                .Concat(new[] { Resources.Load<SO_SkillConfig>("Skills/Executioner"), Resources.Load<SO_SkillConfig>("Skills/TreadsOfVoyage") }).ToArray());
+            return new SO_SkillConfig[] { reaver, boulder, decay, corruption, porcupine, keepsakes, rosethorn, goreEye, shower, voidStep };
+        }
 
+        static partial void SkillPoolContent3(Transform root)
+        {
             Missiles(Missile<S_Missile>(MissileType.Rock));
             Missiles(Missile<S_Missile>(MissileType.Thorn));
 

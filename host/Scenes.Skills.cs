@@ -15,6 +15,35 @@ namespace Host
         static partial void SkillsContent(Transform root)
         {
             var cm = CombatManagerPrefab;
+            var (skills, items) = SkillPool((SO_BaseBuff[])FieldOf(cm.GetType(), "AvailableBuffs").GetValue(cm));
+            var pool = (SO_SkillConfig[])FieldOf(SkillsGeneratorPrefab.GetType(), "skillsPool").GetValue(SkillsGeneratorPrefab);
+            Set(SkillsGeneratorPrefab, "skillsPool", pool.Concat(skills).ToArray());
+            Set(SkillsGeneratorPrefab, "itemsSkillsPool", items);
+
+            Set(cm, "MisslePrefabs", ((GameObject[])FieldOf(cm.GetType(), "MisslePrefabs").GetValue(cm) ?? new GameObject[0])
+                .Concat(new[] { Missile<S_Missile>(MissileType.PulsarMissile), Missile<S_Servitor>(MissileType.Servitor), Missile<S_Missile>(MissileType.IceSpear) }).ToArray());
+            Set(cm, "TrapPrefabs", ((GameObject[])FieldOf(cm.GetType(), "TrapPrefabs").GetValue(cm)).Append(Trap("EmberTrailTrap", TrapType.EmberTrail)).ToArray());
+
+            var vfx = VfxManagerPrefab;
+            var orb = StandInEngine.NewPrefab("PulsarOrb").AddComponent<S_VFX_StoppableEffect>();
+            Set(orb, "type", VFXEffect.PulsarOrb);
+            Wire(orb);
+            var pulse = StandInEngine.NewPrefab("ArcaneNova").AddComponent<S_VFX_TimedEffect>();
+            Set(pulse, "type", VFXEffect.ArcaneNova);
+            Wire(pulse);
+            var aura = StandInEngine.NewPrefab("NecrosisAura").AddComponent<S_VFX_TimedEffect>();   // where a servitor strikes
+            Set(aura, "type", VFXEffect.NecrosisAura);
+            Wire(aura);
+            Set(vfx, "VFXPrefabs", ((GameObject[])FieldOf(vfx.GetType(), "VFXPrefabs").GetValue(vfx)).Concat(new[] { orb.gameObject, pulse.gameObject, aura.gameObject }).ToArray());
+        }
+
+        static SO_BaseBuff[] _buffs;
+
+        /// <summary>The skills of the run's pool beyond its first four and the unique items' skills, as both scenes' skills generators
+        /// hold them, their configs naming these buffs (the combat manager's).</summary>
+        static (SO_SkillConfig[] skills, SO_SkillConfig[] items) SkillPool(SO_BaseBuff[] buffs)
+        {
+            _buffs = buffs;
 
             // The active skill: an orb launched and recalled by Player/UseActiveSkill, firing a missile now and then on the owner's hits.
             var pulsar = Skill<SO_SkillConfig_PulsarOrb>(SkillType.PulsarOrb, SkillGroup.Astromancer);
@@ -76,32 +105,16 @@ namespace Host
             harvest.Levels = new[] { Harvest(10, 5), Harvest(15, 10) };
             harvest.ScalingPastMaxLevel = Harvest(5, 5);
 
-            var pool = (SO_SkillConfig[])FieldOf(SkillsGeneratorPrefab.GetType(), "skillsPool").GetValue(SkillsGeneratorPrefab);
-            Set(SkillsGeneratorPrefab, "skillsPool", pool.Concat(new SO_SkillConfig[] { pulsar, ember, channel, servitor, spears, harvest }).ToArray());
-            // The unique items' skills: the effigy's stacks of its enchanted stats per kill.
-            Set(SkillsGeneratorPrefab, "itemsSkillsPool", new[] { Resources.Load<SO_SkillConfig>("Skills/TwistedCrowEffigy") });
-
-            Set(cm, "MisslePrefabs", ((GameObject[])FieldOf(cm.GetType(), "MisslePrefabs").GetValue(cm) ?? new GameObject[0])
-                .Concat(new[] { Missile<S_Missile>(MissileType.PulsarMissile), Missile<S_Servitor>(MissileType.Servitor), Missile<S_Missile>(MissileType.IceSpear) }).ToArray());
-            Set(cm, "TrapPrefabs", ((GameObject[])FieldOf(cm.GetType(), "TrapPrefabs").GetValue(cm)).Append(Trap("EmberTrailTrap", TrapType.EmberTrail)).ToArray());
-
-            var vfx = VfxManagerPrefab;
-            var orb = StandInEngine.NewPrefab("PulsarOrb").AddComponent<S_VFX_StoppableEffect>();
-            Set(orb, "type", VFXEffect.PulsarOrb);
-            Wire(orb);
-            var pulse = StandInEngine.NewPrefab("ArcaneNova").AddComponent<S_VFX_TimedEffect>();
-            Set(pulse, "type", VFXEffect.ArcaneNova);
-            Wire(pulse);
-            var aura = StandInEngine.NewPrefab("NecrosisAura").AddComponent<S_VFX_TimedEffect>();   // where a servitor strikes
-            Set(aura, "type", VFXEffect.NecrosisAura);
-            Wire(aura);
-            Set(vfx, "VFXPrefabs", ((GameObject[])FieldOf(vfx.GetType(), "VFXPrefabs").GetValue(vfx)).Concat(new[] { orb.gameObject, pulse.gameObject, aura.gameObject }).ToArray());
+            return (new SO_SkillConfig[] { pulsar, ember, channel, servitor, spears, harvest }.Concat(SkillPool1()).Concat(SkillPool2()).Concat(SkillPool3()).ToArray(),
+                // The unique items' skills: the effigy's stacks of its enchanted stats per kill, the executioner's helmet grows with execute
+                // kills, the treads' boots with the distance walked.
+                new[] { "TwistedCrowEffigy", "Executioner", "TreadsOfVoyage" }.Select(n => Resources.Load<SO_SkillConfig>("Skills/" + n)).ToArray());
         }
 
-        /// <summary>A missile of that type: a body flying straight without gravity, whose sweep finds what it hits (its collider a trigger, so the floor stops nothing).</summary>
-        /// <summary>The combat manager's buff of that type, as the skills' configs name it.</summary>
-        static SO_BaseBuff Buff(BuffType type) => ((SO_BaseBuff[])FieldOf(CombatManagerPrefab.GetType(), "AvailableBuffs").GetValue(CombatManagerPrefab)).First(b => b.BuffType == type);
+        /// <summary>The buff of that type among those the skill pool is built with, as the skills' configs name it.</summary>
+        static SO_BaseBuff Buff(BuffType type) => _buffs.First(b => b.BuffType == type);
 
+        /// <summary>A missile of that type: a body flying straight without gravity, whose sweep finds what it hits (its collider a trigger, so the floor stops nothing).</summary>
         static GameObject Missile<T>(MissileType type) where T : S_Missile
         {
             var m = StandInEngine.NewPrefab(type.ToString()).AddComponent<T>();

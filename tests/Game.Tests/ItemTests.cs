@@ -157,6 +157,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GamepadConfirmLeavesABoughtEntryBought()
+        {
+            var data = OpenShop("items-pad");
+            var pad = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Gamepad>();
+            try
+            {
+                Host.Program.Run("/press Shop/RightButton");   // the pad's first press makes it the device
+                Host.Program.Run("/press Shop/RightButton");
+                Host.Program.Run("/press Shop/Confirm");
+                Assert.True(data.ItemIsBought(1));
+                int coins = S_WorldManager.WorldData.GetCoinAmount();
+                Host.Program.Run("/press Shop/Confirm");
+                Assert.Equal(coins, S_WorldManager.WorldData.GetCoinAmount());
+            }
+            finally
+            {
+                UnityEngine.InputSystem.InputSystem.RemoveDevice(pad);
+                Host.Program.Run("/press Shop/Close");
+            }
+        }
+
+        [Fact]
         public void DropLootMakesTheLivingEnemyDropItsXPAndCoinsToTheHero()
         {
             var hero = NewRun("items-loot");

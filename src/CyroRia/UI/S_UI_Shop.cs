@@ -591,8 +591,8 @@ namespace CyroRia.UI
                 if (_previouslySelectedIndex < 0)
                     _previouslySelectedIndex = 0;
 
-                _previouslySelected = _selectableButtons[_previouslySelectedIndex];
-                _previouslySelected.Select();
+                _previouslySelected = _selectableButtons[_previouslySelectedIndex].Bought ? null : _selectableButtons[_previouslySelectedIndex];
+                _previouslySelected?.Select();
                 if (_previouslySelected is S_UI_ShopItem shopItem)
                 {
                     shopItem.HideItemDescriptions();

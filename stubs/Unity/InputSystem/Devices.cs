@@ -1,4 +1,4 @@
-// Stand-in for the Input System's devices and controls: a keyboard and a mouse always present, gamepads only when the host adds them; controls hold the pressed state the host's presses set.
+// Stand-in for the Input System's devices and controls: a keyboard and a mouse always present, gamepads only when the host adds them; controls hold the pressed state the host's presses set; warping the cursor moves the mouse that Input reads.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -50,7 +50,7 @@ namespace UnityEngine.InputSystem
     {
         public static Mouse current => (Mouse)InputSystem.deviceList.Find(d => d is Mouse);
 
-        public void WarpCursorPosition(Vector2 position) { }
+        public void WarpCursorPosition(Vector2 position) => Input.MoveMouse(position);
     }
 
     public class Joystick : InputDevice { }

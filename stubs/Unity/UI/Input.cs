@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's legacy Input, KeyCode and the IMGUI Event: no devices; the host presses keys for one frame.
+// Stand-in for UnityEngine's legacy Input, KeyCode and the IMGUI Event: no devices; the host presses keys for one frame and moves the mouse.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -28,6 +28,7 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> s_Pressed = new HashSet<KeyCode>();
         private static bool s_Hooked;
+        private static Vector3 s_MousePosition;
 
         // Host: the key goes down (and counts as held) for the next frame only; press several for a combination.
         public static void PressKey(KeyCode key)
@@ -40,10 +41,13 @@ namespace UnityEngine
             s_Pressed.Add(key);
         }
 
+        // Host: the mouse moves to a screen point (pixels from the bottom left) and stays there.
+        public static void MoveMouse(Vector2 position) => s_MousePosition = position;
+
         public static bool GetKey(KeyCode key) => s_Pressed.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Pressed.Contains(key);
         public static bool GetMouseButtonDown(int button) => s_Pressed.Contains(KeyCode.Mouse0 + button);
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition => s_MousePosition;
         public static Vector3 mousePositionDelta => Vector3.zero;
         public static float GetAxis(string axisName) => 0f;
     }
