@@ -87,6 +87,7 @@ namespace Host
             var cards = New<CyroRia.UI.S_UI_PropheciesController>("PropheciesController", prophecies.transform);
             Set(cards, "_cardsRowPrefab", _cardsRowPrefab ??= CardsRow());
             Wire(cards);
+            ((Component)Get(cards, "_cardsListHolder")).gameObject.AddComponent<VerticalLayoutGroup>();   // the list's layout places its rows one under another
             var display = (CyroRia.UI.S_UI_ProphecyCard)Get(cards, "_selectedProphecyCardDisplay");
             display.gameObject.AddComponent<Animator>();
             Set(display, "_skillDescriptionsHoveredDescription", Pool<CyroRia.UI.S_UI_DetailedSkillDescription>("SkillDescription", display.transform, 1));
