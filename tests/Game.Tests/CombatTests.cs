@@ -592,5 +592,31 @@ namespace Game.Tests
             Host.Program.Wait(2);
             Assert.True(hero.Stats.CurrentHP < slammed, "then " + hero.Stats.CurrentHP);   // the landing's attack over, it swings again
         }
+
+        [Fact]
+        public void ChampionWhoseLeapEndsAgainstTheHeroFallsToTheGroundAndWalksAfterIt()
+        {
+            var hero = Run();
+            Random.InitState(1);                                                     // its leap's roll taken
+            var champion = Spawn("UndyingChampion", hero.transform.position + new Vector3(0, 0, 30));   // idle, beyond its view
+            champion.Teleport(hero.transform.position + new Vector3(0, 0, 8));
+            Host.Program.Run("/press Console/Toggle");                              // the console gives the keyboard back
+            float ended = 0;                                                         // its height when its flight ended
+            for (int i = 0; i < 90; i++)
+            {
+                bool jumping = champion.Jumping;
+                InputSystem.Press("Player/Movement", new Vector2(0, 0.5f));          // the hero walks out to it
+                Host.Program.Frames(1);
+                if (jumping && !champion.Jumping) ended = champion.transform.position.y;
+            }
+            InputSystem.Release("Player/Movement");
+            Assert.True(ended > 0.3f, "ended at " + ended);                          // the hero met it in the air
+            Host.Program.Wait(1);
+            Assert.Equal(0f, champion.transform.position.y);
+            var at = champion.transform.position;
+            hero.Teleport(at + new Vector3(0, 0, -14));
+            Host.Program.Wait(2);
+            Assert.True((champion.transform.position - at).magnitude > 3, "walked to " + champion.transform.position);
+        }
     }
 }

@@ -87,15 +87,20 @@ namespace UnityEngine
             {
                 if (!rb.IsLive || rb.isKinematic) continue;
                 Vector3 v = rb.linearVelocity;
-                if (rb.useGravity) v.y = 0f;
+                // A body that uses gravity falls while above the flat world's ground at y = 0, which holds it.
+                if (rb.useGravity && rb.transform.position.y > 0f) v += Physics.gravity * dt;
                 if (v.sqrMagnitude > 0f) rb.transform.position += v * dt;
+                bool grounded = rb.useGravity && rb.transform.position.y <= 0f;
+                if (grounded) v.y = 0f;
+                if (grounded && rb.transform.position.y < 0f) rb.transform.position = new Vector3(rb.transform.position.x, 0f, rb.transform.position.z);
+                Vector3 h = new Vector3(v.x, 0f, v.z);
                 // A body on the ground that nothing drove since the last step slows to rest.
-                if (rb.useGravity && !rb.m_Driven && v.sqrMagnitude > 0f)
+                if (grounded && !rb.m_Driven && h.sqrMagnitude > 0f)
                 {
-                    float speed = v.magnitude;
-                    v *= Mathf.Max(0f, speed - Friction * dt) / speed;
-                    rb.linearVelocity = new Vector3(v.x, rb.linearVelocity.y, v.z);
+                    float speed = h.magnitude;
+                    h *= Mathf.Max(0f, speed - Friction * dt) / speed;
                 }
+                if (rb.useGravity) rb.linearVelocity = new Vector3(h.x, v.y, h.z);
                 rb.m_Driven = false;
             }
 

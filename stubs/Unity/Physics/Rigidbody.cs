@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Rigidbody: a body moved by its linear velocity each fixed step on a flat world; on the ground, a body that nothing drives slows to rest.
+// Stand-in for UnityEngine's Rigidbody: a body moved by its linear velocity each fixed step on a flat world, one that uses gravity falling until the ground at y = 0 holds it; on the ground, a body that nothing drives slows to rest.
 using System;
 using System.Collections.Generic;
 
