@@ -93,9 +93,9 @@ namespace Host
             blood.Levels = new[] { Blood(10, 20), Blood(12, 25) };
             blood.ScalingPastMaxLevel = Blood(2, 5);
 
-            // Every third wind-up: the swing gains damage and speed, shown by a buff that the swing uses up.
+            // Every third wind-up: the swing gains damage and speed, shown by an attack-modifier buff that the swing uses up, its blows the skill's.
             var execute = Skill<SO_SkillConfig_Execute>(SkillType.Execute, SkillGroup.Barbarian);
-            execute.VisualBuff = BuffConfig(ScriptableObject.CreateInstance<SO_BaseBuff>(), BuffType.Shrouded, StatusEffect.None, BuffBehaviour.RefreshDuration, 10);
+            execute.VisualBuff = BuffConfig(ScriptableObject.CreateInstance<SO_AttackModifierBuff>(), BuffType.Shrouded, StatusEffect.None, BuffBehaviour.RefreshDuration, 10);
             SO_SkillConfig_Execute.ExecuteLevel Execute(float damage, float speed) => new SO_SkillConfig_Execute.ExecuteLevel
                 { AdditionalStats = new[] { new S_Stat(StatType.IncreasedPhysicalDamage) { Amount = damage }, new S_Stat(StatType.AttackSpeed) { Amount = speed } } };
             execute.Levels = new[] { Execute(50, 30), Execute(60, 35) };
