@@ -168,6 +168,7 @@ namespace Host
                 Affix<SO_ItemStatsTable>("Frail", AffixType.Corrupted, StatType.HitPointsRegeneration, -2, -1, corrupted: true),
                 Affix<SO_ItemStatsTable>("OfEmbers", AffixType.Suffix, StatType.FireResistance, 5, 10),
                 Affix<SO_ItemStatsTable>("OfFrost", AffixType.Suffix, StatType.FrostResistance, 5, 10),
+                Affix<SO_ItemStatsTable>("Thorned", AffixType.Prefix, StatType.Thorns, 2, 4, ItemType.Wearable),
             };
             ((SO_ItemBaseStatsTable)affixes[5]).BaseStatType = BaseStatType.Strength;
 
