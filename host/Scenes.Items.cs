@@ -181,7 +181,7 @@ namespace Host
             var gen = ItemGeneratorPrefab;
             Set(gen, "affixes", affixes);
             Set(gen, "rarityDistribution", rarities);
-            Set(gen, "itemRarityColors", new[] { Color.white, Color.blue, new Color(1, 1, 0), new Color(0, 1, 0), new Color(1, 0.5f, 0), Color.red });
+            Set(gen, "itemRarityColors", RarityColors());
             Set(gen, "weaponNameMaps", new[]
             {
                 new S_ItemGenerator.WeaponNameMap { WeaponAffixTerm = "AffixName_Blade", WeaponTypes = new[] { WeaponType.Sword, WeaponType.Dagger, WeaponType.Spear, WeaponType.Polearm, WeaponType.Scythe } },

@@ -80,6 +80,7 @@ namespace Host
             Set(menu, "_invalidRunConfirm", Button<S_MM_Button>("InvalidRunConfirm", invalid.transform));
             Set(menu, "_propheciesManagerPrefab", _propheciesPrefab ??= PropheciesManager());
             Set(menu, "_itemGeneratorPrefab", _itemsPrefab ??= Prefab<S_ItemGenerator>("ItemGenerator"));
+            Set(_itemsPrefab.GetComponent<S_ItemGenerator>(), "itemRarityColors", RarityColors());   // the prophecy cards' reward items are shown in them
             Set(menu, "_skillsGeneratorPrefab", _skillsPrefab ??= SkillsGenerator());
 
             Set(chars, "characterNameLoc", New<TMPro.TextMeshProUGUI>("characterName", chars.transform).gameObject.AddComponent<I2.Loc.Localize>());
@@ -90,6 +91,8 @@ namespace Host
             ((Component)Get(cards, "_cardsListHolder")).gameObject.AddComponent<VerticalLayoutGroup>();   // the list's layout places its rows one under another
             var display = (CyroRia.UI.S_UI_ProphecyCard)Get(cards, "_selectedProphecyCardDisplay");
             display.gameObject.AddComponent<Animator>();
+            ItemCardRows(display.gameObject);
+            ((Component)Get(display, "_itemDescription")).gameObject.AddComponent<RectTransform>();   // the reward item's card, which the card's hover places
             Set(display, "_skillDescriptionsHoveredDescription", Pool<CyroRia.UI.S_UI_DetailedSkillDescription>("SkillDescription", display.transform, 1));
             Set(prophecies, "_propheciesController", cards);
             var compendiumScreen = Compendium(New<Transform>("Compendium", compendium.transform).gameObject);
@@ -190,6 +193,9 @@ namespace Host
             Set(prefab.GetComponent<S_PropheciesManager>(), "_prophecyCards", Deck());
             return prefab;
         }
+
+        /// <summary>The item rarities' colours, the last one the corrupted items'.</summary>
+        static Color[] RarityColors() => new[] { Color.white, Color.blue, new Color(1, 1, 0), new Color(0, 1, 0), new Color(1, 0.5f, 0), Color.red };
 
         /// <summary>A row of three card thumbnails for the prophecies list, side by side as the row's layout places them.</summary>
         static GameObject CardsRow()
