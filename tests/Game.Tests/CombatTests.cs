@@ -579,13 +579,20 @@ namespace Game.Tests
             Assert.Equal(herald.Stats.MaxHitPoints * 0.5f, herald.Stats.CurrentHP, 1);        // not again within its 8 s cooldown
         }
 
-        [Fact]
-        public void ChampionSwingsAgainAfterTheSlamOfItsLeap()
+        /// <summary>A run's hero and an undying champion 8 m before it, about to leap.</summary>
+        static (S_Player_Character, S_Character_EnemyBase) LeapingChampion()
         {
             var hero = Run();
             Random.InitState(1);                                                     // its leap's roll taken
             var champion = Spawn("UndyingChampion", hero.transform.position + new Vector3(0, 0, 30));   // idle, beyond its view
             champion.Teleport(hero.transform.position + new Vector3(0, 0, 8));
+            return (hero, champion);
+        }
+
+        [Fact]
+        public void ChampionSwingsAgainAfterTheSlamOfItsLeap()
+        {
+            var (hero, champion) = LeapingChampion();
             Host.Program.Wait(1.5f);
             float slammed = hero.Stats.CurrentHP;
             Assert.True(slammed < 100, "slammed to " + slammed);                    // it leapt and landed beside the hero
@@ -596,10 +603,7 @@ namespace Game.Tests
         [Fact]
         public void ChampionWhoseLeapEndsAgainstTheHeroFallsToTheGroundAndWalksAfterIt()
         {
-            var hero = Run();
-            Random.InitState(1);                                                     // its leap's roll taken
-            var champion = Spawn("UndyingChampion", hero.transform.position + new Vector3(0, 0, 30));   // idle, beyond its view
-            champion.Teleport(hero.transform.position + new Vector3(0, 0, 8));
+            var (hero, champion) = LeapingChampion();
             Host.Program.Run("/press Console/Toggle");                              // the console gives the keyboard back
             float ended = 0;                                                         // its height when its flight ended
             for (int i = 0; i < 90; i++)

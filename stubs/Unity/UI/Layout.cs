@@ -2,33 +2,24 @@
 // their widths, or one under another, top to bottom by their heights, each frame.
 namespace UnityEngine.UI
 {
-    public class HorizontalLayoutGroup : MonoBehaviour
+    public abstract class HorizontalOrVerticalLayoutGroup : MonoBehaviour
     {
+        private protected abstract int Axis { get; }
+
         void LateUpdate()
         {
-            float x = 0;
+            float at = 0;
             for (int i = 0; i < transform.childCount; i++)
             {
                 var child = transform.GetChild(i);
                 if (!child.gameObject.activeSelf) continue;
-                child.localPosition = new Vector3(x, 0, 0);
-                x += child is RectTransform rect ? rect.Size.x : 0;
+                child.localPosition = Axis == 0 ? new Vector3(at, 0, 0) : new Vector3(0, -at, 0);
+                at += child is RectTransform rect ? rect.Size[Axis] : 0;
             }
         }
     }
 
-    public class VerticalLayoutGroup : MonoBehaviour
-    {
-        void LateUpdate()
-        {
-            float y = 0;
-            for (int i = 0; i < transform.childCount; i++)
-            {
-                var child = transform.GetChild(i);
-                if (!child.gameObject.activeSelf) continue;
-                child.localPosition = new Vector3(0, y, 0);
-                y -= child is RectTransform rect ? rect.Size.y : 0;
-            }
-        }
-    }
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { private protected override int Axis => 0; }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { private protected override int Axis => 1; }
 }
