@@ -87,6 +87,15 @@ namespace Host
                 Set(preview, "_highlight", Child<Transform>("Highlight_" + slot, preview, false).gameObject);
                 return preview;
             }).ToArray());
+            // Each view's cards, coin texts and controls stand under that view's holder, the views under the popup's fade holder.
+            var fade = ((Component)FieldOf(typeof(S_UI_ItemRewardsController), "holder").GetValue(rewards)).transform;
+            foreach (var (view, parts) in new[] { ("singleHolder", "singleItem"), ("doubleHolder", "doubleItem"), ("tripleHolder", "tripleItem"), ("corruptedItemHolder", "corruption") })
+            {
+                var viewHolder = ((GameObject)FieldOf(typeof(S_UI_ItemRewardsController), view).GetValue(rewards)).transform;
+                viewHolder.SetParent(fade, false);
+                foreach (var part in typeof(S_UI_ItemRewardsController).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Where(f => f.Name.StartsWith(parts)))
+                    (part.GetValue(rewards) is GameObject go ? go.transform : ((Component)part.GetValue(rewards)).transform).SetParent(viewHolder, false);
+            }
         }
     }
 }

@@ -194,6 +194,7 @@ namespace Host
             var button = go.AddComponent<Button>();
             var b = go.AddComponent<T>();
             Set(b, "_button", button);
+            if (b is S_MM_ToggleButton) Set(b, "cg", go.AddComponent<CanvasGroup>()); // scene: a toggle greys through the canvas group on its button
             Wire(b);
             return b;
         }

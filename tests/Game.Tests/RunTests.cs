@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using CyroRia;
@@ -179,6 +180,32 @@ namespace Game.Tests
             Host.Program.Wait(1);
             Assert.False(S_WorldManager.LoadedFromData);
             Assert.Equal(0, S_WorldManager.WorldData.GetCoinAmount());
+        }
+
+        /// <summary>The host started as a user starts it, in a process of its own, with the typed lines; what it printed.</summary>
+        static string HostStarted(string data, string lines, params string[] args)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            foreach (var arg in new[] { typeof(Host.Program).Assembly.Location, "-console", "--data", data })
+                start.ArgumentList.Add(arg);
+            foreach (var arg in args)
+                start.ArgumentList.Add(arg);
+            using var host = Process.Start(start);
+            host.StandardInput.Write(lines + "/quit\n");
+            host.StandardInput.Close();
+            string printed = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+            return printed;
+        }
+
+        [Fact]
+        public void ARunStartedInTheRunSceneRestartsWithItsHero()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            HostStarted(data, "createnewprofile\n");
+            string printed = HostStarted(data, "restartrun\n/wait 1\n/look HPText\n", "--scene", "1");
+            Assert.DoesNotContain("Exception", printed);
+            Assert.Contains("HPText: 100/100", printed);
         }
 
         [Fact]
