@@ -30,11 +30,11 @@ namespace UnityEngine
 
         internal static Scene ActiveScene => new Scene { index = sceneIndex, sceneName = SceneName };
 
-        /// <summary>A prefab: an active GameObject kept out of the scene (never awakened, not found by searches,
-        /// kept across scene loads). Add its components after parenting its children under it.</summary>
         // Host: every prefab that NewPrefab has made, in order, so that a scene built anew can drop the prefabs of its last build.
         public static readonly List<GameObject> Prefabs = new List<GameObject>();
 
+        /// <summary>A prefab: an active GameObject kept out of the scene (never awakened, not found by searches,
+        /// kept across scene loads). Add its components after parenting its children under it.</summary>
         public static GameObject NewPrefab(string name)
         {
             var go = new GameObject(name);
