@@ -93,6 +93,8 @@ namespace CyroRia.Buffs
                 TargetVFX = original.TargetVFX,
                 TargetVFXAnchor = original.TargetVFXAnchor,
                 AppliedStats = original.AppliedStats.CloneStats(),      // Create a deep copy of AppliedStats
+                currentStatsToApply = original.AppliedStats.CloneStats(),
+                maxStacks = original.maxStacks,
                 TimeLeft = Duration,                                    // Resets time
                 CurrentStacks = 0,                                      // Reset stack count
                 OnExpired = new UnityEvent<S_BaseBuffInstance>()        // New UnityEvent instance for the copy
