@@ -681,6 +681,10 @@ namespace CyroRia.Characters
             {
                 jumpInstance = (jumpingConfig as SO_EventBasedJump).CreateInstance(this, transform.position, position);
             }
+            else
+            {
+                return null;
+            }
             jumpInstance.OnLanded.AddListener(JumpLanded);
             animationController?.Jump();
             return jumpInstance;
