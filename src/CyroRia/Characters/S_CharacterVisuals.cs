@@ -285,8 +285,11 @@ namespace CyroRia.Characters
 				_matInstances[i].SetFloat(BLENDING_LAYER, blendLayer);
 			}
 
-			_SelectionCircleMat.SetInt(BLENDABLE, blendingRelevant ? 1 : 0);
-			_SelectionCircleMat.SetFloat(BLENDING_LAYER, blendLayer);
+			if (_SelectionCircleMat != null)
+			{
+				_SelectionCircleMat.SetInt(BLENDABLE, blendingRelevant ? 1 : 0);
+				_SelectionCircleMat.SetFloat(BLENDING_LAYER, blendLayer);
+			}
 
 		}
 
@@ -712,6 +715,13 @@ namespace CyroRia.Characters
 					equipParent = backHolsterAnchor.ShieldAnchor;
 				else if (item.HoldableType == HoldableType.MagicOffhand)
 					equipParent = rightHolsterAnchor;
+			}
+
+			if (equipParent == null)
+			{
+				Destroy(newItem);
+				UpdateMaterialInstances();
+				return;
 			}
 
 			newItem.transform.parent = equipParent;
