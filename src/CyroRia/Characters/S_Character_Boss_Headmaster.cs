@@ -36,7 +36,7 @@ namespace CyroRia.Characters
             base.Init();
 
             // The sphere coroutine starts only once per run, since the handle is cleared only
-            // after the third sphere; the first inquisitor spawns on every combat entry.
+            // after the third sphere; the first inquisitor spawns on combat entry when none is alive or pending.
             OnCombatEnter.AddListener(() =>
             {
                 if (!Alive) return;
@@ -46,7 +46,7 @@ namespace CyroRia.Characters
                     _arcanasC = StartCoroutine(DelayedSpawnIE());
                 }
 
-                SpawnFirstInquisitor();
+                if (_inquisitorsAlive == 0 && _inquisitorsC == null) SpawnFirstInquisitor();
             });
 
             // Death removes the current inquisitor, kills all spheres and stops both coroutines so
