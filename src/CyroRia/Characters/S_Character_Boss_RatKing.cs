@@ -19,6 +19,7 @@ namespace CyroRia.Characters
         public S_SewegeDrain[] Drains { get { return _drains; } }
 
         private List<S_Character_EnemyBase> _activeRats;
+        private bool _passiveRatSpawnRunning;
 
         public override void Init()
         {
@@ -46,9 +47,10 @@ namespace CyroRia.Characters
 
             OnCombatEnter.AddListener(() =>
             {
-                if (!Alive) return;
-                    // Each combat entry starts another loop, so entering combat again runs loops
-                    // side by side.
+                if (!Alive || _passiveRatSpawnRunning) return;
+                    // Only one loop runs at a time, so entering combat again does not start
+                    // another one.
+                    _passiveRatSpawnRunning = true;
                     StartCoroutine(PassiveRatSpawnIE());
             });
         }
@@ -62,6 +64,10 @@ namespace CyroRia.Characters
                 // fallback.
                 SpawnRatAt(_ratsSpawnLocations.GetRandomItem());
                 StartCoroutine(PassiveRatSpawnIE());
+            }
+            else
+            {
+                _passiveRatSpawnRunning = false;
             }
         }
 
