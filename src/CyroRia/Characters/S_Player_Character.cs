@@ -219,6 +219,9 @@ namespace CyroRia.Characters
             {
                 skillsController.DashSkill.UnsubscribeActions();
             }
+            S_WorldManager.OnEnemyDeath.RemoveListener(EnemyDied);
+            S_WorldManager.OnDamageReceived.RemoveListener(DamageDone);
+            S_WorldManager.OnRuinLevelChanged.RemoveListener(OnRuinLevelChanged);
         }
 
         /// <summary>
