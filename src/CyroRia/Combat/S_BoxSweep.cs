@@ -58,7 +58,15 @@ namespace CyroRia.Combat
         public void Init(Transform parent, float startWidth, float endWidth, float startLength, float endLength, float duration,
             S_Character owner, S_Damage damageOnHit, S_Character[] excludeTargets = null)
         {
-            Init(parent.position, parent.forward, startWidth, endWidth, startLength, endLength, duration, owner, damageOnHit, excludeTargets);
+            lastLifetime = 0;
+
+            // The parent is kept so the box follows it every physics step.
+            Init(owner, parent, parent.position, parent.forward, duration, damageOnHit, excludeTargets);
+
+            this.startWidth = startWidth;
+            this.endWidth = endWidth;
+            this.startLength = startLength;
+            this.endLength = endLength;
         }
 
         /// <summary>
