@@ -66,6 +66,7 @@ namespace CyroRia.Combat
             instance = this;
 
             // Each pool starts with five instances, created inactive under this object.
+            availableAreaSweeps = availableAreaGrows = availableBoxSweeps = null;
             InitializeStack(ref availableAreaSweeps, AreaSweepPrafab, 5);
             InitializeStack(ref availableAreaGrows, AreaGrowPrafab, 5);
             InitializeStack(ref availableBoxSweeps, BoxSweepPrefab, 5);
