@@ -290,13 +290,17 @@ namespace CyroRia.Combat
             for (int i = 0; i < sortedHits.Count; i++)
             {
                 // Other characters in the way do not block sight; only non-character geometry
-                // does. A blocker beyond the target still fails the check.
+                // does. Anything beyond the target is ignored.
                 if (sortedHits[i].transform != target.transform)
                 {
                     if (sortedHits[i].transform.GetComponent<S_Character>() == null)
                     {
                         return false;
                     }
+                }
+                else
+                {
+                    return true;
                 }
             }
 
