@@ -92,9 +92,9 @@ namespace CyroRia.Combat
 
 			S_Character closestEnemy = null;
 
-			// Keeps a manual pick without scanning the overlaps. When both are null this also
-			// returns true with no focus.
-			if (_manuallySelectedTarget == enemyInFocus)
+			// Keeps a manual pick without scanning the overlaps. With no manual pick the overlaps
+			// are scanned as usual.
+			if (_manuallySelectedTarget != null && _manuallySelectedTarget == enemyInFocus)
 			{
 				return true;
 			}
