@@ -22,8 +22,8 @@ namespace CyroRia.Controllers.AI
 			// rounds halves to even, so 2.5 becomes 2.
 			_desiredAttackIndex = Mathf.RoundToInt(actionDescription.Values[0]);
 			// Listeners are added once per action instance and never removed. Every instance built
-			// for this character reacts to each of its attacks, deaths and stuns, whichever action
-			// is running.
+			// for this character receives each of its attacks, deaths and stuns, but only an
+			// executing instance acts on them.
 			controller.Character.OnAttack.AddListener(AttackComplete);
 			controller.Character.Stats.OnDeath.AddListener((_) => AttackCanceled());
 			controller.Character.OnStunned.AddListener(AttackCanceled);
@@ -35,6 +35,7 @@ namespace CyroRia.Controllers.AI
 		{
 			// Finishing raises OnComplete, so the brain's completion handler runs from inside the
 			// character's attack event.
+			if (!Executing) return;
 			state = AIActionState.Done;
 			OnComplete.Invoke();
 		}
@@ -43,6 +44,7 @@ namespace CyroRia.Controllers.AI
 		/// </summary>
 		void AttackCanceled()
 		{
+			if (!Executing) return;
 			state = AIActionState.Done;
 			OnComplete.Invoke();
 		}
