@@ -27,6 +27,10 @@ namespace CyroRia.Controllers.AI
 		{
 			// The skill takes effect when the character raises OnSpellCast, not when StartAction
 			// is called.
+			if (state != AIActionState.Executing)
+			{
+				return;
+			}
 			controller.Character.Skills.ActiveSkills[_desiredSkillIndex].DemandExecution();
 			state = AIActionState.Done;
 			OnComplete.Invoke();
