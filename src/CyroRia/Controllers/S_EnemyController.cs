@@ -445,7 +445,7 @@ namespace CyroRia.Controllers
 
                 if(pickedPoint == currentPath.corners.Length)
                 {
-                    return (currentPath.corners[pickedPoint] - transform.position).magnitude;
+                    return (currentPath.corners[pickedPoint - 1] - transform.position).magnitude;
                 }
 
                 float length = (currentPath.corners[pickedPoint] - transform.position).magnitude;
