@@ -139,7 +139,8 @@ namespace CyroRia.Enviroment
             open = true;
             gateCollider.enabled = !open;
 
-            // Positions the mesh at the fully open pose immediately; opening is not changed here.
+            // Positions the mesh at the fully open pose immediately and sets opening to its end.
+            opening = 1;
             float depth = openCurve.Evaluate(1);
 
             if (traverse)
@@ -226,7 +227,7 @@ namespace CyroRia.Enviroment
                     opening += Time.deltaTime * openSpeed;
                     // Effects stop and the camera is released only on the frame the progress
                     // crosses its end.
-                    if (opening > 1)
+                    if (opening >= 1)
                     {
                         opening = 1;
                         if (openedSystem != null)
@@ -249,7 +250,7 @@ namespace CyroRia.Enviroment
             else if (opening > 0)
             {
                 opening -= Time.deltaTime * openSpeed;
-                if (opening < 0)
+                if (opening <= 0)
                 {
                     opening = 0;
                     if (openedSystem != null)
