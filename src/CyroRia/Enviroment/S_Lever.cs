@@ -148,7 +148,7 @@ namespace CyroRia.Enviroment
                     // activationTime has a minimum of 0.01 so this division never blows up; 2 s at
                     // 60 fps adds about 0.0083 per frame.
                     activation += Time.deltaTime / activationTime;
-                    if (activation > 1)
+                    if (activation >= 1)
                     {
                         activation = 1;
                         if (OnActivated != null)
@@ -183,7 +183,7 @@ namespace CyroRia.Enviroment
                 {
                     moving = true;
                     activation -= Time.deltaTime / activationTime;
-                    if (activation < 0)
+                    if (activation <= 0)
                     {
                         activation = 0;
                         if (OnDeactivated != null)
