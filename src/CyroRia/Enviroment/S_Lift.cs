@@ -40,8 +40,8 @@ namespace CyroRia.Enviroment
         }
 
         void ResumeLift(){
-            // A rider who left during darkness is restored anyway, since RemovePlayer does not
-            // clear lastPlayer.
+            // A rider who left during darkness is not restored, since RemovePlayer clears
+            // lastPlayer.
             player = lastPlayer;
             liftAnimator.speed = 1;
         }
@@ -82,6 +82,7 @@ namespace CyroRia.Enviroment
         public void RemovePlayer()
         {
             this.player = null;
+            lastPlayer = null;
         }
 
         public void ArivedTop()
