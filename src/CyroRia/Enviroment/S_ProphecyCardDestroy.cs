@@ -28,7 +28,7 @@ namespace CyroRia.Enviroment
         /// </summary>
         void Check(ProphecyCardType card)
         {
-            bool valid = S_AccountManager.IsProphecyCardDiscovered(card);
+            bool valid = S_AccountManager.IsProphecyCardDiscovered(cardID);
             if (!isCompleted) valid = !valid;
 
             if (valid)
