@@ -25,6 +25,9 @@ namespace CyroRia.Enviroment
         [SerializeField]
         bool _saveStateInRun = true;
 
+        UnityAction<ProphecyCardType> _onProphecyClaimed;
+        UnityAction<string> _onConsequenceAdded;
+
 
         #endregion
 
@@ -59,9 +62,9 @@ namespace CyroRia.Enviroment
             {
                 if (_alwaysOpenOnCardCompleted != ProphecyCardType.None)
                 {
-                    // These lambdas are never removed, so they keep running after the seal is
+                    // These lambdas are removed in OnDestroy, so they stop running once the seal is
                     // gone.
-                    S_AccountManager.OnProphecyClaimed.AddListener((ProphecyCardType cardType) =>
+                    S_AccountManager.OnProphecyClaimed.AddListener(_onProphecyClaimed = (ProphecyCardType cardType) =>
                     {
                         if (cardType == _alwaysOpenOnCardCompleted)
                         {
@@ -73,7 +76,7 @@ namespace CyroRia.Enviroment
 
                 if (!string.IsNullOrEmpty(_alwaysOpenOnConsequence))
                 {
-                    S_AccountManager.OnConsequenceAdded.AddListener((string consequence) =>
+                    S_AccountManager.OnConsequenceAdded.AddListener(_onConsequenceAdded = (string consequence) =>
                     {
                         if (consequence == _alwaysOpenOnConsequence)
                         {
@@ -104,6 +107,12 @@ namespace CyroRia.Enviroment
         public void BreakSilently()
         {
             gameObject.SetActive(false);
+        }
+
+        void OnDestroy()
+        {
+            if (_onProphecyClaimed != null) S_AccountManager.OnProphecyClaimed.RemoveListener(_onProphecyClaimed);
+            if (_onConsequenceAdded != null) S_AccountManager.OnConsequenceAdded.RemoveListener(_onConsequenceAdded);
         }
 
     }
