@@ -49,6 +49,9 @@ namespace CyroRia.Enviroment
 
         public UnityEvent OnPickedUp;
 
+        private UnityAction<string> consequenceListener;
+        private UnityAction<ProphecyCardType> prophecyListener;
+
         public void Start()
         {
             // A permanent pickup already taken on this account is removed at load, keyed by the
@@ -65,13 +68,14 @@ namespace CyroRia.Enviroment
             // that exact consequence string is added.
             if(RequiredConsequence != string.Empty)
             {
-                S_AccountManager.OnConsequenceAdded.AddListener(delegate (string c)
+                consequenceListener = delegate (string c)
                 {
                     if(c == RequiredConsequence)
                     {
                         gameObject.SetActive(true);
                     }
-                });
+                };
+                S_AccountManager.OnConsequenceAdded.AddListener(consequenceListener);
 
                 gameObject.SetActive(false);
             }
@@ -80,15 +84,30 @@ namespace CyroRia.Enviroment
             // that card is claimed.
             if (RequiredProphecy != ProphecyCardType.None && !S_AccountManager.IsProphecyCardCompleted(RequiredProphecy))
             {
-                S_AccountManager.OnProphecyClaimed.AddListener(delegate (ProphecyCardType p)
+                prophecyListener = delegate (ProphecyCardType p)
                 { 
                     if (p == RequiredProphecy)
                     {
                         gameObject.SetActive(true);
                     }
-                });
+                };
+                S_AccountManager.OnProphecyClaimed.AddListener(prophecyListener);
 
                 gameObject.SetActive(false);
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (consequenceListener != null)
+            {
+                S_AccountManager.OnConsequenceAdded.RemoveListener(consequenceListener);
+                consequenceListener = null;
+            }
+            if (prophecyListener != null)
+            {
+                S_AccountManager.OnProphecyClaimed.RemoveListener(prophecyListener);
+                prophecyListener = null;
             }
         }
 
