@@ -438,7 +438,7 @@ namespace CyroRia.Inventory
                                 {
 									currentSwingType = item.SwingType;
 								}
-                                else
+                                else if (mainHandWeapon != null)
                                 {
 									currentSwingType = mainHandWeapon.SwingType;
 								}
@@ -552,15 +552,14 @@ namespace CyroRia.Inventory
                     statsController?.UnequipItem(equippedItems[InventorySlots.MainHand]);
                     characterVisuals.HolsterItem(equippedItems[InventorySlots.MainHand], InventorySlots.MainHand);
                     uivisuals?.HolsterItem(equippedItems[InventorySlots.MainHand], InventorySlots.MainHand);
-                    // The off hand is only unequipped when a main-hand weapon exists, matching the
-                    // rule that one-handed mode requires a main hand.
-                    if (equippedItems[InventorySlots.OffHand] != null)
-                    {
-                        statsController?.UnequipItem(equippedItems[InventorySlots.OffHand]);
-                        characterVisuals.HolsterItem(equippedItems[InventorySlots.OffHand],
-                            InventorySlots.OffHand);
-                        uivisuals?.HolsterItem(equippedItems[InventorySlots.OffHand], InventorySlots.OffHand);
-                    }
+                }
+                // The off hand is unequipped whether or not a main-hand weapon exists.
+                if (equippedItems[InventorySlots.OffHand] != null)
+                {
+                    statsController?.UnequipItem(equippedItems[InventorySlots.OffHand]);
+                    characterVisuals.HolsterItem(equippedItems[InventorySlots.OffHand],
+                        InventorySlots.OffHand);
+                    uivisuals?.HolsterItem(equippedItems[InventorySlots.OffHand], InventorySlots.OffHand);
                 }
                 // equip two-handed weapon
                 statsController?.EquipItem(equippedItems[InventorySlots.TwoHand]);
