@@ -83,6 +83,7 @@ namespace CyroRia.MainMenu
         private bool _initialized;
         private bool _managersInitialized;
         private bool _abandoningActivatedThroughSwitchingProfiles;
+        private bool _invalidRunPromptOpen;
         private string _activeVersionNumber;
 
         public State ScreenState() { return State.MainMenu; }
@@ -155,6 +156,11 @@ namespace CyroRia.MainMenu
             }
 
             UpdateChangelogIndicator();
+        }
+
+        private void OnDestroy()
+        {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
         }
 
         /// <summary>
@@ -370,7 +376,7 @@ namespace CyroRia.MainMenu
             confirmKey.color = S_InputManager.ColorA;
 
             // Return is bound to both onReturn and AbandonCancelController, so one press leaves
-            // the state and also runs the abandon cancel.
+            // the state and also runs the abandon cancel, except while the invalid-run prompt is open.
             S_InputManager.MainMenuContext.DownButton.performed += ButtonDown;
             S_InputManager.MainMenuContext.UpButton.performed += ButtonUp;
             S_InputManager.MainMenuContext.LeftButton.performed += ButtonLeft;
@@ -666,12 +672,16 @@ namespace CyroRia.MainMenu
 
         public void AbandonCancelController(InputAction.CallbackContext context)
         {
+            if (_invalidRunPromptOpen)
+            {
+                return;
+            }
+
             AbandonCancel();
         }
 
         /// <summary>
-        /// This handles both the abandon prompt and, through OnInvalidRun's binding, Confirm on the
-        /// invalid-run prompt.
+        /// This handles Confirm on the abandon prompt.
         /// </summary>
         public void AbandonConfirm()
         {
@@ -737,9 +747,10 @@ namespace CyroRia.MainMenu
         private void OnInvalidRun()
         {
             _invalidRunPrompt.FadeIn();
+            _invalidRunPromptOpen = true;
 
             S_InputManager.MainMenuContext.Confirm.performed -= onConfirm;
-            S_InputManager.MainMenuContext.Confirm.performed += AbandonConfirmController;
+            S_InputManager.MainMenuContext.Confirm.performed += InvalidRunConfirm;
 
             if (S_FMOD_MM_AudioManager.instance != null)
             {
@@ -764,6 +775,7 @@ namespace CyroRia.MainMenu
             }
 
             S_WorldManager.DeleteRunSaveSilently();
+            _invalidRunPromptOpen = false;
 
             _buttonsHolder.FadeIn();
             _invalidRunPrompt.FadeOut();
@@ -771,7 +783,7 @@ namespace CyroRia.MainMenu
             RefreshActiveButtons();
 
             S_InputManager.MainMenuContext.Confirm.performed += onConfirm;
-            S_InputManager.MainMenuContext.Confirm.performed -= AbandonConfirmController;
+            S_InputManager.MainMenuContext.Confirm.performed -= InvalidRunConfirm;
 
             if (S_FMOD_MM_AudioManager.instance != null)
             {
