@@ -50,6 +50,11 @@ namespace CyroRia.MainMenu
             S_InputManager.OnDeviceChanged.AddListener(UpdateUI);
         }
 
+        private void OnDestroy()
+        {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
+        }
+
         public void InitHistoryEntries()
         {
             Debug.Log("Run History - populating entries...");
