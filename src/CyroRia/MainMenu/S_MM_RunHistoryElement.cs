@@ -119,11 +119,10 @@ namespace CyroRia.MainMenu
                 }
                 return 0;
             }
-            // This writes the horizontal axis, the same as the width setter, so an assigned height
-            // never reaches the vertical size.
+            // This writes the vertical axis of the element's own rect.
             set
             {
-                _rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, value);
+                _rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, value);
             }
         }
 
