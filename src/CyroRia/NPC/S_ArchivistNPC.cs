@@ -74,17 +74,23 @@ namespace CyroRia.NPC
 
             _overlappedCharacters = new List<S_Character>();
 
-            // The anonymous listener cannot be removed later and stays registered after this
-            // object is destroyed.
-            S_AccountManager.OnConsequenceAdded.AddListener((consequence) =>
-            {
-                if (consequence == _unlockCharacterConsequence)
-                {
-                    UnlockCharacter();
-                }
-            });
+            // The listener is removed again when this object is destroyed.
+            S_AccountManager.OnConsequenceAdded.AddListener(HandleConsequenceAdded);
 
             CheckIfShouldShowQuestBubble();
+        }
+
+        private void HandleConsequenceAdded(string consequence)
+        {
+            if (consequence == _unlockCharacterConsequence)
+            {
+                UnlockCharacter();
+            }
+        }
+
+        private void OnDestroy()
+        {
+            S_AccountManager.OnConsequenceAdded.RemoveListener(HandleConsequenceAdded);
         }
 
         private void UnlockCharacter()
