@@ -45,6 +45,8 @@ namespace CyroRia.NPC {
 
     private GameObject _questBubble;
 
+    private UnityAction<ProphecyCardType> _onProphecyFulfilled;
+
     private static bool _playerAtTheProphet;
     /// <summary>
     /// This reads the last started prophet through _instance, so it throws if no prophet has
@@ -64,9 +66,10 @@ namespace CyroRia.NPC {
       S_PropheciesManager.OnPropheciesDiscovered.AddListener(CheckIfShouldShowQuestBubble);
       // The fulfilled event carries a card argument, so it is wrapped in a lambda to reach the
       // parameterless check.
-      S_PropheciesManager.OnProphecyFulfilled.AddListener(delegate(ProphecyCardType card) {
+      _onProphecyFulfilled = delegate(ProphecyCardType card) {
         CheckIfShouldShowQuestBubble();
-      });
+      };
+      S_PropheciesManager.OnProphecyFulfilled.AddListener(_onProphecyFulfilled);
       S_PropheciesManager.OnPrerequisiteCardCompleted.AddListener(CheckIfShouldShowQuestBubble);
       _playerAtTheProphet = false;
     }
@@ -165,6 +168,23 @@ namespace CyroRia.NPC {
 
     void OnDestroy() {
       _playerAtTheProphet = false;
+      S_UI_IngameUI.OnGameResumed.RemoveListener(CheckActivity);
+      S_PropheciesManager.OnPropheciesDiscovered.RemoveListener(CheckIfShouldShowQuestBubble);
+      if (_onProphecyFulfilled != null) {
+        S_PropheciesManager.OnProphecyFulfilled.RemoveListener(_onProphecyFulfilled);
+      }
+      S_PropheciesManager.OnPrerequisiteCardCompleted.RemoveListener(CheckIfShouldShowQuestBubble);
+      if (overlappedCharacters != null) {
+        foreach (var character in overlappedCharacters) {
+          if (ReferenceEquals(character, null)) {
+            continue;
+          }
+          character.OnCombatEnter.RemoveListener(CheckActivity);
+          character.OnCombatLeave.RemoveListener(CheckActivity);
+          character.OnDeath.RemoveListener(CheckActivity);
+        }
+        overlappedCharacters.Clear();
+      }
     }
 
     /// <summary>
