@@ -30,8 +30,8 @@ namespace CyroRia.NPC {
         private IEnumerator BarkIE() {
             yield return new WaitForSeconds(_waitDelay.ValueInRange);
             // The shown bark is taken out of the pool and the previous one is put back, so the
-            // same bark never shows twice in a row. A pool of one empties after the first bark.
-            var randomBark = _availableBarks.GetRandomItemAndRemove();
+            // same bark never shows twice in a row. A pool of one repeats its only bark.
+            var randomBark = _availableBarks.Count > 0 ? _availableBarks.GetRandomItemAndRemove() : _lastShownDisplay;
             if (!string.IsNullOrEmpty(_lastShownDisplay)) {
                 _availableBarks.Add(_lastShownDisplay);
             }
