@@ -15,7 +15,8 @@ namespace CyroRia.PlayerInput
 			var bindings = action.bindings;
 			output = new string[bindings.Count];
 
-			action.GetBindingDisplayString(0, out var deviceLayout, out var controlPath);
+			if(bindings.Count > 0)
+				action.GetBindingDisplayString(0, out var deviceLayout, out var controlPath);
 
 			for(var bindingIndex = 0; bindingIndex < bindings.Count; bindingIndex++)
 			{
