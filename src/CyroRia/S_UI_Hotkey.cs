@@ -502,7 +502,7 @@ namespace CyroRia
                         if (S_InputManager.CurrentDevice == Device.GamePad)
                             continue;
                         
-                        if (controlPath == LEFT_BUTTON)
+                        if (controlPath == "leftButton")
                             keyboardSprite = LeftClick;
                         else
                         {
