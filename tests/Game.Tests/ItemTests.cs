@@ -379,7 +379,7 @@ namespace Game.Tests
             inv.EquipItem(S_ItemGenerator._instance.GenerateRandomizedItem(Resources.Load<SO_ItemBaseDefinition>("Items/Ring"), Rarity.Rare, Rarity.Rare));
             Host.Program.Run("/click refreshShopButton");
             var offers = S_WorldManager.WorldData.GetShopData(Object.FindObjectOfType<S_MerchantNPC>().name).GetUpgradeableItems();
-            Assert.Equal(4, offers.Count); // the sword, the helmet, the boots and the ring
+            Assert.Equal(3, offers.Count); // three of the sword, the helmet, the boots and the ring
             Assert.All(offers, o => Assert.DoesNotContain(inv.EquippedItems[o.Slot].EnchantedStats, s => s.Type == o.Enchant.Type));
         }
 

@@ -85,6 +85,8 @@ namespace CyroRia.Shop
 
             foreach (InventorySlots item in allSlots)
             {
+                if (UpgradesForSale.Count >= config.UpgradableItemsCount)
+                    break;
                 S_InventoryItem originalItem = S_Player_Character.instance.Inventory.GetEquippedItem(item);
 
                 // Unique items are never offered an upgrade.
