@@ -22,6 +22,7 @@ namespace CyroRia.Skills
                 return new VerdalBonuses()
                 {
                     Spirit = Spirit,
+                    Icon = Icon,
                     BaseStatBonuses = this.BaseStatBonuses.CloneStats(),
                     StatBonuses = this.StatBonuses.CloneStats()
                 };
