@@ -58,6 +58,8 @@ namespace CyroRia.Skills
             base.UnsubscribeActions();
             OwnerCharacter.OnCombatEnter.RemoveListener(OnAuraStart);
             OwnerCharacter.OnDeath.RemoveListener(OnAuraEnd);    
+            OnAuraEnd();
+            _activeVFX = null;
         }
 
         private void OnAuraStart()
