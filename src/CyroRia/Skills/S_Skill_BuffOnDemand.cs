@@ -78,11 +78,15 @@ namespace CyroRia.Skills
             instance.ApplyBuff();
             S_VFXManager.PlayEffect(_vfxEffect, OwnerCharacter.Chest.position);
             
-            // With zero cooldown the skill stays unready until the next tick marks it ready.
+            // With zero cooldown the skill becomes ready again as soon as the cast lands.
             if (_cooldown > 0.0f)
             {
                 _cooldownTimer = 0.0f;
                 SetIsReady(false);
+            }
+            else
+            {
+                SetIsReady(true);
             }
         }
     }
