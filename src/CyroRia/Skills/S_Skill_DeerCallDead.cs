@@ -111,7 +111,7 @@ namespace CyroRia.Skills
                 Vector3 targetLocation = _rancorTargets[rancor];
                 // Moves by the remaining distance times timeDelta, so each rancor eases toward its
                 // endpoint and slows as it gets close instead of stopping at a fixed speed.
-                rancor.transform.Translate(timeDelta * (targetLocation - rancor.transform.position));
+                rancor.transform.Translate(timeDelta * (targetLocation - rancor.transform.position), Space.World);
                 rancor.transform.rotation = Quaternion.RotateTowards(rancor.transform.rotation,
                     Quaternion.LookRotation((targetPos - rancor.transform.position)), timeDelta * 60f);
             }
