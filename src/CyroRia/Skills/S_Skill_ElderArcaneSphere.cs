@@ -46,8 +46,8 @@ namespace CyroRia.Skills
 
         private void OnSpellCast()
         {
-            // Casts that begin while a sphere is alive don't reset the cooldown or summon another.
-            if (_activeSphere != null)
+            // Casts that begin while a sphere is alive, or while the skill is not ready, don't reset the cooldown or summon another.
+            if (_activeSphere != null || !IsReady)
                 return;
 
             _cooldownTimer = 0;
