@@ -144,8 +144,8 @@ namespace CyroRia.Skills
             int spearsCount = _activeSpears.Count;
             for (int i = 0; i < spearsCount; i++)
             {
-                // With _maxSpears of 1 this divides by zero.
-                float t = (float)i / (_maxSpears - 1);
+                // With _maxSpears of 1 the single spear sits at the middle of the arc.
+                float t = _maxSpears > 1 ? (float)i / (_maxSpears - 1) : 0.5f;
                 Vector3 location = OwnerCharacter.Overhead.position + (Vector3.down * .5f) + Quaternion.AngleAxis(Mathf.Lerp(startAngle, endAngle, t), OwnerCharacter.ForwardDirection) * Vector3.up * 0.5f;
                 // Lerps toward the slot each frame so spears trail the owner smoothly instead of
                 // snapping.
@@ -164,9 +164,9 @@ namespace CyroRia.Skills
             {
                 SetIsReady(true);
 
-                // The facing target is null-checked, but the range check below reads
+                // The facing character is null-checked, since the range check below reads
                 // FacingCharacter.
-                if (!OwnerCharacter.InCombat || OwnerCharacter.FacingTarget == null)
+                if (!OwnerCharacter.InCombat || OwnerCharacter.FacingCharacter == null)
                 {
                     return;
                 }
