@@ -146,6 +146,7 @@ namespace CyroRia.Skills
 
             //Reset state and move up threshold tier
             _currentThreshold++;
+            _cooldownTimer = 0f;
             // Dead count resets, so three more deaths are needed before the next revive.
             _countDeadInquisitors = 0;
         }
