@@ -38,7 +38,7 @@ namespace CyroRia.Skills
                 // array. Six origins give two arrays of three.
                 _origins1 = new Transform[lastOfOrigins.Length / 2];
                 _origins2 = new Transform[lastOfOrigins.Length / 2];
-                for (int i = 0; i < lastOfOrigins.Length; i++)
+                for (int i = 0; i < _origins1.Length + _origins2.Length; i++)
                 {
                     if (i < _origins1.Length)
                     {
@@ -87,7 +87,7 @@ namespace CyroRia.Skills
                     Vector3 playerPos = S_Player_Character.instance.transform.position;
                     // Picks the half whose reference origin is nearer the player; a tie goes to
                     // the first half.
-                    if ((x.position - playerPos).magnitude < (z.position - playerPos).magnitude)
+                    if ((x.position - playerPos).magnitude > (z.position - playerPos).magnitude)
                     {
                         useArray1 = false;
                     }
