@@ -139,6 +139,7 @@ namespace CyroRia.Skills
             OwnerCharacter.CastSpell(0);
 
             _distanceSinceLastTrigger = 0;
+            _cooldownTimer = 0;
 
             // Refreshed before applying so that a reused instance runs its full duration again.
             _buffInstance.RefreshTimeLeft();
@@ -164,8 +165,8 @@ namespace CyroRia.Skills
                 return;
             }
 
-            // _cooldownTimer is never reset here, so once it passes the cooldown the skill stays
-            // ready after every charge.
+            // _cooldownTimer is reset when a charge starts, so the cooldown runs again after every
+            // charge.
             float cooldown = CalculateCooldown(_cooldown);
             _cooldownTimer += timeDelta;
 
