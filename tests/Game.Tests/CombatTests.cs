@@ -135,6 +135,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheMonstrosityPaysForEachHitOnTheHeroWithItsOwnHealth()
+        {
+            var hero = Run();
+            var monstrosity = Object.FindObjectsByType<S_Character_EnemyBase>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(e => e.name.StartsWith("Monstrosity"));
+            WorldTests.MoveTo(monstrosity.transform.position.x, monstrosity.transform.position.z - 8);   // in sight of its lair
+            Host.Program.Wait(4);                                              // it charges the hero down, stomping it
+            Assert.True(hero.Stats.CurrentHP < hero.Stats.MaxHitPoints);
+            Assert.True(monstrosity.Stats.CurrentHP < monstrosity.Stats.MaxHitPoints);   // its venom's price: the hero never struck it
+        }
+
+        [Fact]
         public void WarriorsSwordKillsAHuskWhoseXPAndCoinsFlyToTheHero()
         {
             var hero = Run();

@@ -67,9 +67,8 @@ public class S_Skill_MonstrosityVenom : S_SkillInstance
             DamageFlag.Dot, 
             SkillType);
 
-        // The self damage is sent through the player character's TakeDamage, even though the
-        // source is the owner.
-        S_Player_Character.instance.TakeDamage(selfDamage);
+        // The self damage is sent through the owner's own TakeDamage.
+        OwnerCharacter.TakeDamage(selfDamage);
 
         // The target receives the same amount that was charged as self damage.
         _debuffToApply.GetBuffInstance(SkillType, OwnerCharacter, target, damageToApply).ApplyBuff();
