@@ -87,6 +87,8 @@ public class S_Skill_MudmanArmor : S_SkillInstance, IBlockingSkill
 
         // A ruin level change refills the stacks completely, whatever number had been lost.
         _stacksRemaining = OwnerCharacter.IsElite ? mudmanConfig.EliteTotalStacks : mudmanConfig.TotalStacks;
+        if (_buffInstance != null && !OwnerCharacter.HasBuff(_buffInstance))
+            _buffInstance.ApplyBuff();
         UpdateClotsVisibility();
     }
 
