@@ -103,11 +103,11 @@ public class S_Skill_PlagueBreath : S_SkillInstance
         // Scaling uses no flags, while the damage itself carries Skill and AreaOfEffect.
         S_DamageRange[] damageRange = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, DamageFlag.None);
 
-        // The origin is read from the pooled grow before Init sets its position.
+        // The origin is the same point the cone is initialised at below.
         S_Damage damage = new S_Damage(OwnerCharacter,
             damageRange,
             0, 
-            grow.Origin, 
+            originTransform.position + originTransform.forward * 0.3f, 
             false,
             flags, 
             SkillType.PlagueBreath);
