@@ -251,7 +251,7 @@ namespace CyroRia.Skills {
             // target.
             Vector3 direction = Quaternion.Euler(0f, UnityEngine.Random.Range(-40f, 40f), 0f) * -missileCachedTransform.forward;
 
-            DamageFlag damageFlags = DamageFlag.Skill | DamageFlag.Projectile;
+            DamageFlag damageFlags = DamageFlag.Skill | DamageFlag.Projectile | DamageFlag.OnHit;
             S_DamageRange areaDamage = _missileDamage + _missileDamagePerLevel * level;
             S_DamageRange[] areaDamages = OwnerCharacter.Stats.ScaleDamageWithStats(areaDamage, false, damageFlags);
             S_Damage areaDamageInstance = new S_Damage(OwnerCharacter, areaDamages, 0f, missileCachedTransform.position, false, damageFlags, SkillType);
