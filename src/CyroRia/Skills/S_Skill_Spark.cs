@@ -55,9 +55,9 @@ namespace CyroRia.Skills
                         SetInUse(true);
 
                         DamageFlag damageFlags = DamageFlag.Skill | DamageFlag.Projectile;
-                        // Scaling uses no flags, while the damage itself carries Skill and
-                        // Projectile.
-                        S_DamageRange[] scaledRanges = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, DamageFlag.None);
+                        // Scaling uses the same Skill and Projectile flags that the damage itself
+                        // carries.
+                        S_DamageRange[] scaledRanges = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, damageFlags);
                         S_Damage newDamage = new S_Damage(OwnerCharacter, scaledRanges, 0, OwnerCharacter.transform.position, true, damageFlags, this.SkillType);
 
                         S_CombatManager.LaunchMissile(_missileType, damage: newDamage, origin: OwnerCharacter.ColliderCenter, seekTarget: OwnerCharacter.FacingTarget.GetComponent<S_Character>(), ignore: OwnerCharacter.Collider, range: _range);
