@@ -89,6 +89,7 @@ namespace CyroRia.Skills
 
         private void OnSpellCast()
         {
+            if (!_casting) return;
             _casting = false;
             // The storm starts at most 8 units to the side of the target, or half its total travel
             // if shorter; speed 4 for 3 seconds gives an offset of 6.
@@ -158,6 +159,7 @@ namespace CyroRia.Skills
                 if (IsReady)
                 {
                     SetIsReady(false);
+                    _casting = true;
                     OnSpellCast();
                 }
             }
