@@ -110,8 +110,8 @@ namespace CyroRia.Skills
                     // Area damage uses the attack's first subattack at the hit target, or at the
                     // missile when nothing was hit.
                     attack.DealAreaDamageWithAttack(position, attack.GetSubattack(0));
-                    _activeRadiuses[missile].SetFloat(FILL, 1f);
-                    _activeRadiuses[missile].Stop();
+                    radiusInst.SetFloat(FILL, 1f);
+                    radiusInst.Stop();
                     _activeRadiuses.Remove(missile);
                 });
             }
