@@ -58,8 +58,8 @@ namespace CyroRia.Skills
         {
             base.SetOwnerItem(item);
             
-            // Throws if the item has no movement speed enchant, since First needs a match.
-            _movementSpeedBonus = Mathf.RoundToInt(item.EnchantedStats.First(x => x.Type == StatType.MovementSpeed).Amount);
+            // Starts from zero if the item has no movement speed enchant yet.
+            _movementSpeedBonus = Mathf.RoundToInt(item.EnchantedStats.FirstOrDefault(x => x.Type == StatType.MovementSpeed)?.Amount ?? 0);
         }
 
         public override void Tick(float timeDelta)
