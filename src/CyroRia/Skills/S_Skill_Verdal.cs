@@ -150,9 +150,11 @@ namespace CyroRia.Skills
             }
             
             levelValues.Add(bonusesGained);
-            // Indexed by the number of active spirits, so once every listed level has produced a
-            // choice this index is past the end of the array.
-            levelValues.Add(string.Format(template, _bonusesGainedAtLevels[_activeSpirits.Count]));
+            // Indexed by the number of active spirits; once every listed level has produced a
+            // choice there is no next level, so an empty value is added instead.
+            levelValues.Add(_activeSpirits.Count < _bonusesGainedAtLevels.Length
+                ? string.Format(template, _bonusesGainedAtLevels[_activeSpirits.Count])
+                : string.Empty);
             return levelValues.ToArray();
         }
 
