@@ -128,6 +128,8 @@ namespace CyroRia.Skills
             
             //Bind to the death event to unsubscribe all skills on death
             character.OnDeath.AddListener(UnsubscribeAllSkills);
+            character.OnDeath.AddListener(() => S_SkillsGenerator.OnUpgradedSkillsChanged.RemoveListener(UpgradeSkills));
+            character.OnRevive.AddListener(() => S_SkillsGenerator.OnUpgradedSkillsChanged.AddListener(UpgradeSkills));
         }
 
         public void EnemyKilledBySkill(SkillType skill)
@@ -213,10 +215,16 @@ namespace CyroRia.Skills
 
         public void AddSkillOfType(SkillType type)
         {
+            if (HasSkillOfType(type))
+                return;
+
             //create the new skill instance
             if (!_uniqueSkillsFromItems.Contains(type))
                 _uniqueSkillsFromItems.Add(type);
             else
+                return;
+
+            if (HasSkillOfType(type, true))
                 return;
             
             var newGhostSkill = S_SkillsGenerator.GenerateSkillOfType(type);
@@ -517,6 +525,7 @@ namespace CyroRia.Skills
                     skill.UnsubscribeIfSubscribed();
                     var newInstance = S_SkillsGenerator.GenerateSkillOfType(skill.SkillType);
                     _activeSkills[i] = newInstance;
+                    newInstance.SetBaseLevel(skill.BaseSkillLevel);
                     newInstance.SetCurrentSkillLevel(levelToResetTo);
                     newInstance.SubscribeActions();
                 }
