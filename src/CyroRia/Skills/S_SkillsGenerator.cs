@@ -563,8 +563,8 @@ namespace CyroRia.Skills
                 availableChoices.Remove(_instance._banishedVerdals[i]);
             }
             
-            // The result size comes from the current choices. Saved verdals are reused as they
-            // are, and the choices are saved again so the offer survives sessions.
+            // The result size comes from the current choices, or from the saved verdals when they
+            // are reused, and the choices are saved again so the offer survives sessions.
             S_SkillInstance[] result = new S_SkillInstance[Mathf.Min(3, availableChoices.Count)];
             
             List<VerdalSpirits> verdals = new List<VerdalSpirits>(3);
@@ -584,6 +584,11 @@ namespace CyroRia.Skills
                     VerdalSpirits type = tempAvailableChoices.GetRandomItemAndRemove();
                     verdals.Add(type);
                 }
+            }
+
+            if (result.Length != verdals.Count)
+            {
+                Array.Resize(ref result, verdals.Count);
             }
 
             for (int i = 0; i < verdals.Count; i++)
