@@ -107,6 +107,7 @@ namespace CyroRia.Stars
 			// _activated is only set by UpdateStatus, so this must run before the event choice
 			// below.
 			UpdateStatus();
+			CheckIfShouldShowQuestBubble();
 
 			if (_activated) OnHealPreviouslyUsed.Invoke();
 			else OnHealUnused.Invoke();
