@@ -100,6 +100,11 @@ namespace CyroRia.Stats
             {
                 Stats.Add(stats[i].Type, stats[i]);
             }
+
+            OnMaxHPorEPChanged = new UnityEvent();
+            OnHPChanged = new UnityEvent();
+            OnDeath = new UnityEvent<EnemyDeathData>();
+            OnStatsChanged = new UnityEvent<StatType>();
         }
         #endregion
 
@@ -714,7 +719,7 @@ namespace CyroRia.Stats
                 // HP is floored at zero before death so listeners never see a negative value.
                 currentHP = 0;
                 SkillType skillType = damage.OwnerSkill;
-                if (damage.OwnerSkill == SkillType.None && crit && damage.Source.Skills.HasSkillOfType(SkillType.DeathsGamble))
+                if (damage.OwnerSkill == SkillType.None && crit && damage.Source != null && damage.Source.Skills.HasSkillOfType(SkillType.DeathsGamble))
                 {
                     skillType = SkillType.DeathsGamble;
                 }
@@ -735,7 +740,7 @@ namespace CyroRia.Stats
                 }
             }
 
-            if ((damage.Flags & DamageFlag.Environment) == 0)
+            if ((damage.Flags & DamageFlag.Environment) == 0 && damage.Source != null)
             {
                 damage.Source.OnDamageDealt.Invoke(damage, characterToTarget, instancesTaken.Total());
             }
@@ -743,7 +748,7 @@ namespace CyroRia.Stats
             blocked = numberBlocked > 0;
 
             #region Apply Thorns/Reflected ATK
-            if ((damage.Flags & (DamageFlag.Dot | DamageFlag.Reflected | DamageFlag.Environment)) == 0)
+            if ((damage.Flags & (DamageFlag.Dot | DamageFlag.Reflected | DamageFlag.Environment)) == 0 && damage.Source != null)
             {
                 float thorns = GetStatAmount(StatType.Thorns);
                 if (thorns > 0.1f)
@@ -778,7 +783,7 @@ namespace CyroRia.Stats
                 }
 
                 // Do some processing only if the enemy who received the hit is alive.
-                if (owner.Alive)
+                if (owner.Alive && damage.Source != null)
                 {
                     // Apply poisonous.
                     float poisonousAttacksStacks = damage.Source.Stats.GetStatAmount(StatType.PoisonousAttacks);
@@ -830,7 +835,7 @@ namespace CyroRia.Stats
         public void TryToApplyDamageTypeEffects(S_Damage damage, S_Character owner)
         {
             // Apply special effect stats only if the damage is not DoT, reflected damage or environmental damage.
-            if ((damage.Flags & (DamageFlag.Dot | DamageFlag.Reflected | DamageFlag.Environment)) > 0)
+            if ((damage.Flags & (DamageFlag.Dot | DamageFlag.Reflected | DamageFlag.Environment)) > 0 || damage.Source == null)
             {
                 return;
             }
