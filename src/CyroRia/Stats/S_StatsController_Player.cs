@@ -293,7 +293,7 @@ namespace CyroRia.Stats
                     if (stats.ContainsType(stat.Type))
                         stats.GetByType(stat.Type).Amount += stat.Amount;
                     else
-                        stats.Add(stat);
+                        stats.Add(stat.Clone());
                 }
             }
 
