@@ -208,6 +208,8 @@ namespace CyroRia.UI
         public void Show()
         {
             holder.FadeIn();
+            S_InputManager.PauseMenuContext.Confirm.performed -= OnConfirmed;
+            S_InputManager.PauseMenuContext.Confirm.performed += OnConfirmed;
             itemDescription.gameObject.SetActive(false);
             OnStatsChanged();
             hoveredSkillDescription.gameObject.SetActive(false);
@@ -345,6 +347,11 @@ namespace CyroRia.UI
             CloseAllTransmogPanels();
             _characterRenderer.DisableRenderer();
             S_InputManager.PauseMenuContext.Confirm.performed -= OnConfirmed;
+        }
+
+        private void OnDestroy()
+        {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
         }
 
         /// <summary>
