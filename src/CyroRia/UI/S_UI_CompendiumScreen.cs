@@ -377,6 +377,7 @@ namespace CyroRia.UI
 
         private void OnDestroy()
         {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
             S_CompendiumEvents.UnsubscribeFromNewEntry(AddNewEntry);
             S_CompendiumEvents.UnsubscribeFromAllEntriesSeen((value) => { SetIndicators(); });
             S_CompendiumEvents.ClearAllEvents();
