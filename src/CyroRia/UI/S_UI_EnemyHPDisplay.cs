@@ -104,6 +104,7 @@ namespace CyroRia.UI
             gameObject.SetActive(false);
             holder.FadeIn();
             RegisterCharacter(target);
+            gameObject.SetActive(true);
 
             UpdateBarsVisibility();
         }
