@@ -497,8 +497,9 @@ namespace CyroRia.UI
             }
             else
             {
-                // An empty queue still sets _showingRewards to true and nothing here resets it, so
-                // later reward popups stay blocked until a choose or close handler clears it.
+                // An empty queue has no popup to show, so _showingRewards is cleared here and
+                // later reward popups can still open.
+                _showingRewards = false;
                 S_RunManager.Resume();
                 S_InputManager.SwitchContext(InputContext.Ingame);
                 _statusBar.Show();
