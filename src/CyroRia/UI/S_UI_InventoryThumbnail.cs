@@ -52,7 +52,7 @@ namespace CyroRia.UI
             S_InventoryItem[] itemAtSlot = S_Player_Character.instance.Inventory.GetItemAtSlot(_slot);
             // For rings the index comes from the requested slot, not this thumbnail's slot:
             // selecting Ring2 checks entry 1 of this slot's array even on the Ring1 thumbnail.
-            if (slot == InventorySlots.Ring1 || slot == InventorySlots.Ring2)
+            if ((slot == InventorySlots.Ring1 || slot == InventorySlots.Ring2) && (_slot == InventorySlots.Ring1 || _slot == InventorySlots.Ring2))
             {
                 if(slot == InventorySlots.Ring1)
                 {
