@@ -397,10 +397,10 @@ namespace CyroRia.UI
             {
                 firstDelimiter.transform.SetSiblingIndex(spawnedBaseStatsBonuses[0].transform.GetSiblingIndex());
             }
-            else
+            else if (DescriptionText != null)
             {
                 // With no base stats, the first delimiter takes the description text's slot. This
-                // happens before the null check on DescriptionText.
+                // is skipped when no description label is assigned.
                 firstDelimiter.transform.SetSiblingIndex(DescriptionText.transform.GetSiblingIndex());
             }
 
