@@ -97,6 +97,18 @@ namespace Game.Tests
             Assert.Equal(before + stat.Amount, hero.Stats.GetStatAmount(stat.Type), 3);
             Assert.Equal(coins + worn.CoinWorth, S_WorldManager.WorldData.GetCoinAmount());
             Assert.False(popup.Visible);
+
+            // A stray star is only taken, with Confirm; a later compare view takes no Confirm.
+            Console("spawnitem StrayStar Normal");
+            Host.Program.Run("/press Player/ShowItemRewards");
+            Host.Program.Run("/press IngameRewards/Confirm");
+            Host.Program.Wait(1);
+            Assert.False(popup.Visible);
+            Console("spawnitem Sword Rare");
+            Host.Program.Run("/press Player/ShowItemRewards");
+            Host.Program.Run("/press IngameRewards/Confirm");
+            Host.Program.Wait(1);
+            Assert.True(popup.Visible);
         }
 
         [Fact]

@@ -453,6 +453,12 @@ namespace CyroRia.UI
 
             itemsLength = 3;
 
+            foreach (int picked in _tripleItemsKeepSelect)
+            {
+                ToggleSelect(picked, false);
+            }
+            _tripleItemsKeepSelect.Clear();
+
             singleHolder.SetActive(false);
             doubleHolder.SetActive(false);
             tripleHolder.SetActive(false);
@@ -600,7 +606,7 @@ namespace CyroRia.UI
                 return;
             }
 
-            if(!singleItemForcedPickupHolder.activeSelf)
+            if(itemsLength != 0 || !singleItemForcedPickupHolder.activeSelf)
             {
                 return;
             }
