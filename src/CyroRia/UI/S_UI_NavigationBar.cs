@@ -33,6 +33,10 @@ namespace CyroRia.UI
 
         private List<IngameUIState> _availableStates;
 
+        private UnityAction<CurrencyType, int, bool> _onCurrencyAcquired;
+        private UnityAction _onPropheciesDiscovered;
+        private UnityAction<Device> _onDeviceChanged;
+
         private bool _visible;
         public bool Visible { get { return _visible; } }
 
@@ -58,7 +62,7 @@ namespace CyroRia.UI
 
             if (!_availableStates.Contains(IngameUIState.Stars))
             {
-                S_AccountManager.OnCurrencyAcquired.AddListener((CurrencyType c, int a, bool first) =>
+                _onCurrencyAcquired = (CurrencyType c, int a, bool first) =>
                 {
                     // Checked again inside, so repeated currency events add the tab only once.
                     if (c == CurrencyType.StrayStar && !_availableStates.Contains(IngameUIState.Stars))
@@ -66,7 +70,8 @@ namespace CyroRia.UI
                         _availableStates.Add(IngameUIState.Stars);
                         UpdateAvailableButtons();
                     }
-                });
+                };
+                S_AccountManager.OnCurrencyAcquired.AddListener(_onCurrencyAcquired);
             }
 
             _availableStates.Add(IngameUIState.Character);
@@ -77,14 +82,15 @@ namespace CyroRia.UI
             }
             if (!_availableStates.Contains(IngameUIState.Prophecies))
             {
-                ProphecyCards.S_PropheciesManager.OnPropheciesDiscovered.AddListener(() =>
+                _onPropheciesDiscovered = () =>
                 {
                     if (!_availableStates.Contains(IngameUIState.Prophecies))
                     {
                         _availableStates.Add(IngameUIState.Prophecies);
                         UpdateAvailableButtons();
                     }
-                });
+                };
+                ProphecyCards.S_PropheciesManager.OnPropheciesDiscovered.AddListener(_onPropheciesDiscovered);
             }
 
             _availableStates.Add(IngameUIState.Settings);
@@ -102,7 +108,7 @@ namespace CyroRia.UI
 
 
             // Only Keyboard shows the button. Other devices leave it as it is.
-            S_InputManager.OnDeviceChanged.AddListener((Device device) =>
+            _onDeviceChanged = (Device device) =>
             {
                 if (device == Device.GamePad)
                 {
@@ -112,7 +118,8 @@ namespace CyroRia.UI
                 {
                     _gamepadDisconnectedButton.SetActive(true);
                 }
-            });
+            };
+            S_InputManager.OnDeviceChanged.AddListener(_onDeviceChanged);
 
             _visible = false;
         }
@@ -124,6 +131,13 @@ namespace CyroRia.UI
             S_InputManager.PauseMenuContext.Confirm.performed -= ConfirmBackToMenu;
             S_InputManager.PauseMenuContext.Resume.performed -= CancelBackToMenu;
             S_InputManager.PauseMenuContext.Quit.performed -= OnShowBackToMenuPrompt;
+
+            if (_onCurrencyAcquired != null)
+                S_AccountManager.OnCurrencyAcquired.RemoveListener(_onCurrencyAcquired);
+            if (_onPropheciesDiscovered != null)
+                ProphecyCards.S_PropheciesManager.OnPropheciesDiscovered.RemoveListener(_onPropheciesDiscovered);
+            if (_onDeviceChanged != null)
+                S_InputManager.OnDeviceChanged.RemoveListener(_onDeviceChanged);
 
         }
 
