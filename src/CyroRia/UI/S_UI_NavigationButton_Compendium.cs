@@ -14,12 +14,27 @@ namespace CyroRia.UI
 
         public override void Init()
         {
-            S_CompendiumEvents.SubscribeToNewEntry(arg0 => { SetIndicatorState(true); });
+            S_CompendiumEvents.SubscribeToNewEntry(OnNewEntry);
 
-            S_CompendiumEvents.SubscribeToCompendiumEntryUpdated((arg0, arg1) => { SetIndicatorState(true); });
+            S_CompendiumEvents.SubscribeToCompendiumEntryUpdated(OnEntryUpdated);
 
             // The dot shows the inverse of the flag, so "all seen" turns it off.
-            S_CompendiumEvents.SubscribeToAllEntriesSeen(value => { SetIndicatorState(!value); });
+            S_CompendiumEvents.SubscribeToAllEntriesSeen(OnAllEntriesSeen);
+        }
+
+        private void OnNewEntry<T>(T arg0)
+        {
+            SetIndicatorState(true);
+        }
+
+        private void OnEntryUpdated<T1, T2>(T1 arg0, T2 arg1)
+        {
+            SetIndicatorState(true);
+        }
+
+        private void OnAllEntriesSeen(bool value)
+        {
+            SetIndicatorState(!value);
         }
 
         public void SetIndicatorState(bool state)
@@ -29,11 +44,11 @@ namespace CyroRia.UI
 
         private void OnDestroy()
         {
-            S_CompendiumEvents.UnsubscribeFromNewEntry(value => { SetIndicatorState(true); });
+            S_CompendiumEvents.UnsubscribeFromNewEntry(OnNewEntry);
 
-            S_CompendiumEvents.UnsubscribeFromCompendiumEntryUpdated((value1, value2) => { SetIndicatorState(true); });
+            S_CompendiumEvents.UnsubscribeFromCompendiumEntryUpdated(OnEntryUpdated);
 
-            S_CompendiumEvents.UnsubscribeFromAllEntriesSeen(value => { SetIndicatorState(!value); });
+            S_CompendiumEvents.UnsubscribeFromAllEntriesSeen(OnAllEntriesSeen);
         }
     }
 }
