@@ -314,7 +314,7 @@ namespace CyroRia.UI
 
             notification.OnFinished.AddListener( () =>
             {
-                Destroy( notification );
+                Destroy( notification.gameObject );
             } );
         }
     }
