@@ -199,8 +199,7 @@ namespace CyroRia.UI
                 return;
             }
 
-            // Spacing is not counted here, so holder's height is short by spacing times (active
-            // count minus one).
+            // Includes spacing between active elements, i.e. spacing times (active count minus one).
             float height = GetDesiredHeight();
 
             height += paddingBottom + paddingTop;
@@ -228,13 +227,20 @@ namespace CyroRia.UI
         private float GetDesiredHeight()
         {
             float height = 0f;
+            int activeCount = 0;
 
             for (int i = 0; i < _elements.Count; i++)
             {
                 if (_elements[i].GameObject.activeInHierarchy)
                 {
                     height += _elements[i].Height;
+                    activeCount++;
                 }
+            }
+
+            if (activeCount > 1)
+            {
+                height += spacing * (activeCount - 1);
             }
 
             return height;
