@@ -32,6 +32,10 @@ namespace CyroRia.UI
 
         public void AnchorToTarget( S_Character target )
         {
+            if( _target != null )
+            {
+                _target.OnDeath.RemoveListener( Hide );
+            }
             _target = target;
             // Hides itself when the target dies. Hide removes this listener again, so a later
             // retarget doesn't leave an old subscription behind.
