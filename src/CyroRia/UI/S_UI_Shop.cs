@@ -72,7 +72,8 @@ namespace CyroRia.UI
         {
             OnWindowClosed = new UnityEvent();
             _inGameUI = ingameUI;
-            S_WorldManager.OnCoinAmountChanged.AddListener(() => UpdateCoinAmount());
+            S_WorldManager.OnCoinAmountChanged.RemoveListener(HandleCoinAmountChanged);
+            S_WorldManager.OnCoinAmountChanged.AddListener(HandleCoinAmountChanged);
             _itemsHolder.Clear();
             _skillActionsHolder.Clear();
             _consumablesHolder.Clear();
@@ -83,6 +84,7 @@ namespace CyroRia.UI
 
         private void OnDestroy()
         {
+            S_WorldManager.OnCoinAmountChanged.RemoveListener(HandleCoinAmountChanged);
             RemoveInput();
             S_InputManager.OnDeviceChanged.RemoveListener(OnDeviceChanged);
         }
@@ -753,6 +755,11 @@ namespace CyroRia.UI
             {
                 ShowNotEnoughGold();
             }
+        }
+
+        private void HandleCoinAmountChanged()
+        {
+            UpdateCoinAmount();
         }
 
         private void UpdateCoinAmount(bool instant = false)
