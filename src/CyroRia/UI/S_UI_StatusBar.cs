@@ -162,9 +162,7 @@ namespace CyroRia.UI {
         }
 
         /// <summary>
-        /// Every static or global subscription made in Init and RegisterCharacter is detached here,
-        /// apart from OnKillLimitChanged, OnDarknessCounterChanged, OnCoinAmountChanged and
-        /// OnMaxSkillSlotsChanged.
+        /// Every static or global subscription made in Init and RegisterCharacter is detached here.
         /// </summary>
         void OnDestroy()
         {
@@ -173,6 +171,10 @@ namespace CyroRia.UI {
             S_InputManager.OnDeviceChanged.RemoveListener(OnDeviceChanged);
             S_AccountManager.OnConsequenceAdded.RemoveListener(OnConsequenceAdded);
             S_WorldManager.OnDarknessLevelIncreased.RemoveListener(DarknessLevelUpdated);
+            S_WorldManager.OnKillLimitChanged.RemoveListener(UpdateKillLimit);
+            S_WorldManager.OnDarknessCounterChanged.RemoveListener(UpdateKillLimit);
+            S_WorldManager.OnCoinAmountChanged.RemoveListener(UpdateCoinAmount);
+            S_PropheciesManager.OnMaxSkillSlotsChanged.RemoveListener(UpdateMaxSkillSlots);
         }
 
         void OnDeviceChanged(Device newDevice)
@@ -667,7 +669,7 @@ namespace CyroRia.UI {
                     if (exists != null)
                     {
                         skillsFromItemsInstances.Remove(exists);
-                        Destroy(exists);
+                        Destroy(exists.gameObject);
                     }
 
                     skillsFromItemsInstances.Add(display);
