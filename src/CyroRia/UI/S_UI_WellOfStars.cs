@@ -98,11 +98,11 @@ namespace CyroRia.UI
         }
 
         /// <summary>
-        /// Only the input actions are unhooked here; the OnDeviceChanged listener added in Init
-        /// stays registered.
+        /// The input actions and the OnDeviceChanged listener added in Init are unhooked here.
         /// </summary>
         private void OnDestroy()
         {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
             S_InputManager.PauseMenuContext.Confirm.performed -= OnGamepadConfirm;
             S_InputManager.PauseMenuContext.Toggle.performed -= OnToggle;
         }
