@@ -7,17 +7,25 @@ using CyroRia.Skills;
 using CyroRia.VFX;
 
 /// <summary>
-/// Starts the sound on Start and stops it immediately when the object is destroyed.
+/// Starts the sound on Start, and again each time the pool enables the ball for another throw, and
+/// stops it immediately when the object is destroyed.
 /// </summary>
 public class S_FMOD_CrushingBall : MonoBehaviour
 {
     public EventReference crushingBallSound;
     public FMOD.Studio.EventInstance crushingBallSoundInstance;
     public S_Skill_MatronCrushingBall_Effect crushingBallEffect;
+    private bool started;
+
+    void OnEnable()
+    {
+        if (started) Start();
+    }
 
     // Start is called before the first frame update
     void Start()
     {
+        started = true;
         crushingBallSoundInstance = RuntimeManager.CreateInstance(crushingBallSound);
         RuntimeManager.AttachInstanceToGameObject(crushingBallSoundInstance, transform);
         crushingBallSoundInstance.start();

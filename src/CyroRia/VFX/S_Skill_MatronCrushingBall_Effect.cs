@@ -63,6 +63,7 @@ namespace CyroRia.VFX
             this._damageOnCollision = damageOnCollision;
 
             this.col.enabled = true;
+            this.ballRenderer.enabled = true;
 
             this._fading = false;
             this._impactLoc = position;
@@ -151,7 +152,7 @@ namespace CyroRia.VFX
         {
             yield return new WaitForSeconds(1);
             this.col.enabled = false;
-            this.gameObject.SetActive(false);
+            this.ballRenderer.enabled = false;
             yield return new WaitForSeconds(3);
             Dispose();
         }
