@@ -222,6 +222,9 @@ namespace CyroRia.VFX
 
         public static IPoolableVFX PlayEffect(VFXEffect effect, Vector3 origin, Vector3 facingDirection, float attackRange, Direction orientationDirection, bool allied)
         {
+            if (effect == VFXEffect.None)
+                return null;
+
             if (!stacks.ContainsKey(effect))
             {
                 RegisterPool(effect, 1);
@@ -231,7 +234,7 @@ namespace CyroRia.VFX
                 RegisterPool(effect, 10);
             }
 
-            // This overload does not skip None. The pooled object must be a slash effect, because
+            // Like the other overloads, this one skips None. The pooled object must be a slash effect, because
             // it is played with an orientation and a range.
             S_VFX_SlashEffect vfx = stacks[effect].Pop() as S_VFX_SlashEffect;
 
