@@ -84,7 +84,7 @@ namespace CyroRia.World
                 {
                     if (_activeEnemies[i] != null && !_activeEnemies[i].Alive)
                     {
-                        Destroy(_activeEnemies[i]);
+                        Destroy(_activeEnemies[i].gameObject);
                     }
                 }
             }
@@ -226,7 +226,7 @@ namespace CyroRia.World
         /// </summary>
         public void TryToPromoteElite()
         {
-            var enemies = _activePreset.gameObject.GetComponentsInChildren<S_Character_EnemyBase>();
+            var enemies = _activePreset.gameObject.GetComponentsInChildren<S_Character_EnemyBase>(true);
             System.Collections.Generic.List<S_Character_EnemyBase> eliteCandidates =
                 new System.Collections.Generic.List<S_Character_EnemyBase>();
 
