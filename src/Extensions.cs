@@ -122,10 +122,14 @@ public static class Extensions
         }
 
         int floorVal = Mathf.FloorToInt(val);
-        returnString += floorVal.ToString();
         // Three digits of fraction, then trailing zeros are trimmed. 1.25 gives 250 and prints
         // "1.25", and -0.5 prints "-0.5".
         int remainder = Mathf.RoundToInt((val - floorVal) * 1000);
+        if (remainder >= 1000) {
+            floorVal++;
+            remainder -= 1000;
+        }
+        returnString += floorVal.ToString();
 
         if (remainder % 1000 > 0) {
             returnString += ".";
