@@ -26,6 +26,7 @@ public class S_CharacterAccountData
     {
         if (_savedStarsChecksum != currentChecksum)
             _allocatedStars.Clear();
+        _savedStarsChecksum = currentChecksum;
     }
 
     public void AllocatePerk(int perkIndex)
