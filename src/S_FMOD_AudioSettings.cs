@@ -252,6 +252,11 @@ public class S_FMOD_AudioSettings : MonoBehaviour
                 settings.OnSFXVolumeChanged -= onSfxVolumeChanged;
                 settings.OnAmbienceVolumeChanged -= onAmbienceVolumeChanged;
             }
+            if (playerCharacter != null)
+            {
+                playerCharacter.OnDeath.RemoveListener(onRunStopped);
+            }
+            S_WorldManager.OnRunEnded.RemoveListener(onRunStopped);
             allSoundOffSnapshotInstance.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
             musicOffSnapshotInstance.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
             sfxOffSnapshotInstance.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
