@@ -195,7 +195,7 @@ public class S_FMOD_College_AudioManager : MonoBehaviour
         if (isInOuterTrigger)
         {
             isInCollege = false;
-            stopEvents();
+            OnStopCollege();
         }
         isInInnerTrigger = false;
     }
