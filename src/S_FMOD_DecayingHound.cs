@@ -33,7 +33,9 @@ public class S_FMOD_DecayingHound : MonoBehaviour
 
 	public float distanceToPlayer;
 
-	private int engagedEnemyCounter;
+	private static int engagedEnemyCounter;
+
+	private bool hasEnteredCombat;
 
 	public bool firstStartedCoroutine;
 
@@ -140,7 +142,11 @@ public class S_FMOD_DecayingHound : MonoBehaviour
 		// Check if the coroutine has been started before
 		if (firstStartedCoroutine)
 		{
-			StopCoroutine(CheckDistance());
+			StopAllCoroutines();
+			if (isPlayingSound)
+			{
+				updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+			}
 			StartCoroutine(CheckDistance());
 		}
 	}
@@ -161,16 +167,24 @@ public class S_FMOD_DecayingHound : MonoBehaviour
 	private void OnCombatEnter()
 	{
 		decayingHoundSoundInstance.setParameterByName("EnemyStates", 1f);
-		// This counter belongs to this component alone, so the global playerIsEngaged value is
-		// this enemy's own count, not a total over all enemies.
-		engagedEnemyCounter++;
+		// This counter is shared by every hound, so the global playerIsEngaged value is the
+		// total over all engaged hounds.
+		if (!hasEnteredCombat)
+		{
+			hasEnteredCombat = true;
+			engagedEnemyCounter++;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
 	private void OnCombatLeave()
 	{
 		decayingHoundSoundInstance.setParameterByName("EnemyStates", 0f);
-		engagedEnemyCounter--;
+		if (hasEnteredCombat)
+		{
+			hasEnteredCombat = false;
+			engagedEnemyCounter--;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
@@ -220,9 +234,12 @@ public class S_FMOD_DecayingHound : MonoBehaviour
 	{
 		decayingHoundSoundInstance.setParameterByName("Hound_MovementType", 0f);
 		decayingHoundSoundInstance.setParameterByName("EnemyStates", 4f);
-		// Death decrements again, so an enemy that leaves combat and then dies lowers the count
-		// twice.
-		engagedEnemyCounter--;
+		// Death lowers the shared count only if this hound is still engaged.
+		if (hasEnteredCombat)
+		{
+			hasEnteredCombat = false;
+			engagedEnemyCounter--;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
@@ -260,5 +277,9 @@ public class S_FMOD_DecayingHound : MonoBehaviour
 	{
 		// Runs even if the loop was never started or was already released by the distance check.
 		releaseSound();
+		if (hasEnteredCombat)
+		{
+			engagedEnemyCounter--;
+		}
 	}
 }
