@@ -30,11 +30,15 @@ public class S_FMOD_DeprivedCleric : MonoBehaviour
 
 	private string enemyType;
 
-	private int engagedEnemyCounter;
+	private static int engagedEnemyCounter;
+
+	private bool hasEnteredCombat;
 
 	public bool firstStartedCoroutine;
 
 	private Coroutine updateDistanceCoroutine;
+
+	private Coroutine checkDistanceCoroutine;
 
 	private void Start()
 	{
@@ -66,7 +70,7 @@ public class S_FMOD_DeprivedCleric : MonoBehaviour
 						playerCharacter = S_Player_Character.instance;
 						// The player reference is read once here, so CheckDistance assumes
 						// S_Player_Character.instance was already set at this point.
-						StartCoroutine(CheckDistance());
+						checkDistanceCoroutine = StartCoroutine(CheckDistance());
 						yield break; // Exit the loop when the values are set
 					}
 				}
@@ -127,8 +131,19 @@ public class S_FMOD_DeprivedCleric : MonoBehaviour
 		// Check if the coroutine has been started before
 		if (firstStartedCoroutine)
 		{
-			StopCoroutine(CheckDistance());
-			StartCoroutine(CheckDistance());
+			if (checkDistanceCoroutine != null)
+			{
+				StopCoroutine(checkDistanceCoroutine);
+			}
+			checkDistanceCoroutine = StartCoroutine(CheckDistance());
+			if (isPlayingSound)
+			{
+				if (updateDistanceCoroutine != null)
+				{
+					StopCoroutine(updateDistanceCoroutine);
+				}
+				updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+			}
 		}
 	}
 
@@ -148,16 +163,23 @@ public class S_FMOD_DeprivedCleric : MonoBehaviour
 	private void OnCombatEnter()
 	{
 		enemySoundBaseInstance.setParameterByName("EnemyStates", 1f);
-		// The count is kept per component and pushed to the global parameter, so each enemy
-		// overwrites the value the others set.
-		engagedEnemyCounter++;
+		// The count is shared by all instances and pushed to the global parameter as a total.
+		if (!hasEnteredCombat)
+		{
+			hasEnteredCombat = true;
+			engagedEnemyCounter++;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
 	private void OnCombatLeave()
 	{
 		enemySoundBaseInstance.setParameterByName("EnemyStates", 0f);
-		engagedEnemyCounter--;
+		if (hasEnteredCombat)
+		{
+			hasEnteredCombat = false;
+			engagedEnemyCounter--;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
@@ -198,17 +220,26 @@ public class S_FMOD_DeprivedCleric : MonoBehaviour
 
 	private void OnDamageReceived(S_Damage damage, float amount)
 	{
-		// Both values are sent in the same frame, so the event only sees the pulse if FMOD picks
-		// up the 1 before the 0 overrides it.
+		// The 1 is held for a frame so FMOD picks it up before it is set back to 0.
 		enemySoundBaseInstance.setParameterByName("EnemyHitReceived", 1f);
+		StartCoroutine(ResetHitReceived());
+	}
+
+	private IEnumerator ResetHitReceived()
+	{
+		yield return null;
 		enemySoundBaseInstance.setParameterByName("EnemyHitReceived", 0f);
 	}
 
 	private void OnDeath()
 	{
 		enemySoundBaseInstance.setParameterByName("EnemyStates", 4f);
-		// Death lowers the count as leaving combat does, so both can apply to one enemy.
-		engagedEnemyCounter--;
+		// Death lowers the shared count only if this enemy is still engaged.
+		if (hasEnteredCombat)
+		{
+			hasEnteredCombat = false;
+			engagedEnemyCounter--;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
@@ -227,5 +258,9 @@ public class S_FMOD_DeprivedCleric : MonoBehaviour
 	private void OnDestroy()
 	{
 		releaseSound();
+		if (hasEnteredCombat)
+		{
+			engagedEnemyCounter--;
+		}
 	}
 }
