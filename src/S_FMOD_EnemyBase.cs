@@ -33,11 +33,15 @@ public class S_FMOD_EnemyBase : MonoBehaviour
 
 	private string enemyType;
 
-	private int engagedEnemyCounter;
+	private static int engagedEnemyCounter;
+
+	private bool hasEnteredCombat;
 
 	public bool firstStartedCoroutine;
 
 	private Coroutine updateDistanceCoroutine;
+
+	private Coroutine checkDistanceCoroutine;
 
 	private void Start()
 	{
@@ -67,7 +71,7 @@ public class S_FMOD_EnemyBase : MonoBehaviour
 						enemyAnimationController.OnStep.AddListener(OnStep);
 						enemyAnimationController.OnFmodGenericAttack.AddListener(OnAttack);
 						playerCharacter = S_Player_Character.instance;
-						StartCoroutine(CheckDistance());
+						checkDistanceCoroutine = StartCoroutine(CheckDistance());
 						yield break; // Exit the loop when the values are set
 					}
 				}
@@ -129,8 +133,20 @@ public class S_FMOD_EnemyBase : MonoBehaviour
 		// Check if the coroutine has been started before
 		if (firstStartedCoroutine)
 		{
-			StopCoroutine(CheckDistance());
-			StartCoroutine(CheckDistance());
+			if (checkDistanceCoroutine != null)
+			{
+				StopCoroutine(checkDistanceCoroutine);
+			}
+			if (updateDistanceCoroutine != null)
+			{
+				StopCoroutine(updateDistanceCoroutine);
+				updateDistanceCoroutine = null;
+			}
+			if (isPlayingSound)
+			{
+				updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+			}
+			checkDistanceCoroutine = StartCoroutine(CheckDistance());
 		}
 	}
 
@@ -150,16 +166,24 @@ public class S_FMOD_EnemyBase : MonoBehaviour
 	private void OnCombatEnter()
 	{
 		enemySoundInstance.setParameterByName("EnemyStates", 1f);
-		// With one counter per component, playerIsEngaged reflects the latest enemy to change it,
-		// not a total over all enemies.
-		engagedEnemyCounter++;
+		// One counter is shared by all enemies, so playerIsEngaged reflects the total over all
+		// enemies.
+		if (!hasEnteredCombat)
+		{
+			hasEnteredCombat = true;
+			engagedEnemyCounter++;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
 	private void OnCombatLeave()
 	{
 		enemySoundInstance.setParameterByName("EnemyStates", 0f);
-		engagedEnemyCounter--;
+		if (hasEnteredCombat)
+		{
+			hasEnteredCombat = false;
+			engagedEnemyCounter--;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
@@ -175,16 +199,26 @@ public class S_FMOD_EnemyBase : MonoBehaviour
 
 	private void OnDamageReceived(S_Damage damage, float amount)
 	{
-		// The 1 then 0 in one call pulses the parameter; FMOD may take only the last value.
+		// The parameter is set to 1 and returned to 0 on the next frame.
 		enemySoundInstance.setParameterByName("EnemyHitReceived", 1f);
+		StartCoroutine(ResetHitReceived());
+	}
+
+	private IEnumerator ResetHitReceived()
+	{
+		yield return null;
 		enemySoundInstance.setParameterByName("EnemyHitReceived", 0f);
 	}
 
 	private void OnDeath()
 	{
 		enemySoundInstance.setParameterByName("EnemyStates", 4f);
-		// Decrements even after OnCombatLeave, so the count can fall below zero.
-		engagedEnemyCounter--;
+		// Lowers the shared count only if this enemy is still engaged.
+		if (hasEnteredCombat)
+		{
+			hasEnteredCombat = false;
+			engagedEnemyCounter--;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
@@ -202,5 +236,9 @@ public class S_FMOD_EnemyBase : MonoBehaviour
 	{
 		// Releases the loop handle whether or not the distance check ever started it.
 		releaseSound();
+		if (hasEnteredCombat)
+		{
+			engagedEnemyCounter--;
+		}
 	}
 }
