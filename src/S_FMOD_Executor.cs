@@ -43,7 +43,7 @@ public class S_FMOD_Executor : MonoBehaviour
 
 	private bool hasEnteredCombat;
 
-	private int engagedEnemyCounter;
+	private static int engagedEnemyCounter;
 
 	private bool isMoving;
 	private bool isAttacking;
@@ -146,7 +146,11 @@ public class S_FMOD_Executor : MonoBehaviour
 		// Check if the coroutine has been started before
 		if (firstStartedCoroutine)
 		{
-			StopCoroutine(CheckDistance());
+			StopAllCoroutines();
+			if (isPlayingSound)
+			{
+				updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+			}
 			StartCoroutine(CheckDistance());
 		}
 	}
@@ -190,10 +194,9 @@ public class S_FMOD_Executor : MonoBehaviour
 	private void OnFootstep()
 	{
 		enemySpeed = thisEnemy.Velocity.magnitude;
-		// The time is built from minutes, seconds and milliseconds only, so it wraps back to 0
-		// each hour. E.g. 12:59:59.900 gives 3599900 and 13:00:00.100 gives 100, and the negative
-		// gap blocks steps until it is exceeded again.
-		currentTime = DateTime.Now.Minute * 60000 + DateTime.Now.Second * 1000 + DateTime.Now.Millisecond;
+		// The time is taken in milliseconds since startup, so it keeps rising and does not wrap
+		// each hour.
+		currentTime = (int)(Time.realtimeSinceStartup * 1000f);
 
 		// A footstep needs all three: movement reported, speed above speedThreshold and enough
 		// time since the last step.
@@ -261,14 +264,22 @@ public class S_FMOD_Executor : MonoBehaviour
 	private void OnCombatEnter()
 	{
 		executorSoundInstance.setParameterByName("EnemyStates", 1f);
-		engagedEnemyCounter++;
+		if (!hasEnteredCombat)
+		{
+			hasEnteredCombat = true;
+			engagedEnemyCounter++;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
 	private void OnCombatLeave()
 	{
 		executorSoundInstance.setParameterByName("EnemyStates", 0f);
-		engagedEnemyCounter--;
+		if (hasEnteredCombat)
+		{
+			hasEnteredCombat = false;
+			engagedEnemyCounter--;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
@@ -336,15 +347,22 @@ public class S_FMOD_Executor : MonoBehaviour
 	private void OnDeath()
 	{
 		executorSoundInstance.setParameterByName("EnemyStates", 4f);
-		// Death lowers the per-component count even if combat was already left, so the global
-		// value can go negative.
-		engagedEnemyCounter--;
+		// Death lowers the shared count only if this enemy is still engaged.
+		if (hasEnteredCombat)
+		{
+			hasEnteredCombat = false;
+			engagedEnemyCounter--;
+		}
 		RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 	}
 
 	private void OnDestroy()
 	{
 		releaseSound();
+		if (hasEnteredCombat)
+		{
+			engagedEnemyCounter--;
+		}
 		// This stops only an unstarted coroutine; coroutines started on this object end with it
 		// anyway.
 		StopCoroutine(CheckDistance());
