@@ -42,7 +42,7 @@ public class S_FMOD_Gargoyle : MonoBehaviour
 
     private bool hasEnteredCombat = false;
 
-    private int engagedEnemyCounter = 0;
+    private static int engagedEnemyCounter = 0;
 
     private bool isMoving;
     private bool isAttacking;
@@ -157,7 +157,11 @@ public class S_FMOD_Gargoyle : MonoBehaviour
     {
         if (firstStartedCoroutine == true)
         {
-            StopCoroutine(CheckDistance());
+            StopAllCoroutines();
+            if (isPlayingSound)
+            {
+                updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+            }
             StartCoroutine(CheckDistance());
         }
     }
@@ -218,7 +222,7 @@ public class S_FMOD_Gargoyle : MonoBehaviour
         {
             // With the default of 300, at most one footstep plays in any 300 ms window. Closer
             // animation footstep events are dropped.
-            if (currentTime - oldTime > timeThreshhold) // Check if enough milliseconds have passed to produce a new footstep sound
+            if ((currentTime - oldTime + 3600000) % 3600000 > timeThreshhold) // Check if enough milliseconds have passed to produce a new footstep sound
             {
                 float enemyFootstepStrength = enemyAnimationController.footstepStrength;
                 // Each one-shot is released right after start, so the audio middleware frees it
@@ -273,14 +277,18 @@ public class S_FMOD_Gargoyle : MonoBehaviour
     }
 
     /// <summary>
-    /// The counter is per component, not shared between enemies. The global playerIsEngaged
-    /// parameter is set to this enemy's own count, so the last enemy to report wins.
+    /// The counter is shared between enemies, and each enemy adds to it once while in combat. The
+    /// global playerIsEngaged parameter is set to the shared count.
     /// </summary>
     private void OnCombatEnter()
     {
         gargoyleSoundInstance.setParameterByName("EnemyStates", 1.0f);
         
-        engagedEnemyCounter++;
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter++;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -288,7 +296,11 @@ public class S_FMOD_Gargoyle : MonoBehaviour
     {
         gargoyleSoundInstance.setParameterByName("EnemyStates", 0.0f);
         
-        engagedEnemyCounter--;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -349,19 +361,28 @@ public class S_FMOD_Gargoyle : MonoBehaviour
     }
 
     /// <summary>
-    /// Death sets EnemyStates to 4 and decrements the count again, even if OnCombatLeave already
-    /// ran.
+    /// Death sets EnemyStates to 4 and decrements the count only if OnCombatLeave has not already
+    /// run.
     /// </summary>
     private void OnDeath()
     {
         gargoyleSoundInstance.setParameterByName("EnemyStates", 4.0f);
-        engagedEnemyCounter--;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
     void OnDestroy()
     {
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         StopCoroutine(CheckDistance());
     }
 }
