@@ -44,7 +44,7 @@ public class S_FMOD_Herald : MonoBehaviour
 
     private bool hasEnteredCombat = false;
 
-    private int engagedEnemyCounter = 0;
+    private static int engagedEnemyCounter = 0;
 
     private bool isMoving;
     private bool isAttacking;
@@ -156,7 +156,11 @@ public class S_FMOD_Herald : MonoBehaviour
     {
         if (firstStartedCoroutine == true)
         {
-            StopCoroutine(CheckDistance());
+            StopAllCoroutines();
+            if (isPlayingSound)
+            {
+                updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+            }
             StartCoroutine(CheckDistance());
         }
     }
@@ -213,7 +217,7 @@ public class S_FMOD_Herald : MonoBehaviour
         {
             // A footstep needs more than timeThreshhold ms since the last one played, as well as
             // speed above speedThreshold.
-            if (currentTime - oldTime > timeThreshhold) // Check if enough milliseconds have passed to produce a new footstep sound
+            if ((currentTime - oldTime + 3600000) % 3600000 > timeThreshhold) // Check if enough milliseconds have passed to produce a new footstep sound
             {
                 float enemyFootstepStrength = enemyAnimationController.footstepStrength;
                 EventInstance movementInstance = RuntimeManager.CreateInstance(heraldMovementSound);
@@ -264,14 +268,17 @@ public class S_FMOD_Herald : MonoBehaviour
     }
 
     /// <summary>
-    /// Each component keeps its own count, so playerIsEngaged reflects only the enemy that fired
-    /// last.
+    /// The count is shared by all components, so playerIsEngaged reflects every engaged enemy.
     /// </summary>
     private void OnCombatEnter()
     {
         heraldSoundInstance.setParameterByName("EnemyStates", 1.0f);
         
-        engagedEnemyCounter++;
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter++;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -279,7 +286,11 @@ public class S_FMOD_Herald : MonoBehaviour
     {
         heraldSoundInstance.setParameterByName("EnemyStates", 0.0f);
         
-        engagedEnemyCounter--;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -340,18 +351,26 @@ public class S_FMOD_Herald : MonoBehaviour
     }
 
     /// <summary>
-    /// Death decrements the count independently of OnCombatLeave.
+    /// Death decrements the count only if OnCombatLeave has not already done so.
     /// </summary>
     private void OnDeath()
     {
         heraldSoundInstance.setParameterByName("EnemyStates", 4.0f);
-        engagedEnemyCounter--;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
     void OnDestroy()
     {
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            engagedEnemyCounter--;
+        }
         StopCoroutine(CheckDistance());
     }
 }
