@@ -31,6 +31,7 @@ public class S_FMOD_HuskAssassin : MonoBehaviour
 
     private bool isPlayingSound = false;
     private Coroutine updateDistanceCoroutine;
+    private Coroutine checkDistanceCoroutine;
 
     public S_Character_EnemyBase thisEnemy;
     private S_AnimationController enemyAnimationController;
@@ -39,7 +40,8 @@ public class S_FMOD_HuskAssassin : MonoBehaviour
     public float distanceToPlayer;
 
     private string enemyType;
-    private int engagedEnemyCounter = 0;
+    private static int engagedEnemyCounter = 0;
+    private bool hasEnteredCombat = false;
 
     public bool firstStartedCoroutine = false;
     
@@ -77,7 +79,7 @@ public class S_FMOD_HuskAssassin : MonoBehaviour
                         enemyAnimationController.OnStep.AddListener(OnStep);
                         enemyAnimationController.OnFmodGenericAttack.AddListener(OnAttack);
                         playerCharacter = S_Player_Character.instance;
-                        StartCoroutine(CheckDistance());
+                        checkDistanceCoroutine = StartCoroutine(CheckDistance());
                         
                         yield break; // Exit the method once the animation controller is found and listeners added
                     }
@@ -142,14 +144,25 @@ public class S_FMOD_HuskAssassin : MonoBehaviour
     {
         if (firstStartedCoroutine == true)
         {
-            StopCoroutine(CheckDistance());
-            StartCoroutine(CheckDistance());
+            if (isPlayingSound == true)
+            {
+                if (updateDistanceCoroutine != null)
+                {
+                    StopCoroutine(updateDistanceCoroutine);
+                }
+                updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+            }
+            if (checkDistanceCoroutine != null)
+            {
+                StopCoroutine(checkDistanceCoroutine);
+            }
+            checkDistanceCoroutine = StartCoroutine(CheckDistance());
         }
     }
 
     /// <summary>
-    /// The enshroud instance is created here but started only by OnEnshroudBegin. Each time the
-    /// loop is recreated, it starts out stopped.
+    /// The enshroud instance is created here and started here only if the enemy is already
+    /// shrouded; otherwise OnEnshroudBegin starts it.
     /// </summary>
     public void startSound()
     {
@@ -159,6 +172,11 @@ public class S_FMOD_HuskAssassin : MonoBehaviour
         
         enshroudSoundInstance = RuntimeManager.CreateInstance(enshroudSound);
         RuntimeManager.AttachInstanceToGameObject(enshroudSoundInstance, transform, false);
+        if (isEnshrouded == 1)
+        {
+            enshroudSoundInstance.setParameterByName("EnshroudPhase", 1.0f);
+            enshroudSoundInstance.start();
+        }
     }
 
     public void releaseSound()
@@ -173,7 +191,11 @@ public class S_FMOD_HuskAssassin : MonoBehaviour
     {
         enemySoundBaseInstance.setParameterByName("EnemyStates", 1.0f);
         
-        engagedEnemyCounter++;
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter++;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -181,7 +203,11 @@ public class S_FMOD_HuskAssassin : MonoBehaviour
     {
         enemySoundBaseInstance.setParameterByName("EnemyStates", 0.0f);
         
-        engagedEnemyCounter--;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -222,20 +248,29 @@ public class S_FMOD_HuskAssassin : MonoBehaviour
 
     private void OnDamageReceived(CyroRia.Combat.S_Damage damage, float amount)
     {
-        // The parameter is set to 1 and then back to 0 in the same call, leaving it at 0
+        // The parameter is set to 1 and then back to 0 on the next frame, leaving it at 0
         // afterwards.
         enemySoundBaseInstance.setParameterByName("EnemyHitReceived", 1.0f);
+        StartCoroutine(ResetHitReceived());
+    }
+
+    private IEnumerator ResetHitReceived()
+    {
+        yield return null;
         enemySoundBaseInstance.setParameterByName("EnemyHitReceived", 0.0f);
     }
 
     /// <summary>
-    /// Death decrements the count independently of OnCombatLeave, so the two can both decrement for
-    /// one enemy.
+    /// Death decrements the count only if OnCombatLeave has not already done so for this enemy.
     /// </summary>
     private void OnDeath()
     {
         enemySoundBaseInstance.setParameterByName("EnemyStates", 4.0f);
-        engagedEnemyCounter--;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -279,5 +314,9 @@ public class S_FMOD_HuskAssassin : MonoBehaviour
     void OnDestroy()
     {
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            engagedEnemyCounter--;
+        }
     }
 }
