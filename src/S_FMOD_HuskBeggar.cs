@@ -36,7 +36,8 @@ public class S_FMOD_HuskBeggar : MonoBehaviour
     S_Player_Character playerCharacter;
     public float distanceToPlayer;
 
-    private int engagedEnemyCounter;
+    private static int engagedEnemyCounter;
+    private bool hasEnteredCombat;
 
 
     private void Start()
@@ -162,7 +163,11 @@ public class S_FMOD_HuskBeggar : MonoBehaviour
     {
         if (firstStartedCoroutine)
         {
-            StopCoroutine(CheckDistance());
+            StopAllCoroutines();
+            if (isPlayingSound)
+            {
+                updateDistanceRoutine = StartCoroutine(UpdateDistance());
+            }
             StartCoroutine(CheckDistance());
         }
 
@@ -192,7 +197,11 @@ public class S_FMOD_HuskBeggar : MonoBehaviour
         // EnemyStates values used here: 0 out of combat, 1 in combat, 4 dead.
         enemySoundInstance.setParameterByName("EnemyStates", 1f);
 
-        engagedEnemyCounter += 1;
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter += 1;
+        }
         // The count goes to a global Studio parameter that every event can read.
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
@@ -201,7 +210,11 @@ public class S_FMOD_HuskBeggar : MonoBehaviour
     {
         enemySoundInstance.setParameterByName("EnemyStates", 0f);
 
-        engagedEnemyCounter -= 1;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter -= 1;
+        }
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -247,15 +260,25 @@ public class S_FMOD_HuskBeggar : MonoBehaviour
     }
     void OnDamageReceived(S_Damage damage, float amount)
     {
-        // Setting 1 and then 0 pulses the parameter, so every hit can trigger it again.
+        // Setting 1 and then 0 on the next frame pulses the parameter, so every hit can trigger it again.
         enemySoundInstance.setParameterByName("EnemyHitReceived", 1f);
+        StartCoroutine(ResetHitReceived());
+    }
+
+    private IEnumerator ResetHitReceived()
+    {
+        yield return null;
         enemySoundInstance.setParameterByName("EnemyHitReceived", 0f);
     }
     void OnDeath()
     {
         enemySoundInstance.setParameterByName("EnemyStates", 4f);
 
-        engagedEnemyCounter -= 1;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter -= 1;
+        }
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -278,6 +301,10 @@ public class S_FMOD_HuskBeggar : MonoBehaviour
     private void OnDestroy()
     {
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            engagedEnemyCounter -= 1;
+        }
     }
 
 }
