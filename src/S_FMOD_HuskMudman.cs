@@ -47,7 +47,7 @@ public class S_FMOD_HuskMudman : MonoBehaviour
 
     private bool hasEnteredCombat;
 
-    private int engagedEnemyCounter;
+    private static int engagedEnemyCounter;
 
     [Header("Character speed footstep threshold: ")]
     public float speedThreshold = 0.2f;
@@ -172,7 +172,11 @@ public class S_FMOD_HuskMudman : MonoBehaviour
     {
         if (firstStartedCoroutine)
         {
-            StopCoroutine(CheckDistance());
+            StopAllCoroutines();
+            if (isPlayingSound)
+            {
+                updateDistanceRoutine = StartCoroutine(UpdateDistance());
+            }
             StartCoroutine(CheckDistance());
         }
 
@@ -230,7 +234,7 @@ public class S_FMOD_HuskMudman : MonoBehaviour
 
         // A footstep plays only while moving, faster than speedThreshold (0.2 by default), and
         // more than timeThreshhold ms (300 by default) after the last step played.
-        if (isMoving && (enemySpeed > speedThreshold) && (currentTime - oldTime > timeThreshhold))
+        if (isMoving && (enemySpeed > speedThreshold) && ((currentTime - oldTime + 3600000) % 3600000 > timeThreshhold))
         {
             float footstepWeight = enemyAnimationController.footstepStrength;
             FMOD.Studio.EventInstance combatInstance;
@@ -301,7 +305,11 @@ public class S_FMOD_HuskMudman : MonoBehaviour
         // EnemyStates values used here: 0 out of combat, 1 in combat, 2 attacking, 4 dead.
         mudmanSoundInstance.setParameterByName("EnemyStates", 1f);
 
-        engagedEnemyCounter += 1;
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter += 1;
+        }
         // The count goes to a global Studio parameter that every event can read.
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
@@ -310,7 +318,11 @@ public class S_FMOD_HuskMudman : MonoBehaviour
     {
         mudmanSoundInstance.setParameterByName("EnemyStates", 0f);
 
-        engagedEnemyCounter -= 1;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter -= 1;
+        }
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -399,13 +411,21 @@ public class S_FMOD_HuskMudman : MonoBehaviour
     {
         mudmanSoundInstance.setParameterByName("EnemyStates", 4f);
 
-        engagedEnemyCounter -= 1;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter -= 1;
+        }
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
     private void OnDestroy()
     {
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            engagedEnemyCounter -= 1;
+        }
         StopCoroutine(CheckDistance());
     }
 }
