@@ -36,7 +36,8 @@ public class S_FMOD_HuskRaider : MonoBehaviour
     S_Player_Character playerCharacter;
     public float distanceToPlayer;
 
-    private int engagedEnemyCounter;
+    private static int engagedEnemyCounter;
+    private bool hasEnteredCombat;
 
 
     private void Start()
@@ -153,7 +154,11 @@ public class S_FMOD_HuskRaider : MonoBehaviour
     {
         if (firstStartedCoroutine)
         {
-            StopCoroutine(CheckDistance());
+            StopAllCoroutines();
+            if (isPlayingSound)
+            {
+                updateDistanceRoutine = StartCoroutine(UpdateDistance());
+            }
             StartCoroutine(CheckDistance());
         }
 
@@ -181,7 +186,11 @@ public class S_FMOD_HuskRaider : MonoBehaviour
         // EnemyStates values used here: 0 out of combat, 1 in combat, 4 dead.
         enemySoundInstance.setParameterByName("EnemyStates", 1f);
 
-        engagedEnemyCounter += 1;
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter += 1;
+        }
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -189,7 +198,11 @@ public class S_FMOD_HuskRaider : MonoBehaviour
     {
         enemySoundInstance.setParameterByName("EnemyStates", 0f);
 
-        engagedEnemyCounter -= 1;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter -= 1;
+        }
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -250,15 +263,25 @@ public class S_FMOD_HuskRaider : MonoBehaviour
 
     void OnDamageReceived(S_Damage damage, float amount)
     {
-        // Setting 1 and then 0 pulses the parameter, so every hit can trigger it again.
+        // Setting 1 and then 0 on the next frame pulses the parameter, so every hit can trigger it again.
         enemySoundInstance.setParameterByName("EnemyHitReceived", 1f);
+        StartCoroutine(ResetHitReceived());
+    }
+
+    private IEnumerator ResetHitReceived()
+    {
+        yield return null;
         enemySoundInstance.setParameterByName("EnemyHitReceived", 0f);
     }
     void OnDeath()
     {
         enemySoundInstance.setParameterByName("EnemyStates", 4f);
 
-        engagedEnemyCounter -= 1;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter -= 1;
+        }
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -280,6 +303,10 @@ public class S_FMOD_HuskRaider : MonoBehaviour
     private void OnDestroy()
     {
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            engagedEnemyCounter -= 1;
+        }
         StopCoroutine(CheckDistance());
     }
 
