@@ -47,7 +47,7 @@ public class S_FMOD_Inquisitor : MonoBehaviour
     public float distanceToPlayer;
 
     private bool hasEnteredCombat = false;
-    private int engagedEnemyCounter;
+    private static int engagedEnemyCounter;
 
     private bool isMoving = false;
     private bool isAttacking = false;
@@ -176,9 +176,13 @@ public class S_FMOD_Inquisitor : MonoBehaviour
 
         if (firstStartedCoroutine)
         {
-            // StopCoroutine with a freshly created enumerator does not match the running one. Only
-            // the StartCoroutine call has an effect here.
-            StopCoroutine(CheckDistance());
+            // Any loops still running are stopped before the restart, and the distance updater
+            // resumes while the sound is playing.
+            StopAllCoroutines();
+            if (isPlayingSound)
+            {
+                updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+            }
             StartCoroutine(CheckDistance());
         }
 
@@ -241,7 +245,7 @@ public class S_FMOD_Inquisitor : MonoBehaviour
         // A footstep needs all three: the moving state, speed above speedThreshold (0.2), and more
         // than timeThreshhold ms (300) since the last step. This drops animation events that
         // arrive too close together.
-        if (isMoving && enemySpeed > speedThreshold && currentTime - oldTime > timeThreshhold)
+        if (isMoving && enemySpeed > speedThreshold && (currentTime - oldTime + 3600000) % 3600000 > timeThreshhold)
         {
             // Plays moving footsteps
             float footstepStrength = enemyAnimationController.footstepStrength;
@@ -308,9 +312,13 @@ public class S_FMOD_Inquisitor : MonoBehaviour
     void OnCombatEnter()
     {
         inquisitorSoundInstance.setParameterByName("EnemyStates", 1);
-        // This counter belongs to this component only. The global playerIsEngaged is set to this
-        // enemy's own count, not a total over all enemies.
-        engagedEnemyCounter++;
+        // This counter is shared by all Inquisitors. playerIsEngaged receives the count of engaged
+        // ones.
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter++;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 
     }
@@ -318,7 +326,11 @@ public class S_FMOD_Inquisitor : MonoBehaviour
     void OnCombatLeave()
     {
         inquisitorSoundInstance.setParameterByName("EnemyStates", 0);
-        engagedEnemyCounter--;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -379,8 +391,12 @@ public class S_FMOD_Inquisitor : MonoBehaviour
     {
         inquisitorSoundInstance.setParameterByName("EnemyStates", 4);
 
-        // Death decrements the counter as combat leave does. If both fire, the value drops twice.
-        engagedEnemyCounter--;
+        // Death decrements the same counter as combat leave, once per engaged enemy.
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -389,6 +405,10 @@ public class S_FMOD_Inquisitor : MonoBehaviour
         // Releases the looping instance when the object is destroyed, even if the player is out of
         // range.
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            engagedEnemyCounter--;
+        }
     }
 
 }
