@@ -50,7 +50,7 @@ public class S_FMOD_Justiciar : MonoBehaviour
     public float distanceToPlayer;
 
     private bool hasEnteredCombat = false;
-    private int engagedEnemyCounter;
+    private static int engagedEnemyCounter;
 
     private bool isMoving = false;
     private bool isAttacking = false;
@@ -180,9 +180,13 @@ public class S_FMOD_Justiciar : MonoBehaviour
     {
         if (firstStartedCoroutine)
         {
-            // A fresh enumerator does not match the running coroutine, so only the restart takes
-            // effect.
-            StopCoroutine(CheckDistance());
+            // Any loops still running are stopped before the restart, and the distance updater
+            // resumes while the sound is playing.
+            StopAllCoroutines();
+            if (isPlayingSound)
+            {
+                updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+            }
             StartCoroutine(CheckDistance());
         }
     }
@@ -251,7 +255,12 @@ public class S_FMOD_Justiciar : MonoBehaviour
 
         // A footstep needs the moving state, speed above 0.2, and more than 300 ms since the last
         // played step.
-        if (isMoving && enemySpeed > speedThreshold && currentTime - oldTime > timeThreshhold)
+        int elapsed = currentTime - oldTime;
+        if (elapsed < 0)
+        {
+            elapsed += 3600000;
+        }
+        if (isMoving && enemySpeed > speedThreshold && elapsed > timeThreshhold)
         {
             // Plays moving footsteps
             float footstepStrength = enemyAnimationController.footstepStrength;
@@ -312,9 +321,13 @@ public class S_FMOD_Justiciar : MonoBehaviour
     void OnCombatEnter()
     {
         justiciarSoundInstance.setParameterByName("EnemyStates", 1);
-        // This counter is local to this component. playerIsEngaged receives only this enemy's
-        // count.
-        engagedEnemyCounter++;
+        // This counter is shared by all Justiciars. playerIsEngaged receives the count of engaged
+        // ones.
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter++;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
 
     }
@@ -322,7 +335,11 @@ public class S_FMOD_Justiciar : MonoBehaviour
     void OnCombatLeave()
     {
         justiciarSoundInstance.setParameterByName("EnemyStates", 0);
-        engagedEnemyCounter--;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -363,13 +380,21 @@ public class S_FMOD_Justiciar : MonoBehaviour
         justiciarSoundInstance.setParameterByName("EnemyStates", 4);
 
         // Death decrements the same counter as combat leave.
-        engagedEnemyCounter--;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
     void OnDestroy()
     {
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            engagedEnemyCounter--;
+        }
         // The fresh enumerator does not match the running loop. Destroying the component stops its
         // coroutines in any case.
         StopCoroutine(CheckDistance());
