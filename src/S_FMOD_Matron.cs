@@ -228,10 +228,15 @@ public class S_FMOD_Matron : MonoBehaviour
         // Milliseconds within the hour: minute 2, second 5, 300 ms gives 125300. The value wraps
         // at each hour.
         currentTime = System.DateTime.Now.Minute * 60000 + System.DateTime.Now.Second * 1000 + System.DateTime.Now.Millisecond;
+        int elapsedTime = currentTime - oldTime;
+        if (elapsedTime < 0)
+        {
+            elapsedTime += 3600000;
+        }
 
         // A footstep needs the moving state, speed above 0.2, and more than 300 ms since the last
         // played step.
-        if (isMoving && enemySpeed > speedThreshold && currentTime - oldTime > timeThreshhold)
+        if (isMoving && enemySpeed > speedThreshold && elapsedTime > timeThreshhold)
         {
             // Plays moving footsteps
             float footstepStrength = enemyAnimationController.footstepStrength;
