@@ -53,7 +53,7 @@ public class S_FMOD_Overseer : MonoBehaviour
 
 
     private bool hasEnteredCombat = false;
-    private int engagedEnemyCounter = 0;
+    private static int engagedEnemyCounter = 0;
     
     private bool isMoving = false;
     private bool isAttacking = false;
@@ -170,8 +170,12 @@ public class S_FMOD_Overseer : MonoBehaviour
     {
         if (firstStartedCoroutine == true)
         {
-            StopCoroutine(CheckDistance());
+            StopAllCoroutines();
             StartCoroutine(CheckDistance());
+            if (isPlayingSound)
+            {
+                updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+            }
         }
     }
 
@@ -232,11 +236,11 @@ public class S_FMOD_Overseer : MonoBehaviour
 
         enemySpeed = thisEnemy.Velocity.magnitude;
         // Milliseconds within the current hour, e.g. 12:03:04.250 gives 3*60000 + 4*1000 + 250 =
-        // 184250. At the top of the hour it drops back near 0, so the difference goes negative and
-        // steps are held back until the new value passes oldTime plus the threshold.
+        // 184250. At the top of the hour it drops back near 0, so the difference is taken modulo
+        // one hour.
         currentTime = (System.DateTime.Now.Minute * 60000) + (System.DateTime.Now.Second * 1000) + (System.DateTime.Now.Millisecond);
 
-        if (isMoving && (enemySpeed > speedThreshold) && ((currentTime - oldTime) > timeThreshhold))
+        if (isMoving && (enemySpeed > speedThreshold) && (((currentTime - oldTime + 3600000) % 3600000) > timeThreshhold))
         {
             float realStepStrength = enemyAnimationController.footstepStrength;
         
@@ -299,20 +303,28 @@ public class S_FMOD_Overseer : MonoBehaviour
 
 
     /// <summary>
-    /// engagedEnemyCounter is a field on this component, so the global "playerIsEngaged" parameter
-    /// receives this one enemy's count, not a total across all enemies.
+    /// engagedEnemyCounter is shared by all instances, so the global "playerIsEngaged" parameter
+    /// receives the total across all engaged enemies.
     /// </summary>
     private void OnCombatEnter()
     {
         overseerSoundInstance.setParameterByName(name: "EnemyStates", 1);
-        engagedEnemyCounter += 1;
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter += 1;
+        }
         RuntimeManager.StudioSystem.setParameterByName(name: "playerIsEngaged", value: engagedEnemyCounter);
     }
 
     private void OnCombatLeave()
     {
         overseerSoundInstance.setParameterByName(name: "EnemyStates", 0);
-        engagedEnemyCounter -= 1;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter -= 1;
+        }
         RuntimeManager.StudioSystem.setParameterByName(name: "playerIsEngaged", value: engagedEnemyCounter);
     }
 
@@ -349,13 +361,17 @@ public class S_FMOD_Overseer : MonoBehaviour
     }
 
     /// <summary>
-    /// Decrements the same counter as OnCombatLeave, so the value sent can go below zero if both
-    /// fire.
+    /// Decrements the same counter as OnCombatLeave; hasEnteredCombat keeps each enemy to one
+    /// decrement if both fire.
     /// </summary>
     private void OnDeath()
     {
         overseerSoundInstance.setParameterByName(name: "EnemyStates", 4);
-        engagedEnemyCounter -= 1;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter -= 1;
+        }
         RuntimeManager.StudioSystem.setParameterByName(name: "playerIsEngaged", value: engagedEnemyCounter);
     }
 
@@ -368,6 +384,10 @@ public class S_FMOD_Overseer : MonoBehaviour
     void OnDestroy()
     {
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            engagedEnemyCounter -= 1;
+        }
         StopCoroutine(CheckDistance());
     }
 
