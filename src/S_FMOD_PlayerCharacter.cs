@@ -133,12 +133,11 @@ public class S_FMOD_PlayerCharacter : MonoBehaviour
         playerSpeed = playerCharacter.Velocity.magnitude;
 
         // Milliseconds within the current hour, for example 2 min 5.300 s gives 125300. At the top
-        // of the hour the value wraps to near 0, the difference goes negative and steps are
-        // skipped until it passes the threshold again.
+        // of the hour the value wraps to near 0, so the difference is taken modulo one hour.
         currentTime = (DateTime.Now.Minute * 60000) + (DateTime.Now.Second * 1000) + (DateTime.Now.Millisecond); 
         // All three must hold: the movement flag, speed above the threshold and enough time since
         // the last played step.
-        if (playerIsMoving & playerSpeed > speedThreshold && (currentTime - oldTime > timeThreshhold))
+        if (playerIsMoving & playerSpeed > speedThreshold && ((currentTime - oldTime + 3600000) % 3600000 > timeThreshhold))
         {
             stepCounter += 1;
             // surfaceCheck creates footstepInstance, so characterCheck and armorCheck must run
