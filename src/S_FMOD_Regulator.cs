@@ -41,6 +41,7 @@ public class S_FMOD_Regulator : MonoBehaviour
     public float distanceThreshold = 45.0f;
     private bool isPlayingSound = false;
     private Coroutine updateDistanceCoroutine;
+    private Coroutine checkDistanceCoroutine;
 
 
     /************* Regulator_Hub.cs vars *************/
@@ -55,7 +56,7 @@ public class S_FMOD_Regulator : MonoBehaviour
 
 
     private bool hasEnteredCombat = false;
-    private int engagedEnemyCounter = 0;
+    private static int engagedEnemyCounter = 0;
     
     private bool isMoving = false;
     private bool isAttacking = false;
@@ -103,7 +104,7 @@ public class S_FMOD_Regulator : MonoBehaviour
 
 
                         playerCharacter = S_Player_Character.instance; //the player singleton
-                        StartCoroutine(CheckDistance());
+                        checkDistanceCoroutine = StartCoroutine(CheckDistance());
                         
                         yield break;
                     }
@@ -160,8 +161,10 @@ public class S_FMOD_Regulator : MonoBehaviour
     {
         if (firstStartedCoroutine == true)
         {
-            StopCoroutine(CheckDistance());
-            StartCoroutine(CheckDistance());
+            if (checkDistanceCoroutine != null) StopCoroutine(checkDistanceCoroutine);
+            if (updateDistanceCoroutine != null) StopCoroutine(updateDistanceCoroutine);
+            updateDistanceCoroutine = isPlayingSound ? StartCoroutine(UpdateDistance()) : null;
+            checkDistanceCoroutine = StartCoroutine(CheckDistance());
         }
     }
 
@@ -205,10 +208,10 @@ public class S_FMOD_Regulator : MonoBehaviour
 
         enemySpeed = thisEnemy.Velocity.magnitude;
         // Milliseconds within the hour, e.g. 05:10.500 gives 310500; the value wraps every hour,
-        // so near the wrap the interval check briefly holds back steps.
+        // so the interval is taken modulo one hour.
         currentTime = (System.DateTime.Now.Minute * 60000) + (System.DateTime.Now.Second * 1000) + (System.DateTime.Now.Millisecond);
 
-        if (isMoving && (enemySpeed > speedThreshold) && ((currentTime - oldTime) > timeThreshhold))
+        if (isMoving && (enemySpeed > speedThreshold) && ((((currentTime - oldTime) + 3600000) % 3600000) > timeThreshhold))
         {
             float realStepStrength = enemyAnimationController.footstepStrength;
         
@@ -267,20 +270,28 @@ public class S_FMOD_Regulator : MonoBehaviour
 
 
     /// <summary>
-    /// The counter is held by this component only, so "playerIsEngaged" is set from one enemy's
-    /// count.
+    /// The counter is shared by all instances, so "playerIsEngaged" receives the total across all
+    /// engaged enemies.
     /// </summary>
     private void OnCombatEnter()
     {
         regulatorSoundInstance.setParameterByName(name: "EnemyStates", 1);
-        engagedEnemyCounter += 1;
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter += 1;
+        }
         RuntimeManager.StudioSystem.setParameterByName(name: "playerIsEngaged", value: engagedEnemyCounter);
     }
 
     private void OnCombatLeave()
     {
         regulatorSoundInstance.setParameterByName(name: "EnemyStates", 0);
-        engagedEnemyCounter -= 1;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter -= 1;
+        }
         RuntimeManager.StudioSystem.setParameterByName(name: "playerIsEngaged", value: engagedEnemyCounter);
     }
 
@@ -332,13 +343,17 @@ public class S_FMOD_Regulator : MonoBehaviour
     }
 
     /// <summary>
-    /// Shares the counter with OnCombatLeave, so death after leaving combat can send a negative
-    /// value.
+    /// Shares the counter with OnCombatLeave; hasEnteredCombat keeps each enemy to one decrement
+    /// if both fire.
     /// </summary>
     private void OnDeath()
     {
         regulatorSoundInstance.setParameterByName(name: "EnemyStates", 4);
-        engagedEnemyCounter -= 1;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter -= 1;
+        }
         RuntimeManager.StudioSystem.setParameterByName(name: "playerIsEngaged", value: engagedEnemyCounter);
     }
 
@@ -351,6 +366,10 @@ public class S_FMOD_Regulator : MonoBehaviour
     void OnDestroy()
     {
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            engagedEnemyCounter -= 1;
+        }
         StopCoroutine(CheckDistance());
     }
 
