@@ -21,6 +21,7 @@ public class S_FMOD_ScholarAdept : MonoBehaviour
     private int oldTime;
     private bool isPlayingSound;
     private Coroutine updateDistanceRoutine;
+    private Coroutine checkDistanceRoutine;
     
     public float distanceThreshold = 45f;
     public float updateTick = 2f;
@@ -40,7 +41,8 @@ public class S_FMOD_ScholarAdept : MonoBehaviour
     private S_Player_Character playerCharacter;
     public float distanceToPlayer;
     
-    private int engagedEnemyCounter;
+    private static int engagedEnemyCounter;
+    private bool hasEnteredCombat;
     private bool isMoving;
     private bool isAttacking;
     public bool firstStartedCoroutine;
@@ -83,7 +85,7 @@ public class S_FMOD_ScholarAdept : MonoBehaviour
                         // playerCharacter is set only here, and CheckDistance and UpdateDistance
                         // read it, so neither may run before this point.
                         playerCharacter = S_Player_Character.instance;
-                        StartCoroutine(CheckDistance());
+                        checkDistanceRoutine = StartCoroutine(CheckDistance());
                         yield break;
                     }
                 }
@@ -147,8 +149,10 @@ public class S_FMOD_ScholarAdept : MonoBehaviour
         // On the first enable, playerCharacter isn't set yet, so the loop starts only after it has
         // run at least once.
         if (firstStartedCoroutine) {
-            StopCoroutine(CheckDistance());
-            StartCoroutine(CheckDistance());
+            if (checkDistanceRoutine != null) StopCoroutine(checkDistanceRoutine);
+            if (updateDistanceRoutine != null) StopCoroutine(updateDistanceRoutine);
+            if (isPlayingSound) updateDistanceRoutine = StartCoroutine(UpdateDistance());
+            checkDistanceRoutine = StartCoroutine(CheckDistance());
         }
     }
 
@@ -245,17 +249,22 @@ public class S_FMOD_ScholarAdept : MonoBehaviour
     private void OnCombatEnter() {
         adeptSoundInstance.setParameterByName("EnemyStates", 1.0f);
         
-        // The count is per component, and its value is pushed to the global playerIsEngaged
+        // The count is shared by all components, and its value is pushed to the global playerIsEngaged
         // parameter.
-        engagedEnemyCounter++;
+        if (!hasEnteredCombat) {
+            hasEnteredCombat = true;
+            engagedEnemyCounter++;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
     private void OnCombatLeave() {
         adeptSoundInstance.setParameterByName("EnemyStates", 0f);
         
-        // Nothing stops this from going below zero; the value is sent as it is.
-        engagedEnemyCounter--;
+        if (hasEnteredCombat) {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -279,8 +288,11 @@ public class S_FMOD_ScholarAdept : MonoBehaviour
     private void OnDeath() {
         adeptSoundInstance.setParameterByName("EnemyStates", 4f);
         
-        // Death also lowers the count, as leaving combat does.
-        engagedEnemyCounter--;
+        // Death also lowers the count if this enemy is still engaged.
+        if (hasEnteredCombat) {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -288,6 +300,9 @@ public class S_FMOD_ScholarAdept : MonoBehaviour
     private void OnDestroy() {
         // The instance is stopped with fade-out and released when the object is destroyed.
         releaseSound();
+        if (hasEnteredCombat) {
+            engagedEnemyCounter--;
+        }
         StopCoroutine(CheckDistance());
     }
 }
