@@ -40,7 +40,8 @@ public class S_FMOD_ScholarElder : MonoBehaviour
     private S_Player_Character playerCharacter;
     public float distanceToPlayer;
     
-    private int engagedEnemyCounter;
+    private static int engagedEnemyCounter;
+    private bool hasEnteredCombat;
     private bool isMoving;
     private bool isAttacking;
     public bool firstStartedCoroutine;
@@ -147,7 +148,10 @@ public class S_FMOD_ScholarElder : MonoBehaviour
         // On the first enable, playerCharacter isn't set yet, so the loop starts only after it has
         // run at least once.
         if (firstStartedCoroutine) {
-            StopCoroutine(CheckDistance());
+            StopAllCoroutines();
+            if (isPlayingSound) {
+                updateDistanceRoutine = StartCoroutine(UpdateDistance());
+            }
             StartCoroutine(CheckDistance());
         }
     }
@@ -245,17 +249,22 @@ public class S_FMOD_ScholarElder : MonoBehaviour
     private void OnCombatEnter() {
         elderSoundInstance.setParameterByName("EnemyStates", 1.0f);
         
-        // The count is per component, and its value is pushed to the global playerIsEngaged
+        // The count is shared by all components, and its value is pushed to the global playerIsEngaged
         // parameter.
-        engagedEnemyCounter++;
+        if (!hasEnteredCombat) {
+            hasEnteredCombat = true;
+            engagedEnemyCounter++;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
     private void OnCombatLeave() {
         elderSoundInstance.setParameterByName("EnemyStates", 0f);
         
-        // Nothing stops this from going below zero; the value is sent as it is.
-        engagedEnemyCounter--;
+        if (hasEnteredCombat) {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -279,8 +288,11 @@ public class S_FMOD_ScholarElder : MonoBehaviour
     private void OnDeath() {
         elderSoundInstance.setParameterByName("EnemyStates", 4f);
         
-        // Death also lowers the count, as leaving combat does.
-        engagedEnemyCounter--;
+        // Death also lowers the count if this enemy is still engaged.
+        if (hasEnteredCombat) {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -288,6 +300,9 @@ public class S_FMOD_ScholarElder : MonoBehaviour
     private void OnDestroy() {
         // The instance is stopped with fade-out and released when the object is destroyed.
         releaseSound();
+        if (hasEnteredCombat) {
+            engagedEnemyCounter--;
+        }
         StopCoroutine(CheckDistance());
     }
 }
