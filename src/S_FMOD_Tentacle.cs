@@ -26,7 +26,8 @@ public class S_FMOD_Tentacle : MonoBehaviour
     float enemySpeed;
     S_Player_Character playerCharacter;
     public float distanceToPlayer;
-    int engagedEnemyCounter;
+    static int engagedEnemyCounter;
+    bool hasEnteredCombat;
     Coroutine distanceUpdateRoutine;
 
     private void Start()
@@ -138,16 +139,24 @@ public class S_FMOD_Tentacle : MonoBehaviour
         // Parameter calls reach only the current instance; while the player is out of range they
         // go to the released one.
         tentacleSoundInstance.setParameterByName("EnemyStates", 1);
-        engagedEnemyCounter++;
-        // engagedEnemyCounter is per component, so this global parameter reflects only this
-        // enemy's count, 0 or 1 here.
+        if (!hasEnteredCombat)
+        {
+            hasEnteredCombat = true;
+            engagedEnemyCounter++;
+        }
+        // engagedEnemyCounter is shared by all tentacle components, so this global parameter
+        // reflects how many of them are engaged.
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
     void OnCombatLeave()
     {
         tentacleSoundInstance.setParameterByName("EnemyStates", 0);
-        engagedEnemyCounter--;
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -211,8 +220,12 @@ public class S_FMOD_Tentacle : MonoBehaviour
     void OnDeath()
     {
         tentacleSoundInstance.setParameterByName("EnemyStates", 4);
-        // Death also decrements, so a death after a combat leave brings the count to -1.
-        engagedEnemyCounter--;
+        // Death also decrements, but only while this tentacle is still engaged.
+        if (hasEnteredCombat)
+        {
+            hasEnteredCombat = false;
+            engagedEnemyCounter--;
+        }
         RuntimeManager.StudioSystem.setParameterByName("playerIsEngaged", engagedEnemyCounter);
     }
 
@@ -220,6 +233,10 @@ public class S_FMOD_Tentacle : MonoBehaviour
     {
         // Releases even if the sound was never started.
         releaseSound();
+        if (hasEnteredCombat)
+        {
+            engagedEnemyCounter--;
+        }
         StopCoroutine(CheckDistance());
     }
 }
