@@ -17,6 +17,7 @@ public class S_UI_CompendiumCategory_Skills : MonoBehaviour, ICompendiumCategory
     [SerializeField] GameObject _root;
     [SerializeField] ScrollRect _scrollRect;
     public SO_CompendiumConfig[] Configs;
+    readonly Dictionary<S_UI_CompendiumElement, SO_CompendiumConfig> _elementConfigs = new Dictionary<S_UI_CompendiumElement, SO_CompendiumConfig>();
 
     [SerializeField] GameObject _previewRoot;
     GameObject _previewSkill;
@@ -121,6 +122,7 @@ public class S_UI_CompendiumCategory_Skills : MonoBehaviour, ICompendiumCategory
                         // _elements is filled in display order (group, then config order within
                         // the group).
                         _elements.Add(element);
+                        _elementConfigs[element] = skillConfig;
                         element.Init(skillConfig);
 
                         // Any recorded progress above 0 counts as unlocked.
@@ -151,7 +153,7 @@ public class S_UI_CompendiumCategory_Skills : MonoBehaviour, ICompendiumCategory
 
             if (element.IsUnlocked)
             {
-                S_CompendiumEvents.ElementSelected(Configs[i]);
+                S_CompendiumEvents.ElementSelected(_elementConfigs[element]);
                 SelectElement(i);
                 return;
             }
