@@ -23,6 +23,7 @@ public class S_UI_CompendiumCategory_Weapons : MonoBehaviour, ICompendiumCategor
     [SerializeField] private S_UI_CompendiumCategory_Description _descriptionPanel;
     
     [HideInInspector] public List<S_UI_CompendiumElement> _elements;
+    private readonly List<SO_CompendiumConfig> _elementConfigs = new List<SO_CompendiumConfig>();
     [SerializeField] private GameObject _elementPrefab;
     [SerializeField] private GameObject _weaponGroupPrefab;
     [SerializeField] private GameObject _root;
@@ -188,6 +189,7 @@ public class S_UI_CompendiumCategory_Weapons : MonoBehaviour, ICompendiumCategor
                     // Elements are appended in group order, which can differ from the order of
                     // Configs.
                     _elements.Add(element);
+                    _elementConfigs.Add(weaponConfig);
                     
                     element.Init(weaponConfig);
                     //lock if progress is 0
@@ -211,14 +213,13 @@ public class S_UI_CompendiumCategory_Weapons : MonoBehaviour, ICompendiumCategor
 
     public virtual void SelectFirst()
     {
-        // Selects by element index but raises the event with Configs at the same index; these
-        // match only while element order equals config order.
+        // Selects by element index and raises the event with the config that element was built from.
         for (int i = 0; i < _elements.Count; i++)
         {
             // If no element is unlocked, nothing is selected and the preview stays empty.
             if (_elements[i].IsUnlocked)
             {
-                S_CompendiumEvents.ElementSelected(Configs[i]);
+                S_CompendiumEvents.ElementSelected(_elementConfigs[i]);
                 SelectElement(i);
                 break;
             }
