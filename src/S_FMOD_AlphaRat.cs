@@ -140,7 +140,11 @@ public class S_FMOD_AlphaRat : MonoBehaviour
     {
         if (firstStartedCoroutine == true)
         {
-            StopCoroutine(CheckDistance());
+            StopAllCoroutines();
+            if (isPlayingSound)
+            {
+                updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+            }
             StartCoroutine(CheckDistance());
         }
     }
