@@ -84,7 +84,11 @@ public class S_FMOD_Brazier : MonoBehaviour
     {
         if (firstStartedCoroutine == true)
         {
-            StopCoroutine(CheckDistance());
+            StopAllCoroutines();
+            if (isPlayingSound)
+            {
+                updateDistanceCoroutine = StartCoroutine(UpdateDistance());
+            }
             StartCoroutine(CheckDistance());
         }
     }
