@@ -400,6 +400,11 @@ namespace CyroRia.UI
             return false;
         }
 
+        private void OnDestroy()
+        {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
+        }
+
         public void Hide()
         {
             // Guards against unsubscribing twice or fading out when already hidden.
