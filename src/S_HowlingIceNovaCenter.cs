@@ -76,7 +76,7 @@ public class S_HowlingIceNovaCenter : MonoBehaviour
 
         DamageFlag flag = DamageFlag.Skill | DamageFlag.AreaOfEffect;
         CyroRia.Stats.S_DamageRange[] computedDamage = _ownerCharacter.Stats.ScaleDamageWithStats(baseDamage, false, flag);
-        CyroRia.Combat.S_Damage damage = new CyroRia.Combat.S_Damage(_ownerCharacter, computedDamage, 0, areaGrow.Origin, true, flag, SkillType.HowlingIce);
+        CyroRia.Combat.S_Damage damage = new CyroRia.Combat.S_Damage(_ownerCharacter, computedDamage, 0, this.gameObject.transform.position, true, flag, SkillType.HowlingIce);
 
         // Adds 25 percent chilled chance on top of the base chance with the default value.
         damage.AdditionalChanceToApplyStatus.Add(StatusEffect.Chilled, _increasedChilledChance);

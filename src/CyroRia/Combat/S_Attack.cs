@@ -745,9 +745,8 @@ namespace CyroRia.Combat
             S_AreaGrow sweep = S_CombatManager.GetAreaGrow();
             S_DamageRange[] ranges = stats.CalculateAttackDamage(subattack.DamageRanges, DamageFlag.Attack | DamageFlag.AreaOfEffect);
             float pushback = stats.CalculateKnockbackForce(subattack.AttackPushbackForce);
-            // The origin here is read before Init sets it, and the damage is flagged as a skill
-            // rather than with the flags used to calculate it.
-            S_Damage dmg = new S_Damage(owner, ranges, pushback, sweep.Origin, true, DamageFlag.Skill);
+            // The damage is flagged as a skill rather than with the flags used to calculate it.
+            S_Damage dmg = new S_Damage(owner, ranges, pushback, origin, true, DamageFlag.Skill);
             sweep.Init(origin, 0f, width, 0.3f, owner, dmg, _excludedTargets);
             sweep.OnCharacterHit.AddListener((S_Character target) =>
             {

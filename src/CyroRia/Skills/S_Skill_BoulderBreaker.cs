@@ -137,7 +137,7 @@ namespace CyroRia.Skills
                     var flags = DamageFlag.Skill | DamageFlag.Projectile | DamageFlag.AreaOfEffect;
                     var dmgs = OwnerCharacter.Stats.CalculateAttackDamage(OwnerCharacter.Stats.CurrentAttack.DamageRanges, flags);
                     var knockback = OwnerCharacter.Stats.CalculateKnockbackForce(OwnerCharacter.Stats.CurrentAttack.KnockbackForce);
-                    var dmgInst = new S_Damage(OwnerCharacter, dmgs, knockback, el.Origin, true, flags, SkillType);
+                    var dmgInst = new S_Damage(OwnerCharacter, dmgs, knockback, impactPosition, true, flags, SkillType);
                     el.Init(impactPosition, 0.0f, _area, 0.3f, OwnerCharacter, dmgInst);
                     S_VFXManager.PlayEffect(VFXEffect.AreaStrike, impactPosition, _area, OwnerCharacter.IsPlayer);
                     _activeRock = S_VFXManager.PlayEffect(VFXEffect.LodgedBoulder, impactPosition).Transform.GetComponent<S_DestructibleRock>();

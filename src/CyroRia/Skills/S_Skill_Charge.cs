@@ -289,7 +289,7 @@ namespace CyroRia.Skills
 
             DamageFlag damageFlags = DamageFlag.Skill | DamageFlag.AreaOfEffect;
             S_DamageRange[] damageRange = OwnerCharacter.Stats.ScaleDamageWithStats(_damage, false, damageFlags);
-            S_Damage damageInstance = new S_Damage(OwnerCharacter, damageRange, 0f, areaGrow.Origin, true, damageFlags, SkillType);
+            S_Damage damageInstance = new S_Damage(OwnerCharacter, damageRange, 0f, OwnerCharacter.transform.position, true, damageFlags, SkillType);
 
             areaGrow.Init(OwnerCharacter.transform.position, 0f, _area, 0.1f, OwnerCharacter, damageInstance);
 

@@ -96,7 +96,7 @@ namespace CyroRia.Skills
                 // Despite coming from the summed remainder, the explosion is scaled again as area
                 // skill damage.
                 S_DamageRange[] scaledDamage = OwnerCharacter.Stats.ScaleDamageWithStats(totalDamageFireDamage, false, damageFlags);
-                S_Damage damageToDeal = new S_Damage(OwnerCharacter, scaledDamage, 0f, areaGrow.Origin, true, damageFlags, SkillType);
+                S_Damage damageToDeal = new S_Damage(OwnerCharacter, scaledDamage, 0f, targetTm.position, true, damageFlags, SkillType);
 
                 areaGrow.Init(targetTm.position, 0f, _areaOfEffect, 0.25f, OwnerCharacter, damageToDeal);
             }

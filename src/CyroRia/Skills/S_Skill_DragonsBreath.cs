@@ -93,7 +93,7 @@ namespace CyroRia.Skills
             var scaledDamageRanges =
                 OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, flags);
             var damageInstance = new S_Damage(OwnerCharacter, scaledDamageRanges,
-                0f, grow.Origin, true, flags, SkillType);
+                0f, t.position, true, flags, SkillType);
             
             grow.Init(t.position, t.forward, 0, _range, _angle, 0.5f, OwnerCharacter, damageInstance);
             grow.OnCharacterHit.AddListener((hitTarget) =>

@@ -252,7 +252,7 @@ namespace CyroRia.Skills
             // ElementalOverload check above.
             DamageFlag flags = DamageFlag.Skill | DamageFlag.NonStacking | DamageFlag.AreaOfEffect;
             var scaledDamageRanges = OwnerCharacter.Stats.ScaleDamageWithStats(damageToApply, false, flags);
-            var damageInstance = new S_Damage(OwnerCharacter, scaledDamageRanges, 0f, grow.Origin, true, flags, SkillType.ElementalOverload);
+            var damageInstance = new S_Damage(OwnerCharacter, scaledDamageRanges, 0f, t.position, true, flags, SkillType.ElementalOverload);
                     
             grow.Init(t.position, 0f, _areaOfEffect, 0.25f, OwnerCharacter, damageInstance);
         }

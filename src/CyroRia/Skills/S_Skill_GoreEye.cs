@@ -116,7 +116,7 @@ namespace CyroRia.Skills
 				OwnerCharacter.OnAttack.Invoke();
 			}
 
-			S_Damage dmg = new(OwnerCharacter, dotDamages, 0f, sweep.Origin, attack, flags, SkillType.None);
+			S_Damage dmg = new(OwnerCharacter, dotDamages, 0f, _rayEffect.transform.position, attack, flags, SkillType.None);
 
 			sweep.Init(_rayEffect.transform.position, _rayEffect.transform.forward, 1.5f, 1.5f, 0, OwnerCharacter.Stats.CurrentAttackRange, _tickInterval, OwnerCharacter, dmg);
 

@@ -88,11 +88,10 @@ namespace CyroRia.Skills
             //Spawn Crackling Nova
             S_AreaGrow novaArea = S_CombatManager.GetAreaGrow();
 
-            // The nova damage origin is read from the pooled area before Init moves it to the
-            // caster.
+            // The nova damage origin is the caster, where Init places the area.
             DamageFlag novaFlags = DamageFlag.Skill;
             S_DamageRange[] novaRanges = OwnerCharacter.Stats.ScaleDamageWithStats(_novaDamageRange, false, novaFlags);
-            S_Damage novaDamage = new S_Damage(OwnerCharacter, novaRanges, 0f, novaArea.Origin, false, novaFlags, SkillType);
+            S_Damage novaDamage = new S_Damage(OwnerCharacter, novaRanges, 0f, OwnerCharacter.transform.position, false, novaFlags, SkillType);
             novaArea.Init(OwnerCharacter.transform.position, 0f, 3f, 0.1f, OwnerCharacter, novaDamage);
         }
 
@@ -154,7 +153,7 @@ namespace CyroRia.Skills
                         S_AreaGrow areaGrow = S_CombatManager.GetAreaGrow();
                         DamageFlag flags = DamageFlag.Skill;
                         S_DamageRange[] scaledRanges = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, flags);
-                        S_Damage damage = new S_Damage(OwnerCharacter, scaledRanges, 0f, areaGrow.Origin, false, flags, SkillType);
+                        S_Damage damage = new S_Damage(OwnerCharacter, scaledRanges, 0f, strikePosition, false, flags, SkillType);
                         areaGrow.Init(strikePosition, 0f, aoe, 0.25f, OwnerCharacter, damage);
                     }
 

@@ -87,10 +87,8 @@ namespace CyroRia.Skills
                         S_AreaGrow areaGrowth = S_CombatManager.GetAreaGrow();
 
                         DamageFlag flags = DamageFlag.Skill | DamageFlag.AreaOfEffect;
-                        S_DamageRange[] scaledDamage = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false);
-                        // areaGrowth.Origin is read before Init sets the position. The damage
-                        // origin could therefore differ from targetPos.
-                        S_Damage dmgInst = new S_Damage(OwnerCharacter, scaledDamage, 0, areaGrowth.Origin, flag: flags, ownerSkill: SkillType);
+                        S_DamageRange[] scaledDamage = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, flags);
+                        S_Damage dmgInst = new S_Damage(OwnerCharacter, scaledDamage, 0, targetPos, flag: flags, ownerSkill: SkillType);
 
                         areaGrowth.Init(targetPos, 0, _areaOfEffect, 0.3f, OwnerCharacter, dmgInst);
 

@@ -102,7 +102,7 @@ namespace CyroRia.Skills
 
             var flags = DamageFlag.Skill | DamageFlag.AreaOfEffect;
             var maxDmgs = _owner.Stats.ScaleDamageWithStats(_damageRange, false, flags);
-            var dmgInst = new S_Damage(_owner, maxDmgs, 0.0f, el.Origin, true, flags, SkillType.Tornado); 
+            var dmgInst = new S_Damage(_owner, maxDmgs, 0.0f, transform.position, true, flags, SkillType.Tornado); 
             el.Init(transform.position, 0.0f, _aoe, 0.25f, _owner, dmgInst);
             
             if (vfx != null)
