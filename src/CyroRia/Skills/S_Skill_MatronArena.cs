@@ -151,7 +151,7 @@ namespace CyroRia.Skills
                     if (Vector3.Distance(enemy.transform.position, _arenaCenter) > _currentArea)
                     {
                         DamageFlag flags = DamageFlag.Skill | DamageFlag.Dot;
-                        S_DamageRange[] damage = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false);
+                        S_DamageRange[] damage = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, flags);
                         enemy.TakeDamage(new S_Damage(OwnerCharacter, damage, 0, _arenaCenter, false, flags, SkillType));
                     }
                 }

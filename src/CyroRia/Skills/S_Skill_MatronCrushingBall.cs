@@ -82,7 +82,7 @@ namespace CyroRia.Skills
                         S_AreaGrow areaGrowth = S_CombatManager.GetAreaGrow();
 
                         DamageFlag flags = DamageFlag.Skill | DamageFlag.AreaOfEffect;
-                        S_DamageRange[] scaledDamage = OwnerCharacter.Stats.ScaleDamageWithStats(_damageOnImpact, false);
+                        S_DamageRange[] scaledDamage = OwnerCharacter.Stats.ScaleDamageWithStats(_damageOnImpact, false, flags);
                         var damageInstance = new S_Damage(OwnerCharacter, scaledDamage, 0, targetPos, flag: flags, ownerSkill: SkillType);
 
                         areaGrowth.Init(targetPos, 0, _areaOfEffect, 0.25f, OwnerCharacter, damageInstance);

@@ -100,8 +100,8 @@ public class S_Skill_PlagueBreath : S_SkillInstance
 
         DamageFlag flags = DamageFlag.Skill | DamageFlag.AreaOfEffect;
 
-        // Scaling uses no flags, while the damage itself carries Skill and AreaOfEffect.
-        S_DamageRange[] damageRange = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, DamageFlag.None);
+        // Scaling uses the same Skill and AreaOfEffect flags that the damage itself carries.
+        S_DamageRange[] damageRange = OwnerCharacter.Stats.ScaleDamageWithStats(_damageRange, false, flags);
 
         // The origin is the same point the cone is initialised at below.
         S_Damage damage = new S_Damage(OwnerCharacter,

@@ -47,7 +47,7 @@ namespace CyroRia.Skills {
                 for(int i = 0; i < _damageRanges.Length; i++) {
                     clonedDamages[i] = _damageRanges[i].Clone();
                 }
-                S_DamageRange[] damages = OwnerCharacter.Stats.ScaleDamageWithStats(clonedDamages, true, DamageFlag.None);
+                S_DamageRange[] damages = OwnerCharacter.Stats.ScaleDamageWithStats(clonedDamages, true, damageFlags);
                 S_Damage damageInstance = new S_Damage(OwnerCharacter, damages, 0f, position, false, damageFlags, SkillType.Windfury);
                 S_CombatManager.GetAreaGrow().Init(position, 0f, _area, 0.25f, OwnerCharacter, damageInstance);
                 SetInUse(true);
