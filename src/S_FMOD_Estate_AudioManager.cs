@@ -210,7 +210,7 @@ public class S_FMOD_Estate_AudioManager : MonoBehaviour
         if (isInOuterTrigger)
         {
             isInEstate = false;
-            stopEvents();
+            OnStopEstate();
         }
         isInInnerTrigger = false;
     }
