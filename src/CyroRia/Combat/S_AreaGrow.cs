@@ -54,8 +54,8 @@ namespace CyroRia.Combat
 
             angleAware = false;
 
-            // Passes no parent either; only the spawn position and facing are used.
-            Init(owner, null, parent.position, parent.forward, duration, damageOnHit, excludeTargets);
+            // The parent is kept so the area follows it every physics step.
+            Init(owner, parent, parent.position, parent.forward, duration, damageOnHit, excludeTargets);
         }
 
         public void Stop()
