@@ -32,6 +32,7 @@ namespace CyroRia.Controllers.AI
 		/// </summary>
 		void LandAttackComplete()
 		{
+			if (!Executing) return;
 			state = AIActionState.Done;
 			OnComplete.Invoke();
 		}
@@ -40,6 +41,7 @@ namespace CyroRia.Controllers.AI
 		/// </summary>
 		void AttackCanceled()
 		{
+			if (!Executing) return;
 			state = AIActionState.Done;
 			// The attack is interrupted before OnComplete, so the brain moves on with no attack
 			// left running.
