@@ -117,7 +117,7 @@ namespace CyroRia.Enviroment
                     moving = true;
                     // With activationTime 2 a full swing takes two seconds.
                     activation += Time.deltaTime / activationTime;
-                    if (activation > 1)
+                    if (activation >= 1)
                     {
                         activation = 1;
                         if (OnActivated != null)
@@ -141,7 +141,7 @@ namespace CyroRia.Enviroment
                 {
                     moving = true;
                     activation -= Time.deltaTime / activationTime;
-                    if (activation < 0)
+                    if (activation <= 0)
                     {
                         activation = 0;
                         if (OnDeactivated != null)
