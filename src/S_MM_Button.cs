@@ -40,8 +40,12 @@ public class S_MM_Button : MonoBehaviour, IPointerClickHandler, IPointerEnterHan
         }
 
         UpdateDisplayBasedOnInputDevice(S_InputManager.CurrentDevice);
-        // The listener is never removed, so it stays registered after this button is destroyed.
         S_InputManager.OnDeviceChanged.AddListener(UpdateDisplayBasedOnInputDevice);
+    }
+
+    private void OnDestroy()
+    {
+        S_InputManager.OnDeviceChanged.RemoveListener(UpdateDisplayBasedOnInputDevice);
     }
 
     public void OverrideButtonGroup(S_MM_Button[] newGroup)

@@ -76,6 +76,11 @@ public class S_MM_InputBinding : MonoBehaviour
         gamepadHolder.SetActive(false);
     }
 
+    private void OnDestroy()
+    {
+        S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
+    }
+
     /// <summary>
     /// Chooses the main-menu or pause-menu Toggle action; the same flag must be passed to
     /// DisableBindingUIInput to unsubscribe.

@@ -23,13 +23,17 @@ public class S_MM_PropheciesScreen : MonoBehaviour, IMMState
     }
 
     /// <summary>
-    /// Sets the back-key label immediately and follows later device changes; the listener is never
-    /// removed.
+    /// Sets the back-key label immediately and follows later device changes until destroyed.
     /// </summary>
     public void Init()
     {
         UpdateUI(S_InputManager.CurrentDevice);
         S_InputManager.OnDeviceChanged.AddListener(UpdateUI);
+    }
+
+    private void OnDestroy()
+    {
+        S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
     }
 
     public void EnterState()

@@ -105,6 +105,11 @@ namespace CyroRia.MainMenu
             UpdateUI(S_InputManager.CurrentDevice);
         }
 
+        private void OnDestroy()
+        {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
+        }
+
         public void EnterState()
         {
             if (!_initialized)

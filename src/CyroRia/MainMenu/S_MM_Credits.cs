@@ -32,6 +32,10 @@ namespace CyroRia.MainMenu {
             S_InputManager.OnDeviceChanged.AddListener(UpdateUI);
         }
 
+        private void OnDestroy() {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
+        }
+
         /// <summary>
         /// Subscribed only between EnterState and LeaveState, so Return has no effect here while
         /// another screen is active.

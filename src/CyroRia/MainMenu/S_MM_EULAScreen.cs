@@ -37,6 +37,10 @@ namespace CyroRia.MainMenu {
             confirmButton.Button.onClick.AddListener(ButtonPressed_Confirm);
         }
 
+        private void OnDestroy() {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
+        }
+
         private void Confirmed(InputAction.CallbackContext obj) {
             // Ignores Confirm while the screen is faded out or has not yet faded in far enough.
             if (!holder.AlphaAboveThreshold) { return; }

@@ -37,6 +37,10 @@ namespace CyroRia.MainMenu {
             S_InputManager.OnDeviceChanged.AddListener(UpdateUI);
         }
 
+        private void OnDestroy() {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
+        }
+
         /// <summary>
         /// Refreshes the hints immediately, because the device may have changed while the popup was
         /// not listening for input.

@@ -118,6 +118,11 @@ namespace CyroRia.MainMenu
             });
         }
 
+        private void OnDestroy()
+        {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
+        }
+
         /// <summary>
         /// Subscriptions are symmetric with RemoveInput; EnterState, UpdateUI and the virtual
         /// keyboard all call this, so it removes first and each handler fires once per press.

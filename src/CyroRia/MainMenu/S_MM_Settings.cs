@@ -722,6 +722,11 @@ namespace CyroRia.MainMenu
             CloseDisplayModePopup();
         }
 
+        private void OnDestroy()
+        {
+            S_InputManager.OnDeviceChanged.RemoveListener(UpdateUI);
+        }
+
         /// <summary>
         /// Builds one option per distinct width×height. Screen.resolutions also lists each size
         /// once per refresh rate, so duplicates are dropped. The list is reversed first so larger
