@@ -201,16 +201,16 @@ namespace CyroRia.Skills
 				for(int i = 1; i < _path.corners.Length; i++)
 				{
 					Vector3 end = _path.corners[i];
-					float sqrMag = (end - pos).magnitude;
+					float segmentLength = (end - pos).magnitude;
 
-					if(dist < sqrMag)
+					if(dist < segmentLength)
 					{
 						pos += (end - pos).normalized * dist;
 						break;
 					}
 					else
 					{
-						dist -= sqrMag;
+						dist -= segmentLength;
 						pos = end;
 					}
 				}
