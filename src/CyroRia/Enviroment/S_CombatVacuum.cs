@@ -15,28 +15,28 @@ namespace CyroRia.Enviroment
 
         public void VacuumPlayer()
         {
-            Vector3 enemyPosition = transform.position;
+            Vector3 playerPosition = transform.position;
             // The first assignment is overwritten; the test point is always the player's position.
-            enemyPosition = S_Player_Character.instance.transform.position;
+            playerPosition = S_Player_Character.instance.transform.position;
 
             bool inside = false;
             foreach (Collider bound in bounds)
             {
                 // The player counts as inside if any one bound contains them.
-                inside = inside || PointInCollider(bound, enemyPosition);
+                inside = inside || PointInCollider(bound, playerPosition);
             }
             //Teleportar player para o mais perto
             if (!inside)
             {
-                float maxDistance = Mathf.Infinity;
+                float closestDistance = Mathf.Infinity;
                 // Needs at least one teleport location, or indexing element zero throws.
                 Vector3 destination = possibleTeleportLocations[0].position;
                 foreach(Transform teleportLocation in possibleTeleportLocations)
                 {
-                    float d = (teleportLocation.position - enemyPosition).magnitude;
-                    if(d < maxDistance)
+                    float d = (teleportLocation.position - playerPosition).magnitude;
+                    if(d < closestDistance)
                     {
-                        maxDistance = d;
+                        closestDistance = d;
                         destination = teleportLocation.position;
                     }
                 }
