@@ -73,12 +73,12 @@ namespace CyroRia.Skills
                     .Scale(_aftershockDamageMultiplier);
                 var aftershockDmgInst = new S_Damage(OwnerCharacter, aftershockAttackDamage, 0, box.Origin, true,
                     DamageFlag.Skill, SkillType.TectonicStrike);
-                var badumTss = S_CombatManager.GetAreaGrow();
+                var aftershock = S_CombatManager.GetAreaGrow();
                 // The struck character is passed to the aftershock so the initial hit target is
                 // kept out of it.
-                badumTss.Init(hitTarget.transform.position, 0f, _aftershockArea , .3f, OwnerCharacter, aftershockDmgInst, new S_Character[]{hitTarget});
+                aftershock.Init(hitTarget.transform.position, 0f, _aftershockArea , .3f, OwnerCharacter, aftershockDmgInst, new S_Character[]{hitTarget});
                 S_VFXManager.PlayEffect(VFXEffect.AreaStrike, hitTarget.transform.position + Vector3.up * 0.2f, _aftershockArea, OwnerCharacter.IsPlayer);
-                badumTss.OnTargetHit.AddListener(target =>
+                aftershock.OnTargetHit.AddListener(target =>
                 {
                     target.OnHit(OwnerCharacter, dmgInst.GetDominantType(), SkillType);
                 });
