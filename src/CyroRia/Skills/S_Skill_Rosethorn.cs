@@ -53,7 +53,7 @@ namespace CyroRia.Skills
             if(enemies.Length == 0)
                 return;
 
-            Vector3 left = ownerTransform.position + Vector3.up;
+            Vector3 origin = ownerTransform.position + Vector3.up;
             Vector3 forward = -ownerTransform.forward;
             int angleBetweenSpikes = 20;
             // Centres the fan on the backward direction; integer division means an even count
@@ -80,7 +80,7 @@ namespace CyroRia.Skills
 
                 // Each spike homes on a random target, so with duplicates in the list the same
                 // enemy can be picked several times.
-                var missile = S_CombatManager.LaunchMissile(MissileType.Thorn, newDamage, left, enemies.GetRandomItem(), OwnerCharacter.Collider, OwnerCharacter.Stats.CurrentAttackRange) as S_Missile;
+                var missile = S_CombatManager.LaunchMissile(MissileType.Thorn, newDamage, origin, enemies.GetRandomItem(), OwnerCharacter.Collider, OwnerCharacter.Stats.CurrentAttackRange) as S_Missile;
                 // Direction and velocity are overwritten after launch so the spike starts along
                 // its fan angle.
                 missile.transform.forward = dir * 5;
