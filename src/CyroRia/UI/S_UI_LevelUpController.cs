@@ -518,16 +518,16 @@ namespace CyroRia.UI
                 {
                     return;
                 }
-                bool n = true;
+                bool selectedCardMissing = true;
                 for (int i = 0; i < _skillsAvailable.Count; i++)
                 {
                     if (_skillsAvailable[i].SkillIndex == _selectedSkillIndex)
                     {
-                        n = false;
+                        selectedCardMissing = false;
                         break;
                     }
                 }
-                if (n)
+                if (selectedCardMissing)
                 {
                     return;
                 }
