@@ -148,8 +148,6 @@ namespace CyroRia.Skills
                     vfx.Play(_range, true);
                 }
 
-                var allegiance = OwnerCharacter.Stationary;
-
                 //shield reset
                 SetIsReady(false);
                 // Resetting the timer restarts the recharge that Tick drives.
