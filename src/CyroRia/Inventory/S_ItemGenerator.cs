@@ -729,7 +729,7 @@ namespace CyroRia.Inventory
 						// The index is stepped back after RemoveAt so the loop does not skip the
 						// next drop.
 						i--;
-						bonusCoins += (int)droppedItem.CoinWorth;
+						bonusCoins += droppedItem.CoinWorth;
 						continue;
 					}
 					else if (droppedItem.Rarity == Rarity.Unique || droppedItem.Rarity == Rarity.Set)
@@ -743,7 +743,7 @@ namespace CyroRia.Inventory
 						// subtype as an equipped Rare. Otherwise it is kept.
 						if (droppedItem.Subtype == equippedItem.Subtype && droppedItem.Rarity == Rarity.Normal && equippedItem.Rarity == Rarity.Rare)
 						{
-							bonusCoins += (int)droppedItem.CoinWorth;
+							bonusCoins += droppedItem.CoinWorth;
 							items.RemoveAt(i);
 							i--;
 							continue;
@@ -756,7 +756,7 @@ namespace CyroRia.Inventory
 					}
 					else if (droppedItem.ItemLevel < equippedItem.ItemLevel)
 					{
-						bonusCoins += (int)droppedItem.CoinWorth;
+						bonusCoins += droppedItem.CoinWorth;
 						items.RemoveAt(i);
 						i--;
 						continue;
@@ -768,7 +768,7 @@ namespace CyroRia.Inventory
 
 					if (equippedItem.Rarity == Rarity.Rare && droppedItem.Rarity == Rarity.Normal)
 					{
-						bonusCoins += (int)droppedItem.CoinWorth;
+						bonusCoins += droppedItem.CoinWorth;
 						items.RemoveAt(i);
 						i--;
 						continue;
@@ -783,14 +783,14 @@ namespace CyroRia.Inventory
 					{
 						if (droppedProf < equippedProf)
 						{
-							bonusCoins += (int)droppedItem.CoinWorth;
+							bonusCoins += droppedItem.CoinWorth;
 							items.RemoveAt(i);
 							i--;
 							continue;
 						}
 						else if (droppedItem.Rarity == Rarity.Normal && droppedItem.Subtype == equippedItem.Subtype)
 						{
-							bonusCoins += (int)droppedItem.CoinWorth;
+							bonusCoins += droppedItem.CoinWorth;
 							items.RemoveAt(i);
 							i--;
 							continue;
@@ -800,7 +800,7 @@ namespace CyroRia.Inventory
 
 					if (equippedItem.Rarity == Rarity.Magic && droppedItem.Rarity == Rarity.Normal  && droppedItem.Subtype == equippedItem.Subtype && equippedProf >= droppedProf)
 					{
-						bonusCoins += (int)droppedItem.CoinWorth;
+						bonusCoins += droppedItem.CoinWorth;
 						items.RemoveAt(i);
 						i--;
 
@@ -809,7 +809,7 @@ namespace CyroRia.Inventory
 					if (equippedItem.Rarity == Rarity.Rare && droppedItem.Rarity == Rarity.Magic  && droppedItem.Subtype == equippedItem.Subtype && equippedProf >= droppedProf)
 					{
 
-						bonusCoins += (int)droppedItem.CoinWorth;
+						bonusCoins += droppedItem.CoinWorth;
 						items.RemoveAt(i);
 						i--;
 					}
