@@ -180,7 +180,7 @@ namespace CyroRia.Skills
             string[] variables = new string[3];
             if (!includeBonuses || OwnerCharacter == null)
             {
-                variables[0] = ((S_DamageRange)_baseDMG).ToStringWithDamageType().ColorToNewLevel();
+                variables[0] = _baseDMG.ToStringWithDamageType().ColorToNewLevel();
                 variables[1] = _baseDOT.ToStringWithDamageType().ColorToNewLevel();
                 // Only the first per-stack stat is shown as the bonus percentage.
                 variables[2] = (TotalStacks * _statsPerStack[0].Amount).FormatStringPercentage().ColorToNewLevel();
