@@ -108,7 +108,7 @@ namespace CyroRia.Skills
                     float t = (((float)i) + (5f - missilesRemaining)) / 5f;
                     // Spreads spears over a half circle from -90 to +90 degrees around the forward
                     // axis, 2.5 units from the chest.
-                    Vector3 desiredPos = OwnerCharacter.Chest.position + (Quaternion.AngleAxis(Mathf.Lerp(angle, angle2, t), (Vector3)OwnerCharacter.ForwardDirection) * Vector3.up) * 2.5f;
+                    Vector3 desiredPos = OwnerCharacter.Chest.position + (Quaternion.AngleAxis(Mathf.Lerp(angle, angle2, t), OwnerCharacter.ForwardDirection) * Vector3.up) * 2.5f;
 
                     _missileDesiredPositions[i + (5 - missilesRemaining)] = desiredPos;
 
