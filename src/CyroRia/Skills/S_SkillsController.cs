@@ -647,7 +647,7 @@ namespace CyroRia.Skills
             {
                 // Always returns six entries; empty slots hold an empty string so positions line
                 // up with slot indexes.
-                var names = new string[6];
+                var names = new string[MAX_SKILLS];
 
                 for (int i = 0; i < MAX_SKILLS; i++)
                 {
