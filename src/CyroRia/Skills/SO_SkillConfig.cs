@@ -49,7 +49,7 @@ namespace CyroRia.Skills
         public virtual bool CanSpawnForCharacter(S_Character target)
         {
             var skill = target.Skills.ActiveSkills.Find(x => x.SkillType == SkillType);
-            var atMax = skill == null || skill.BaseSkillLevel >= 5;
+            var atMax = skill == null || skill.BaseSkillLevel >= S_SkillsController.MAX_SKILL_LEVEL;
             // && binds tighter than ||, so this reads (new and slot free) || not at max.
             return skill == null && target.Skills.ActiveSkills.Count < target.Skills.CurrentMaxSkills || !atMax;
         }
