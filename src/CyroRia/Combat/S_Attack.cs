@@ -441,9 +441,9 @@ namespace CyroRia.Combat
             {
                 vfxTimed.SetAllied(owner.IsPlayer);
             }
-            if (vfxTimed != null && (vfxTimed as S_VFX_StabAttack) != null)
+            if (vfxTimed != null)
             {
-                (vfxTimed as S_VFX_StabAttack).Play(sweep.Origin + Vector3.up * 0.6f, owner.transform.forward, range, width, timeToEnd);
+                vfxTimed.Play(sweep.Origin + Vector3.up * 0.6f, owner.transform.forward, range, width, timeToEnd);
             }
             else
             {
