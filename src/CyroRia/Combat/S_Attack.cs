@@ -394,8 +394,7 @@ namespace CyroRia.Combat
             S_AreaSweep sweep = S_CombatManager.GetAreaSweep();
             float attackRange = stats.CurrentAttackRange;
             sweep.Init(owner.transform, attackDirection, attackRange, 150.0f, 0.15f, owner);
-            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.SlashSweep : overrideVFX;
-            VFXEffect effectToUse = vfx;
+            VFXEffect effectToUse = overrideVFX == VFXEffect.None ? VFXEffect.SlashSweep : overrideVFX;
             HookEventsToSweep(sweep, ref effectToUse, attackDirection);
             // The effect may be changed by active buffs in HookEventsToSweep, so it is fetched
             // only after hooking.
@@ -417,8 +416,7 @@ namespace CyroRia.Combat
             // attack range over 0.3.
             sweep.Init(owner.transform.position + owner.transform.forward, 0f, attackRange, 0.3f, owner);
             owner.OnAreaHitSpawned?.Invoke(sweep);
-            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.AreaStrike : overrideVFX;
-            VFXEffect effectToUse = vfx;
+            VFXEffect effectToUse = overrideVFX == VFXEffect.None ? VFXEffect.AreaStrike : overrideVFX;
             HookEventsToSweep(sweep, ref effectToUse, Direction.Forward);
             S_VFXManager.PlayEffect(effectToUse, sweep.Origin + Vector3.up * 0.2f, attackRange, owner.IsPlayer);
             return sweep;
@@ -433,8 +431,7 @@ namespace CyroRia.Combat
             float range = stats.CurrentAttackRange;
             float timeToEnd = 0.3f;
             sweep.Init(owner.transform.position, owner.transform.forward, width, width, 0f, range, timeToEnd, owner);
-            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.StabAttack : overrideVFX;
-            VFXEffect effectToUse = vfx;
+            VFXEffect effectToUse = overrideVFX == VFXEffect.None ? VFXEffect.StabAttack : overrideVFX;
             HookEventsToSweep(sweep, ref effectToUse, Direction.Forward);
             var vfxTimed = S_VFXManager.GetFirstAvailable(effectToUse) as S_VFX_StabAttack;
             if (vfxTimed != null)
@@ -459,8 +456,7 @@ namespace CyroRia.Combat
             float attackRange = stats.CurrentAttackRange;
             // Same arc sweep as a swing but only 50 wide and always forward.
             sweep.Init(owner.transform, Direction.Forward, attackRange, 50.0f, 0.15f, owner);
-            VFXEffect vfx = overrideVFX == VFXEffect.None ? VFXEffect.SlashShockwave : overrideVFX;
-            VFXEffect effectToUse = vfx;
+            VFXEffect effectToUse = overrideVFX == VFXEffect.None ? VFXEffect.SlashShockwave : overrideVFX;
             HookEventsToSweep(sweep, ref effectToUse, Direction.Forward);
             // The cast leaves null for anything that is not an area strike, and then no effect
             // plays at all.
