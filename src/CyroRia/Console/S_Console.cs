@@ -224,12 +224,11 @@ namespace CyroRia.Console
         private void InitDefaultCommands()
         {
             commandCache = new Dictionary<string, ConsoleCommandGroup>();
-            var res = "";
             RegisterCommand(new ConsoleCommand(ConsoleContext.None,
-                "help", "List all available commands.", res,
+                "help", "List all available commands.", string.Empty,
                 this.Help));
             RegisterCommand(new ConsoleCommand(ConsoleContext.None,
-                "clear", "Clear all text from console window.", res,
+                "clear", "Clear all text from console window.", string.Empty,
                 this.ClearConsole));
             RegisterCommand(new ConsoleCommand(ConsoleContext.None,
                 "debugbindings", "Enable/Disable debug hotkeys listed under devcommands bindings.", string.Empty,
