@@ -463,11 +463,11 @@ namespace CyroRia.Combat
             for (int i = 0; i < n.Length; i++)
             {
                 var component = n[i].GetComponent<T>();
-                var obstacle = n[i];
+                var collider = n[i];
 
                 // Angle is measured flat on the horizontal plane, so height differences do not
                 // count; angle is a half-angle from forward.
-                if (((object)component) != null && Vector3.Angle(forward, Vector3.ProjectOnPlane(obstacle.transform.position - origin, Vector3.up)) <= angle && !list.Contains(component))
+                if (((object)component) != null && Vector3.Angle(forward, Vector3.ProjectOnPlane(collider.transform.position - origin, Vector3.up)) <= angle && !list.Contains(component))
                     list.Add(component);
             }
 
