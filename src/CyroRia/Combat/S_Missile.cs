@@ -53,7 +53,7 @@ namespace CyroRia.Combat
         protected int remainingProjectileChains; //How many more times the projectile can hit a new target if the last hit was an enemy
         protected List<S_Character> targetsAlreadyHit; //Prevents the projectile from hitting the same target twice
         protected bool _launchedByBounce;
-        protected TrailRenderer _lineRenderer;
+        protected TrailRenderer _trailRenderer;
         protected bool _usesGravity;
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace CyroRia.Combat
             OnHit = new UnityEvent<S_Character>();
             targetsAlreadyHit = new List<S_Character>();
             _launchedByBounce = false;
-            _lineRenderer = GetComponentInChildren<TrailRenderer>(true);
+            _trailRenderer = GetComponentInChildren<TrailRenderer>(true);
             alreadyHit = false;
         }
 
@@ -151,9 +151,9 @@ namespace CyroRia.Combat
                 StartEffect.Play();
             }
 
-            if (_lineRenderer != null)
+            if (_trailRenderer != null)
             {
-                _lineRenderer.Clear();
+                _trailRenderer.Clear();
             }
 
             available = false;
