@@ -85,18 +85,18 @@ namespace CyroRia.Combat
         {
             // Falls back to Physical when no range has a positive average.
             float maxValue = 0;
-            DamageType maxRange = DamageType.Physical;
+            DamageType dominantType = DamageType.Physical;
 
             for (int i = 0; i < Ranges.Length; i++)
             {
                 if (Ranges[i].AverageValue > maxValue)
                 {
                     maxValue = Ranges[i].AverageValue;
-                    maxRange = Ranges[i].Type;
+                    dominantType = Ranges[i].Type;
                 }
             }
 
-            return maxRange;
+            return dominantType;
         }
 
         /// <summary>
