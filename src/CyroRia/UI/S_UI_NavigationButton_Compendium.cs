@@ -22,12 +22,12 @@ namespace CyroRia.UI
             S_CompendiumEvents.SubscribeToAllEntriesSeen(OnAllEntriesSeen);
         }
 
-        private void OnNewEntry<T>(T arg0)
+        private void OnNewEntry(string name)
         {
             SetIndicatorState(true);
         }
 
-        private void OnEntryUpdated<T1, T2>(T1 arg0, T2 arg1)
+        private void OnEntryUpdated(string name, int value)
         {
             SetIndicatorState(true);
         }
