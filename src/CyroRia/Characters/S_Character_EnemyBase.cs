@@ -392,7 +392,8 @@ namespace CyroRia.Characters
                 transform.localScale = _originalLocalScale * 1.25f;
                 selectionCircle.localScale = _originalCircleScale * 1.25f;
                 selectionCircle.GetComponent<MeshRenderer>().material.SetTexture("_MainTex", eliteSelectionCircleTexture);
-                eyeGlowEliteVFX.SetActive(IsVisible);
+                if (eyeGlowEliteVFX)
+                    eyeGlowEliteVFX.SetActive(IsVisible);
             }
             else
             {
@@ -564,10 +565,10 @@ namespace CyroRia.Characters
                 animationController.transform.localPosition = Vector3.zero;
             if (selectionCircle != null)
             {
-                // With the circle hidden, the method returns early, and that also skips the
-                // prophecy check.
+                // With the circle hidden, the method returns early, after the prophecy check.
                 if (!selectionCircle.gameObject.activeSelf)
                 {
+                    StatusEffectDurationProphecyCheck();
                     _accumulatedDeltaTime = 0;
                     return;
                 }
