@@ -159,8 +159,7 @@ namespace CyroRia.Combat
             OnAttackCompleted = new UnityEvent();
             OnMissileFired = new UnityEvent<IMissile>();
             animationController = owner.AnimationController;
-            // The controller may be null, so attacks still build on characters without animation;
-            // Tick, however, reads it without a null check.
+            // The controller may be null, so attacks still build on characters without animation.
             animationController?.OnAttackAnim.AddListener(OnAttackAnim);
             animationController?.OnAttackWindup.AddListener(OnAttackWindup);
             owner.OnDeath.AddListener(StopWindupVFX);
@@ -196,6 +195,7 @@ namespace CyroRia.Combat
             _subattackIndex = 0;
             Ongoing = true;
             Done = false;
+            _ownwerBeganAttacking = false;
             _cooldownRemaining = _cooldown;
             // With a zero cooldown Ready stays true, so item attacks can be started again at once.
             if (_cooldownRemaining > 0)
@@ -262,7 +262,7 @@ namespace CyroRia.Combat
             }
             // Completion needs the animation to have been seen attacking at least once, so the
             // tick right after starting does not end the attack before the animation begins.
-            if (!animationController.IsAttacking)
+            if (animationController == null || !animationController.IsAttacking)
             {
                 if (_ownwerBeganAttacking)
                 {
@@ -724,6 +724,7 @@ namespace CyroRia.Combat
 
         public void ProjectileImpact(Vector3 position, S_SubattackConfig subattack)
         {
+            _excludedTargets = null;
             DealAreaDamageWithAttack(position, subattack);
             if (!owner.IsPlayer)
             {
