@@ -64,9 +64,9 @@ namespace CyroRia.Enviroment
                 return;
             }
 
-            // With a required consequence set, the pickup starts hidden and only reappears when
-            // that exact consequence string is added.
-            if(RequiredConsequence != string.Empty)
+            // With a required consequence set and not yet earned, the pickup starts hidden and only
+            // reappears when that exact consequence string is added.
+            if(RequiredConsequence != string.Empty && !S_AccountManager.ConsequenceExists(RequiredConsequence))
             {
                 consequenceListener = delegate (string c)
                 {
