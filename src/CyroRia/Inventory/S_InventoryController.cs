@@ -482,10 +482,8 @@ namespace CyroRia.Inventory
                     }
                     break;
             }
-            if (refundOldItemCoins)
+            if (refundOldItemCoins && oldItem != null)
             {
-                // oldItem is dereferenced here, so refundOldItemCoins must be false when the
-                // target slot is empty.
                 S_WorldManager.WorldData.AddCoin(oldItem.CoinWorth);
             }
             equippedItems[slot] = item;
@@ -496,7 +494,8 @@ namespace CyroRia.Inventory
                 uivisuals?.EquipItem(item, slot);
                 // The old item's stats are removed before the new item's are added, so slot
                 // bonuses never stack.
-                statsController?.UnequipItem(oldItem);
+                if (oldItem != null)
+                    statsController?.UnequipItem(oldItem);
                 statsController?.EquipItem(item);
             }
 
