@@ -57,10 +57,10 @@ namespace CyroRia.MainMenu {
         }
 
         /// <summary>
-        /// Confirm reports false and Return reports true. Listeners receive exactly this value.
+        /// Confirm reports true and Return reports false. Listeners receive exactly this value.
         /// </summary>
-        private void onConfirm(InputAction.CallbackContext context) { EnableHardcoreMode(false); }
-        private void onReturn(InputAction.CallbackContext context)  { EnableHardcoreMode(true); }
+        private void onConfirm(InputAction.CallbackContext context) { EnableHardcoreMode(true); }
+        private void onReturn(InputAction.CallbackContext context)  { EnableHardcoreMode(false); }
 
 
         public void EnableHardcoreMode(bool enabled) { OnHardcoreModeChosen.Invoke(enabled); }
