@@ -420,6 +420,8 @@ namespace Game.Tests
             for (int i = 0; i < 180 && hero.ActiveBuffs.Any(b => b is S_DamageAbsorptionBuffInstance); i++) Host.Program.Frames(1);
             Assert.Equal(hero.Stats.MaxHitPoints, hero.Stats.CurrentHP);       // the husk's hit from the front is blocked, the ward spent
             Assert.False(hero.Skills.ActiveSkills[0].IsReady);
+            Host.Program.Wait(0.3f);
+            Assert.True(husk.Stats.CurrentHP < husk.Stats.MaxHitPoints);       // the bash strikes back at the front
 
             int attacks = 0;
             hero.OnAttack.AddListener(() => attacks++);

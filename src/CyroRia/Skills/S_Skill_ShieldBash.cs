@@ -134,9 +134,9 @@ namespace CyroRia.Skills
                 S_DamageRange[] scaledRanges = OwnerCharacter.Stats.ScaleDamageWithStats(initialDamageRange, false, damageFlags);
                 S_Damage newDamage = new S_Damage(OwnerCharacter, scaledRanges, 0, ownerTransform.position, flag: damageFlags, ownerSkill: this.SkillType);
 
-                // One-handed sweeps go backwards and two-handed forwards, mirroring the block
-                // cones in CanBlockDamageInstance.
-                sweep.Init(ownerTransform, oneHandedWeapon ? Direction.Backward : Direction.Forward, _range, _angle, 0.25f, OwnerCharacter, newDamage);
+                // One-handed sweeps go forwards and two-handed backwards, toward the block cones in
+                // CanBlockDamageInstance.
+                sweep.Init(ownerTransform, oneHandedWeapon ? Direction.Forward : Direction.Backward, _range, _angle, 0.25f, OwnerCharacter, newDamage);
 
                 S_VFX_AreaStrike vfx = S_VFXManager.GetFirstAvailable(_vfxEffect) as S_VFX_AreaStrike;
 
