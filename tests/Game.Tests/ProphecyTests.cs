@@ -30,6 +30,8 @@ namespace Game.Tests
             for (int i = 0; i < 3; i++) CombatTests.Spawn(at: hero.transform.position + new Vector3(0, 0, 20));
             ItemTests.Console("killall");
             Assert.True(S_AccountManager.GetProphecyFulfilled(ProphecyCardType.Exterminator));
+            var trophy = Object.FindObjectsByType<CyroRia.Enviroment.S_ProphecyCardDestroy>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single().gameObject;
+            Assert.True(trophy.activeSelf);                                         // hidden only once its card is claimed
 
             var prophet = Object.FindObjectOfType<S_ProphetNPC>();
             hero.transform.position = prophet.transform.position;
@@ -52,6 +54,7 @@ namespace Game.Tests
             Claim();
             Assert.True(S_AccountManager.IsProphecyCardCompleted(ProphecyCardType.Exterminator));
             Assert.Equal(20, S_PropheciesManager.TotalStartingCoins);
+            Assert.False(trophy.activeSelf);
 
             Host.Program.Run("/press PauseMenu/Resume");
             Assert.False(S_RunManager.IsPaused);

@@ -5,7 +5,7 @@ using UnityEngine.Events;
 namespace CyroRia.Enviroment
 {
     /// <summary>
-    /// Destroys or hides this object according to whether its prophecy card is discovered;
+    /// Destroys or hides this object according to whether its prophecy card is completed;
     /// isCompleted = false inverts the test.
     /// </summary>
     public class S_ProphecyCardDestroy : MonoBehaviour
@@ -28,7 +28,7 @@ namespace CyroRia.Enviroment
         /// </summary>
         void Check(ProphecyCardType card)
         {
-            bool valid = S_AccountManager.IsProphecyCardDiscovered(cardID);
+            bool valid = S_AccountManager.IsProphecyCardCompleted(cardID);
             if (!isCompleted) valid = !valid;
 
             if (valid)
@@ -58,12 +58,12 @@ namespace CyroRia.Enviroment
 
             // Only disableOnly objects listen for later changes, since a destroyed object cannot
             // react.
-            if (disableOnly) S_PropheciesManager.OnProphecyFulfilled.AddListener(Check);
+            if (disableOnly) S_AccountManager.OnProphecyClaimed.AddListener(Check);
         }
 
         private void OnDestroy()
         {
-            if (disableOnly) S_PropheciesManager.OnProphecyFulfilled.RemoveListener(Check);
+            if (disableOnly) S_AccountManager.OnProphecyClaimed.RemoveListener(Check);
         }
     }
 }
