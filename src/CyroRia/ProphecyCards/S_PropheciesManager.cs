@@ -1255,9 +1255,9 @@ namespace CyroRia.ProphecyCards
                 } else if (card.ProphecyRewardType == ProphecyRewardType.PermanentStatBoost) {
                     foreach (S_Stat stat in card.BonusPermanentStats) {
                         _permanentStatBonuses.Add(stat);
-                        // Requires a registered player. With no player, the stat is recorded in
-                        // the list but cannot be applied here.
-                        _player.Stats.AddStat(stat);
+                        // With no player, the stat is only recorded, and RegisterPlayer applies it.
+                        if (_player != null)
+                            _player.Stats.AddStat(stat);
                     }
                 } else if (card.ProphecyRewardType == ProphecyRewardType.DarknessCurseLimitIncrease) {
                     _darknessLimitBonus += card.DarknessCurseLimitBonus;
