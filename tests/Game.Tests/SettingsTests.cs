@@ -195,6 +195,12 @@ namespace Game.Tests
             Host.Program.Wait(10.5f);
             Assert.Equal(FullScreenMode.MaximizedWindow, Screen.fullScreenMode);
             Assert.Equal((int)FullScreenMode.MaximizedWindow, PlayerPrefs.GetInt("DisplayMode"));
+
+            // Borderless windowed takes no wait and is shown again on the next start.
+            Run("/click DisplayMode");
+            Run("/click Mode_FullScreenWindow");
+            s = Open(SettingsCategory.Graphics);
+            Assert.Equal("MainMenu/Graphics_ScreenMode_FullScreenWindow", Field<I2.Loc.Localize>(s, "_displayModeLabel").Term);
         }
 
         [Fact]

@@ -549,9 +549,9 @@ namespace CyroRia.MainMenu
             }
         
 
-            // An absent key reads as 0, which is ExclusiveFullScreen. SetDisplayMode deletes the
-            // key for borderless windowed mode.
-            FullScreenMode displayMode = (FullScreenMode) PlayerPrefs.GetInt(DISPLAY_MODE);
+            // An absent key reads as FullScreenWindow, because SetDisplayMode deletes the key for
+            // borderless windowed mode.
+            FullScreenMode displayMode = (FullScreenMode) PlayerPrefs.GetInt(DISPLAY_MODE, (int)FullScreenMode.FullScreenWindow);
             switch (displayMode)
             {
                 case FullScreenMode.ExclusiveFullScreen:
