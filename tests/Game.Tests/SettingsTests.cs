@@ -140,6 +140,18 @@ namespace Game.Tests
             Open(SettingsCategory.Controls);
             Assert.Equal("<Keyboard>/g", Player("Dash").bindings[0].effectivePath);
             Assert.Equal("G", BindingLabel("Key_Dash"));
+
+            // On the gamepad's tab, its east button cancels a rebind.
+            var gamepad = InputSystem.AddDevice<Gamepad>();
+            try
+            {
+                Run("/press MainMenu/Toggle");                      // the pad's press makes it the device
+                string pad = Player("Dash").bindings[^1].effectivePath;
+                Run("/click Pad_Dash");
+                Run("/rebind <Gamepad>/buttonEast");
+                Assert.Equal(pad, Player("Dash").bindings[^1].effectivePath);
+            }
+            finally { InputSystem.RemoveDevice(gamepad); }
         }
 
         [Fact]

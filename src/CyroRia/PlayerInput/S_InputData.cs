@@ -59,8 +59,8 @@ namespace CyroRia.PlayerInput
         /// <summary>
         /// Starts an interactive rebind for one binding and cancels any rebind already running. An
         /// index past the end of the bindings, or a missing action, only logs a warning. When the
-        /// index points at a composite head, the rebind runs only if the very next binding is also
-        /// flagged isComposite.
+        /// index points at a composite head, the rebind starts on the very next binding, and only if
+        /// that binding is a part of the composite.
         /// </summary>
         public void StartRebind(S_InputBindings_Keyboard bindingElement, string actionName, int bindingIndex, TextMeshProUGUI statusText, bool excludeMouse, Device requiredDevice)
         {
@@ -81,8 +81,8 @@ namespace CyroRia.PlayerInput
             if (action.bindings[bindingIndex].isComposite)
             {
                 var nextCompositeIndex = bindingIndex + 1;
-                if (nextCompositeIndex < action.bindings.Count && action.bindings[nextCompositeIndex].isComposite)
-                    DoRebind(bindingElement, actionName, action, bindingIndex, statusText, true, excludeMouse, requiredDevice);
+                if (nextCompositeIndex < action.bindings.Count && action.bindings[nextCompositeIndex].isPartOfComposite)
+                    DoRebind(bindingElement, actionName, action, nextCompositeIndex, statusText, true, excludeMouse, requiredDevice);
             }
             else
             {
@@ -93,7 +93,7 @@ namespace CyroRia.PlayerInput
         /// <summary>
         /// Runs one interactive rebind. The action stays disabled until the operation completes or
         /// cancels, and both callbacks re-enable it. With allCompositeParts set, a completed rebind
-        /// chains straight into the next binding while that binding is still flagged isComposite.
+        /// chains straight into the next binding while that binding is still a part of the composite.
         /// </summary>
         public void DoRebind(S_InputBindings_Keyboard bindingElement, string actionName, InputAction actionToRebind, int bindingIndex, TextMeshProUGUI statusText, bool allCompositeParts, bool excludeMouse, Device requiredDevice)
         {
@@ -122,7 +122,7 @@ namespace CyroRia.PlayerInput
                 if (allCompositeParts)
                 {
                     var nextBindingIndex = bindingIndex + 1;
-                    if (nextBindingIndex < actionToRebind.bindings.Count && actionToRebind.bindings[nextBindingIndex].isComposite)
+                    if (nextBindingIndex < actionToRebind.bindings.Count && actionToRebind.bindings[nextBindingIndex].isPartOfComposite)
                         DoRebind(bindingElement, actionName, actionToRebind, nextBindingIndex, statusText, true, excludeMouse, requiredDevice);
                 }
                 // Clash resolution is always run against the "Player" map, whichever map the
@@ -174,12 +174,13 @@ namespace CyroRia.PlayerInput
             }
             
 
-            // Controls that cancel the rebinding
-            rebinding.WithCancelingThrough("<Gamepad>/buttonEast");
-            // Escape and the gamepad east/circle buttons cancel the rebind, so they cannot be
-            // bound here.
-            rebinding.WithCancelingThrough("<Gamepad>/circle");
-            rebinding.WithCancelingThrough("<Keyboard>/escape");
+            // The control that cancels the rebinding, so it cannot be bound here. An operation
+            // keeps one such path: the gamepad's east (circle) button for gamepad rebinds, escape
+            // otherwise.
+            if (requiredDevice == Device.GamePad)
+                rebinding.WithCancelingThrough("<Gamepad>/buttonEast");
+            else
+                rebinding.WithCancelingThrough("<Keyboard>/escape");
 
             rebindStarted?.Invoke(actionToRebind, bindingIndex);
             rebinding.Start();
@@ -298,10 +299,10 @@ namespace CyroRia.PlayerInput
             }
             
             // For a composite head, overrides are removed from it and from each following binding
-            // while that binding is still flagged isComposite.
+            // while that binding is still a part of the composite.
             if (action.bindings[bindingIndex].isComposite)
             {
-                for (int i = bindingIndex; i < action.bindings.Count && action.bindings[i].isComposite; ++i)
+                for (int i = bindingIndex; i < action.bindings.Count && (i == bindingIndex || action.bindings[i].isPartOfComposite); ++i)
                     action.RemoveBindingOverride(i);
             }
             else

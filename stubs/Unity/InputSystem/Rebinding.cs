@@ -13,7 +13,7 @@ namespace UnityEngine.InputSystem
             private readonly InputAction _action;
             private readonly int _bindingIndex;
             private readonly List<string> _excluded = new List<string>();
-            private readonly List<string> _cancelers = new List<string>();
+            private string _canceler;
             private Action<RebindingOperation> _onComplete, _onCancel;
 
             internal RebindingOperation(InputAction action, int bindingIndex)
@@ -25,7 +25,7 @@ namespace UnityEngine.InputSystem
             public bool started { get; private set; }
 
             public RebindingOperation WithControlsExcluding(string path) { _excluded.Add(path); return this; }
-            public RebindingOperation WithCancelingThrough(string path) { _cancelers.Add(path); return this; }
+            public RebindingOperation WithCancelingThrough(string path) { _canceler = path; return this; }   // one canceling path: a later call replaces it
             public RebindingOperation OnComplete(Action<RebindingOperation> callback) { _onComplete = callback; return this; }
             public RebindingOperation OnCancel(Action<RebindingOperation> callback) { _onCancel = callback; return this; }
 
@@ -55,7 +55,7 @@ namespace UnityEngine.InputSystem
             /// <summary>A canceling path cancels, an excluded one is ignored (false: still waiting), any other is bound.</summary>
             internal bool Offer(string path)
             {
-                if (_cancelers.Exists(p => Matches(p, path))) { Cancel(); return true; }
+                if (_canceler != null && Matches(_canceler, path)) { Cancel(); return true; }
                 if (_excluded.Exists(p => Matches(p, path))) return false;
                 Finish();
                 _action.ApplyBindingOverride(_bindingIndex < 0 ? 0 : _bindingIndex, path);
